@@ -1,0 +1,44 @@
+using System;
+
+[Serializable]
+public class TenureRequirement : Requirement {
+	public static double Delta(Requirement req) {
+		// Delta measures total spend, while Check measures seconds since install, so the two do
+		// not describe the same quantity.
+		double currAmount = GameState.Player.getTotalSpend();
+		double reqAmount = req.Value;
+		
+		return (reqAmount - currAmount);
+	}
+	
+	public static bool Check(Requirement req) {
+		bool retVal = false;
+		double currAmount = GameState.Player.InstallDate;
+		// gameTime is divided by 1000, which puts it in seconds to match InstallDate. The result
+		// is account age in seconds.
+		currAmount = (ServiceLocator.time.gameTime / 1000d) - currAmount;
+
+		switch (req.CheckType) {
+			case ">":
+				retVal = (currAmount > req.Value);
+				break;
+			case "<":
+				retVal = (currAmount < req.Value);
+				break;
+			case CHECK_TYPE_EQ:
+				retVal = (currAmount == req.Value);
+				break;
+			case CHECK_TYPE_GTE:
+				retVal = (currAmount >= req.Value);
+				break;
+			case CHECK_TYPE_LTE:
+				retVal = (currAmount <= req.Value);
+				break;
+		}
+		return retVal;
+	}
+
+	public static string GetLocalizedString(Requirement req) {
+		return string.Empty;
+	}
+}

@@ -1,0 +1,55 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System;
+
+[Serializable]
+public class TriggerData
+{
+    public string TriggerType;
+    public string ActionType;
+    public string ActionKey;
+    public double ActionQuantity;
+    public string ActionSpeaker;
+    public string ActionDialog;
+    public string ActionTitle;
+    public string ActionButtonText;
+    public double TimerDuration;
+    public string[] TriggerExtraFlags;
+    public string[] ParamArray;
+    public RequirementSet Requirements;
+    public DecisionOption[] DecisionOptions;
+
+    public TriggerData()
+    { }
+
+
+    public bool IsNarrationTrigger
+    {
+        get
+        {
+            return ActionType == "NarratorLeftDialogBox" || ActionType == "NarratorRightDialogBox" || ActionType == "DecisionPoint";
+        }
+    }
+    protected Dictionary<string, object> m_Parameters;
+    public Dictionary<string, object> Params
+    {
+        get
+        {
+            // Built lazily on first access and cached; later changes to ParamArray are not seen.
+            // ParamArray holds flat key/value pairs, so ["Time","2"] gives Time = "2". An odd
+            // length throws on the last key.
+            if (m_Parameters == null)
+            {
+                m_Parameters = new Dictionary<string, object>();
+                if (ParamArray != null)
+                {
+                    for (int i = 0; i < ParamArray.Length; i += 2)
+                    {
+                        m_Parameters[ParamArray[i]] = ParamArray[i + 1];
+                    }
+                }
+            }
+            return m_Parameters;
+        }
+    }
+}
