@@ -13,7 +13,7 @@ public class AbilityTimer
 	public double PauseTime = 0.0;
 	public double TotalTimePaused = 0.0;
 	public CombatEntryComponent Entry = null;
-	public CombatManager.TraitMode TraitMode = CombatManager.TraitMode.OFF;
+	public CombatManager.TraitMode TraitMode = CombatManager.TraitMode.Auto;
 	public int Ticks = 0;
 	public double NextTick = 0.0;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Startup step that asks the server for the account status and queues follow-up loading steps.

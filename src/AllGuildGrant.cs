@@ -1,4 +1,3 @@
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Grant handler whose Grant does nothing.

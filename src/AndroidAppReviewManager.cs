@@ -1,4 +1,3 @@
-using SA.Common.Pattern;
 using UnityEngine;
 
 public class AndroidAppReviewManager : IAppReviewManager {

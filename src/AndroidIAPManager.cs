@@ -1,4 +1,3 @@
-using Engine.Source.Services.Transactions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -427,7 +427,7 @@ public class BaseInteraction : MonoBehaviour
 		{
 			Vector3 pos = this.transform.position;
 			if (Controller.isRig)
-				pos.y += gameObject.GetComponent<PririvanCharacterController>().bounds.size.y / 2f + 37.5f;
+				pos.y += gameObject.GetComponent<JuiceboxCharacterController>().bounds.size.y / 2f + 37.5f;
 			else if (Controller.isDefense)
 				pos.y += gameObject.GetComponent<Renderer>().bounds.size.y / 4f;
 			else

@@ -1,4 +1,3 @@
-using PG2;
 using System;
 
 /// <summary>

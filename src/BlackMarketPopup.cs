@@ -192,7 +192,7 @@ public class BlackMarketPopup : PopupBehavior, IBlackMarketItem {
       // The confirm callback receives only the offer index; the other parameters are not filled
       // here.
       callback.parameters[0].value = offerIndex;
-      OneButtonPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", dimmed: true, ignoreDepth: false);
+      OneButtonPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", true, false);
       popup.SetupBuy(title, body, itemCost.ToString("N0"), callback, "e_resource_premium");
     } else {
       ShowOutOfResourcePopup("e_resource_premium", Convert.ToInt32(itemCost));
@@ -222,7 +222,7 @@ public class BlackMarketPopup : PopupBehavior, IBlackMarketItem {
       string title = JB.Loc("blackmarket_confirm_refresh_title");
       string body = JB.Loc("blackmarket_confirm_refresh");
       EventDelegate callback = new EventDelegate(this, "OnRefreshPurchaseConfirm");
-      OneButtonPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", dimmed: true, ignoreDepth: false);
+      OneButtonPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", true, false);
       popup.SetupBuy(title, body, refreshCost.ToString("N0"), callback, "e_resource_premium");
     }
     else

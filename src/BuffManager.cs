@@ -192,7 +192,7 @@ public class BuffManager {
             {
                 TriggerComponent trigger = templateGO.GetComponent<TriggerComponent>();
                 if (trigger != null) {
-                    List<TriggerData> triggers = trigger.GetTriggersByKey("OnPlace");
+                    TriggerData[] triggers = trigger.GetTriggersByKey("OnPlace");
                     foreach (TriggerData aTrigger in triggers)
                     {
                         // Every match overwrites the earlier one, so the last matching fixture

@@ -189,7 +189,7 @@ public class BuildItemEntry : MonoBehaviour, IShopItemEntry
 		if (entityTemplateByName != null && entityTemplateByName.HasComponent<AssetComponent>())
 		{
 			AssetComponent component6 = entityTemplateByName.GetComponent<AssetComponent>();
-			ServiceLocator.ResourceCache.Create(component6.Icon, 1, IconContainer, isInWorldspace: true, isClone: true, delegate(GameObject go)
+			ServiceLocator.ResourceCache.Create(component6.Icon, 1, IconContainer, true, true, delegate(GameObject go)
 			{
 				if (go != null)
 				{

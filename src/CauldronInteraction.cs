@@ -19,7 +19,7 @@ public class CauldronInteraction : BaseInteraction
 		base.Init (controller);
 		// Holds the live record from game state, so changes made here show up in the saved map
 		// without a copy.
-		this.cauldronData = this.GameState.Map.Fixtures[Controller.EntityId].Cauldron;
+		this.cauldronData = GameState.Map.Fixtures[Controller.EntityId].Cauldron;
 	}
 
 	public override List<ContextMenuButton> GetContextMenuButtons ()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ExitGames.Client.Photon.Chat;
-using ExitGames.Client.Photon;
 
 public class ChatManager : MonoBehaviour, IChatClientListener, IChatManager
 {

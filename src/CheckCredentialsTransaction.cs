@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Storm.ThirdParty.MiniJSON;
+using MiniJSON;
 
 public class CheckCredentialsTransaction : BaseTransaction
 {

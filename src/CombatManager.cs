@@ -391,14 +391,14 @@ public class CombatManager
 			{
 				foreach (KeyValuePair<string, CombatEntryComponent> kvp in Offense.Entries)
 				{
-					if (kvp.Value.EntityTemplate.GetComponent<PririvanGameObjectComponent>().Inherits == targetID || CheckCombatConfigId(kvp.Value, targetID))
+					if (kvp.Value.EntityTemplate.GetComponent<JuiceboxGameObjectComponent>().Inherits == targetID || CheckCombatConfigId(kvp.Value, targetID))
 					{
 						return kvp.Value;
 					}
 				}
 				foreach (KeyValuePair<string, CombatEntryComponent> kvp in Defense.Entries)
 				{
-					if (kvp.Value.EntityTemplate.GetComponent<PririvanGameObjectComponent>().Inherits == targetID || CheckCombatConfigId(kvp.Value, targetID))
+					if (kvp.Value.EntityTemplate.GetComponent<JuiceboxGameObjectComponent>().Inherits == targetID || CheckCombatConfigId(kvp.Value, targetID))
 					{
 						return kvp.Value;
 					}
@@ -937,7 +937,7 @@ public class CombatManager
 	{
 		int startingEnergy = 0;
 		MasterTuningComponent mtc = MasterTuningComponent.Instance;
-		float energyMax = mtc.ENERGYMax;
+		float energyMax = (float)mtc.ENERGYMax;
 		CombatEntryComponent entry = this.GetEntry(entityId);
 
 		float m = ServiceLocator.BuffManager.GetStartingEnergyModifier(entry);

@@ -847,8 +847,8 @@ public class CombatTeam
 		float distanceFactor = 1 / (float)(Math.Pow(Convert.ToDouble(distance) / tuning.DISTANCEFallOffMod, 2));
 
 		//calculate hate gen
-		float damageTargetToDealer = damage * distanceFactor * tuning.INCOMINGHateMod;
-		float damageDealerToTarget = damage * tuning.OUTGOINGHateMod;
+		float damageTargetToDealer = (float)(damage * distanceFactor * tuning.INCOMINGHateMod);
+		float damageDealerToTarget = (float)(damage * tuning.OUTGOINGHateMod);
 
 		//update hate
 		dealer.HateValues[target.EntityId] += damageDealerToTarget;

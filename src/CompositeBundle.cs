@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using AldeRio;
 
 /// <summary>
 /// Wraps one asset bundle fetched through the resource cache, queues callers until it arrives, and

@@ -241,7 +241,7 @@ public class DailyBonusPopup : PopupBehavior
             }
             else if (i == CurrentBonusIndex)
             {
-                state = (CanClaim) ? DailyBonusItem.DailyBonusItemState.CanClaim : DailyBonusItem.DailyBonusItemState.Claimed;
+                state = (CanClaim) ? DailyBonusItem.DailyBonusItemState.Current : DailyBonusItem.DailyBonusItemState.Claimed;
             }
             item.Setup(i, Bonuses[i], state);
             Grid.AddChild(item.transform);

@@ -532,8 +532,7 @@ public class DefenseHeroSelectPopup : PopupBehavior, IHeroSelectInterface {
 	{
 		// Runs whenever the picker closes, whether or not every slot is filled. Leaders come
 		// first, then defenders, followed by a defense sync.
-		List<string> heroIds = Leaders.ToArray().Concat(Troops.ToArray()).ToList();
-		ServiceLocator.PvpManager.StartDefending(Controller.EntityId, heroIds.ToArray());
+		ServiceLocator.PvpManager.StartDefending(Controller.EntityId, Leaders.ToList(), Troops.ToList());
 		ServiceLocator.PvpManager.SyncDefense(false);
 	}
 

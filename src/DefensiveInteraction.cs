@@ -19,7 +19,7 @@ public class DefensiveInteraction : BaseInteraction
 	public override void Init(InteractionController controller)
 	{
 		base.Init (controller);
-		this.defenseData = this.GameState.Map.Fixtures [Controller.EntityId].Defensive;
+		this.defenseData = GameState.Map.Fixtures [Controller.EntityId].Defensive;
 	}
 
 	public override List<ContextMenuButton> GetContextMenuButtons ()
@@ -75,7 +75,7 @@ public class DefensiveInteraction : BaseInteraction
 	{
 		// Attention is needed when defense is not full, or when power is below target and the
 		// player has not yet opened the defense setup this session.
-		return !ServiceLocator.PvpManager.IsFullyDefending () || (!this.hasOptimalDefenders () && !this.GameState.Player.SessionState.ContainsKey("DidViewDefenseConfig"));
+		return !ServiceLocator.PvpManager.IsFullyDefending () || (!this.hasOptimalDefenders () && !GameState.Player.SessionState.ContainsKey("DidViewDefenseConfig"));
 	}
 
 	protected override void HandleVisualState (string newState)
@@ -199,7 +199,7 @@ public class DefensiveInteraction : BaseInteraction
 		foreach( string entityId in this.defenseData.HeroIds )
 		{				
 			GameObject heroGem = ServiceLocator.ResourceCache.FetchPrefabFromDisk("ChicGuitarPick");
-			heroGem.GetComponent<ChicletGuitarPick>().SetHeroChiclet( this.GameState.Player.Heroes[entityId], false );
+			heroGem.GetComponent<ChicletGuitarPick>().SetHeroChiclet( GameState.Player.Heroes[entityId], false );
 			this.heroGrid.AddChild( heroGem );
 			heroGem.transform.localPosition = Vector3.zero;
 			heroGem.transform.localScale = Vector3.one;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
 
 /**
  * Similar to the ResourceRequirement, however this is designed to return delta (much value - have) instead of just a boolean
@@ -44,13 +43,13 @@ public class DeltaResourceRequirement : Requirement
         // An unrecognized CheckType matches no case and leaves success false.
         switch (req.CheckType)
         {
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+            case Requirement.CHECK_TYPE_GTE:
                 success = remainingValue >= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+            case Requirement.CHECK_TYPE_LTE:
                 success = remainingValue <= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+            case Requirement.CHECK_TYPE_EQ:
                 success = remainingValue == req.Value;
                 break;
             case ">":

@@ -907,7 +907,7 @@ public class DeveloperPopup:PopupBehavior
 		{
 			ServiceLocator.SoundManager.PlayClip("GM_UI_Collect_Mine_01");
 			AssetComponent alloverCenter = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_hero_assassin_male").GetComponent<AssetComponent>();
-			PririvanCharacterController jcc = PririvanCharacterController.LoadCharacter(alloverCenter);
+			JuiceboxCharacterController jcc = JuiceboxCharacterController.LoadCharacter(alloverCenter);
 			GameObject hero = jcc.gameObject;
 			MapScene ms = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
 			hero.name = "Test Rig #" + spawnCount;

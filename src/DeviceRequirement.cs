@@ -1,5 +1,4 @@
 using System;
-using PlayerData.Staging.Requirements;
 using UnityEngine;
 
 [Serializable]

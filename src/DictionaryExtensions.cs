@@ -35,7 +35,7 @@ public static class DictionaryExtensions
 	/// A present key holding null converts to 0, not defaultVal; an unconvertible value throws
 	/// instead of falling back.
 	/// </summary>
-	public static double SafeGetDouble(this Dictionary<string, object> dictionary, string name, double defaultVal) {
+	public static double SafeGetDouble(this Dictionary<string, object> dictionary, string name, double defaultVal = 0) {
 		if (dictionary.ContainsKey(name)) {
 			return Convert.ToDouble(dictionary[name]);
 		}
@@ -49,7 +49,7 @@ public static class DictionaryExtensions
 		return defaultVal;
 	}
 	
-	public static int SafeGetInt(this Dictionary<string, object> dictionary, string name, int defaultVal) {
+	public static int SafeGetInt(this Dictionary<string, object> dictionary, string name, int defaultVal = 0) {
 		if (dictionary.ContainsKey(name)) {
 			// Fractional doubles round to even (2.5 gives 2); values beyond int range throw.
 			return Convert.ToInt32(dictionary[name]);
@@ -57,7 +57,7 @@ public static class DictionaryExtensions
 		return defaultVal;
 	}
 	
-	public static bool SafeGetBool(this Dictionary<string, object> dictionary, string name, bool defaultVal) {
+	public static bool SafeGetBool(this Dictionary<string, object> dictionary, string name, bool defaultVal = false) {
 		if (dictionary.ContainsKey(name)) {
 			// Strings must read "true" or "false"; a string like "1" throws.
 			return Convert.ToBoolean(dictionary[name]);
@@ -65,7 +65,7 @@ public static class DictionaryExtensions
 		return defaultVal;
 	}
 	
-	public static string SafeGetString(this Dictionary<string, object> dictionary, string name, string defaultVal) {
+	public static string SafeGetString(this Dictionary<string, object> dictionary, string name, string defaultVal = null) {
 		if (dictionary.ContainsKey(name)) {
 			// A present value that isn't a string yields null, not defaultVal.
 			return dictionary[name] as string;

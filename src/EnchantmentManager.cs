@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using P31RestKit;
 using MiniJSON;
 
 /// <summary>
@@ -203,7 +202,7 @@ public class EnchantmentManager
 	
 	public EnchantmentLevelElement GetEnchantmentLevelElement(int level)
 	{
-		EnchantmentLevelElement[] els = MasterTuningComponent.Instance.EnchantmentLevelElements;
+		EnchantmentLevelElement[] els = MasterTuningComponent.Instance.EnchantmentLevelElements.ToArray();
 		for(int i=0;i<els.Length;i++)
 		{
 			if(els[i].Level == level)
@@ -258,7 +257,7 @@ public class EnchantmentManager
 			return maxEnchantmentLevel;
 		}
 		
-		EnchantmentRestrictionElement[] elements = MasterTuningComponent.Instance.EnchantmentRestrictions;
+		EnchantmentRestrictionElement[] elements = MasterTuningComponent.Instance.EnchantmentRestrictions.ToArray();
 		foreach(EnchantmentRestrictionElement element in elements)
 		{
 			if(string.Equals(element.Rarity, item.EnchantmentMaterial.Rarity))

@@ -212,7 +212,7 @@ public class EnchantmentPopup : PopupBehavior
 			// RigComponent calls back.
 			if (!string.IsNullOrEmpty(baseAsset.Rig) && rig == null)
 			{
-				PririvanCharacterController chara = PririvanCharacterController.LoadCharacter(baseAsset, null);
+				JuiceboxCharacterController chara = JuiceboxCharacterController.LoadCharacter(baseAsset, null);
 				rig = chara.gameObject;
 				rig.AddComponent<RigComponent>().Init(hero, "TownIdle", delegate() 
 				{

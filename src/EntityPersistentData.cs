@@ -346,7 +346,7 @@ public class EntityPersistentData
     {
         get
         {
-            return EntityTemplate.GetComponent<PririvanGameObjectComponent>().Inherits;
+            return EntityTemplate.GetComponent<JuiceboxGameObjectComponent>().Inherits;
         }
     }
 

@@ -29,7 +29,7 @@ public class EntityTemplateIndex: MonoBehaviour
 	/// </summary>
 	public void AddEntityTemplate( GameObject go )
 	{
-		PririvanGameObjectComponent JGOC = go.GetComponent<PririvanGameObjectComponent>();
+		JuiceboxGameObjectComponent JGOC = go.GetComponent<JuiceboxGameObjectComponent>();
 		if( JGOC != null )
 		{
 			EntityCount += 1;
@@ -62,7 +62,7 @@ public class EntityTemplateIndex: MonoBehaviour
 	/// </summary>
 	public void UpdateEntityTemplate( GameObject go )
 	{
-		PririvanGameObjectComponent JGOC = go.GetComponent<PririvanGameObjectComponent>();
+		JuiceboxGameObjectComponent JGOC = go.GetComponent<JuiceboxGameObjectComponent>();
 		if( JGOC != null )
 		{
 			// Balances the increment in AddEntityTemplate, so the count stays the same for a
@@ -142,7 +142,7 @@ public class EntityTemplateIndex: MonoBehaviour
 				GameObject entity = ServiceLocator.EntityTemplates.getEntityTemplateByName( ETNames[ i ], false );
 				if( entity != null )
 				{
-					PririvanGameObjectComponent JGOC = entity.GetComponent<PririvanGameObjectComponent>();
+					JuiceboxGameObjectComponent JGOC = entity.GetComponent<JuiceboxGameObjectComponent>();
 					if( JGOC != null )
 					{
 						if( !JGOC.IsAbstract || includeAbstract )

@@ -465,7 +465,7 @@ public class EventManager
     /// Applies a resource change to every active event whose action matches. A null or empty action
     /// key or source matches anything, but an action with both empty is skipped.
     /// </summary>
-    public void Track(string key, int delta, string source)
+    public void Track(string key, int delta, string source = "")
     {
         if (!GameState.Player.CanSeeEvents)
             return;

@@ -86,7 +86,7 @@ public class EventStateInteraction : BaseInteraction
 				}
 				else
 				{
-					this.GameState.Player.GrantResource( kvp.Key, kvp.Value );
+					GameState.Player.GrantResource( kvp.Key, kvp.Value );
 					ServiceLocator.UIManager.ShowResourceFlyup(kvp.Key, kvp.Value, 0.0f);
 				}
 			}

@@ -1,5 +1,4 @@
 using System;
-using PlayerData.Staging.Requirements;
 using UnityEngine;
 
 [Serializable]
@@ -28,13 +27,13 @@ public class FlagRequirement : Requirement
 		// Only the five listed operators are handled; any other CheckType yields false.
 		switch( req.CheckType )
 		{
-		case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+		case Requirement.CHECK_TYPE_GTE:
 			success = playerCounter >= req.Value;
 			break;
-		case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+		case Requirement.CHECK_TYPE_LTE:
 			success = playerCounter <= req.Value;
 			break;
-		case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+		case Requirement.CHECK_TYPE_EQ:
 			success = playerCounter == req.Value;
 			break;
 		case ">":

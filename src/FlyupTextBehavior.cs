@@ -69,7 +69,7 @@ public class FlyupTextBehavior : MonoBehaviour
 		if (component2 != null)
 		{
 			GameObject gameObject = ServiceLocator.ResourceCache.FetchPrefabFromDisk("HeroChiclet");
-			gameObject.GetComponent<HeroChiclet>().InitWithStatsComp(component2, hideFrame: true);
+			gameObject.GetComponent<HeroChiclet>().InitWithStatsComp(component2);
 			gameObject.GetComponent<HeroChiclet>().Border.gameObject.SetActive(value: false);
 			IconRoot.AddChild(gameObject);
 			gameObject.transform.localPosition = Vector3.zero;

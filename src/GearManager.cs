@@ -15,7 +15,7 @@ public class GearManager
         GameObject ete = ServiceLocator.EntityTemplates.getEntityTemplateByName(proposedEtID);
         ItemComponent gearData = ete.GetComponent<ItemComponent>();
 
-        ExchangeComponent.ProcessResult resultRecipe = gearData.Requirements.Check("Recipe");
+        RequirementCheckResult resultRecipe = gearData.Requirements.Check("Recipe");
         if (resultRecipe.Success == false)
         {
             return false;

@@ -1,5 +1,4 @@
 using System;
-using PlayerData.Staging.Requirements;
 using UnityEngine;
 
 [Serializable]
@@ -39,13 +38,13 @@ public class GuildLevelRequirement : Requirement
         // An unknown CheckType falls through and fails.
         switch (req.CheckType)
         {
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+            case Requirement.CHECK_TYPE_GTE:
                 success = guildLevel >= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+            case Requirement.CHECK_TYPE_LTE:
                 success = guildLevel <= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+            case Requirement.CHECK_TYPE_EQ:
                 success = guildLevel == req.Value;
                 break;
             case ">":

@@ -573,7 +573,7 @@ public class GuildManageInterior : IGuildInterior
 
 	public void OnViewGuildEventClick()
 	{
-		EventLeaderboardPopup eventLeaderboardPopup = ServiceLocator.UIManager.QueuePopup<EventLeaderboardPopup>("EventsPopup", surviveSceneLoads: true, asap: true);
+		EventLeaderboardPopup eventLeaderboardPopup = ServiceLocator.UIManager.QueuePopup<EventLeaderboardPopup>("EventsPopup", true, true, 0);
 		eventLeaderboardPopup.Init(ActiveGuildEventId);
 		Parent.Close();
 	}

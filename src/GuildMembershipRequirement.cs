@@ -1,5 +1,4 @@
 using System;
-using PlayerData.Staging.Requirements;
 using UnityEngine;
 
 [Serializable]
@@ -38,13 +37,13 @@ public class GuildMembershipRequirement : Requirement
         // CheckType other than the five listed operators leaves success false.
         switch (req.CheckType)
         {
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+            case Requirement.CHECK_TYPE_GTE:
                 success = membership >= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+            case Requirement.CHECK_TYPE_LTE:
                 success = membership <= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+            case Requirement.CHECK_TYPE_EQ:
                 success = membership == req.Value;
                 break;
             case ">":

@@ -167,7 +167,7 @@ public class GuildRentAHeroInterior : IGuildInterior, IHeroSelectInterface
 		if (HeroSelect == null)
 		{
 			HeroSelect = ServiceLocator.UIManager.OpenPopupImmediate<QuestHeroSelectPopup>("QuestHeroSelectPopup", true, false);
-			HeroSelect.Setup(this, index);
+			HeroSelect.Setup(this, index, null);
 		}
 	}
 

@@ -1,4 +1,3 @@
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Applies a resource grant to the player's guild, optionally capped by UpTo.

@@ -190,7 +190,7 @@ public class HUDSubmenu : MonoBehaviour
 	{
 		DeselectActiveFixture();
 		ServiceLocator.Stats.Count("ui", "touch", "hud_settings");
-		SettingsPopup settingsPopup = ServiceLocator.UIManager.QueuePopup<SettingsPopup>("SettingsPanel", tinted: true, queue_after_startup: false, -1);
+		SettingsPopup settingsPopup = ServiceLocator.UIManager.QueuePopup<SettingsPopup>("SettingsPanel", true, false, -1);
 		settingsPopup.Init();
 	}
 
@@ -198,7 +198,7 @@ public class HUDSubmenu : MonoBehaviour
 	{
 		DeselectActiveFixture();
 		ServiceLocator.Stats.Count("ui", "touch", "hud_settings");
-		LocalizationSettingsPopup localizationSettingsPopup = ServiceLocator.UIManager.QueuePopup<LocalizationSettingsPopup>("LocSettingsPanel", tinted: true, queue_after_startup: false, -1);
+		LocalizationSettingsPopup localizationSettingsPopup = ServiceLocator.UIManager.QueuePopup<LocalizationSettingsPopup>("LocSettingsPanel", true, false, -1);
 		localizationSettingsPopup.Init();
 	}
 

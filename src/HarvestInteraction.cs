@@ -1,6 +1,4 @@
 using UnityEngine;
-using MovementEffects;
-using SimpleJSON;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,8 +121,8 @@ public class HarvestInteraction : BaseInteraction {
 			// The local LastHarvestTime is set before the transaction is queued, so the UI
 			// reflects the collect at once.
 			GameState.Map.Fixtures[Controller.EntityId].Harvest.LastHarvestTime = newLastHarvestTime;
-			if (!string.IsNullOrEmpty(entityTemplate.GetComponent<PririvanGameObjectComponent>().Inherits)) {
-				GameState.Player.incrementCounter("harvested_" + entityTemplate.GetComponent<PririvanGameObjectComponent>().Inherits);
+			if (!string.IsNullOrEmpty(entityTemplate.GetComponent<JuiceboxGameObjectComponent>().Inherits)) {
+				GameState.Player.incrementCounter("harvested_" + entityTemplate.GetComponent<JuiceboxGameObjectComponent>().Inherits);
 				GameLog.SessionLog("Harvested " + Controller.EntityTemplateId);
 			}
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
-using MapData;
 
 [Serializable]
 public class HeroDefendRequirement : Requirement

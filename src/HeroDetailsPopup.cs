@@ -317,7 +317,7 @@ public class HeroDetailsPopup : PopupBehavior
 			}
 			RigConcealer.SetActive(value: true);
 			RigConcealer.GetComponent<UIPanel>().alpha = 1f;
-			PririvanCharacterController pririvanCharacterController = PririvanCharacterController.LoadCharacter(component);
+			JuiceboxCharacterController pririvanCharacterController = JuiceboxCharacterController.LoadCharacter(component);
 			rig = pririvanCharacterController.gameObject;
 			rig.AddComponent<RigComponent>().Init(entityPersistentData, "TownIdle", delegate
 			{
@@ -617,7 +617,7 @@ public class HeroDetailsPopup : PopupBehavior
 		// Indexes the star one past the last filled star: with EvolveLevel 2, stars 0 and 1 are
 		// filled and star 2 is slammed. EvolveLevel is read before the server transaction, so this
 		// must run before finishEvolveHero, which queues the level change.
-		UISprite evolveStar = EvolveStars[heroData.Stats.EvolveLevel];
+		UISprite evolveStar = EvolveStars[(int)heroData.Stats.EvolveLevel];
 		evolveStar.spriteName = "ImgStarFill@sprite";
 		TweenUtil.Slam(evolveStar.gameObject, 5f, 0.25f);
 		this.SetTimeout(0.25f, delegate
@@ -627,7 +627,7 @@ public class HeroDetailsPopup : PopupBehavior
 			// Reads EvolveLevel again after a 0.25s delay. The same star's effect plays only
 			// because nothing in this class changes the level in between; the change happens
 			// later, in finishEvolveHero.
-			UIParticleSystem uIParticleSystem = EvolveStarEffects[heroData.Stats.EvolveLevel];
+			UIParticleSystem uIParticleSystem = EvolveStarEffects[(int)heroData.Stats.EvolveLevel];
 			uIParticleSystem.Play();
 			ShowIntroFlyup(JB.Loc("evolve_flyup"), finishEvolveHero);
 		});

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
-using MapData;
 
 [Serializable]
 public class HeroLevelRequirement : Requirement
@@ -35,13 +33,13 @@ public class HeroLevelRequirement : Requirement
         // An unknown CheckType leaves success false.
         switch( req.CheckType )
         {
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+            case Requirement.CHECK_TYPE_GTE:
                 success = heroLevel >= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+            case Requirement.CHECK_TYPE_LTE:
                 success = heroLevel <= req.Value;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+            case Requirement.CHECK_TYPE_EQ:
                 success = heroLevel == req.Value;
                 break;
             case ">":

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
 
 [Serializable]
 public class HeroRequirement : Requirement
@@ -16,13 +15,13 @@ public class HeroRequirement : Requirement
         return CheckStringValue(req, ExtraData) && CheckValue(req, ExtraData);
     }
 
-    static public PD.Staging.Heroes.EntityPersistentData GetData(Dictionary<string, System.Object> ExtraData)
+    static public EntityPersistentData GetData(Dictionary<string, System.Object> ExtraData)
     {
         // A "HeroData" object takes precedence; otherwise "HeroID" must be present and the hero
         // must be owned.
         if(ExtraData.ContainsKey("HeroData"))
         {
-            return ExtraData["HeroData"] as PD.Staging.Heroes.EntityPersistentData;
+            return ExtraData["HeroData"] as EntityPersistentData;
         }
         return GameState.Player.Heroes[ExtraData["HeroID"].ToString()];
     }
@@ -43,13 +42,13 @@ public class HeroRequirement : Requirement
             double heroLevel = Convert.ToDouble(GetData(ExtraData).Stats.Level);
             switch (req.CheckType)
             {
-                case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+                case Requirement.CHECK_TYPE_GTE:
                     success = heroLevel >= req.Value;
                     break;
-                case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+                case Requirement.CHECK_TYPE_LTE:
                     success = heroLevel <= req.Value;
                     break;
-                case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+                case Requirement.CHECK_TYPE_EQ:
                     success = heroLevel == req.Value;
                     break;
                 case ">":
@@ -69,7 +68,7 @@ public class HeroRequirement : Requirement
         // The level label is added only for a positive Value.
         string levelText = req.Value > 0 ? " " + JB.LocWithParams("level_label", Hash.Create("level", req.Value.ToString())) : string.Empty;
 
-        PD.Staging.Heroes.EntityPersistentData heroData = GameState.Player.ParseHero(req.StringValue);
+        EntityPersistentData heroData = GameState.Player.ParseHero(req.StringValue);
         // Falls back to a localized StringValue from the "Quests" table when it does not parse to
         // a hero.
         string heroName = heroData != null ? heroData.Stats.CustomName : JB.Loc(req.StringValue, "Quests");

@@ -123,7 +123,7 @@ public class HeroSelectItem : MonoBehaviour
         HeroChiclet.LabelMode = HeroLabelMode.LevelOnly;
         // Set before Init so the chiclet builds with the right max-level state.
         HeroChiclet.AtMaxLevel = AtMaxLevel;
-        HeroChiclet.Init(GameState.Player.Heroes[heroEntityId], interactive: true, canToggleHealth: true, canToggleStatus: true);
+        HeroChiclet.Init(GameState.Player.Heroes[heroEntityId], true, false, true);
     }
 
     public void SetAtMaxLevel(bool maxLevel)

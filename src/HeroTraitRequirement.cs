@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
-using PlayerData.Staging.Quests;
-using PlayerData.Staging.Heroes;
 
 [Serializable]
 public class HeroTraitRequirement : Requirement

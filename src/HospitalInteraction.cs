@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleJSON;
 
 public class HospitalInteraction : BaseInteraction {
 	/// <summary>

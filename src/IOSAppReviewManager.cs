@@ -1,4 +1,3 @@
-using SA.IOSNative.StoreKit;
 using UnityEngine;
 
 public class IOSAppReviewManager : IAppReviewManager {

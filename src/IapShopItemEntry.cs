@@ -231,7 +231,7 @@ public class IapShopItemEntry : MonoBehaviour, IShopItemEntry, IEventsIntercepto
             InAppPurchaseComponent iapc = go.GetComponent<InAppPurchaseComponent>();
             // Stats records the template, where the shop was opened from, and the default MSRP.
             ServiceLocator.Stats.Count("ui", "iap_start", entityTemplateId, shop.source, shop.sourceId, iapc.DefaultMSRP.ToString());
-            ServiceLocator.IAP.BeginPurchase(iapc, shop.source, shop.sourceId, OnPurchaseResults);
+            ServiceLocator.IAP.BeginPurchase(iapc, shop.source, shop.sourceId, OnPurchaseResults, null, null);
         }
     }
 

@@ -63,7 +63,7 @@ public class InboxManager
 			{
 				CurrentItems = updatedItems;
 
-				Src.Map.TownHud hud = ServiceLocator.UIManager.TownHUD;
+				TownHUD hud = ServiceLocator.UIManager.TownHUD;
 				if (hud != null) {
 					hud.SyncHUD (false);
 				}
@@ -84,7 +84,7 @@ public class InboxManager
 
 		// The HUD resync is skipped for an empty batch, but the list is still re-sorted.
 		if (items.Count > 0) {
-			Src.Map.TownHud hud = ServiceLocator.UIManager.TownHUD;
+			TownHUD hud = ServiceLocator.UIManager.TownHUD;
 			if (hud != null) {
 				hud.SyncHUD (false);
 			}

@@ -62,7 +62,7 @@ public class InfluenceLevelUpPopup : PopupBehavior
 		{
 			text = "0" + text;
 		}
-		GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_level_up_" + text, fail_silently: true);
+		GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_level_up_" + text, suppressError: true);
 		if (entityTemplateByName != null)
 		{
 			TriggerComponent component = entityTemplateByName.GetComponent<TriggerComponent>();

@@ -1,6 +1,3 @@
-using FFSNet;
-using Fabric;
-using Pathfinding.Util;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -536,7 +536,7 @@ public class JB
         return Language.Get(key, sheet).ApplySubs();
     }
 
-    public static bool HasKey(string key, string sheet)
+    public static bool HasKey(string key, string sheet = "General")
     {
         return Language.HasKey(key, sheet);
     }

@@ -173,7 +173,7 @@ public class JobManager {
 			Dictionary<string, int> resources = new Dictionary<string, int> () {
 				{ "e_resource_premium", (int)gemCost }
 			};
-			ServiceLocator.UIManager.ShowOutOfResource(resources, "job", jobEtId);
+			ServiceLocator.UIManager.ShowOutOfResource(resources, "job", jobEtId, successDel);
 			return;
 		}
 

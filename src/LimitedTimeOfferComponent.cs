@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 
-using Com.ALVATIA.Networking;
 
 /// <summary>
 /// Offer template read from component data; surfacing state and session counters live alongside the

@@ -1,5 +1,4 @@
 using System;
-using PlayerData.Staging.Requirements;
 using UnityEngine;
 
 [Serializable]
@@ -29,13 +28,13 @@ public class LogicalVersionRequirement : Requirement
 
         switch (req.CheckType)
         {
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+            case Requirement.CHECK_TYPE_GTE:
                 success = currentNumbericVersion >= goalNumbericVersion;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+            case Requirement.CHECK_TYPE_LTE:
                 success = currentNumbericVersion <= goalNumbericVersion;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+            case Requirement.CHECK_TYPE_EQ:
                 success = currentNumbericVersion == goalNumbericVersion;
                 break;
             case ">":

@@ -668,6 +668,12 @@ public class MainGame : MonoBehaviour {
 			GameConstants.LOCAL_MAPS = true;
         }
 
+        // A server URL handed in by the host page (ExternalInterface) wins over both choices above.
+        if (!string.IsNullOrEmpty(GameConstants.BASE_SERVER_URL_OVERRIDE))
+        {
+            GameConstants.BASE_SERVER_URL = GameConstants.BASE_SERVER_URL_OVERRIDE;
+        }
+
         if (GameConstants.isEditor)
 		{
             GameConstants.SetConstantsForDevelopmentEnvironment();

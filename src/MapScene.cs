@@ -788,7 +788,7 @@ public class MapScene : BaseScene
 		}
 		else
 		{
-			HUD = ServiceLocator.ResourceCache.FetchPrefabFromDisk("HUD", createPermanentPlaceholder: gameObject);
+			HUD = ServiceLocator.ResourceCache.FetchPrefabFromDisk("HUD");
 			ServiceLocator.UIManager.TownHUD = HUD.GetComponent<TownHUD>();
 			ServiceLocator.HUDUIRoot.AddChild(HUD);
 			OnHUDReady();
@@ -2636,7 +2636,7 @@ public class MapScene : BaseScene
 		{
 			Dictionary<string, object> ctx = new Dictionary<string, object>();
 			ctx["timeRemaining"] = (int)(ud.UpgradeCompleteTime - ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d);
-			RequirementCheckResultSet results = uc.UpgradeRequirements.Check("Rush", null, ctx);
+			RequirementCheckResult results = uc.UpgradeRequirements.Check("Rush", null, ctx);
 			if (results.Success)
 			{
 				uc.UpgradeRequirements.Process("Rush", null, ctx);

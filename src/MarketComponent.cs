@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Com.ALVATIA.Networking;
 
 /// <summary>
 /// Market item whose price grows by each cost's Increment per earlier purchase of this entity,

@@ -48,7 +48,7 @@ public class OutOfResourcePopupBehavior : PopupBehavior
 			list.Add(item);
 			ResourceDeltaLabels[num].text = num3.ToString("N0");
 			ResourceDeltaIconRoots[num].SetActive(value: true);
-			num2 += ServiceLocator.PremiumCurrencyManager.GetGemCostForResource(item, num3, IsImprovement: false, IsIslander: false);
+			num2 += ServiceLocator.PremiumCurrencyManager.GetGemCostForResource(item, num3, false, false);
 			GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(item);
 			AssetComponent component = entityTemplateByName.GetComponent<AssetComponent>();
 			if (component != null)
@@ -146,7 +146,7 @@ public class OutOfResourcePopupBehavior : PopupBehavior
 			}
 			GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(item);
 			ResourceComponent component = entityTemplateByName.GetComponent<ResourceComponent>();
-			int num3 = ServiceLocator.PremiumCurrencyManager.GetGemCostForResource(item, num2, IsImprovement: false, IsIslander: false);
+			int num3 = ServiceLocator.PremiumCurrencyManager.GetGemCostForResource(item, num2, false, false);
 			// Rejects the buy when current amount plus delta exceeds the cap held in the resource
 			// named by MaxQuantityResource, e.g. cap 1000, have 800, delta 300.
 			if (!string.IsNullOrEmpty(component.MaxQuantityResource) && GameState.Player.GetResourceValue(component.MaxQuantityResource) < num2 + GameState.Player.GetResourceValue(item))
@@ -236,7 +236,7 @@ public class OutOfResourcePopupBehavior : PopupBehavior
 			}
 			GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(item);
 			ResourceComponent component = entityTemplateByName.GetComponent<ResourceComponent>();
-			int gemCostForResource = ServiceLocator.PremiumCurrencyManager.GetGemCostForResource(item, num, IsImprovement: false, IsIslander: false);
+			int gemCostForResource = ServiceLocator.PremiumCurrencyManager.GetGemCostForResource(item, num, false, false);
 			if (!string.IsNullOrEmpty(component.MaxQuantityResource) && GameState.Player.GetResourceValue(component.MaxQuantityResource) < num + GameState.Player.GetResourceValue(item))
 			{
 				ServiceLocator.UIManager.ShowFlyupText(JB.Loc("need_capacity_" + item, "Resources"), FlyupTextBehavior.ERROR, "FlyupText", 0f);

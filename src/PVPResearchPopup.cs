@@ -508,7 +508,7 @@ public class PVPResearchPopup : PopupBehavior
 			{
 				// Not enough premium currency opens the shop on its gems tab instead.
 				ShopPopup sp = ServiceLocator.UIManager.OpenPopupImmediate<ShopPopup>("ShopPopup", true, false);
-				sp.Setup(ServiceLocator.UIManager.TownHUD, string.Empty, "Gems", "research", SelectedResearch.GetEntityTemplateId());
+				sp.Setup(ServiceLocator.UIManager.TownHUD, string.Empty, "Gems", new object[] { "research", SelectedResearch.GetEntityTemplateId() });
 			}
 		}
 	}
@@ -576,7 +576,7 @@ public class PVPResearchPopup : PopupBehavior
 		// Get our Asset component for the Creature.
 		AssetComponent playerAssetComponent = SelectedUnit.GetComponent<AssetComponent>();
 
-		PririvanCharacterController characterController = PririvanCharacterController.LoadCharacter(playerAssetComponent);
+		JuiceboxCharacterController characterController = JuiceboxCharacterController.LoadCharacter(playerAssetComponent);
 		Rig = characterController.gameObject;
 		RigComponent rc = Rig.AddComponent<RigComponent>();
 		rc.Init(SelectedUnit.GetData(), "TownIdle", rigLoadedCallBack);

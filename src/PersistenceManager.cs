@@ -1,4 +1,3 @@
-using Zenmetor;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
-using MapData;
 
 [Serializable]
 public class PlaceBuildingRequirement : Requirement
@@ -32,13 +30,13 @@ public class PlaceBuildingRequirement : Requirement
             case "<":
                 success = playerCounter < goalValue;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_EQ:
+            case Requirement.CHECK_TYPE_EQ:
                 success = playerCounter == goalValue;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_GTE:
+            case Requirement.CHECK_TYPE_GTE:
                 success = playerCounter >= goalValue;
                 break;
-            case PD.Staging.Requirements.Requirement.CHECK_TYPE_LTE:
+            case Requirement.CHECK_TYPE_LTE:
                 success = playerCounter <= goalValue;
                 break;
         }

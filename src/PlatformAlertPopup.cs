@@ -25,7 +25,7 @@ public class PlatformAlertPopup : PopupBehavior
 	/// needsNewAccount selects the new-game wording; otherwise the body names the player when a
 	/// screen name is given and always shows the level.
 	/// </summary>
-	public void Setup(bool needsNewAccount, string newId, string newHash, string screenName, int level)
+	public void Setup(bool needsNewAccount, string newId, string newHash, string screenName, int level = 0)
 	{
 		unboundAccount = needsNewAccount;
 		this.newId = newId;

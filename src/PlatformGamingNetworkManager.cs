@@ -1,8 +1,6 @@
 using UnityEngine;
 using LitJson;
 using System;
-using PathologicalGames;
-using Lannotro;
 using Prime31;
 
 /// <summary>

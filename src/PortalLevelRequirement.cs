@@ -1,6 +1,4 @@
 using System;
-using PlayerData.Staging.Requirements;
-using MapData;
 
 [Serializable]
 public class PortalLevelRequirement : Requirement

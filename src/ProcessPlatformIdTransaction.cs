@@ -43,7 +43,7 @@ public class ProcessPlatformIdTransaction : BaseTransaction
 		{
 			ServiceLocator.PlatformGamingNetworkManager.HasPlatformAccount = true;
 			// Only an already linked account reports its trophy count as a score.
-			ServiceLocator.PlatformGamingNetworkManager.ReportScore(GameState.Player.GetResourceValue("e_resource_pvp_trophy"));
+			ServiceLocator.PlatformGamingNetworkManager.ReportScore((long)GameState.Player.GetResourceValue("e_resource_pvp_trophy"));
 		}
 		base.onComplete();
 	}

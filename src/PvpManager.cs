@@ -603,7 +603,7 @@ public class PvpManager
 		TotalDefenderMatsRemaining = TotalDefenderMats;
 
 		OpponentMap = new Map();
-		OpponentMap.loadFromServerData(mapData);
+		OpponentMap.loadFromServerData(mapData, false);
 		OpponentPlayer = new Player();
 
 		OpponentPlayer.loadFromServerData(playerData);

@@ -243,7 +243,7 @@ public class PvpMapScene : MapScene
 			}
 			FixtureComponent component6 = entityTemplateByName3.GetComponent<FixtureComponent>();
 			AssetComponent component7 = entityTemplateByName3.GetComponent<AssetComponent>();
-			LoadFixture(component6, component7, fixture3.Value, isInstantiating: false, parentToFixtureCotnainer: false, includeModelName: false);
+			LoadFixture(component6, component7, fixture3.Value);
 		}
 		List<EntityPersistentData> list4 = new List<EntityPersistentData>();
 		List<EntityPersistentData> list5 = new List<EntityPersistentData>();
@@ -570,7 +570,7 @@ public class PvpMapScene : MapScene
 	{
 		if (GameConstants.ENABLE_PVP_GUIDE)
 		{
-			Terrain.ToggleGuideLayer(visible: true);
+			Terrain.ToggleGuideLayer(true);
 		}
 		InitCombatHUD();
 		// The chain runs in this order: combat HUD in, close the gate, wait 0.5 s if a gate
@@ -708,7 +708,7 @@ public class PvpMapScene : MapScene
 	{
 		GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(data.EntityTemplateId);
 		AssetComponent component = entityTemplateByName.GetComponent<AssetComponent>();
-		PririvanCharacterController pririvanCharacterController = PririvanCharacterController.LoadCharacter(component, null);
+		JuiceboxCharacterController pririvanCharacterController = JuiceboxCharacterController.LoadCharacter(component, null);
 		GameObject gameObject = pririvanCharacterController.gameObject;
 		gameObject.transform.position = pos;
 		RigComponent rigComponent = gameObject.AddComponent<RigComponent>();
@@ -746,7 +746,7 @@ public class PvpMapScene : MapScene
 		initialCameraPosition = battleCameraPosition;
 		transitionCameraZoom = battleCameraZoom;
 		EnableAllTouchInteractions();
-		ServiceLocator.SoundManager.AddBackgroundMusic("CombatTheme", loopSong: true);
+		ServiceLocator.SoundManager.AddBackgroundMusic("CombatTheme", true);
 		ServiceLocator.SoundManager.DisableAmbience();
 		ServiceLocator.CombatManager.Start();
 	}
@@ -837,7 +837,7 @@ public class PvpMapScene : MapScene
 				}
 				GameObject rigObject = AddRig(entityPersistentData2.EntityId, entityPersistentData2, scale, initialPos + vector3 + vector4 + vector5, isPlayerTeam, !isPlayerTeam);
 				bool heroIsLeader = leaders.Contains(entityPersistentData2);
-				combatTeam.AddHero(entityPersistentData2.EntityId, entityPersistentData2.EntityTemplateId, rigObject, heroIsLeader);
+				combatTeam.AddHero(entityPersistentData2.EntityId, entityPersistentData2.EntityTemplateId, rigObject, heroIsLeader, false);
 			}
 		}
 	}
@@ -866,7 +866,7 @@ public class PvpMapScene : MapScene
 				if (num > GameConstants.INTERACTION_IDLE_TIME_SECONDS)
 				{
 					GameState.Player.OnUserUIIdled();
-					ServiceLocator.MainGame.PanicExplicit("UserIdle", JB.Loc("user_idle_title"), JB.Loc("user_idle_body"), useLogoutButton: true);
+					ServiceLocator.MainGame.PanicExplicit("UserIdle", JB.Loc("user_idle_title"), JB.Loc("user_idle_body"), true);
 					UIIdleTransaction uIIdleTransaction = new UIIdleTransaction();
 					uIIdleTransaction.queue();
 					return;
@@ -885,7 +885,7 @@ public class PvpMapScene : MapScene
 	{
 		GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(Util.ParseTarget(heroData.EntityTemplateId));
 		AssetComponent component = entityTemplateByName.GetComponent<AssetComponent>();
-		PririvanCharacterController pririvanCharacterController = PririvanCharacterController.LoadCharacter(component, null);
+		JuiceboxCharacterController pririvanCharacterController = JuiceboxCharacterController.LoadCharacter(component, null);
 		GameObject rig = pririvanCharacterController.gameObject;
 		rig.transform.localScale = scale;
 		RigComponent rc = rig.AddComponent<RigComponent>();
@@ -946,7 +946,7 @@ public class PvpMapScene : MapScene
 	{
 		if (GameConstants.ENABLE_PVP_GUIDE)
 		{
-			RebuildLayer(Terrain.GuideLayerTileMap);
+			RebuildLayer(Terrain.GuideLayerTileMap, 0);
 		}
 		ServiceLocator.CombatManager.Update();
 	}

@@ -298,12 +298,12 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
 	/// </summary>
 	protected void DrawCampaignPaths(string entityTemplateId)
     {
-        var mission = ServiceLocator.EntityTemplates.getEntityTemplateByName(entityTemplateId, throwException: false).GetComponent<MissionComponent>();
+        var mission = ServiceLocator.EntityTemplates.getEntityTemplateByName(entityTemplateId).GetComponent<MissionComponent>();
         LastMissionViewed = entityTemplateId;
         GameObject lastNode = null;
         for (int i = 0; i < mission.Quests.Length; ++i)
         {
-            GameObject currentQuest = ServiceLocator.EntityTemplates.getEntityTemplateByName(mission.Quests[i], throwException: false);
+            GameObject currentQuest = ServiceLocator.EntityTemplates.getEntityTemplateByName(mission.Quests[i]);
             QuestComponent questComponent = currentQuest.GetComponent<QuestComponent>();
             // A successful "Locked" check is what marks a quest as playable here.
             if (questComponent.Requirements.Check("Locked").Success)
@@ -338,7 +338,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     if (questConfig.QuestTasks.Requirements[0].Type == "CombatRequirement")
                     {
                         var counterReq = questConfig.QuestTasks.Requirements[0];
-                        var counter = ServiceLocator.EntityTemplates.getEntityTemplateByName(counterReq.CounterName, throwException: false);
+                        var counter = ServiceLocator.EntityTemplates.getEntityTemplateByName(counterReq.CounterName);
                         if (counter != null)
                         {
                             var combat = counter.GetComponent<CombatComponent>();
@@ -399,7 +399,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 // for campaigns, fight is the main objective / reward
 
                 var req = questConfig.QuestTasks.Requirements[0];
-                GameObject counterEntity = ServiceLocator.EntityTemplates.getEntityTemplateByName(req.CounterName, throwException: false);
+                GameObject counterEntity = ServiceLocator.EntityTemplates.getEntityTemplateByName(req.CounterName);
                 if (counterEntity == null)
                 {
                     // Without a counter entity, the XP label and the map node for this quest are
@@ -441,7 +441,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
             NarratorLabel.gameObject.transform.localPosition = new Vector3(174, NarratorLabel.gameObject.transform.localPosition.y, NarratorLabel.gameObject.transform.localPosition.z);
             NarratorLabel.text = JB.Loc("campaign_complete_body", "Quests");
             string speakerId = "e_quest_campaign_end";
-            GameObject speaker = ServiceLocator.EntityTemplates.getEntityTemplateByName(speakerId, throwException: false);
+            GameObject speaker = ServiceLocator.EntityTemplates.getEntityTemplateByName(speakerId);
             this.ShowNarrator(speaker.GetComponent<AssetComponent>());
             StartRoot.SetActive(false);
         }
@@ -487,7 +487,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
         ObjectiveHeaderRoot.SetActive(true);
         HeaderDividerRoot.SetActive(false);
 
-        var questEntity = ServiceLocator.EntityTemplates.getEntityTemplateByName(entityTemplateId, throwException: false);
+        var questEntity = ServiceLocator.EntityTemplates.getEntityTemplateByName(entityTemplateId);
         ServiceLocator.TriggerManager.HandleTrigger(questEntity, "OnView");
 
         // OnViewOnce fires only the first time this quest is ever viewed.
@@ -679,7 +679,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
 
         // This lookup throws when the speaker is missing, so persHero is only reached for speakers
         // that are not templates.
-        GameObject hero = ServiceLocator.EntityTemplates.getEntityTemplateByName(questAsset.Speaker, throwException: true);
+        GameObject hero = ServiceLocator.EntityTemplates.getEntityTemplateByName(questAsset.Speaker);
         EntityPersistentData persHero = null;
         StatisticsComponent statsComp = null;
         if (hero != null)
@@ -705,11 +705,11 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
         );
         if (persHero != null)
         {
-            this.DescriptionPortrait.Init(persHero, scale: false);
+            this.DescriptionPortrait.Init(persHero, false);
         }
         else if (statsComp != null)
         {
-            this.DescriptionPortrait.InitWithStatsComp(statsComp, scale: false);
+            this.DescriptionPortrait.InitWithStatsComp(statsComp, false);
         }
 
         this.TaskSlotRoot.SetActive(false);
@@ -737,8 +737,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
             return;
         }
         HeaderDividerRoot.SetActive(true);
-		MissionComponent mission = ServiceLocator.EntityTemplates.getEntityTemplateByName(this.questConfig.Mission, throwException: false).GetComponent<MissionComponent>();
-		TriggerComponent qt = ServiceLocator.EntityTemplates.getEntityTemplateByName(this.questConfig.Mission, throwException: false).GetComponent<TriggerComponent>();
+		MissionComponent mission = ServiceLocator.EntityTemplates.getEntityTemplateByName(this.questConfig.Mission).GetComponent<MissionComponent>();
+		TriggerComponent qt = ServiceLocator.EntityTemplates.getEntityTemplateByName(this.questConfig.Mission).GetComponent<TriggerComponent>();
 		int questIndex = -1;
 		for (int i = 0; i < mission.Quests.Length; i++) {
 			if (mission.Quests[i] == this.entityTemplateId) {
@@ -790,7 +790,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
 		if (!String.IsNullOrEmpty(mission.HeroReward))
 		{
 			reward = true;
-			GameObject rewardHero = ServiceLocator.EntityTemplates.getEntityTemplateByName(mission.HeroReward, throwException: false);
+			GameObject rewardHero = ServiceLocator.EntityTemplates.getEntityTemplateByName(mission.HeroReward);
 			this.MissionHeroChiclet.InitWithStatsComp(rewardHero.GetComponent<StatisticsComponent>(), true);
 			this.MissionHeroChiclet.gameObject.SetActive(true);
             MissionHeroClass.text = JB.Loc(mission.HeroReward, "Classes").ToUpper();
@@ -805,7 +805,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
 				{
 					reward = true;
 					// This is probably a resource
-                    GameObject rewardResource = ServiceLocator.EntityTemplates.getEntityTemplateByName(trigger.ActionKey, throwException: false);
+                    GameObject rewardResource = ServiceLocator.EntityTemplates.getEntityTemplateByName(trigger.ActionKey);
                     this.MissionQuantity.transform.parent.gameObject.SetActive(true);
                     this.MissionQuantity.text = trigger.ActionQuantity.ToString("N0");
 					AssetComponent asset = rewardResource.GetComponent<AssetComponent>();
@@ -1117,7 +1117,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     this.XSprites[index].gameObject.SetActive(false);
                     this.PlusSprites[index].gameObject.SetActive(false);
                     this.TaskContainers[index].SetActive(true);
-                    GameObject resource = ServiceLocator.EntityTemplates.getEntityTemplateByName(reqs[index].CounterName, throwException: false);
+                    GameObject resource = ServiceLocator.EntityTemplates.getEntityTemplateByName(reqs[index].CounterName);
                     AssetComponent rAsset = resource.GetComponent<AssetComponent>();
                     // The callback captures index. This is safe because each call is for a single
                     // row.
@@ -1456,7 +1456,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
         heroes[index] = heroID;
         // heroID must be a key in the player's hero roster, or this lookup fails.
         EntityPersistentData currentHero = GameState.Player.Heroes[heroID];
-        StatisticsComponent heroStats = ServiceLocator.EntityTemplates.getEntityTemplateByName(currentHero.EntityTemplateId, throwException: false).GetComponent<StatisticsComponent>();
+        StatisticsComponent heroStats = ServiceLocator.EntityTemplates.getEntityTemplateByName(currentHero.EntityTemplateId).GetComponent<StatisticsComponent>();
         if (reqs[index].Type == "HeroRequirement")
         {
             TaskLabels[index].text = currentHero.GetNameLabel() + "\n" + currentHero.GetLevelLabel();
@@ -1514,7 +1514,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
 				continue;
 			}
 			EntityPersistentData heroData = GameState.Player.Heroes[hero];
-			StatisticsComponent stats = ServiceLocator.EntityTemplates.getEntityTemplateByName(heroData.EntityTemplateId, throwException: false).GetComponent<StatisticsComponent>();
+			StatisticsComponent stats = ServiceLocator.EntityTemplates.getEntityTemplateByName(heroData.EntityTemplateId).GetComponent<StatisticsComponent>();
 			Dictionary<string, Dictionary<string, float>> tips = stats.GetAllStatsForDisplay(heroData.Stats);
 			// Add up just the power that matches what the quest expects.
 			if (questConfig.QuestType == "Strength")
@@ -1600,7 +1600,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 if (pair.Value > 0)
                 {
                     // grab the template for that trait
-                    GameObject trait = ServiceLocator.EntityTemplates.getEntityTemplateByName(pair.Key, throwException: false);
+                    GameObject trait = ServiceLocator.EntityTemplates.getEntityTemplateByName(pair.Key);
                 }
             }
             if (!found)
@@ -1806,7 +1806,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     var amount = req.Delta(null);
                     var quantities = new Dictionary<string, int>();
                     quantities[req.CounterName] = Convert.ToInt32(amount);
-                    ServiceLocator.UIManager.ShowOutOfResource(quantities, "quest_task", entityTemplateId, this, callback, onClose: null);
+                    ServiceLocator.UIManager.ShowOutOfResource(quantities, "quest_task", entityTemplateId, this, callback);
                 }
             }
                 break;
@@ -1823,13 +1823,13 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                         if (fixture != null && fixture.gameObject.HasComponent<HarvestInteraction>() &&
                             fixture.gameObject.GetComponent<HarvestInteraction>().CanHarvest(true))
                         {
-                            GameObject fixtureEt = ServiceLocator.EntityTemplates.getEntityTemplateByName(fixture.EntityTemplateId, throwException: false);
+                            GameObject fixtureEt = ServiceLocator.EntityTemplates.getEntityTemplateByName(fixture.EntityTemplateId);
                             if (fixtureEt.GetComponent<HarvestComponent>().HarvestResource == req.CounterName)
                             {
                                 found = true;
                                 this.Close();
-                                activeScene.DeselectActiveFixture(wasExternal: true);
-                                activeScene.HighlightFixture(fixture.EntityId, forcePop: true, focus: true);
+                                activeScene.DeselectActiveFixture(true);
+                                activeScene.HighlightFixture(fixture.EntityId, true, true);
                                 activeScene.FocusOnFixture(fixture.EntityId);
                                 break;
                             }
@@ -1846,7 +1846,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
             case "RosterPromoteRequirement":
             {
                 //first, see if this hero exists in the roster - if not, return "recruit"
-                GameObject hero = ServiceLocator.EntityTemplates.getEntityTemplateByName(req.StringValue, throwException: false);
+                GameObject hero = ServiceLocator.EntityTemplates.getEntityTemplateByName(req.StringValue);
                 StatisticsComponent heroStats = null;
                 if (hero != null)
                 {
@@ -1911,7 +1911,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     if (req.Type == "RosterPromoteRequirement")
                     {
                         // show the top-level hero promote popup
-                        HeroDetailsPopup heroPopup = ServiceLocator.UIManager.QueuePopup<HeroDetailsPopup>("HeroDetailsPopup", stackImmediately: true, disallowDuplicates: false);
+                        HeroDetailsPopup heroPopup = ServiceLocator.UIManager.QueuePopup<HeroDetailsPopup>("HeroDetailsPopup", true, false, 0);
                         heroPopup.Init(GameState.Player.InitialHero, new List<string> {GameState.Player.InitialHero}, false);
                         break;
                     }
@@ -1927,8 +1927,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                                     if (proData.Residents[0].EntityTemplateId == req.StringValue || (req.StringValue == "any"))
                                     {
                                         this.Close();
-                                        activeScene.DeselectActiveFixture(wasExternal: true);
-                                        activeScene.HighlightFixture(fixture.EntityId, forcePop: true, focus: true);
+                                        activeScene.DeselectActiveFixture(true);
+                                        activeScene.HighlightFixture(fixture.EntityId, true, true);
                                         activeScene.FocusOnFixture(fixture.EntityId);
                                         fixture.QueueDockHighlight("Processing");
                                         assigned = true;
@@ -1953,8 +1953,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                                     if (recData.HeroResult.EntityTemplateId == req.StringValue || (req.StringValue == "any"))
                                     {
                                         this.Close();
-                                        activeScene.DeselectActiveFixture(wasExternal: true);
-                                        activeScene.HighlightFixture(fixture.EntityId, forcePop: true, focus: true);
+                                        activeScene.DeselectActiveFixture(true);
+                                        activeScene.HighlightFixture(fixture.EntityId, true, true);
                                         activeScene.FocusOnFixture(fixture.EntityId);
                                         fixture.QueueDockHighlight("Recruitment");
                                         assigned = true;
@@ -1970,7 +1970,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 else
                 {
                     // this means there is no hero of this type on the roster yet - send them to the Recruitment Center to start this hero
-                    YourHeroesPopup yourHeroesPopup = ServiceLocator.UIManager.QueuePopup<YourHeroesPopup>("YourHeroesPopup", stackImmediately: true, disallowDuplicates: true);
+                    YourHeroesPopup yourHeroesPopup = ServiceLocator.UIManager.QueuePopup<YourHeroesPopup>("YourHeroesPopup", true, true, 0);
                     yourHeroesPopup.Init();
                 }
                 // This case always closes the popup, including after opening the heroes list.
@@ -1985,7 +1985,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 }
                 else
                 {
-                    AttackPopup chooseArmyPopup = ServiceLocator.UIManager.QueuePopup<AttackPopup>("PVPChooseArmyPopupNew", stackImmediately: true, disallowDuplicates: true);
+                    AttackPopup chooseArmyPopup = ServiceLocator.UIManager.QueuePopup<AttackPopup>("PVPChooseArmyPopupNew", true, true, 0);
                     List<string> roster = new List<string>();
                     if (!String.IsNullOrEmpty(req.StringValue) && req.StringValue.ToUpper() != "ANY")
                     {
@@ -2054,12 +2054,12 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                         }
                     }
 
-                    AttackPopup prep = ServiceLocator.UIManager.QueuePopup<AttackPopup>("PVPChooseArmyPopupNew", stackImmediately: true, disallowDuplicates: true);
+                    AttackPopup prep = ServiceLocator.UIManager.QueuePopup<AttackPopup>("PVPChooseArmyPopupNew", true, true, 0);
                     prep.Setup(null, req.CounterName, this.entityTemplateId, rostertids);
                 }
                 else
                 {
-                    AttackPopup prep = ServiceLocator.UIManager.QueuePopup<AttackPopup>("PVPChooseArmyPopupNew", stackImmediately: true, disallowDuplicates: true);
+                    AttackPopup prep = ServiceLocator.UIManager.QueuePopup<AttackPopup>("PVPChooseArmyPopupNew", true, true, 0);
                     prep.Setup(null, req.CounterName, this.entityTemplateId, null);
                 }
                 this.Close();
@@ -2073,8 +2073,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 if (!String.IsNullOrEmpty(target))
                 {
                     this.Close();
-                    activeScene.DeselectActiveFixture(wasExternal: true);
-                    activeScene.HighlightFixture(target, forcePop: true, focus: true);
+                    activeScene.DeselectActiveFixture(true);
+                    activeScene.HighlightFixture(target, true, true);
                     activeScene.FocusOnFixture(target);
                     EntityPersistentData building = GameState.Map.Fixtures[target];
                     if (building == null)
@@ -2086,8 +2086,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 }
                 else
                 {
-                    buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", stackImmediately: true, disallowDuplicates: false);
-                    buildPopup.Setup(ServiceLocator.UIManager.TownHUD, req.CounterName, "Buildings", "quest", entityTemplateId);
+                    buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", true, false, 0);
+                    buildPopup.Setup(ServiceLocator.UIManager.TownHUD, req.CounterName, "Buildings", new object[] { "quest", entityTemplateId });
                     this.Close();
                 }
             }
@@ -2103,8 +2103,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                             if (fixture != null && fixture.gameObject.HasComponent<RecruitmentInteraction>()) {
                                 RecruitmentInteraction rec = fixture.gameObject.GetComponent<RecruitmentInteraction>();
                                 this.Close();
-                                activeScene.DeselectActiveFixture(wasExternal: true);
-                                activeScene.HighlightFixture(fixture.EntityId, forcePop: true, focus: true);
+                                activeScene.DeselectActiveFixture(true);
+                                activeScene.HighlightFixture(fixture.EntityId, true, true);
                                 activeScene.FocusOnFixture(fixture.EntityId);
                                 if (!fixture.IsRecruiting()){
                                     fixture.QueueDockHighlight("Recruitment");
@@ -2116,8 +2116,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 }
                 else
                 {
-                    buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", stackImmediately: true, disallowDuplicates: false);
-                    buildPopup.Setup(ServiceLocator.UIManager.TownHUD, "e_building_recruitment_00", "Buildings", "quest", entityTemplateId);
+                    buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", true, false, 0);
+                    buildPopup.Setup(ServiceLocator.UIManager.TownHUD, "e_building_recruitment_00", "Buildings", new object[] { "quest", entityTemplateId });
                     this.Close();
                 }
             }
@@ -2130,8 +2130,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     foreach (var fixture in activeScene.FixtureControllers) {
                         if (fixture != null && fixture.gameObject.HasComponent<PvpCraftingInteraction>()) {
                             this.Close();
-                            activeScene.DeselectActiveFixture(wasExternal: true);
-                            activeScene.HighlightFixture(fixture.EntityId, forcePop: true, focus: true);
+                            activeScene.DeselectActiveFixture(true);
+                            activeScene.HighlightFixture(fixture.EntityId, true, true);
                             activeScene.FocusOnFixture(fixture.EntityId);
                             fixture.QueueDockHighlight("PvpCrafting");
                             found = true;
@@ -2140,8 +2140,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     }
                     if (!found)
                     {
-                        buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", stackImmediately: true, disallowDuplicates: false);
-                        buildPopup.Setup(ServiceLocator.UIManager.TownHUD, "e_building_warcollege_00", "Buildings", "quest", entityTemplateId);
+                        buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", true, false, 0);
+                        buildPopup.Setup(ServiceLocator.UIManager.TownHUD, "e_building_warcollege_00", "Buildings", new object[] { "quest", entityTemplateId });
                         this.Close();
                     }
                 }
@@ -2155,7 +2155,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 if (activeScene != null)
                 {
                     foreach (var fixture in activeScene.FixtureControllers) {
-                        GameObject fixtureEt = ServiceLocator.EntityTemplates.getEntityTemplateByName(fixture.EntityTemplateId, throwException: false);
+                        GameObject fixtureEt = ServiceLocator.EntityTemplates.getEntityTemplateByName(fixture.EntityTemplateId);
                         // A master-defense fixture opens its popup and stops the loop. A gatehouse
                         // match focuses it but the loop keeps going.
                         if (fixture != null && fixture.gameObject.HasComponent<DefensiveInteraction>() && fixtureEt.GetComponent<DefensiveComponent>().MasterDefense) {
@@ -2165,8 +2165,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                         }
                         if (fixture != null && fixture.EntityTemplateId == "e_building_gatehouse_00") {
                             this.Close();
-                            activeScene.DeselectActiveFixture(wasExternal: true);
-                            activeScene.HighlightFixture(fixture.EntityId, forcePop: true, focus: true);
+                            activeScene.DeselectActiveFixture(true);
+                            activeScene.HighlightFixture(fixture.EntityId, true, true);
                             activeScene.FocusOnFixture(fixture.EntityId);
                             fixture.QueueDockHighlight("Upgrade");
                         }
@@ -2189,8 +2189,8 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                         if (building.EntityTemplateId == req.CounterName)
                         {
                             this.Close();
-                            activeScene.DeselectActiveFixture(wasExternal: true);
-                            activeScene.HighlightFixture(buildingPair.Key, forcePop: true, focus: true);
+                            activeScene.DeselectActiveFixture(true);
+                            activeScene.HighlightFixture(buildingPair.Key, true, true);
                             activeScene.FocusOnFixture(buildingPair.Key);
                             EntityPersistentData bld = GameState.Map.Fixtures[buildingPair.Key];
                             if (bld == null)
@@ -2206,7 +2206,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                     if (!found)
                     {
                         object[] queueArgs = {"quest", entityTemplateId};
-                        buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", stackImmediately: true, disallowDuplicates: false);
+                        buildPopup = ServiceLocator.UIManager.QueuePopup<BuildPopup>("BuildPopup", true, false, 0);
                         buildPopup.Setup(ServiceLocator.UIManager.TownHUD, req.CounterName, "Buildings", queueArgs);
                         this.Close();
                     }
@@ -2247,7 +2247,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
             case "RosterRequirement":
             case "RosterPromoteRequirement":
                 //first, see if this hero exists in the roster - if not, return "recruit"
-                GameObject hero = ServiceLocator.EntityTemplates.getEntityTemplateByName(req.StringValue, throwException: false);
+                GameObject hero = ServiceLocator.EntityTemplates.getEntityTemplateByName(req.StringValue);
                 StatisticsComponent heroStats = null;
                 if (hero != null)
                 {
@@ -2279,7 +2279,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 // Go there and process something with the hero
                 foreach (var fixture in activeScene.FixtureControllers) {
                     if (fixture != null && fixture.gameObject.HasComponent<ProcessingInteraction>()) {
-                        GameObject fixtureEt = ServiceLocator.EntityTemplates.getEntityTemplateByName(fixture.EntityTemplateId, throwException: false);
+                        GameObject fixtureEt = ServiceLocator.EntityTemplates.getEntityTemplateByName(fixture.EntityTemplateId);
                         ProcessingComponent pc = fixtureEt.GetComponent<ProcessingComponent>();
                         // A fixture already holding or processing this hero type yields Rush while
                         // busy, otherwise Place.
@@ -2424,7 +2424,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 var quantities = new Dictionary<string, int>();
                 // The shortfall is converted to int; any fractional part is dropped.
                 quantities[req.CounterName] = Convert.ToInt32(amount);
-                ServiceLocator.UIManager.ShowOutOfResource(quantities, "quest_task", entityTemplateId, this, callback, onClose: null);
+                ServiceLocator.UIManager.ShowOutOfResource(quantities, "quest_task", entityTemplateId, this, callback);
             }
         }
         UpdateCompleteButton();
@@ -2531,7 +2531,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
         {
             GameState.LastCampaignEngaged = LastMissionViewed;
             var quest = questConfig.QuestTasks.Requirements[0];
-            GameObject combatEntity = ServiceLocator.EntityTemplates.getEntityTemplateByName(quest.CounterName, throwException: false);
+            GameObject combatEntity = ServiceLocator.EntityTemplates.getEntityTemplateByName(quest.CounterName);
             int cost = 0;
             string costResource = String.Empty;
             CombatComponent combat = combatEntity.GetComponent<CombatComponent>();
@@ -2604,7 +2604,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 var costArgs = new Dictionary<string, object>();
                 costArgs["timeRemaining"] = questConfig.GetTimeRemaining(currentQuestData);
                 var bonusOnly = questConfig.Requirements.GetConsumeDeltas("Rush", costArgs);
-                ServiceLocator.UIManager.ShowOutOfResource(bonusOnly, "quest_rush", entityTemplateId, this, "RushQuest", onClose: null);
+                ServiceLocator.UIManager.ShowOutOfResource(bonusOnly, "quest_rush", entityTemplateId, this, "RushQuest");
             }
         }
         else
@@ -2628,7 +2628,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
         if (ServiceLocator.QuestManager.IsQuestComplete(entityTemplateId)){
             EntityPersistentData currentQuestData = GameState.Player.GetQuestByEntityTemplateId(entityTemplateId);
             // successful close
-            if (ServiceLocator.QuestManager.CompleteQuest(currentQuestData.EntityId, wasExternal: true, skipOutcome: false, caller: this))
+            if (ServiceLocator.QuestManager.CompleteQuest(currentQuestData.EntityId, true, false, this))
             {
                 
                 ServiceLocator.UIManager.HideHUD();

@@ -38,7 +38,7 @@ public class QuestSidebar : MonoBehaviour
 					// if the mission has a requirement that isn't met, don't show it
 					if (mission.Requirements.HasRequirements("Visible"))
 					{
-						ErrorInfo err = mission.Requirements.Check("Visible");
+						RequirementCheckResult err = mission.Requirements.Check("Visible");
 						if (!err.Success)
 						{
 							continue;

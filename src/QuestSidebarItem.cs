@@ -246,7 +246,7 @@ public class QuestSidebarItem : MonoBehaviour
 				return false;
 			}
 
-			ErrorInfo err = mission.Requirements.Check("Locked");
+			RequirementCheckResult err = mission.Requirements.Check("Locked");
 			// Locked means the "Locked" requirement exists and fails its check.
 			return !err.Success;
 		}

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using PlayerData.Staging.Requirements;
 using UnityEngine;
 
 [Serializable]

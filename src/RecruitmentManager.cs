@@ -40,7 +40,7 @@ public class RecruitmentManager
     public void ClaimRecruit(InteractionController controller, string entityId)
     {
         controller.GetComponent<RecruitmentInteraction>().OnClaimRecruitOpen();
-		RecruitSuccessPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<RecruitSuccessPopup>("RecruitSuccessPopup", closeActiveFocused: true, focus: true);
+		RecruitSuccessPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<RecruitSuccessPopup>("RecruitSuccessPopup", true, true);
 		popup.OnClose = new OnCloseCallback(controller.GetComponent<RecruitmentInteraction>().OnClaimRecruitClose);
         popup.Setup(controller, entityId);
     }
@@ -113,9 +113,9 @@ public class RecruitmentManager
 
         // The House popup opens at once and the success popup is queued behind it, so naming
         // follows after the first one closes.
-        ServiceLocator.UIManager.OpenPopupImmediate<HouseOfXPopup>("HouseOfXPopup", closeActiveFocused: true, focus: true).Setup(entityId);
+        ServiceLocator.UIManager.OpenPopupImmediate<HouseOfXPopup>("HouseOfXPopup", true, true).Setup(entityId);
 
-        RecruitSuccessPopup popup = ServiceLocator.UIManager.QueuePopup<RecruitSuccessPopup>("ProcessingPopup", closeActiveFocused: true, focus: true);
+        RecruitSuccessPopup popup = ServiceLocator.UIManager.QueuePopup<RecruitSuccessPopup>("ProcessingPopup", true, true);
         popup.OnClose = new OnCloseCallback(controller.GetComponent<ProcessingInteraction>().OnClaimRecruitClose);
         popup.Setup(controller, entityId);
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using ValterenQBSynchronizer;
 
 /// <summary>
 /// Popup where the player picks two heroes to recruit from and sees the possible outcomes before

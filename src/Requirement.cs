@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameKit;
 
 [Serializable]
 public class Requirement {
@@ -130,7 +129,7 @@ public class Requirement {
 		}
 	}
 
-	public bool Check(Dictionary<string,object> ExtraData)
+	public bool Check(Dictionary<string,object> ExtraData = null)
 	{
 		// A Type with no case here, or a null Type, fails the check.
 		bool result = false;
@@ -390,7 +389,7 @@ public class Requirement {
 	/// Only the consuming types spend anything; calling this on any other type has no effect. It is
 	/// meant to run after Check has passed.
 	/// </summary>
-	public void Process(Dictionary<string,object> ExtraData) {
+	public void Process(Dictionary<string,object> ExtraData = null) {
 		
 		switch(Type)
 		{
@@ -426,7 +425,7 @@ public class Requirement {
 	}
 	
 	// In a lot of cases the value and name count as subs.
-	public string GetLocalizedString(Dictionary<string,object> ExtraData) {
+	public string GetLocalizedString(Dictionary<string,object> ExtraData = null) {
 		string result = string.Empty;
 
 		// A LocKey in the data takes priority over every type-specific description, and

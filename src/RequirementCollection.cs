@@ -297,7 +297,7 @@ public class RequirementCollection {
 	/// Sums the cost for each resource across the consume-type requirements. Several requirements
 	/// on the same CounterName add together.
 	/// </summary>
-	public Dictionary<string, int> GetConsumeAmounts(string name, Dictionary<string, object> ExtraData) {
+	public Dictionary<string, int> GetConsumeAmounts(string name, Dictionary<string, object> ExtraData = null) {
 		var returnValue = new Dictionary<string, int>();
 	
 		RequirementSet setToUse = null;
@@ -351,7 +351,7 @@ public class RequirementCollection {
 	/// <summary>
 	/// Delta is the required amount minus the amount held, so a positive value is the shortfall.
 	/// </summary>
-	public Dictionary<string, int> GetConsumeDeltas(string name, Dictionary<string, object> ExtraData) {
+	public Dictionary<string, int> GetConsumeDeltas(string name, Dictionary<string, object> ExtraData = null) {
 		var returnValue = new Dictionary<string, int>();
 	
 		RequirementSet setToUse = null;
@@ -379,7 +379,7 @@ public class RequirementCollection {
 		return returnValue;
 	}
 
-	public int GetRequiredGuildhallLevel(string name, Dictionary<string, object> ExtraData) {
+	public int GetRequiredGuildhallLevel(string name, Dictionary<string, object> ExtraData = null) {
 		RequirementSet setToUse = null;
 		if (this.HasRequirements(name)) {
 			setToUse = this.GetRequirementSetByName(name);
@@ -405,7 +405,7 @@ public class RequirementCollection {
 	/// Starts at int.MaxValue, which means no limit. A fixed Value overwrites the result outright,
 	/// while a counter-based value only lowers it, so the order of entries decides the result.
 	/// </summary>
-	public int GetBuildingOwnedCapacity(string name, Dictionary<string, object> ExtraData) {
+	public int GetBuildingOwnedCapacity(string name, Dictionary<string, object> ExtraData = null) {
 		int retVal = Int32.MaxValue;
 		RequirementSet setToUse = null;
 		if (this.HasRequirements(name)) {

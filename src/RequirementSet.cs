@@ -29,7 +29,7 @@ public class RequirementSet {
 	/// <summary>Checks the and meet requirements.</summary>
 	/// <returns><c>true</c>, if and meet requirements was checked, <c>false</c> otherwise.</returns>
 	/// <param name="ExtraData">Extra data.</param>
-	public bool CheckAndMeetRequirements(Dictionary<string, object> ExtraData) {
+	public bool CheckAndMeetRequirements(Dictionary<string, object> ExtraData = null) {
 		// All checks run before any charge, so a failure never leaves a partial spend. A null
 		// array counts as met.
 		if (this.Requirements != null) {

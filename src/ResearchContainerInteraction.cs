@@ -116,7 +116,7 @@ public class ResearchContainerInteraction : BaseInteraction
         vars[ "timeRemaining" ] = ( int )( resTime - ( ServiceLocator.time.projectedServerTimeInMilliseconds / 1000.0 ) ) ;
 
         // Check runs before Process, so nothing is spent when the player cannot afford the rush.
-        ProcessingResult result = FirstResearchInProgress.Research.Requirements.Check( "Rush", null, vars ) ;
+        RequirementCheckResult result = FirstResearchInProgress.Research.Requirements.Check( "Rush", null, vars ) ;
 
         if ( result.Success )
         {

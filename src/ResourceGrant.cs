@@ -1,5 +1,4 @@
 using System;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Grants a player resource, records stats, and honours an optional UpTo cap.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using ValterenQBSynchronizer;
 using UnityEngine;
 
 /// <summary>

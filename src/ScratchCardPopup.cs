@@ -36,7 +36,7 @@ public class ScratchCardPopup : PopupBehavior {
 		GameObject scratchCard = ServiceLocator.EntityTemplates.getEntityTemplateByName(ScratchCardETID, false);
 		TimedContentComponent tcc = scratchCard.GetComponent<TimedContentComponent>();
 		if (tcc != null) {
-			EndTime = tcc.EndTime;
+			EndTime = (int)tcc.EndTime;
 		}
 		
 		InitText();

@@ -15,7 +15,7 @@ public class SeededRandom
         Generator = new System.Random(seed);
     }
 
-    public int Next(int floor, int ceil, string logKey)
+    public int Next(int floor, int ceil, string logKey = null)
     {
         int result = Generator.Next(floor, ceil);
         // Only draws with a non-empty key are logged, and only while in the editor.
@@ -26,7 +26,7 @@ public class SeededRandom
         return result;
     }
 
-    public float NextFloat(float floor, float ceil, string logKey)
+    public float NextFloat(float floor, float ceil, string logKey = null)
     {
         // Scales NextDouble's [0,1) result, so the value is never ceil; for example floor 2 and
         // ceil 4 give values in [2,4).

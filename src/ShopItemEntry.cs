@@ -68,8 +68,8 @@ public class ShopItemEntry : MonoBehaviour
 					foreach (string fixtureId in GameState.Map.Fixtures.Keys) {
 						string currentFixtureTemplateId = GameState.Map.Fixtures[fixtureId].EntityTemplateId;
 						GameObject fixtureTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(currentFixtureTemplateId);
-						PririvanGameObjectComponent jgoc = fixtureTemplate.GetComponent<PririvanGameObjectComponent>();
-						if (jgoc.Inherits == entityTemplate.GetComponent<PririvanGameObjectComponent>().Inherits) {
+						JuiceboxGameObjectComponent jgoc = fixtureTemplate.GetComponent<JuiceboxGameObjectComponent>();
+						if (jgoc.Inherits == entityTemplate.GetComponent<JuiceboxGameObjectComponent>().Inherits) {
 							currentCount++;
 						}
 					}

@@ -41,7 +41,7 @@ public class SimpleCooldownShopItemEntry : SimpleShopItemEntry {
 		result = null;
 		// Clears the previous result, then checks the purchase requirements. The confirm popup is
 		// skipped when skipConfirm is true, as passed by the results popup's Open Another.
-		ResourceCheckResult check = sc.ShopRequirements.Check ("Purchase");
+		RequirementCheckResult check = sc.ShopRequirements.Check ("Purchase");
 		if(check.Success){
 			if(!skipConfirm && IsConfirmRequired()){
 				ShowConfirmPopup();

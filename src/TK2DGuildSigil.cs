@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using P31;
-using P31.Extensions;
 
 /// <summary>
 /// TK2DGuildSigil

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement comparing the ISO week of the stored ticker timestamp with the ISO week of the
@@ -61,13 +60,13 @@ public class TickerWeekRequirement : Requirement
 			case "<":
 				result = (currentWeekNumber < weekNumber);
 				break;
-			case RequirementsClient.CHECK_TYPE_EQ:
+			case Requirement.CHECK_TYPE_EQ:
 				result = (currentWeekNumber == weekNumber);
 				break;
-			case RequirementsClient.CHECK_TYPE_GTE:
+			case Requirement.CHECK_TYPE_GTE:
 				result = (currentWeekNumber >= weekNumber);
 				break;
-			case RequirementsClient.CHECK_TYPE_LTE:
+			case Requirement.CHECK_TYPE_LTE:
 				result = (currentWeekNumber <= weekNumber);
 				break;
 		}

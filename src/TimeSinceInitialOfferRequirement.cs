@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement on seconds elapsed since the named limited-time offer was recorded in the offer
@@ -47,13 +46,13 @@ public class TimeSinceInitialOfferRequirement : Requirement
 			case "<":
 				result = (elapsedTime < req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_EQ:
+			case Requirement.CHECK_TYPE_EQ:
 				result = (elapsedTime == req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_GTE:
+			case Requirement.CHECK_TYPE_GTE:
 				result = (elapsedTime >= req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_LTE:
+			case Requirement.CHECK_TYPE_LTE:
 				result = (elapsedTime <= req.Value);
 				break;
 		}

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement comparing the projected server time with an absolute timestamp given in seconds in
@@ -37,13 +36,13 @@ public class TimestampRequirement : Requirement
 			case "<":
 				result = (currentTimestampInMillis < timestampInMillis);
 				break;
-			case RequirementsClient.CHECK_TYPE_EQ:
+			case Requirement.CHECK_TYPE_EQ:
 				result = (currentTimestampInMillis == timestampInMillis);
 				break;
-			case RequirementsClient.CHECK_TYPE_GTE:
+			case Requirement.CHECK_TYPE_GTE:
 				result = (currentTimestampInMillis >= timestampInMillis);
 				break;
-			case RequirementsClient.CHECK_TYPE_LTE:
+			case Requirement.CHECK_TYPE_LTE:
 				result = (currentTimestampInMillis <= timestampInMillis);
 				break;
 		}

@@ -161,7 +161,7 @@ public class TitleScene : BaseScene
 			}
 
 			LastRoll = newRandom;
-			LoadingTipText.text = TORVIRIA.Loc("loading_tip_"+ newRandom, "System");
+			LoadingTipText.text = JB.Loc("loading_tip_"+ newRandom, "System");
 
 			this.SetTimeout(5.0f, RollTipText);
 		}
@@ -236,7 +236,7 @@ public class TitleScene : BaseScene
 			}
 
 			CutscenePopup cutscene = ServiceLocator.UIManager.OpenPopupImmediate<CutscenePopup>("GenericCutscenePopup", false, true);
-			TORVIRIA.Milestone("comicbook", "start");
+			JB.Milestone("comicbook", "start");
 			cutscene.Init ("intro_cutscene");
 			Destroy(LoadingUI);
 			Destroy(LoadingBackgroundGO);

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement on the player's lifetime spend.
@@ -37,13 +36,13 @@ public class TotalSpendRequirement : Requirement
 			case "<":
 				result = (currentSpend < req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_EQ:
+			case Requirement.CHECK_TYPE_EQ:
 				result = (currentSpend == req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_GTE:
+			case Requirement.CHECK_TYPE_GTE:
 				result = (currentSpend >= req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_LTE:
+			case Requirement.CHECK_TYPE_LTE:
 				result = (currentSpend <= req.Value);
 				break;
 		}

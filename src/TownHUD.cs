@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using P31;
 
 public class TownHUD : MonoBehaviour
 {
@@ -325,7 +324,7 @@ public class TownHUD : MonoBehaviour
 			// scratched now.
 			if(ScratchKeyLabel.text != string.Empty && timerExpires > 0 && GameState.Player.ScratchCard.Scratches < MasterTuningComponent.Instance.BaseScratches)
 			{
-				ScratchTimeLabel.text = TORVIRIA.Loc("scratch_ready");
+				ScratchTimeLabel.text = JB.Loc("scratch_ready");
 				ScratchProgress.value = 0;
 			}
 			// Show timer until key arrives
@@ -347,11 +346,11 @@ public class TownHUD : MonoBehaviour
 			{
 				if(scratchKey == "e_resource_scratch_key_basic")
 				{
-					ScratchTimeLabel.text = TORVIRIA.Loc("event_over");
+					ScratchTimeLabel.text = JB.Loc("event_over");
 				}
 				else
 				{
-					ScratchTimeLabel.text = TORVIRIA.Loc("quest_campaign_event_label");
+					ScratchTimeLabel.text = JB.Loc("quest_campaign_event_label");
 				}
 				ScratchProgress.value = 0;
 			}
@@ -549,10 +548,10 @@ public class TownHUD : MonoBehaviour
 		ServiceLocator.SoundManager.ButtonClick();
 		TweenUtil.FadeIn(CoinToolTipGO, 0.25f);
 		CoinTipVisible = true;
-		CoinTooltipValue.text = TORVIRIA.LocWithParams("hud_tool_tip_gold_storage", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_coin").ToString("N0")));
-		CoinTooltipHarvesterValue.text = TORVIRIA.LocWithParams("hud_tool_tip_gold_mine", Hash.Create("amount", GameState.Player.GetResourceValueInProducers("e_resource_coin").ToString("N0")));
-		CoinTooltipProtectedValue.text = TORVIRIA.LocWithParams("hud_tool_tip_gold_protected", Hash.Create("amount", GameState.Player.GetTotalResourcesProtected("e_resource_coin").ToString("N0")));
-		CoinTooltipRateValue.text = TORVIRIA.LocWithParams("hud_tool_tip_gold_rate", Hash.Create("amount", GameState.Player.GetTotalResourceProductionRatePerHour("e_resource_coin").ToString("N0")));
+		CoinTooltipValue.text = JB.LocWithParams("hud_tool_tip_gold_storage", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_coin").ToString("N0")));
+		CoinTooltipHarvesterValue.text = JB.LocWithParams("hud_tool_tip_gold_mine", Hash.Create("amount", GameState.Player.GetResourceValueInProducers("e_resource_coin").ToString("N0")));
+		CoinTooltipProtectedValue.text = JB.LocWithParams("hud_tool_tip_gold_protected", Hash.Create("amount", GameState.Player.GetTotalResourcesProtected("e_resource_coin").ToString("N0")));
+		CoinTooltipRateValue.text = JB.LocWithParams("hud_tool_tip_gold_rate", Hash.Create("amount", GameState.Player.GetTotalResourceProductionRatePerHour("e_resource_coin").ToString("N0")));
 	}
 
 	public void OnFoodHUDClicked()
@@ -560,9 +559,9 @@ public class TownHUD : MonoBehaviour
 		ServiceLocator.SoundManager.ButtonClick();
 		TweenUtil.FadeIn(FoodToolTipGO, 0.25f);
 		FoodTipVisible = true;
-		FoodToolTipValue.text = TORVIRIA.LocWithParams("hud_tool_tip_food_total", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_food").ToString("N0")));
-		FoodTooltipHarvesterValue.text = TORVIRIA.LocWithParams("hud_tool_tip_food_farm", Hash.Create("amount", GameState.Player.GetResourceValueInProducers("e_resource_food").ToString("N0")));
-		FoodToolRipRateValue.text = TORVIRIA.LocWithParams("hud_tool_tip_food_rate", Hash.Create("amount", GameState.Player.GetTotalResourceProductionRatePerHour("e_resource_food").ToString("N0")));
+		FoodToolTipValue.text = JB.LocWithParams("hud_tool_tip_food_total", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_food").ToString("N0")));
+		FoodTooltipHarvesterValue.text = JB.LocWithParams("hud_tool_tip_food_farm", Hash.Create("amount", GameState.Player.GetResourceValueInProducers("e_resource_food").ToString("N0")));
+		FoodToolRipRateValue.text = JB.LocWithParams("hud_tool_tip_food_rate", Hash.Create("amount", GameState.Player.GetTotalResourceProductionRatePerHour("e_resource_food").ToString("N0")));
 	}
 		
 	public void OnArchonHUDClicked()
@@ -570,10 +569,10 @@ public class TownHUD : MonoBehaviour
 		ServiceLocator.SoundManager.ButtonClick();
 		TweenUtil.FadeIn(ArchonToolTipGO, 0.25f);
 		ArchonTipVisible = true;
-		ArchonTooltipValue.text = TORVIRIA.LocWithParams("hud_tool_tip_archon_storage", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_upgradematerials").ToString("N0")));
-		ArchonTooltipHarvesterValue.text = TORVIRIA.LocWithParams("hud_tool_tip_archon_well", Hash.Create("amount", GameState.Player.GetResourceValueInProducers("e_resource_upgradematerials").ToString("N0")));
-		ArchonTooltipProtectedValue.text = TORVIRIA.LocWithParams("hud_tool_tip_archon_protected", Hash.Create("amount", GameState.Player.GetTotalResourcesProtected("e_resource_upgradematerials").ToString("N0")));
-		ArchonTooltipRateValue.text = TORVIRIA.LocWithParams("hud_tool_tip_archon_rate", Hash.Create("amount", GameState.Player.GetTotalResourceProductionRatePerHour("e_resource_upgradematerials").ToString("N0")));
+		ArchonTooltipValue.text = JB.LocWithParams("hud_tool_tip_archon_storage", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_upgradematerials").ToString("N0")));
+		ArchonTooltipHarvesterValue.text = JB.LocWithParams("hud_tool_tip_archon_well", Hash.Create("amount", GameState.Player.GetResourceValueInProducers("e_resource_upgradematerials").ToString("N0")));
+		ArchonTooltipProtectedValue.text = JB.LocWithParams("hud_tool_tip_archon_protected", Hash.Create("amount", GameState.Player.GetTotalResourcesProtected("e_resource_upgradematerials").ToString("N0")));
+		ArchonTooltipRateValue.text = JB.LocWithParams("hud_tool_tip_archon_rate", Hash.Create("amount", GameState.Player.GetTotalResourceProductionRatePerHour("e_resource_upgradematerials").ToString("N0")));
 	}
 
 	public void OnShieldClicked()
@@ -583,13 +582,13 @@ public class TownHUD : MonoBehaviour
 		ShieldTipVisible = true;
 		if(hasShield)
 		{
-			ShieldToolTipTitleLabel.text = TORVIRIA.Loc("hud_tool_tip_shield_title");
-			ShieldToolTipDetailsLabel.text = TORVIRIA.Loc("hud_tool_tip_shield_desc");
+			ShieldToolTipTitleLabel.text = JB.Loc("hud_tool_tip_shield_title");
+			ShieldToolTipDetailsLabel.text = JB.Loc("hud_tool_tip_shield_desc");
 		}
 		else
 		{
-			ShieldToolTipTitleLabel.text = TORVIRIA.Loc("hud_tool_tip_shield_inactive_title");
-			ShieldToolTipDetailsLabel.text = TORVIRIA.Loc("hud_tool_tip_shield_inactive_desc");
+			ShieldToolTipTitleLabel.text = JB.Loc("hud_tool_tip_shield_inactive_title");
+			ShieldToolTipDetailsLabel.text = JB.Loc("hud_tool_tip_shield_inactive_desc");
 		}
 	}
 
@@ -598,11 +597,11 @@ public class TownHUD : MonoBehaviour
 		ServiceLocator.SoundManager.ButtonClick();
 		TweenUtil.FadeIn(PopulationToolTipGO, 0.25f);
 		PopulationTipVisible = true;
-		PopulationToolTipTotal.text = TORVIRIA.LocWithParams("hud_tool_tip_population_total", Hash.Create("amount", GameState.Player.Heroes.Count.ToString("N0") + "/" + GameState.Player.GetCounterValue("PopulationMax").ToString("N0")));
-		PopulationToolTipOccupied.text = TORVIRIA.LocWithParams("hud_tool_tip_population_occupied", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalOccupiedHeroes().ToString("N0")));
-		PopulationToolTipStrength.text = TORVIRIA.LocWithParams("hud_tool_tip_population_strength", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalHeroesOfType("Strength").ToString("N0")));
-		PopulationToolTipAgility.text = TORVIRIA.LocWithParams("hud_tool_tip_population_agility", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalHeroesOfType("Agility").ToString("N0")));
-		PopulationToolTipIntellect.text = TORVIRIA.LocWithParams("hud_tool_tip_population_intellect", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalHeroesOfType("Intellect").ToString("N0")));
+		PopulationToolTipTotal.text = JB.LocWithParams("hud_tool_tip_population_total", Hash.Create("amount", GameState.Player.Heroes.Count.ToString("N0") + "/" + GameState.Player.GetCounterValue("PopulationMax").ToString("N0")));
+		PopulationToolTipOccupied.text = JB.LocWithParams("hud_tool_tip_population_occupied", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalOccupiedHeroes().ToString("N0")));
+		PopulationToolTipStrength.text = JB.LocWithParams("hud_tool_tip_population_strength", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalHeroesOfType("Strength").ToString("N0")));
+		PopulationToolTipAgility.text = JB.LocWithParams("hud_tool_tip_population_agility", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalHeroesOfType("Agility").ToString("N0")));
+		PopulationToolTipIntellect.text = JB.LocWithParams("hud_tool_tip_population_intellect", Hash.Create("amount", ServiceLocator.HeroManager.GetTotalHeroesOfType("Intellect").ToString("N0")));
 	}
 
 	public void OnBuildersClicked()
@@ -612,9 +611,9 @@ public class TownHUD : MonoBehaviour
 		BuildersTipVisible = true;
 		int currUpgradingCount = GameState.Map.CurrentlyUpgradingCount;
 		int maxBuilders = (int)GameState.Player.GetResourceValue("e_resource_builders");
-		BuildersToolTipFree.text = TORVIRIA.LocWithParams("hud_tool_tip_builders_free", Hash.Create("amount", (maxBuilders - currUpgradingCount).ToString("N0")));
-		BuildersToolTipBusy.text = TORVIRIA.LocWithParams("hud_tool_tip_builders_busy", Hash.Create("amount", currUpgradingCount.ToString("N0")));
-		BuildersToolTipTotal.text = TORVIRIA.LocWithParams("hud_tool_tip_builders_total", Hash.Create("amount", maxBuilders.ToString("N0")));
+		BuildersToolTipFree.text = JB.LocWithParams("hud_tool_tip_builders_free", Hash.Create("amount", (maxBuilders - currUpgradingCount).ToString("N0")));
+		BuildersToolTipBusy.text = JB.LocWithParams("hud_tool_tip_builders_busy", Hash.Create("amount", currUpgradingCount.ToString("N0")));
+		BuildersToolTipTotal.text = JB.LocWithParams("hud_tool_tip_builders_total", Hash.Create("amount", maxBuilders.ToString("N0")));
 	}
 
 	public void OnInfluenceClicked()
@@ -628,7 +627,7 @@ public class TownHUD : MonoBehaviour
 		int xpRequiredToNextLevel = ServiceLocator.GrowthCurveManager.GetXpRequiredForAccountLevel(playerLevel + 1);
 		// XP still needed, e.g. 1200 current against 1500 for the next level gives 300.
 		int xpDifference = xpRequiredToNextLevel - currentXp;
-		InfluenceToolTipXPNeeded.text = TORVIRIA.LocWithParams("hud_tool_tip_influence_xp_needed", Hash.Create("amount", xpDifference.ToString("N0")));
+		InfluenceToolTipXPNeeded.text = JB.LocWithParams("hud_tool_tip_influence_xp_needed", Hash.Create("amount", xpDifference.ToString("N0")));
 	}
 
 	public void OnIntercepterClicked()
@@ -903,7 +902,7 @@ public class TownHUD : MonoBehaviour
 		// User is maxed out
 		if(GameState.Player.IsAtMaxLevel)
 		{
-			AccountLevel.text = TORVIRIA.Loc("max_label_short");
+			AccountLevel.text = JB.Loc("max_label_short");
 			AccountXPBar.value = 1f;
 		}
 		else
@@ -922,13 +921,13 @@ public class TownHUD : MonoBehaviour
 		}
 
 		ActualCoinValue = GameState.Player.GetResourceValue("e_resource_coin");
-		CoinCapLabel.text = TORVIRIA.LocWithParams("max_label", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_coin_capacity").ToString("N0")));
+		CoinCapLabel.text = JB.LocWithParams("max_label", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_coin_capacity").ToString("N0")));
 
 		ActualMatsValue = GameState.Player.GetResourceValue("e_resource_upgradematerials");
-		MaterialCapLabel.text = TORVIRIA.LocWithParams("max_label", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_upgradematerials_capacity").ToString("N0")));
+		MaterialCapLabel.text = JB.LocWithParams("max_label", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_upgradematerials_capacity").ToString("N0")));
 
 		ActualFoodValue = GameState.Player.GetResourceValue("e_resource_food");
-		FoodCapLabel.text = TORVIRIA.LocWithParams("max_label", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_food_capacity").ToString("N0")));
+		FoodCapLabel.text = JB.LocWithParams("max_label", Hash.Create("amount", GameState.Player.GetResourceValue("e_resource_food_capacity").ToString("N0")));
 
 		ActualPremiumValue = GameState.Player.GetResourceValue("e_resource_premium");
 
@@ -1009,7 +1008,7 @@ public class TownHUD : MonoBehaviour
 			else
 			{
 				hasShield = false;
-				ShieldTimeRemainingLabel.text = TORVIRIA.Loc("none_label");
+				ShieldTimeRemainingLabel.text = JB.Loc("none_label");
 			}
 		}
 
@@ -1028,7 +1027,7 @@ public class TownHUD : MonoBehaviour
 			double timerExpires = GameState.Player.ScratchCard.StartTime + 86400 - ServiceLocator.time.projectedServerTimeInMilliseconds / 1000.0;
 			if(this.ScratchKeyLabel.text != string.Empty && timerExpires > 0 && GameState.Player.ScratchCard.Scratches < MasterTuningComponent.Instance.BaseScratches)
 			{
-				ScratchTimeLabel.text = TORVIRIA.Loc("scratch_ready");
+				ScratchTimeLabel.text = JB.Loc("scratch_ready");
 				ScratchProgress.value = 0;
 			}
 			// Show timer until key arrives
@@ -1403,7 +1402,7 @@ public class TownHUD : MonoBehaviour
 
 		if (!IsPvpAvailable)
 		{
-			ServiceLocator.UIManager.ShowFlyupText(TORVIRIA.Loc("unlock_pvp_flyup"), FlyupTextBehavior.DEFAULT, "FlyupText");
+			ServiceLocator.UIManager.ShowFlyupText(JB.Loc("unlock_pvp_flyup"), FlyupTextBehavior.DEFAULT, "FlyupText");
 		}
 		else
 		{
@@ -1425,7 +1424,7 @@ public class TownHUD : MonoBehaviour
 	public void ShowHUDTip(string lockey)
 	{
 		HintTooltip.gameObject.SetActive(true);
-		HintTooltip.Text.text = TORVIRIA.Loc(lockey).ApplyMacros();
+		HintTooltip.Text.text = JB.Loc(lockey).ApplyMacros();
 	}
 
 	public void HideHUDTip()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 
 
@@ -975,7 +974,7 @@ public class TrainingPopup : PopupBehavior
                                         {
                                             rigDirty = false;
                                             RigConcealerGO.GetComponent<UIPanel>().alpha = 1.0f;
-                                            PririvanCharacterController PreTransformedRig = PririvanCharacterController.LoadCharacter (asc); 
+                                            JuiceboxCharacterController PreTransformedRig = JuiceboxCharacterController.LoadCharacter (asc); 
                                             Rig = PreTransformedRig.gameObject;
                                             // The callback runs when loading finishes. The
                                             // parenting, layering and concealer fade-out wait

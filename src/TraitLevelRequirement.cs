@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement on one trait level of the hero named by ExtraData["HeroID"].
@@ -45,13 +44,13 @@ public class TraitLevelRequirement : Requirement
 			case "<":
 				result = (currentLevel < req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_EQ:
+			case Requirement.CHECK_TYPE_EQ:
 				result = (currentLevel == req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_GTE:
+			case Requirement.CHECK_TYPE_GTE:
 				result = (currentLevel >= req.Value);
 				break;
-			case RequirementsClient.CHECK_TYPE_LTE:
+			case Requirement.CHECK_TYPE_LTE:
 				result = (currentLevel <= req.Value);
 				break;
 		}
@@ -61,6 +60,6 @@ public class TraitLevelRequirement : Requirement
 
 	public static string GetLocalizedString( Requirement req )
 	{
-		return TORVIRIA.LocWithParams("requirement_traitlevel", Hash.Create( "level", req.Value.ToString("N0") ));
+		return JB.LocWithParams("requirement_traitlevel", Hash.Create( "level", req.Value.ToString("N0") ));
 	}
 }

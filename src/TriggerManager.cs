@@ -555,7 +555,7 @@ public class TriggerManager
     /// An entity with no triggers for the key still resumes a running combat, so a script paused
     /// for that key does not hang.
     /// </summary>
-    public void HandleTrigger(GameObject entity, string key, Dictionary<string, object> ExtraData)
+    public void HandleTrigger(GameObject entity, string key, Dictionary<string, object> ExtraData = null)
     {
         if (!entity.HasComponent<TriggerComponent>() || entity.GetComponent<TriggerComponent>().GetTriggersByKey(key) == null)
         {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleJSON;
-using UtilityComponents;
 
 /// <summary>
 /// Popup describing one troop template: its first actionable trait, its stronger attack and defence

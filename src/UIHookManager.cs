@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenvaRen;
 using UnityEngine;
 
 
@@ -287,18 +286,18 @@ public class UIHookManager : MonoBehaviour {
             MapScene activeMap = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
             // This assumes the active scene is a MapScene while no popup is open. Any other scene
             // gives a null and throws.
-            spotlightTarget = ZenvaRen.Util.FindGameObjectRecursively(activeMap.HUD.transform, target);
+            spotlightTarget = Util.FindGameObjectRecursively(activeMap.HUD.transform, target);
 
             // can also look in the help request popup
             if (spotlightTarget == null)
             {
-                GameObject helpRequestPopup = ZenvaRen.Util.FindGameObjectRecursively(ServiceLocator.HUDUIRoot, "ContextMenuRoot(Clone)");
+                GameObject helpRequestPopup = Util.FindGameObjectRecursively(ServiceLocator.HUDUIRoot, "ContextMenuRoot(Clone)");
                 if (helpRequestPopup != null)
-                    spotlightTarget = ZenvaRen.Util.FindGameObjectRecursively(helpRequestPopup.transform, target);
+                    spotlightTarget = Util.FindGameObjectRecursively(helpRequestPopup.transform, target);
             }
         }
         else {
-            spotlightTarget = ZenvaRen.Util.FindGameObjectRecursively(ServiceLocator.UIManager.CurrentPopup.transform, target);
+            spotlightTarget = Util.FindGameObjectRecursively(ServiceLocator.UIManager.CurrentPopup.transform, target);
             isInPopup = true;
         }
 
@@ -335,13 +334,13 @@ public class UIHookManager : MonoBehaviour {
         bool isInPopup = false;
         if (ServiceLocator.UIManager.CurrentPopup == null) {
             MapScene activeMap = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
-            spotlightTarget = ZenvaRen.Util.FindGameObjectRecursively(activeMap.HUD.transform, target);
+            spotlightTarget = Util.FindGameObjectRecursively(activeMap.HUD.transform, target);
             if (spotlightTarget == null)
             {
                 // can also look in the help request popup
-                GameObject helpRequestPopup = ZenvaRen.Util.FindGameObjectRecursively(ServiceLocator.HUDUIRoot, "ContextMenuRoot(Clone)");
+                GameObject helpRequestPopup = Util.FindGameObjectRecursively(ServiceLocator.HUDUIRoot, "ContextMenuRoot(Clone)");
                 if (helpRequestPopup != null)
-                    spotlightTarget = ZenvaRen.Util.FindGameObjectRecursively(helpRequestPopup.transform, target);
+                    spotlightTarget = Util.FindGameObjectRecursively(helpRequestPopup.transform, target);
             }
             else
             {
@@ -350,7 +349,7 @@ public class UIHookManager : MonoBehaviour {
             }
         }
         else {
-            spotlightTarget = ZenvaRen.Util.FindGameObjectRecursively(ServiceLocator.UIManager.CurrentPopup.transform, target);
+            spotlightTarget = Util.FindGameObjectRecursively(ServiceLocator.UIManager.CurrentPopup.transform, target);
             isInPopup = true;
         }
 

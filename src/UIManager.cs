@@ -1,5 +1,4 @@
 using UnityEngine;
-using Data;
 using System;
 using System.Collections.Generic;
 
@@ -305,7 +304,7 @@ public class UIManager : ScriptableObject {
 		}
 	}
 
-	public void ShowFlyupText( string text, Color color, string prefabName = "FlyupText", float delay = 0f ) {
+	public void ShowFlyupText( string text, Color? color = null, string prefabName = "FlyupText", float delay = 0f ) {
 		if ( delay > 0f ) {
 			// Re-call the function after a delay
 			ServiceLocator.CoroutineEngine.SetTimeout( delay, 
@@ -336,7 +335,7 @@ public class UIManager : ScriptableObject {
 			// Adjust position for new flyup
 			nextFlyup.transform.localPosition = new Vector3( xPos, yPos, zPos );
 			nextFlyup.transform.localScale = Vector3.one;
-			nextFlyup.GetComponent<FlyupTextBehavior>().Init( this, text, color );
+			nextFlyup.GetComponent<FlyupTextBehavior>().Init( this, text, color ?? FlyupTextBehavior.DEFAULT );
 
 			// Track the new flyup
 			Flyups.Add( nextFlyup );
@@ -497,7 +496,7 @@ public class UIManager : ScriptableObject {
 	}
 
 	/* Public Popup API */
-	public T OpenPopupImmediate<T>( string prefabName, bool modal, bool hideHUD ) where T : PopupBehavior {
+	public T OpenPopupImmediate<T>( string prefabName, bool modal = true, bool hideHUD = false ) where T : PopupBehavior {
 		GameLog.SessionLog( "Display Popup (Immediate) "+prefabName );
 
 		GameObject popup = ServiceLocator.ResourceCache.FetchPrefabFromDisk( prefabName );
@@ -526,7 +525,7 @@ public class UIManager : ScriptableObject {
 		}
 	}
 
-	public T QueuePopup<T>( string prefabName, bool modal, bool hideHUD, int placeInQueue = -1) where T : PopupBehavior {
+	public T QueuePopup<T>( string prefabName, bool modal = true, bool hideHUD = false, int placeInQueue = -1) where T : PopupBehavior {
 		GameObject popup = ServiceLocator.ResourceCache.FetchPrefabFromDisk( prefabName );
 		if ( popup.HasComponent<T>() ) {
 			// Track the next popup object for opening or closing later
@@ -938,7 +937,7 @@ public class UIManager : ScriptableObject {
 		return wasLaunched;
 	}
 
-	public OutOfResourcePopupBehavior ShowOutOfResource( Dictionary<string,int> Deltas, string source, string sourceId, MonoBehaviour target, string SuccessCallback, string FailCallback, bool withBuilder = false) {
+	public OutOfResourcePopupBehavior ShowOutOfResource( Dictionary<string,int> Deltas, string source, string sourceId, MonoBehaviour target, string SuccessCallback, string FailCallback = null, bool withBuilder = false) {
 		EventDelegate SuccessDel = new EventDelegate();
 		SuccessDel.target = target;
 		SuccessDel.methodName = SuccessCallback;
@@ -950,7 +949,7 @@ public class UIManager : ScriptableObject {
 		return ShowOutOfResource(Deltas, source, sourceId, SuccessDel, FailDel, withBuilder);
 	}
 
-	public OutOfResourcePopupBehavior ShowOutOfResource( Dictionary<string,int> Deltas, string source, string sourceId, EventDelegate SuccessDel, EventDelegate FailDel, bool withBuilder = false ) {
+	public OutOfResourcePopupBehavior ShowOutOfResource( Dictionary<string,int> Deltas, string source, string sourceId, EventDelegate SuccessDel, EventDelegate FailDel = null, bool withBuilder = false ) {
 		bool PremiumHandled = false;
 		foreach( KeyValuePair<string,int> kvp in Deltas ) {
 			if ( kvp.Value > 0 ) {

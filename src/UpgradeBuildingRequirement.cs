@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement counting placed buildings that the template in CounterName upgrades from.
@@ -26,13 +25,13 @@ public class UpgradeBuildingRequirement : Requirement
 		{
 			string oldTemplateId = GameState.Map.Fixtures[ fixtureId ].EntityTemplateId;
 
-			// Both templates need a PririvanGameObjectComponent, and the target needs an
+			// Both templates need a JuiceboxGameObjectComponent, and the target needs an
 			// UpgradeComponent, or this throws.
 			GameObject oldBaseTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName( oldTemplateId, false );
 			GameObject newBaseTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName( req.CounterName, false );
 
-			PririvanGameObjectComponent jboc_old = oldBaseTemplate.GetComponent< PririvanGameObjectComponent >();
-			PririvanGameObjectComponent jboc_new = newBaseTemplate.GetComponent< PririvanGameObjectComponent >();
+			JuiceboxGameObjectComponent jboc_old = oldBaseTemplate.GetComponent< JuiceboxGameObjectComponent >();
+			JuiceboxGameObjectComponent jboc_new = newBaseTemplate.GetComponent< JuiceboxGameObjectComponent >();
 			UpgradeComponent uc = newBaseTemplate.GetComponent< UpgradeComponent >();
 
 			if ( jboc_old.Inherits == jboc_new.Inherits
@@ -61,13 +60,13 @@ public class UpgradeBuildingRequirement : Requirement
 			case "<":
 				result = (totalMatches < requiredValue);
 				break;
-			case RequirementsClient.CHECK_TYPE_EQ:
+			case Requirement.CHECK_TYPE_EQ:
 				result = (totalMatches == requiredValue);
 				break;
-			case RequirementsClient.CHECK_TYPE_GTE:
+			case Requirement.CHECK_TYPE_GTE:
 				result = (totalMatches >= requiredValue);
 				break;
-			case RequirementsClient.CHECK_TYPE_LTE:
+			case Requirement.CHECK_TYPE_LTE:
 				result = (totalMatches <= requiredValue);
 				break;
 		}
@@ -77,6 +76,6 @@ public class UpgradeBuildingRequirement : Requirement
 
 	public static string GetLocalizedString( Requirement req )
 	{
-		return TORVIRIA.Loc( "requirement_undefined" );
+		return JB.Loc( "requirement_undefined" );
 	}
 }

@@ -252,7 +252,7 @@ public class UpgradePopup : PopupBehavior
 			eventData ["CounterName"] = "GuildhallLevel";
 			
 			// check guild hall requirement
-			CheckResult res = requirements.CheckRequirementType("Upgrade", "CounterRequirement", null, eventData);
+			RequirementCheckResult res = requirements.CheckRequirementType("Upgrade", "CounterRequirement", null, eventData);
 			// The guild hall check comes before the account level check. Either failure hides the
 			// normal and instant buttons and shows the requirement message.
 			if(!res.Success){

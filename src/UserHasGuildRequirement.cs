@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement that passes only when the player belongs to a guild.
@@ -34,6 +33,6 @@ public class UserHasGuildRequirement : Requirement
 
 	public static string GetLocalizedString( Requirement req )
 	{
-		return TORVIRIA.Loc( "requirement_undefined" );
+		return JB.Loc( "requirement_undefined" );
 	}
 }

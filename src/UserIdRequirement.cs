@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Requirement that passes only when the player's id is in UIDList.
@@ -30,6 +29,6 @@ public class UserIdRequirement : Requirement
 
 	public static string GetLocalizedString( Requirement req )
 	{
-		return TORVIRIA.Loc( "requirement_undefined" );
+		return JB.Loc( "requirement_undefined" );
 	}
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using DarkTonic.MasterAudio;
-using GameStateData.Staging;
-using GameStatePlayerData;
 
 /// <summary>
 /// Shows rewarded videos and grants premium currency for completed watches, within a daily limit

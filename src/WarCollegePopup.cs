@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
-using UtilityComponents;
 using Hashtable=System.Collections.Generic.Dictionary<string, object>;
 
 /// <summary>
@@ -70,7 +68,7 @@ public class WarCollegePopup : PopupBehavior {
         ShopComponent shop = entityTemplate.GetComponent<ShopComponent>();
         Dictionary<string, object> options = new Dictionary<string, object>();
         options["BuildingID"] = EntityId;
-        RequirementResult lockResult = shop.ShopRequirements.Check("Locked", null, options);
+        RequirementCheckResult lockResult = shop.ShopRequirements.Check("Locked", null, options);
         if (!lockResult.Success) {
         }
 
@@ -427,7 +425,7 @@ public class WarCollegePopup : PopupBehavior {
                 ServiceLocator.UIManager.ShowFlyupText(
                     JB.LocWithParams(
                         "arcane_armory_creature_max_flyup",
-                        new Hashtable() {
+                        new Hash() {
                             {"creature", troopEntityTemplate.GetFriendlyName()},
                         }),
                     FlyupTextBehavior.ERROR

@@ -2,10 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using P31;
-using P31.Extensions;
-using P31.Devextensions;
-using P31Net;
 using JsonFx.Json;
 
 /// <summary>

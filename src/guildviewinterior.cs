@@ -1,9 +1,5 @@
 using System;
 using UnityEngine;
-using P31;
-using P31.Extensions;
-using P31.Devextensions;
-using P31Net;
 using JsonFx.Json;
 
 /// <summary>

@@ -1,7 +1,4 @@
 using UnityEngine;
-using P31;
-using P31.Extensions;
-using P31.Devextensions;
 
 /// <summary>
 /// IGuildInterior

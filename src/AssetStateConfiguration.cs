@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// The asset to show in each visual state of a fixture ("Default", "Full", "HalfFull",
+/// "QuarterFull", "Active", "Collect", "Destroyed"...), read from a "state": "asset" dictionary.
+/// A named one applies to the fixture's child of that Name.
+/// </summary>
+public class AssetStateConfiguration
+{
+	public string Name;
+	public Dictionary<string, string> States = new Dictionary<string, string>();
+
+	public static AssetStateConfiguration Load(string name, Dictionary<string, object> data)
+	{
+		AssetStateConfiguration config = new AssetStateConfiguration();
+		config.Name = name;
+		if (data != null)
+		{
+			foreach (KeyValuePair<string, object> kvp in data)
+			{
+				if (kvp.Key == "Name")
+				{
+					config.Name = kvp.Value as string;
+				}
+				else if (kvp.Value is string)
+				{
+					config.States[kvp.Key] = kvp.Value as string;
+				}
+			}
+		}
+		return config;
+	}
+
+	/// <summary>
+	/// The asset for the state, or null when the state has none.
+	/// </summary>
+	public string GetStateValue(string state)
+	{
+		string value;
+		if (state != null && States.TryGetValue(state, out value))
+		{
+			return value;
+		}
+		return null;
+	}
+
+	public string Default
+	{
+		get { return GetStateValue("Default"); }
+	}
+
+	public string Active
+	{
+		get { return GetStateValue("Active"); }
+	}
+
+	public string Collect
+	{
+		get { return GetStateValue("Collect"); }
+	}
+
+	public string Destroyed
+	{
+		get { return GetStateValue("Destroyed"); }
+	}
+}

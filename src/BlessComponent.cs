@@ -1,0 +1,42 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// A building (a statue) the player can bless: the "Bless" requirements are the price and
+/// BlessDuration (seconds) how long the blessing lasts.
+/// </summary>
+public class BlessComponent : BaseComponent
+{
+	public double BlessDuration;
+	public RequirementCollection Requirements;
+
+	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
+	{
+		Requirements = new RequirementCollection();
+		if (componentData.ContainsKey("Requirements"))
+		{
+			Requirements.Initialize(componentData["Requirements"] as Dictionary<string, object>);
+		}
+
+		base.InitializeComponent(entityName, componentData);
+	}
+
+	/// <summary>
+	/// Pays the "Bless" requirements, starts the blessing now (server seconds) and tells the
+	/// server.
+	/// </summary>
+	public void BeginBless(EntityPersistentData data)
+	{
+		Requirements.Process("Bless");
+
+		if (data.Blessing == null)
+		{
+			data.Blessing = new BlessComponentData();
+		}
+		data.Blessing.Data = data;
+		data.Blessing.BlessBeginTime = ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d;
+
+		BlessFixtureTransaction transaction = new BlessFixtureTransaction(data.EntityId);
+		transaction.queue();
+	}
+}

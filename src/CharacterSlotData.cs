@@ -1,0 +1,7 @@
+/// <summary>
+/// The fixed data of a character rig slot.
+/// </summary>
+public class CharacterSlotData
+{
+	public string Name;
+}

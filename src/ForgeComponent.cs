@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// The forge: the job groups (entity template ids) it offers.
+/// </summary>
+public class ForgeComponent : BaseComponent
+{
+	public List<string> JobGroups = new List<string>();
+
+	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
+	{
+		base.InitializeComponent(entityName, componentData);
+
+		JobGroups = new List<string>();
+		List<object> groups = componentData.ContainsKey("JobGroups") ? componentData["JobGroups"] as List<object> : null;
+		if (groups != null)
+		{
+			foreach (object group in groups)
+			{
+				if (group != null)
+				{
+					JobGroups.Add(group.ToString());
+				}
+			}
+		}
+	}
+}

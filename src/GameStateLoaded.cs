@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised once the player's game state has been loaded.
+/// </summary>
+public delegate void GameStateLoaded();

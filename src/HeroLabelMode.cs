@@ -1,0 +1,9 @@
+/// <summary>
+/// Which labels a hero chiclet shows.
+/// </summary>
+public enum HeroLabelMode
+{
+	All,
+	LevelAndBanner,
+	LevelOnly
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the building info popups: the building's name, description and icon, and a capacity
+/// line that each subclass fills from its component (then calls OnPopupReady; the base Init never
+/// does).
+/// </summary>
+public class InfoPopup : PopupBehavior
+{
+	public UILabel Title;
+
+	public UILabel Description;
+
+	public UILabel Capacity;
+
+	public GameObject IconContainer;
+
+	protected string EntityId;
+
+	protected GameObject EntityTemplate;
+
+	protected EntityPersistentData PersistentData;
+
+	protected double currentValue;
+
+	protected double capacityValue;
+
+	public virtual void Init(string entityId, GameObject entityTemplate, EntityPersistentData persistentData)
+	{
+		EntityId = entityId;
+		EntityTemplate = entityTemplate;
+		PersistentData = persistentData;
+
+		string entityTemplateId = entityTemplate.GetEntityTemplateId();
+		Title.text = JB.Loc(entityTemplateId, "Buildings");
+		if (Description != null)
+		{
+			Description.text = JB.Loc(entityTemplateId + "_desc", "Buildings");
+		}
+		Capacity.text = string.Empty;
+
+		SetIcon(entityTemplate);
+	}
+
+	public virtual void SetIcon(GameObject entityTemplate)
+	{
+		if (IconContainer == null)
+		{
+			return;
+		}
+
+		AssetComponent asset = entityTemplate.GetComponent<AssetComponent>();
+		if (asset == null || string.IsNullOrEmpty(asset.Icon))
+		{
+			GameLog.warn("No icon for " + entityTemplate.GetEntityTemplateId());
+			return;
+		}
+
+		ServiceLocator.ResourceCache.Create(asset.Icon, IconContainer, go =>
+		{
+			if (go != null)
+			{
+				IconContainer.AddChild(go);
+				go.transform.localPosition = Vector3.zero;
+				go.transform.localScale = Vector3.one;
+
+				UIWidget widget = go.GetComponent<UIWidget>();
+				if (widget != null)
+				{
+					widget.MakePixelPerfect();
+					widget.keepAspectRatio = UIWidget.AspectRatioSource.BasedOnWidth;
+					widget.width = 110;
+					widget.height = 110;
+					widget.depth = 10;
+				}
+			}
+		}, false);
+	}
+}

@@ -1,0 +1,113 @@
+using UnityEngine;
+
+/// <summary>
+/// Opened when a forge job starts: shows the job as running until the server's result arrives
+/// (GetResult), then the item won, with buttons to close or run the same job again.
+/// </summary>
+public class JobCompletePopup : PopupBehavior
+{
+	public UILabel TitleLabel;
+
+	public UILabel ResultLabel;
+
+	public UILabel TriesLabel;
+
+	public GameObject WaitingRoot;
+
+	public GameObject ResultRoot;
+
+	public GameObject ResultIconContainer;
+
+	public GameObject RepeatButton;
+
+	protected JobsPopup jobsPopup;
+
+	protected string entityId;
+
+	protected string jobEntityTemplateId;
+
+	protected bool hasResult;
+
+	public void Init(JobsPopup pop, string eId, string jobEtId)
+	{
+		jobsPopup = pop;
+		entityId = eId;
+		jobEntityTemplateId = jobEtId;
+		hasResult = false;
+
+		TitleLabel.text = JB.Loc(jobEtId, "Jobs");
+		ResultLabel.text = string.Empty;
+		WaitingRoot.SetActive(true);
+		ResultRoot.SetActive(false);
+		RepeatButton.SetActive(false);
+		RefreshTries();
+
+		ServiceLocator.UIManager.OnPopupReady(this);
+	}
+
+	/// <summary>
+	/// The server's pick for the job: an entity template id (a resource or item).
+	/// </summary>
+	public void GetResult(string resultId)
+	{
+		hasResult = true;
+		WaitingRoot.SetActive(false);
+		ResultRoot.SetActive(true);
+		ResultLabel.text = JB.LocWithParams("job_result", Hash.Create("item", JB.GetEntityFriendlyName(resultId)));
+
+		ResultIconContainer.DestroyAllChildren();
+		ResultIconContainer.LoadResourceIcon(resultId);
+
+		RefreshTries();
+		RepeatButton.SetActive(jobsPopup != null);
+
+		if (jobsPopup != null)
+		{
+			jobsPopup.RefreshAllPanels();
+		}
+	}
+
+	protected void RefreshTries()
+	{
+		JobComponent job = ServiceLocator.EntityTemplates.getEntityTemplateByName(jobEntityTemplateId).GetComponent<JobComponent>();
+		int triesLeft = job.DailyCap - GameState.Player.CheckJobHistory(jobEntityTemplateId);
+		TriesLabel.text = JB.LocWithParams("job_tries_left", Hash.Create("tries", Mathf.Max(0, triesLeft).ToString("N0")));
+	}
+
+	/// <summary>
+	/// Runs the job again through the jobs popup, which checks tries and materials first.
+	/// </summary>
+	public void OnRepeatClick()
+	{
+		if (!hasResult)
+		{
+			return;
+		}
+		JobsPopup pop = jobsPopup;
+		string jobId = jobEntityTemplateId;
+		Close();
+		if (pop != null)
+		{
+			pop.HandleJobStart(jobId, true);
+		}
+	}
+
+	public void OnOkClick()
+	{
+		if (hasResult)
+		{
+			Close();
+		}
+	}
+
+	/// <summary>
+	/// Stays open until the result is in, so the item won is always shown.
+	/// </summary>
+	public override void OnInterceptorClick()
+	{
+		if (hasResult)
+		{
+			base.OnInterceptorClick();
+		}
+	}
+}

@@ -1,0 +1,48 @@
+/// <summary>
+/// The languages the localization can name, by their two-letter code (the enum names are the
+/// codes the language files and settings use). N means no language: not found or not loaded yet.
+/// </summary>
+public enum LanguageCode
+{
+	N,
+	AF,
+	AR,
+	BA,
+	BE,
+	BG,
+	CA,
+	CS,
+	DA,
+	DE,
+	EL,
+	EN,
+	ES,
+	ET,
+	FA,
+	FI,
+	FR,
+	HE,
+	HU,
+	ID,
+	IS,
+	IT,
+	JA,
+	KO,
+	LA,
+	LT,
+	NL,
+	NO,
+	PL,
+	PT,
+	RO,
+	RU,
+	SH,
+	SK,
+	SL,
+	SW,
+	TH,
+	TR,
+	UK,
+	VI,
+	ZH
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Run once when a popup is cleaned up after closing.
+/// </summary>
+public delegate void OnCleanupCallback();

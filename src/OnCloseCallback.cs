@@ -1,0 +1,4 @@
+/// <summary>
+/// Run once when a popup starts to close.
+/// </summary>
+public delegate void OnCloseCallback();

@@ -1,0 +1,86 @@
+using UnityEngine;
+
+/// <summary>
+/// The entry screen of a mission fight (a combat template with ShowEntryScreen): the mission's
+/// title and food cost with Fight and Back buttons. Fight starts the intro; the screen then slides
+/// away and hands over to the combat HUD.
+/// </summary>
+public class PveViewOpponentHUD : MonoBehaviour
+{
+	public GameObject HeaderRoot;
+
+	public GameObject FooterRoot;
+
+	public UILabel TitleLabel;
+
+	public UILabel MyName;
+
+	public UILabel FoodCostLabel;
+
+	public UILabel FightButtonLabel;
+
+	protected bool isTransitioning;
+
+	protected PumpQueue actionPump;
+
+	public void Init()
+	{
+		GameObject combat = ServiceLocator.EntityTemplates.getEntityTemplateByName(ServiceLocator.PvpManager.CombatEntityTemplateId);
+		CombatComponent combatComponent = combat.GetComponent<CombatComponent>();
+
+		TitleLabel.text = string.IsNullOrEmpty(combatComponent.Title) ? string.Empty : JB.Loc(combatComponent.Title);
+		MyName.text = GameState.CombatPlayer.ScreenName;
+		FoodCostLabel.text = combatComponent.FoodRequired.ToString("N0");
+		FightButtonLabel.text = JB.Loc("button_label_fight");
+
+		ServiceLocator.SoundManager.DisableAmbience();
+		ServiceLocator.SoundManager.AddBackgroundMusic("CombatSelectTheme");
+	}
+
+	public void OnFightClick()
+	{
+		if (isTransitioning)
+		{
+			return;
+		}
+		isTransitioning = true;
+		ServiceLocator.SoundManager.PlayClip("GM_press_start_combat_button_01");
+		PvpMapScene scene = ServiceLocator.SceneManager.GetActiveScene() as PvpMapScene;
+		scene.Intro();
+	}
+
+	public void OnBackClick()
+	{
+		if (isTransitioning)
+		{
+			return;
+		}
+		isTransitioning = true;
+		ServiceLocator.PvpManager.ExitCombat();
+	}
+
+	/// <summary>
+	/// Slides the header up and the footer down by 200 units over 0.5 s, hides them, then waits a
+	/// further 1 s before invoking callback.
+	/// </summary>
+	public void TransitionOut(TimeoutHandler callback)
+	{
+		isTransitioning = true;
+		float duration = 0.5f;
+		float moveAmt = 200f;
+
+		actionPump = new PumpQueue();
+		actionPump.Interval = 0;
+		actionPump.OnCompleteCallback = callback;
+		actionPump.AddMove(HeaderRoot, HeaderRoot.transform.localPosition + new Vector3(0f, moveAmt, 0f), duration);
+		actionPump.AddMove(FooterRoot, FooterRoot.transform.localPosition + new Vector3(0f, -moveAmt, 0f), duration);
+		actionPump.AddPause(duration);
+		actionPump.AddCallback(delegate
+		{
+			HeaderRoot.SetActive(false);
+			FooterRoot.SetActive(false);
+		});
+		actionPump.AddPause(duration * 2);
+		actionPump.Start();
+	}
+}

@@ -1,0 +1,133 @@
+// Stand-in for the Master Audio plug-in: the static MasterAudio API the game calls. No audio is heard; it keeps
+// which sound groups are playing (by name, with where and how loud), the playlist controllers' clip, play state
+// and volume (a fade moves the volume over frame time), and the master and playlist master volumes.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DarkTonic.MasterAudio
+{
+	public class PlaySoundResult
+	{
+		public bool SoundPlayed;
+		public bool SoundScheduled;
+		public string SoundName;
+		public Vector3 Position;
+		public float Volume;
+	}
+
+	public class MasterAudio : MonoBehaviour
+	{
+		class Playlist
+		{
+			public string clip;
+			public bool playing;
+			public float volume = 1f;
+			public float fadeFrom = 1f, fadeTo = 1f, fadeStart, fadeTime;
+
+			public float Volume
+			{
+				get
+				{
+					if (fadeTime <= 0f) return volume;
+					float t = Mathf.Clamp01((Time.time - fadeStart) / fadeTime);
+					if (t >= 1f) { volume = fadeTo; fadeTime = 0f; return volume; }
+					return Mathf.Lerp(fadeFrom, fadeTo, t);
+				}
+			}
+		}
+
+		static float sMasterVolume = 1f;
+		static float sPlaylistMasterVolume = 1f;
+		static readonly Dictionary<string, List<PlaySoundResult>> sPlaying = new Dictionary<string, List<PlaySoundResult>>();
+		static readonly Dictionary<string, Playlist> sPlaylists = new Dictionary<string, Playlist>();
+
+		public static float MasterVolumeLevel
+		{
+			get { return sMasterVolume; }
+			set { sMasterVolume = Mathf.Clamp01(value); }
+		}
+
+		public static float PlaylistMasterVolume
+		{
+			get { return sPlaylistMasterVolume; }
+			set { sPlaylistMasterVolume = Mathf.Clamp01(value); }
+		}
+
+		static Playlist GetPlaylist(string controllerName)
+		{
+			Playlist p;
+			if (!sPlaylists.TryGetValue(controllerName ?? "", out p))
+			{
+				p = new Playlist();
+				sPlaylists[controllerName ?? ""] = p;
+			}
+			return p;
+		}
+
+		/// <summary>Starts the sound group at the position; it plays (is kept) until stopped.</summary>
+		public static PlaySoundResult PlaySound3DAtVector3(string sType, Vector3 sourcePosition, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
+		{
+			PlaySoundResult r = new PlaySoundResult { SoundName = sType, Position = sourcePosition, Volume = volumePercentage * sMasterVolume };
+			if (string.IsNullOrEmpty(sType)) return r;
+			r.SoundPlayed = delaySoundTime <= 0f;
+			r.SoundScheduled = delaySoundTime > 0f;
+			List<PlaySoundResult> list;
+			if (!sPlaying.TryGetValue(sType, out list))
+			{
+				list = new List<PlaySoundResult>();
+				sPlaying[sType] = list;
+			}
+			list.Add(r);
+			return r;
+		}
+
+		public static bool IsSoundGroupPlaying(string sType)
+		{
+			List<PlaySoundResult> list;
+			return sType != null && sPlaying.TryGetValue(sType, out list) && list.Count > 0;
+		}
+
+		public static void StopAllOfSound(string sType)
+		{
+			if (sType != null) sPlaying.Remove(sType);
+		}
+
+		/// <summary>Switches the controller to the clip and plays it.</summary>
+		public static void TriggerPlaylistClip(string playlistControllerName, string clipName)
+		{
+			Playlist p = GetPlaylist(playlistControllerName);
+			p.clip = clipName;
+			p.playing = true;
+		}
+
+		public static void StopPlaylist(string playlistControllerName)
+		{
+			Playlist p = GetPlaylist(playlistControllerName);
+			p.playing = false;
+		}
+
+		/// <summary>Plays the controller's clip again after a stop.</summary>
+		public static void ResumePlaylist(string playlistControllerName)
+		{
+			Playlist p = GetPlaylist(playlistControllerName);
+			if (p.clip != null) p.playing = true;
+		}
+
+		/// <summary>Moves the controller's volume to the target over the time.</summary>
+		public static void FadePlaylistToVolume(string playlistControllerName, float targetVolume, float fadeTime)
+		{
+			Playlist p = GetPlaylist(playlistControllerName);
+			float now = p.Volume;
+			p.volume = now;
+			p.fadeFrom = now;
+			p.fadeTo = Mathf.Clamp01(targetVolume);
+			p.fadeStart = Time.time;
+			p.fadeTime = fadeTime;
+			if (fadeTime <= 0f) { p.volume = p.fadeTo; p.fadeTime = 0f; }
+		}
+
+		public static string GetPlaylistClip(string playlistControllerName) { return GetPlaylist(playlistControllerName).clip; }
+		public static bool IsPlaylistPlaying(string playlistControllerName) { Playlist p = GetPlaylist(playlistControllerName); return p.playing; }
+		public static float GetPlaylistVolume(string playlistControllerName) { return GetPlaylist(playlistControllerName).Volume; }
+	}
+}

@@ -1,0 +1,143 @@
+// Stand-in for the Prime31 Google In-App Billing plug-in: billing is supported, the store knows only the products a test adds, and a purchase is cancelled unless a test turns purchases on.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class GoogleIAB
+{
+	/// <summary>Products the store answers for (none unless a test or host adds some).</summary>
+	public static readonly List<GoogleSkuInfo> Products = new List<GoogleSkuInfo>();
+
+	/// <summary>Set only by tests: purchases then go through instead of being cancelled.</summary>
+	public static bool TestPurchasesSucceed;
+
+	/// <summary>Purchases owned and not yet consumed.</summary>
+	static readonly List<GooglePurchase> s_Owned = new List<GooglePurchase>();
+	static int s_NextOrder = 1;
+
+	public static string PublicKey { get; private set; }
+
+	public static void init(string publicKey)
+	{
+		PublicKey = publicKey;
+		PluginCallbacks.Post(() => GoogleIABManager.RaiseBillingSupported());
+	}
+
+	public static void queryInventory(string[] skus)
+	{
+		List<string> wanted = new List<string>(skus ?? new string[0]);
+		List<GoogleSkuInfo> found = Products.FindAll(p => wanted.Contains(p.productId));
+		List<GooglePurchase> owned = s_Owned.FindAll(p => wanted.Contains(p.productId));
+		PluginCallbacks.Post(() => GoogleIABManager.RaiseQueryInventorySucceeded(owned, found));
+	}
+
+	public static void purchaseProduct(string sku)
+	{
+		if (!TestPurchasesSucceed)
+		{
+			PluginCallbacks.Post(() => GoogleIABManager.RaisePurchaseFailed("User canceled. (response: -1005:User cancelled)"));
+			return;
+		}
+		GooglePurchase purchase = new GooglePurchase();
+		purchase.productId = sku;
+		purchase.orderId = "test-order-" + (s_NextOrder++);
+		purchase.packageName = Application.identifier;
+		purchase.purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		purchase.purchaseState = GooglePurchase.GooglePurchaseState.Purchased;
+		purchase.purchaseToken = Guid.NewGuid().ToString("N");
+		purchase.originalJson = MiniJSON.Json.Serialize(new Dictionary<string, object>
+		{
+			{ "orderId", purchase.orderId },
+			{ "packageName", purchase.packageName },
+			{ "productId", purchase.productId },
+			{ "purchaseTime", purchase.purchaseTime },
+			{ "purchaseState", 0 },
+			{ "purchaseToken", purchase.purchaseToken },
+		});
+		purchase.signature = "test-signature-" + purchase.purchaseToken;
+		s_Owned.Add(purchase);
+		PluginCallbacks.Post(() =>
+		{
+			GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(purchase.originalJson, purchase.signature);
+			GoogleIABManager.RaisePurchaseSucceeded(purchase);
+		});
+	}
+
+	public static void consumeProduct(string sku)
+	{
+		s_Owned.RemoveAll(p => p.productId == sku);
+	}
+}
+
+public class GoogleIABManager : MonoBehaviour
+{
+	public static event Action billingSupportedEvent;
+	public static event Action<string> billingNotSupportedEvent;
+	public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+	public static event Action<string> queryInventoryFailedEvent;
+	public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent;
+	public static event Action<GooglePurchase> purchaseSucceededEvent;
+	public static event Action<string> purchaseFailedEvent;
+
+	internal static void RaiseBillingSupported()
+	{
+		if (billingSupportedEvent != null) billingSupportedEvent();
+	}
+
+	internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
+	{
+		if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skus);
+	}
+
+	internal static void RaisePurchaseCompleteAwaitingVerification(string purchaseData, string signature)
+	{
+		if (purchaseCompleteAwaitingVerificationEvent != null) purchaseCompleteAwaitingVerificationEvent(purchaseData, signature);
+	}
+
+	internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
+	{
+		if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase);
+	}
+
+	internal static void RaisePurchaseFailed(string error)
+	{
+		if (purchaseFailedEvent != null) purchaseFailedEvent(error);
+	}
+}
+
+public class GooglePurchase
+{
+	public enum GooglePurchaseState
+	{
+		Purchased,
+		Canceled,
+		Refunded
+	}
+
+	public string packageName;
+	public string orderId;
+	public string productId;
+	public long purchaseTime;
+	public GooglePurchaseState purchaseState;
+	public string purchaseToken;
+	public string signature;
+	public string originalJson;
+
+	public override string ToString()
+	{
+		return string.Format("<GooglePurchase> productId: {0}, orderId: {1}, state: {2}", productId, orderId, purchaseState);
+	}
+}
+
+public class GoogleSkuInfo
+{
+	public string title;
+	public string price;
+	public string description;
+	public string productId;
+
+	public override string ToString()
+	{
+		return string.Format("<GoogleSkuInfo> productId: {0}, title: {1}, price: {2}", productId, title, price);
+	}
+}

@@ -1,0 +1,16 @@
+// Stand-in for the Unity engine: the serialization and inspector attributes scripts carry.
+using System;
+
+namespace UnityEngine
+{
+	/// <summary>Marks a non-public field as serialized (copied by Instantiate, filled in prefabs).</summary>
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute
+	{
+	}
+}
