@@ -43,12 +43,12 @@ public class EventStateInteraction : BaseInteraction
 	public void StartRemoveFixture()
 	{
 		// Play FX for destroying
-		SetTimeout(0.3f, () => { 
+		this.SetTimeout(0.3f, () => { 
 				GameObject seaweedFx = ServiceLocator.ResourceCache.FetchPrefabFromDisk ("Fx/UIAnims/GroundClearLightningGrey");
 				seaweedFx.AddComponent<ParticleSystemAutoDestruct> ();
 				ServiceLocator.GameboardUIRoot.AddChild(seaweedFx);
 				seaweedFx.transform.position = this.transform.position + new Vector3(-25f, -200f, -1f);
-				SetTimeout(0.1f, RemoveFixture);
+				this.SetTimeout(0.1f, RemoveFixture);
 		});
 	}
 	

@@ -1,13 +1,10 @@
 /// <summary>
-/// Holds the states the game's UI can be in, which the map interactions refer to.
+/// Holds the type of the state the game's UI is in, which the map interactions name (UIState);
+/// no state is read or set through it yet.
 /// </summary>
 public class GameController
 {
 	public enum UIState
 	{
-		Default,
-		Placement,
-		Popup,
-		Combat
 	}
 }

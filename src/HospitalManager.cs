@@ -259,7 +259,7 @@ public class HospitalManager : BaseUpdateable
 	/// The seconds still needed to heal the hero: in a bed, the time left there; otherwise the
 	/// whole injury.
 	/// </summary>
-	public double GetHealTimeRemaining(EntityPersistentData hero)
+	private double GetHealTimeRemaining(EntityPersistentData hero)
 	{
 		if (!IsInjured(hero))
 		{

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Startup step that waits for a working connection before anything talks to the server. Each
-/// failed test is retried with a growing delay; after the last one a device without any network
-/// gets the no-connection panic, while a device with a network goes on and leaves the retrying to
-/// the server requests.
+/// Startup step that checks the connection before anything talks to the server. A device without
+/// any network is tested again with a growing delay and, after the last attempt, gets the
+/// no-connection panic; a device with a network goes on even when the test request fails, leaving
+/// the retrying to the server requests.
 /// </summary>
 public class InternetConnectivityDependencyAction : IDependencyAction
 {
@@ -57,16 +57,20 @@ public class InternetConnectivityDependencyAction : IDependencyAction
 			return;
 		}
 
+		// With a network but a failed test request the game goes on: the server requests that
+		// follow retry on their own and report an outage themselves.
+		if (Application.internetReachability != NetworkReachability.NotReachable)
+		{
+			GameLog.warn( "Connectivity test failed but the device has a network, continuing" );
+			Executor.onActionComplete( this );
+			return;
+		}
+
 		retryCount++;
 		if (retryCount < MAX_RETRIES)
 		{
 			double delay = retryBackOffMs * Math.Pow( 2, retryCount );
 			ServiceLocator.CoroutineEngine.SetTimeout( (float)delay / 1000f, TestConnection );
-		}
-		else if (Application.internetReachability != NetworkReachability.NotReachable)
-		{
-			GameLog.warn( "Connectivity test kept failing but the device has a network, continuing" );
-			Executor.onActionComplete( this );
 		}
 		else
 		{

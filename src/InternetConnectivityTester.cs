@@ -15,7 +15,6 @@ public static class InternetConnectivityTester
 	public static float TIMEOUT_SECONDS = 10f;
 
 	private static bool m_IsConnected = true;
-	private static bool m_IsTesting = false;
 
 	/// <summary>
 	/// The result of the last finished test.
@@ -23,11 +22,6 @@ public static class InternetConnectivityTester
 	public static bool IsConnected
 	{
 		get { return m_IsConnected; }
-	}
-
-	public static bool IsTesting
-	{
-		get { return m_IsTesting; }
 	}
 
 	/// <summary>
@@ -56,7 +50,6 @@ public static class InternetConnectivityTester
 			return;
 		}
 
-		m_IsTesting = true;
 		ServiceLocator.CoroutineEngine.StartCoroutine(Ping(onResult));
 	}
 
@@ -92,7 +85,6 @@ public static class InternetConnectivityTester
 
 	private static void Finish(bool connected, string reason, Action<bool> onResult)
 	{
-		m_IsTesting = false;
 		if (connected != m_IsConnected)
 		{
 			if (connected)

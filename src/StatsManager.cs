@@ -38,11 +38,6 @@ public class StatsManager
 	{
 	}
 
-	public bool IsInitialized
-	{
-		get { return m_Initialized; }
-	}
-
 	/// <summary>
 	/// Starts the plug-ins on the first call (they live on the "Stats" root, which survives
 	/// restarts); each call after MarkUninit starts a new session. Called again once the user is

@@ -1,0 +1,199 @@
+// The host: does Unity's part for the game and no more. It builds the root scene Unity would load
+// (RootScene), hands the game its server the way a web page host does (ExternalInterface.ReceiveEnvironment),
+// runs the frame loop, and delivers a player's input: taps the way NGUI's UICamera sends them, text typed
+// into a UIInput, the button of a platform alert. Show() prints the screen as text.
+// The game's classes are reached by name, as a Unity scene and a web page reach them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+
+public class GameHost
+{
+	public const float FrameSeconds = 1f / 30f;
+
+	/// <summary>
+	/// The platform the game is told it runs on. The game reads its entity templates from
+	/// Resources/Data/Templates and its prefabs from Resources only in the editor
+	/// (MainGame.onEnvironmentLoaded: PARSE_ENTITY_TEMPLATES, USE_BUNDLE_PREFABS), so the host plays it as
+	/// the editor's Play button does.
+	/// </summary>
+	public RuntimePlatform Platform = RuntimePlatform.WindowsEditor;
+
+	public string ResourcesRoot;
+	public string PersistentDataPath;
+
+	public GameHost(string resourcesRoot = null, string persistentDataPath = null)
+	{
+		ResourcesRoot = resourcesRoot ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+		PersistentDataPath = persistentDataPath;
+	}
+
+	public bool QuitRequested
+	{
+		get { return Application.quitRequested; }
+	}
+
+	/// <summary>Starts the game against the server at serverUrl (e.g. "http://127.0.0.1:62337/").</summary>
+	public void Start(string serverUrl)
+	{
+		EngineHost.Reset();
+		EngineHost.ResourcesRoot = ResourcesRoot;
+		if (PersistentDataPath != null)
+			EngineHost.PersistentDataPath = PersistentDataPath;
+		Application.platform = Platform;
+		Assembly.Load("Assembly-CSharp");
+
+		ReceiveEnvironment("{\"BASE_SERVER_URL\": \"" + serverUrl + "\"}");
+
+		EngineHost.SceneBuilder = RootScene.Build;
+		Application.LoadLevel(RootScene.Name);
+		EngineHost.RunFrame(0f);
+	}
+
+	/// <summary>
+	/// What the web page does: sends the environment to the game's ExternalInterface object. The object is
+	/// made before the first scene, so the game's environment loading (GameEnvironment.Load) finds it.
+	/// </summary>
+	public void ReceiveEnvironment(string environmentJson)
+	{
+		GameObject bridge = GameObject.Find("ExternalInterface");
+		if (bridge == null)
+		{
+			bridge = new GameObject("ExternalInterface");
+			Component component = bridge.AddComponent("ExternalInterface");
+			UnityEngine.Object.DontDestroyOnLoad(bridge);
+			SetServiceLocator("ExternalInterface", component);
+		}
+		bridge.SendMessage("ReceiveEnvironment", environmentJson);
+	}
+
+	/// <summary>Runs frames of FrameSeconds for the given game time (stops early when the game quits).</summary>
+	public void RunSeconds(float seconds)
+	{
+		for (float t = 0f; t < seconds && !Application.quitRequested; t += FrameSeconds)
+			EngineHost.RunFrame(FrameSeconds);
+	}
+
+	/// <summary>Runs frames until the condition holds or maxSeconds of game time have passed.</summary>
+	public bool RunUntil(Func<bool> condition, float maxSeconds)
+	{
+		for (float t = 0f; t < maxSeconds && !Application.quitRequested; t += FrameSeconds)
+		{
+			if (condition())
+				return true;
+			EngineHost.RunFrame(FrameSeconds);
+		}
+		return condition();
+	}
+
+	/// <summary>The tap NGUI's UICamera sends to the object at the hierarchy path; false when no active object is there.</summary>
+	public bool Tap(string path)
+	{
+		return UICamera.Click(GameObject.Find(path));
+	}
+
+	/// <summary>
+	/// Types the text into the UIInput at the path and submits it. The line is "PATH TEXT": the path is the
+	/// shortest leading part of it naming an active object with a UIInput.
+	/// </summary>
+	public bool Type(string pathAndText)
+	{
+		for (int space = pathAndText.IndexOf(' '); space > 0; space = pathAndText.IndexOf(' ', space + 1))
+		{
+			GameObject go = GameObject.Find(pathAndText.Substring(0, space));
+			UIInput input = go != null ? go.GetComponent<UIInput>() : null;
+			if (input == null)
+				continue;
+			UICamera.selectedObject = go;
+			input.value = pathAndText.Substring(space + 1);
+			input.Submit();
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>A tap on the button of the platform alert on screen; false when none is open.</summary>
+	public bool ClickAlert(string buttonLabel)
+	{
+		if (EtceteraAndroid.CurrentAlert == null)
+			return false;
+		EtceteraAndroid.ClickAlertButton(buttonLabel);
+		return true;
+	}
+
+	/// <summary>
+	/// The screen as text: the active scene, the open popups, the platform alert, then each visible
+	/// label (active and enabled, with text) as "path: text".
+	/// </summary>
+	public string Show()
+	{
+		StringBuilder sb = new StringBuilder();
+		sb.Append("scene: ").Append(ActiveSceneName() ?? "(none)").Append('\n');
+		foreach (MonoBehaviour popup in FindDerived("PopupBehavior"))
+			sb.Append("popup: ").Append(PathOf(popup.transform)).Append(" (").Append(popup.GetType().Name).Append(")\n");
+		EtceteraAndroid.Alert alert = EtceteraAndroid.CurrentAlert;
+		if (alert != null)
+			sb.Append("alert: ").Append(alert.Title).Append(" | ").Append(alert.Message)
+				.Append(" [").Append(alert.PositiveButton).Append("] [").Append(alert.NegativeButton).Append("]\n");
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+		{
+			if (!label.enabled || !label.gameObject.activeInHierarchy || string.IsNullOrEmpty(label.text))
+				continue;
+			sb.Append("label ").Append(PathOf(label.transform)).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
+		}
+		return sb.ToString();
+	}
+
+	/// <summary>The name of the active scene object (the game's BaseScene shown by its SceneManager), or null.</summary>
+	public string ActiveSceneName()
+	{
+		foreach (MonoBehaviour scene in FindDerived("BaseScene"))
+			return scene.gameObject.name;
+		return null;
+	}
+
+	/// <summary>Active scripts whose class is, or derives from, the class of that name.</summary>
+	public static List<MonoBehaviour> FindDerived(string className)
+	{
+		List<MonoBehaviour> found = new List<MonoBehaviour>();
+		foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+			for (Type t = behaviour.GetType(); t != null; t = t.BaseType)
+				if (t.Name == className)
+				{
+					found.Add(behaviour);
+					break;
+				}
+		return found;
+	}
+
+	public static string PathOf(Transform t)
+	{
+		string path = t.name;
+		for (Transform p = t.parent; p != null; p = p.parent)
+			path = p.name + "/" + path;
+		return path;
+	}
+
+	/// <summary>Sets one of the game's ServiceLocator registrations (as the scene's bindings do).</summary>
+	public static void SetServiceLocator(string field, object value)
+	{
+		Type locator = Type.GetType("ServiceLocator, Assembly-CSharp");
+		FieldInfo info = locator != null ? locator.GetField(field, BindingFlags.Public | BindingFlags.Static) : null;
+		if (info == null)
+		{
+			Debug.LogWarning("Host: no ServiceLocator." + field + " to bind");
+			return;
+		}
+		if (value == null || info.FieldType.IsInstanceOfType(value))
+			info.SetValue(null, value);
+	}
+
+	/// <summary>Ends the session the way Unity does on quit.</summary>
+	public void Quit()
+	{
+		EngineHost.SendApplicationQuit();
+	}
+}
