@@ -25,6 +25,15 @@ public class GameHost
 	public string ResourcesRoot;
 	public string PersistentDataPath;
 
+	/// <summary>
+	/// The editor runs in its project folder and the game reads editor paths from it (ResourceCache.init:
+	/// "Assets/Fixtures"); the host plays in a project folder of its own, with no assets.
+	/// </summary>
+	public string ProjectFolder = Path.Combine(AppContext.BaseDirectory, "EditorProject");
+
+	/// <summary>Frames keep to the wall clock, as Unity's do (off: frames run back to back).</summary>
+	public bool Paced = true;
+
 	public GameHost(string resourcesRoot = null, string persistentDataPath = null)
 	{
 		ResourcesRoot = resourcesRoot ?? Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -36,14 +45,22 @@ public class GameHost
 		get { return Application.quitRequested; }
 	}
 
-	/// <summary>Starts the game against the server at serverUrl (e.g. "http://127.0.0.1:62337/").</summary>
+	/// <summary>
+	/// Starts the game against the server at serverUrl (e.g. "http://127.0.0.1:62337/"), as a freshly
+	/// launched player does: the PlayerPrefs saved in PersistentDataPath are read back. (A process that ran
+	/// the engine before calls EngineHost.Reset() first, which also starts PlayerPrefs empty.)
+	/// </summary>
 	public void Start(string serverUrl)
 	{
-		EngineHost.Reset();
 		EngineHost.ResourcesRoot = ResourcesRoot;
 		if (PersistentDataPath != null)
 			EngineHost.PersistentDataPath = PersistentDataPath;
 		Application.platform = Platform;
+		if (Platform == RuntimePlatform.WindowsEditor || Platform == RuntimePlatform.OSXEditor)
+		{
+			Directory.CreateDirectory(Path.Combine(ProjectFolder, "Assets", "Fixtures"));
+			Directory.SetCurrentDirectory(ProjectFolder);
+		}
 		Assembly.Load("Assembly-CSharp");
 
 		ReceiveEnvironment("{\"BASE_SERVER_URL\": \"" + serverUrl + "\"}");
@@ -74,7 +91,17 @@ public class GameHost
 	public void RunSeconds(float seconds)
 	{
 		for (float t = 0f; t < seconds && !Application.quitRequested; t += FrameSeconds)
-			EngineHost.RunFrame(FrameSeconds);
+			Frame();
+	}
+
+	/// <summary>One frame, kept to the wall clock when Paced.</summary>
+	public void Frame()
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		EngineHost.RunFrame(FrameSeconds);
+		int left = (int)(FrameSeconds * 1000f - clock.ElapsedMilliseconds);
+		if (Paced && left > 0)
+			System.Threading.Thread.Sleep(left);
 	}
 
 	/// <summary>Runs frames until the condition holds or maxSeconds of game time have passed.</summary>
@@ -84,7 +111,7 @@ public class GameHost
 		{
 			if (condition())
 				return true;
-			EngineHost.RunFrame(FrameSeconds);
+			Frame();
 		}
 		return condition();
 	}
@@ -126,7 +153,7 @@ public class GameHost
 
 	/// <summary>
 	/// The screen as text: the active scene, the open popups, the platform alert, then each visible
-	/// label (active and enabled, with text) as "path: text".
+	/// label (active and enabled, with text) as "path: text", the text as drawn (without NGUI's colour codes).
 	/// </summary>
 	public string Show()
 	{
@@ -142,7 +169,8 @@ public class GameHost
 		{
 			if (!label.enabled || !label.gameObject.activeInHierarchy || string.IsNullOrEmpty(label.text))
 				continue;
-			sb.Append("label ").Append(PathOf(label.transform)).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
+			string text = NGUIText.StripSymbols(label.text).Replace("\n", "\\n");
+			sb.Append("label ").Append(PathOf(label.transform)).Append(": ").Append(text).Append('\n');
 		}
 		return sb.ToString();
 	}
@@ -160,7 +188,7 @@ public class GameHost
 	{
 		List<MonoBehaviour> found = new List<MonoBehaviour>();
 		foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
-			for (Type t = behaviour.GetType(); t != null; t = t.BaseType)
+			for (System.Type t = behaviour.GetType(); t != null; t = t.BaseType)
 				if (t.Name == className)
 				{
 					found.Add(behaviour);
@@ -180,7 +208,7 @@ public class GameHost
 	/// <summary>Sets one of the game's ServiceLocator registrations (as the scene's bindings do).</summary>
 	public static void SetServiceLocator(string field, object value)
 	{
-		Type locator = Type.GetType("ServiceLocator, Assembly-CSharp");
+		System.Type locator = System.Type.GetType("ServiceLocator, Assembly-CSharp");
 		FieldInfo info = locator != null ? locator.GetField(field, BindingFlags.Public | BindingFlags.Static) : null;
 		if (info == null)
 		{

@@ -42,7 +42,7 @@ public static class RootScene
 		Tk2dCamera(cameras, "SlideOutMaskCamera", SlideOutMaskLayer, "SlideOutMaskCamera");
 		Tk2dCamera(cameras, "LoadingScreenCamera", 0, "LoadingScreenCamera");
 		foreach (string sprite in new[] { "GameboardAlpha", "GameboardAdditive", "GameboardSpotlight" })
-			GameGameSprite(gameboard, sprite);
+			GameboardSprite(gameboard, sprite);
 
 		GameObject uiRoots = new GameObject("UI Roots");
 		GameHost.SetServiceLocator("HUDUIRoot", UiRoot(uiRoots, "UI Root (HUD)", HudLayer));
@@ -104,7 +104,7 @@ public static class RootScene
 		return go;
 	}
 
-	static void GameGameSprite(GameObject parent, string name)
+	static void GameboardSprite(GameObject parent, string name)
 	{
 		GameObject go = new GameObject(name);
 		go.transform.SetParent(parent.transform, false);

@@ -26,7 +26,7 @@ public class AdminAssumeIdentityTransaction : BaseTransaction
 		{
 			UserId = ResultsRaw["playerId"] as string;
 			AuthHash = ResultsRaw["authHash"] as string;
-			Found = !string.IsNullOrEmpty(UserId) && !string.IsNullOrEmpty(AuthHash);
+			Found = true;
 		}
 		base.onComplete();
 	}

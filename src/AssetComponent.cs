@@ -85,7 +85,7 @@ public class AssetComponent : BaseComponent
 		{
 			foreach (KeyValuePair<string, object> kvp in bones)
 			{
-				fixtureBones[kvp.Key] = FixtureBone.Load(kvp.Key, kvp.Value);
+				fixtureBones[kvp.Key] = FixtureBone.Load(kvp.Value);
 			}
 		}
 	}

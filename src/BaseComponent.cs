@@ -72,8 +72,7 @@ public class BaseComponent : MonoBehaviour
 	/// </summary>
 	public string GetEntityTemplateId()
 	{
-		JuiceboxGameObjectComponent jgoc = gameObject.GetComponent<JuiceboxGameObjectComponent>();
-		return jgoc != null ? jgoc.EntityTemplateId : null;
+		return gameObject.GetEntityTemplateId();
 	}
 
 	/// <summary>

@@ -8,10 +8,6 @@ public class BaseComponentPersistentData
 {
 	public EntityPersistentData Data;
 
-	public BaseComponentPersistentData()
-	{
-	}
-
 	/// <summary>
 	/// Copies each key that names a public field of a simple type into it and links the record.
 	/// Subclasses read their own keys and set Data themselves.

@@ -17,29 +17,10 @@ public class BaseScreenController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Replaces this screen by the screen prefab of the given name: the new screen is created under
-	/// the same parent and this one is destroyed; the new one registers itself on its Start.
+	/// Loads the level of the given name in place of this one; its screen registers itself on Start.
 	/// </summary>
-	public virtual void ChangeScreens(string screenName)
+	public void ChangeScreens(string screenName)
 	{
-		GameLog.info("ChangeScreens " + gameObject.name + " -> " + screenName);
-
-		Object prefab = Resources.Load(screenName);
-		if (prefab == null)
-		{
-			GameLog.error("ChangeScreens: no screen named " + screenName);
-			return;
-		}
-
-		GameObject screen = (GameObject) Instantiate(prefab);
-		screen.name = screenName;
-		screen.transform.parent = transform.parent;
-
-		if (ServiceLocator.currentScreen == this)
-		{
-			ServiceLocator.currentScreen = null;
-		}
-
-		Destroy(gameObject);
+		Application.LoadLevel(screenName);
 	}
 }

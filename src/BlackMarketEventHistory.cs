@@ -18,7 +18,7 @@ public class BlackMarketEventHistory
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
 		PurchaseLogs = new List<BlackMarketEventPurchaseLog>();
-		List<object> logs = data != null && data.ContainsKey("PurchaseLogs") ? data["PurchaseLogs"] as List<object> : null;
+		List<object> logs = data.ContainsKey("PurchaseLogs") ? data["PurchaseLogs"] as List<object> : null;
 		if (logs == null)
 		{
 			return;

@@ -31,6 +31,7 @@ public class BlackMarketEventPurchaseSlot
 
 		PurchaseRequirements = new RequirementSet();
 		PurchaseRequirements.RequirementName = "Purchase";
-		PurchaseRequirements.Initialize(data.ContainsKey("PurchaseRequirements") ? (data["PurchaseRequirements"] as List<object> ?? new List<object>()) : new List<object>());
+		List<object> requirements = data.ContainsKey("PurchaseRequirements") ? data["PurchaseRequirements"] as List<object> : null;
+		PurchaseRequirements.Initialize(requirements ?? new List<object>());
 	}
 }

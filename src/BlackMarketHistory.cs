@@ -17,7 +17,7 @@ public class BlackMarketHistory
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
 		Days = new List<BlackMarketDailyPurchaseLog>();
-		List<object> days = data != null && data.ContainsKey("Days") ? data["Days"] as List<object> : null;
+		List<object> days = data.ContainsKey("Days") ? data["Days"] as List<object> : null;
 		if (days == null)
 		{
 			return;

@@ -1,4 +1,3 @@
-using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
@@ -29,11 +28,6 @@ public class BlessComponent : BaseComponent
 	{
 		Requirements.Process("Bless");
 
-		if (data.Blessing == null)
-		{
-			data.Blessing = new BlessComponentData();
-		}
-		data.Blessing.Data = data;
 		data.Blessing.BlessBeginTime = ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d;
 
 		BlessFixtureTransaction transaction = new BlessFixtureTransaction(data.EntityId);

@@ -1,17 +1,9 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// When a building's current blessing began, in server seconds; 0 when it was never blessed.
 /// </summary>
 public class BlessComponentData : BaseComponentPersistentData
 {
 	public double BlessBeginTime;
-
-	public override void LoadPersistentData(Dictionary<string, object> componentData, EntityPersistentData bag)
-	{
-		BlessBeginTime = componentData.SafeGetDouble("BlessBeginTime", 0);
-		Data = bag;
-	}
 
 	/// <summary>
 	/// Seconds left of the blessing, 0 once it has run out.

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// When a building's energy will be full, in server seconds.
 /// </summary>
@@ -13,11 +11,5 @@ public class BuildingEnergyData : BaseComponentPersistentData
 	public void Init(BuildingEnergyComponent component)
 	{
 		CompletionTime = ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d;
-	}
-
-	public override void LoadPersistentData(Dictionary<string, object> componentData, EntityPersistentData bag)
-	{
-		CompletionTime = componentData.SafeGetDouble("CompletionTime", 0);
-		Data = bag;
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Startup step that starts downloading, in the background, the bundles the player is likely to
@@ -33,15 +32,12 @@ public class BundlePrefetchDependencyAction : IDependencyAction
 
 	public void Execute()
 	{
-		if (!GameConstants.IS_LOW_MEM_DEVICE && GameState.Player != null && GameState.Player.Heroes != null)
+		if (!GameConstants.IS_LOW_MEM_DEVICE)
 		{
-			int count = 0;
-			foreach (KeyValuePair< string, EntityPersistentData > hero in GameState.Player.Heroes)
+			foreach (EntityPersistentData hero in GameState.Player.Heroes.Values)
 			{
-				Util.PrefetchHeroRevealAssets( hero.Value );
-				count++;
+				Util.PrefetchHeroRevealAssets( hero );
 			}
-			GameLog.info( "Prefetching assets for " + count + " heroes" );
 		}
 
 		Executor.onActionComplete( this );

@@ -12,7 +12,7 @@ public class BundledAssetAutoDestruct : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if (AutoEject && !string.IsNullOrEmpty(BundleName) && ServiceLocator.ResourceCache != null)
+		if (AutoEject && ServiceLocator.ResourceCache != null)
 		{
 			ServiceLocator.ResourceCache.EjectBundle(BundleName);
 		}

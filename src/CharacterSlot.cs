@@ -11,10 +11,4 @@ public class CharacterSlot
 	public string Attachment;
 	public Color Color = Color.white;
 	public Vector3 Position = Vector3.zero;
-
-	public CharacterSlot(string name)
-	{
-		Data = new CharacterSlotData();
-		Data.Name = name;
-	}
 }

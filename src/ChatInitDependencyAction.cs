@@ -31,10 +31,7 @@ public class ChatInitDependencyAction : IDependencyAction
 
 	public void Execute()
 	{
-		if (ServiceLocator.Chat != null && GameState.Player != null)
-		{
-			ServiceLocator.Chat.init();
-		}
+		ServiceLocator.Chat.init();
 		Executor.onActionComplete( this );
 	}
 }

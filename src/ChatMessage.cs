@@ -36,11 +36,6 @@ public class ChatMessage
 	public static ChatMessage LoadFromServerObject(Dictionary<string, object> data)
 	{
 		ChatMessage cm = new ChatMessage();
-		if (data == null)
-		{
-			return cm;
-		}
-
 		cm.MessageId = data.SafeGetString("MessageId", null);
 		cm.Type = data.SafeGetString("Type", null);
 		cm.SanitizedUserMessage = data.SafeGetString("Message", null);
@@ -83,7 +78,7 @@ public class ChatMessage
 	protected static Dictionary<string, string> ReadStrings(Dictionary<string, object> data, string key)
 	{
 		Dictionary<string, string> result = new Dictionary<string, string>();
-		Dictionary<string, object> raw = data.ContainsKey(key) ? data[key] as Dictionary<string, object> : null;
+		Dictionary<string, object> raw = data.GetSubtree(key);
 		if (raw != null)
 		{
 			foreach (KeyValuePair<string, object> kvp in raw)
@@ -97,12 +92,9 @@ public class ChatMessage
 	protected static Dictionary<string, object> ToObjects(Dictionary<string, string> values)
 	{
 		Dictionary<string, object> result = new Dictionary<string, object>();
-		if (values != null)
+		foreach (KeyValuePair<string, string> kvp in values)
 		{
-			foreach (KeyValuePair<string, string> kvp in values)
-			{
-				result[kvp.Key] = kvp.Value;
-			}
+			result[kvp.Key] = kvp.Value;
 		}
 		return result;
 	}

@@ -9,8 +9,6 @@ using UnityEngine;
 /// </summary>
 public class ChatView : MonoBehaviour
 {
-	public const string GUILD_CHANNEL_NAME = "Alliance";
-
 	public UIWidget Container;
 
 	public float XPositionIn;
@@ -42,8 +40,6 @@ public class ChatView : MonoBehaviour
 
 	public UILabel BadgeLabel;
 
-	public GameObject GuildTabGO;
-
 	public int MaxMessagesPerChannel = 50;
 
 	protected ChatConfiguration Configuration;
@@ -73,15 +69,9 @@ public class ChatView : MonoBehaviour
 		m_IsOut = false;
 		m_IsTweening = false;
 
-		if (MessageInput != null)
-		{
-			MessageInput.onSubmit.Clear();
-			EventDelegate.Add(MessageInput.onSubmit, OnSubmit);
-		}
-		if (IntercepterGO != null)
-		{
-			IntercepterGO.SetActive(false);
-		}
+		MessageInput.onSubmit.Clear();
+		EventDelegate.Add(MessageInput.onSubmit, OnSubmit);
+		IntercepterGO.SetActive(false);
 
 		ActiveChannel = null;
 		if (configuration != null)
@@ -116,10 +106,7 @@ public class ChatView : MonoBehaviour
 			m_IsOut = false;
 			m_IsTweening = false;
 			UpdateNubPosition(XPositionIn);
-			if (IntercepterGO != null)
-			{
-				IntercepterGO.SetActive(false);
-			}
+			IntercepterGO.SetActive(false);
 		}
 		gameObject.SetActive(false);
 	}
@@ -176,10 +163,7 @@ public class ChatView : MonoBehaviour
 		hashtable["OnUpdate"] = "UpdateNubPosition";
 		hashtable["OnComplete"] = "OnAnimationComplete";
 		iTween.ValueTo(gameObject, hashtable);
-		if (IntercepterGO != null)
-		{
-			IntercepterGO.SetActive(true);
-		}
+		IntercepterGO.SetActive(true);
 	}
 
 	public void TweenBackIn()
@@ -194,18 +178,12 @@ public class ChatView : MonoBehaviour
 		hashtable["OnUpdate"] = "UpdateNubPosition";
 		hashtable["OnComplete"] = "OnAnimationComplete";
 		iTween.ValueTo(gameObject, hashtable);
-		if (IntercepterGO != null)
-		{
-			IntercepterGO.SetActive(false);
-		}
+		IntercepterGO.SetActive(false);
 	}
 
 	public void UpdateNubPosition(float val)
 	{
-		if (Container != null)
-		{
-			Container.leftAnchor.absolute = (int)val;
-		}
+		Container.leftAnchor.absolute = (int)val;
 	}
 
 	public void OnAnimationComplete()
@@ -218,7 +196,7 @@ public class ChatView : MonoBehaviour
 	/// </summary>
 	public bool IsFingerOnSubmenu(Vector3 position)
 	{
-		if (!m_IsOut || BGCollider == null)
+		if (!m_IsOut)
 		{
 			return false;
 		}
@@ -231,18 +209,12 @@ public class ChatView : MonoBehaviour
 
 	public void LowerDepth()
 	{
-		if (Panel != null)
-		{
-			Panel.depth = LoweredDepth;
-		}
+		Panel.depth = LoweredDepth;
 	}
 
 	public void RaiseDepth()
 	{
-		if (Panel != null)
-		{
-			Panel.depth = RaisedDepth;
-		}
+		Panel.depth = RaisedDepth;
 	}
 
 	/* Channels */
@@ -261,31 +233,9 @@ public class ChatView : MonoBehaviour
 		RefreshChannel();
 	}
 
-	public void OnGlobalTabClicked()
-	{
-		SetActiveChannel(ChatConfiguration.DEFAULT_CHANNEL_NAME);
-	}
-
-	public void OnGuildTabClicked()
-	{
-		if (GameState.Player.Guild == null)
-		{
-			ServiceLocator.UIManager.ShowFlyupText(JB.Loc("guild_chat_no_guild"), FlyupTextBehavior.DEFAULT, "FlyupText");
-			return;
-		}
-		SetActiveChannel(GUILD_CHANNEL_NAME);
-	}
-
 	protected void RefreshChannel()
 	{
-		if (ChannelLabel != null)
-		{
-			ChannelLabel.text = ActiveChannel != null ? ActiveChannel.ChannelName : string.Empty;
-		}
-		if (GuildTabGO != null)
-		{
-			GuildTabGO.SetActive(Configuration != null && Configuration.ChannelByName.ContainsKey(GUILD_CHANNEL_NAME));
-		}
+		ChannelLabel.text = ActiveChannel != null ? ActiveChannel.ChannelName : string.Empty;
 		RenderActiveChannel();
 	}
 
@@ -303,10 +253,7 @@ public class ChatView : MonoBehaviour
 
 		foreach (ChatLogItem item in Items)
 		{
-			if (item != null)
-			{
-				item.OnGuildStateUpdated();
-			}
+			item.OnGuildStateUpdated();
 		}
 	}
 
@@ -362,7 +309,7 @@ public class ChatView : MonoBehaviour
 	/// </summary>
 	public void OnItemClicked(ChatLogItem item)
 	{
-		if (item == null || item.Message == null || item.Message.Type == "SYSTEM")
+		if (item.Message.Type == "SYSTEM")
 		{
 			return;
 		}
@@ -376,7 +323,7 @@ public class ChatView : MonoBehaviour
 	/// </summary>
 	public void OnSubmit()
 	{
-		if (MessageInput == null || ActiveChannel == null)
+		if (ActiveChannel == null)
 		{
 			return;
 		}
@@ -387,11 +334,7 @@ public class ChatView : MonoBehaviour
 		}
 		MessageInput.value = string.Empty;
 
-		PubChatManager chat = ServiceLocator.Chat as PubChatManager;
-		if (chat != null)
-		{
-			chat.SendBasicMessageToChannel(ActiveChannel, text);
-		}
+		((PubChatManager)ServiceLocator.Chat).SendBasicMessageToChannel(ActiveChannel, text);
 	}
 
 	protected string ChannelIdOf(ChatMessage message)
@@ -405,11 +348,6 @@ public class ChatView : MonoBehaviour
 
 	protected void RenderActiveChannel()
 	{
-		if (LogGrid == null)
-		{
-			return;
-		}
-
 		LogGrid.gameObject.DestroyAllChildrenRIGHTNOW();
 		Items.Clear();
 
@@ -426,27 +364,18 @@ public class ChatView : MonoBehaviour
 			LogGrid.gameObject.AddChild(row);
 			row.transform.localScale = Vector3.one;
 			ChatLogItem item = row.GetComponent<ChatLogItem>();
-			if (item != null && item.Render(this, log[i]))
+			if (item.Render(this, log[i]))
 			{
 				Items.Add(item);
 			}
 		}
 		LogGrid.Reposition();
-		if (LogScrollView != null)
-		{
-			LogScrollView.ResetPosition();
-		}
+		LogScrollView.ResetPosition();
 	}
 
 	protected void RefreshBadge()
 	{
-		if (BadgeGO != null)
-		{
-			BadgeGO.SetActive(UnreadCount > 0 && !m_IsOut);
-		}
-		if (BadgeLabel != null)
-		{
-			BadgeLabel.text = UnreadCount.ToString("N0");
-		}
+		BadgeGO.SetActive(UnreadCount > 0 && !m_IsOut);
+		BadgeLabel.text = UnreadCount.ToString("N0");
 	}
 }

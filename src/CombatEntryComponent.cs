@@ -104,7 +104,6 @@ public class CombatEntryComponent : MonoBehaviour
 	protected bool aiKilled;
 	protected bool isAbilityActive;
 	protected bool abilityReadyAnnounced;
-	protected bool isManualTarget;
 	protected TimeoutHandler attackEndCallback;
 	protected int actionToken;
 	protected string combatTraitId;
@@ -498,8 +497,8 @@ public class CombatEntryComponent : MonoBehaviour
 		Dictionary<string, float> result = new Dictionary<string, float>();
 		foreach (KeyValuePair<string, float> pair in baseStats)
 		{
-			float flat = FlatStatsBuffs.ContainsKey(pair.Key) ? FlatStatsBuffs[pair.Key] : 0f;
-			float percent = PercentStatsBuffs.ContainsKey(pair.Key) ? PercentStatsBuffs[pair.Key] : 0f;
+			float flat = FlatStatsBuffs.GetOrDefault(pair.Key, 0f);
+			float percent = PercentStatsBuffs.GetOrDefault(pair.Key, 0f);
 			float value = (pair.Value + flat) * (1f + percent);
 			if (OverrideStatBuffs.ContainsKey(pair.Key))
 			{
@@ -627,11 +626,7 @@ public class CombatEntryComponent : MonoBehaviour
 			return ServiceLocator.CombatManager.GetTotalOffenseUnitWard(EntityTemplateId);
 		}
 		RoundBattleLog round = ServiceLocator.CombatManager.round;
-		if (round != null && round.EntryWards.ContainsKey(EntityId))
-		{
-			return round.EntryWards[EntityId];
-		}
-		return 0;
+		return round != null ? round.EntryWards.GetOrDefault(EntityId, 0) : 0;
 	}
 
 	/// <summary>
@@ -1005,8 +1000,8 @@ public class CombatEntryComponent : MonoBehaviour
 			{
 				return sorted;
 			}
-			double ha = HateValues.ContainsKey(a.EntityId) ? HateValues[a.EntityId] : 0;
-			double hb = HateValues.ContainsKey(b.EntityId) ? HateValues[b.EntityId] : 0;
+			double ha = HateValues.GetOrDefault(a.EntityId, 0);
+			double hb = HateValues.GetOrDefault(b.EntityId, 0);
 			if (ha != hb)
 			{
 				return hb.CompareTo(ha);
@@ -1249,7 +1244,6 @@ public class CombatEntryComponent : MonoBehaviour
 
 	public void OnManualTargetAdd()
 	{
-		isManualTarget = true;
 		if (rig != null)
 		{
 			rig.SetColor(new Color(1f, 0.6f, 0.6f, 1f));
@@ -1258,7 +1252,6 @@ public class CombatEntryComponent : MonoBehaviour
 
 	public void OnManualTargetRemove()
 	{
-		isManualTarget = false;
 		if (rig != null)
 		{
 			rig.SetColor(Color.white);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Plays a cutscene as a sequence of captioned pages: page n of cutscene "id" shows the art prefab
-/// "id_n" with the text "id_n". A tap moves to the next page; after the last page (or Skip) the
+/// "id_n" with the text "id_n". A tap moves to the next page; after the last page the
 /// popup closes and the player goes on to the town.
 /// </summary>
 public class CutscenePopup : PopupBehavior
@@ -10,8 +10,6 @@ public class CutscenePopup : PopupBehavior
 	public UILabel CaptionLabel;
 
 	public GameObject PageContainer;
-
-	public GameObject SkipButton;
 
 	protected string CutsceneId;
 
@@ -77,11 +75,6 @@ public class CutscenePopup : PopupBehavior
 		{
 			Finish();
 		}
-	}
-
-	public void OnSkipClick()
-	{
-		Finish();
 	}
 
 	public override void OnInterceptorClick()

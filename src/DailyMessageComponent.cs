@@ -28,7 +28,7 @@ public class DailyMessageComponent : BaseComponent
 
 	public bool HasSeen()
 	{
-		return ServiceLocator.persistence != null && ServiceLocator.persistence.hasProperty(SeenKey);
+		return ServiceLocator.persistence.hasProperty(SeenKey);
 	}
 
 	public bool ShouldAutoPop()
@@ -41,10 +41,6 @@ public class DailyMessageComponent : BaseComponent
 	/// </summary>
 	public void RecordImpression()
 	{
-		if (ServiceLocator.persistence == null)
-		{
-			return;
-		}
 		ServiceLocator.persistence.setProperty(SeenKey, (ServiceLocator.time.gameTime / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
 	}
 }

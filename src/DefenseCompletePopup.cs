@@ -18,27 +18,19 @@ public class DefenseCompletePopup : PopupBehavior
 		XPLabel.text = JB.LocWithParams("defense_complete_xp", Hash.Create("xp", xpReward.ToString("N0")));
 
 		HeroGrid.gameObject.DestroyAllChildrenRIGHTNOW();
-		if (heroes != null)
+		foreach (string heroId in heroes)
 		{
-			foreach (string heroId in heroes)
+			if (!GameState.Player.Heroes.ContainsKey(heroId))
 			{
-				if (!GameState.Player.Heroes.ContainsKey(heroId))
-				{
-					continue;
-				}
-				GameObject chiclet = ServiceLocator.ResourceCache.FetchPrefabFromDisk("HeroChiclet");
-				HeroGrid.gameObject.AddChild(chiclet);
-				chiclet.transform.localScale = Vector3.one;
-				chiclet.GetComponent<HeroChiclet>().Init(GameState.Player.Heroes[heroId], true);
+				continue;
 			}
+			GameObject chiclet = ServiceLocator.ResourceCache.FetchPrefabFromDisk("HeroChiclet");
+			HeroGrid.gameObject.AddChild(chiclet);
+			chiclet.transform.localScale = Vector3.one;
+			chiclet.GetComponent<HeroChiclet>().Init(GameState.Player.Heroes[heroId], true);
 		}
 		HeroGrid.Reposition();
 
 		ServiceLocator.UIManager.OnPopupReady(this);
-	}
-
-	public void OnOkClick()
-	{
-		Close();
 	}
 }

@@ -26,12 +26,6 @@ public class DeveloperItemEntry : MonoBehaviour
 
 	public void OnClick()
 	{
-		if (Owner == null || string.IsNullOrEmpty(MethodName))
-		{
-			return;
-		}
-
-		GameLog.info("Developer option " + MethodName + (Parameter != null ? " " + Parameter : string.Empty));
 		if (Parameter != null)
 		{
 			Owner.SendMessage(MethodName, Parameter);

@@ -11,28 +11,19 @@ public class DeveloperLTOPopup : PopupBehavior
 
 	public UIPanel ScrollContainer;
 
-	protected TownHUD HUD;
-
-	protected PvpCombatHUD CombatHUD;
-
 	public void Setup(TownHUD hud)
 	{
-		HUD = hud;
 		doSetup();
 	}
 
 	public void Setup(PvpCombatHUD hud)
 	{
-		CombatHUD = hud;
 		doSetup();
 	}
 
 	protected void doSetup()
 	{
-		if (ScrollContainer != null)
-		{
-			ScrollContainer.SetRect(ServiceLocator.UIManager.ActiveWidth / 2, 50f, ServiceLocator.UIManager.ActiveWidth, 500f);
-		}
+		ScrollContainer.SetRect(ServiceLocator.UIManager.ActiveWidth / 2, 50f, ServiceLocator.UIManager.ActiveWidth, 500f);
 
 		ScrollPanel.gameObject.DestroyAllChildrenRIGHTNOW();
 		List<GameObject> offers = ServiceLocator.EntityTemplates.Index.GetEntitiesByTag("lto");
@@ -64,23 +55,11 @@ public class DeveloperLTOPopup : PopupBehavior
 
 	public void ShowOffer(string offerId)
 	{
-		GameObject offer = ServiceLocator.EntityTemplates.getEntityTemplateByName(offerId, false);
-		LimitedTimeOfferComponent lto = offer != null ? offer.GetComponent<LimitedTimeOfferComponent>() : null;
-		if (lto == null)
-		{
-			GameLog.warn("No offer " + offerId);
-			return;
-		}
-
+		LimitedTimeOfferComponent lto = ServiceLocator.EntityTemplates.getEntityTemplateByName(offerId).GetComponent<LimitedTimeOfferComponent>();
 		ServiceLocator.LtoManager.CurrentOffer = lto;
 		Close();
 
 		LTODetailsPopup popup = ServiceLocator.UIManager.QueuePopup<LTODetailsPopup>("LTOPopup", true, false, -1);
 		popup.Setup(lto);
-	}
-
-	public void OnCloseClicked()
-	{
-		Close();
 	}
 }

@@ -30,26 +30,13 @@ public class DownloadInProgress
 			return;
 		}
 
-		Dictionary<string, string> headers = null;
-		try
+		foreach (KeyValuePair<string, string> header in Chosen.m_WWW.responseHeaders)
 		{
-			headers = Chosen.m_WWW.responseHeaders;
-		}
-		catch (Exception)
-		{
-			// A disposed request has no headers left to read.
-		}
-
-		if (headers != null)
-		{
-			foreach (KeyValuePair<string, string> header in headers)
+			int length;
+			if (string.Equals(header.Key, "Content-Length", StringComparison.OrdinalIgnoreCase) && int.TryParse(header.Value, out length))
 			{
-				int length;
-				if (string.Equals(header.Key, "Content-Length", StringComparison.OrdinalIgnoreCase) && int.TryParse(header.Value, out length))
-				{
-					TotalBytes = length;
-					return;
-				}
+				TotalBytes = length;
+				return;
 			}
 		}
 

@@ -8,7 +8,7 @@ public class EventStateInfoPopup : InfoPopup
 	public override void Init(string entityId, GameObject entityTemplate, EntityPersistentData persistentData)
 	{
 		base.Init(entityId, entityTemplate, persistentData);
-		Capacity.text = string.Join("\n\n", ServiceLocator.BuffManager.DescribeBuffsUsingLocKeys(entityTemplate.GetEntityTemplateId()).ToArray());
+		Description.text = string.Join("\n\n", ServiceLocator.BuffManager.DescribeBuffsUsingLocKeys(entityTemplate.GetEntityTemplateId()).ToArray());
 		ServiceLocator.UIManager.OnPopupReady(this);
 	}
 }

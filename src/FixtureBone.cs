@@ -8,17 +8,15 @@ using System.Collections.Generic;
 /// </summary>
 public class FixtureBone
 {
-	public string Name;
 	public Vector3 Offset = Vector3.zero;
 
 	/// <summary>
 	/// Reads the offset from {"X":..,"Y":..,"Z":..} (either case), [x, y, z] or "x,y,z"; missing
 	/// parts are 0.
 	/// </summary>
-	public static FixtureBone Load(string name, object data)
+	public static FixtureBone Load(object data)
 	{
 		FixtureBone bone = new FixtureBone();
-		bone.Name = name;
 
 		float[] parts = new float[3];
 		Dictionary<string, object> dict = data as Dictionary<string, object>;

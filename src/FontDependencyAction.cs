@@ -12,7 +12,7 @@ public class FontDependencyAction : IDependencyAction
 	/// <summary>
 	/// The reference font prefabs in Resources, as MainGame.Restart names them.
 	/// </summary>
-	public static string[] REFERENCE_FONTS = new string[] { "Default-Font", "Default-Default", "Flavored1-Font", "Flavored2" };
+	private static readonly string[] REFERENCE_FONTS = new string[] { "Default-Font", "Default-Default", "Flavored1-Font", "Flavored2" };
 
 	private DependencyExecutor m_executor;
 

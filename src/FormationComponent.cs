@@ -4,59 +4,42 @@ using UnityEngine;
 
 /// <summary>
 /// Where the attack units of a formation stand when they enter the battle map. "Positions" maps
-/// a unit template id to a list of [tileX, tileY] spots; units of the same template take the
-/// spots in turn (and start over when all are taken). "DefaultPosition" ([tileX, tileY]) places
-/// templates the list does not name.
+/// a unit template id to its [tileX, tileY] spot; "DefaultPosition" ([tileX, tileY]) places
+/// templates the map does not name.
 /// </summary>
 public class FormationComponent : BaseComponent
 {
 	public float[] DefaultPosition;
 
-	protected Dictionary<string, List<Vector2>> positions = new Dictionary<string, List<Vector2>>();
-	protected Dictionary<string, int> nextIndex = new Dictionary<string, int>();
+	protected Dictionary<string, Vector2> positions = new Dictionary<string, Vector2>();
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		positions = new Dictionary<string, List<Vector2>>();
+		positions = new Dictionary<string, Vector2>();
 		Dictionary<string, object> data = componentData.GetSubtree("Positions");
 		if (data != null)
 		{
 			foreach (KeyValuePair<string, object> pair in data)
 			{
-				List<Vector2> spots = new List<Vector2>();
-				List<object> list = pair.Value as List<object>;
-				if (list != null)
-				{
-					foreach (object spot in list)
-					{
-						List<object> xy = spot as List<object>;
-						if (xy != null && xy.Count >= 2)
-						{
-							spots.Add(new Vector2(Convert.ToSingle(xy[0]), Convert.ToSingle(xy[1])));
-						}
-					}
-				}
-				positions[pair.Key] = spots;
+				List<object> xy = pair.Value as List<object>;
+				positions[pair.Key] = new Vector2(Convert.ToSingle(xy[0]), Convert.ToSingle(xy[1]));
 			}
 		}
 	}
 
 	/// <summary>
-	/// The world position of the next spot for a unit of this template.
+	/// The world position of the spot for a unit of this template.
 	/// </summary>
 	public Vector3 GetUnitPosition(string entityTemplateId)
 	{
 		Vector2 tile = Vector2.zero;
-		List<Vector2> spots;
-		if (positions.TryGetValue(entityTemplateId, out spots) && spots.Count > 0)
+		if (positions.ContainsKey(entityTemplateId))
 		{
-			int index = nextIndex.ContainsKey(entityTemplateId) ? nextIndex[entityTemplateId] : 0;
-			tile = spots[index % spots.Count];
-			nextIndex[entityTemplateId] = index + 1;
+			tile = positions[entityTemplateId];
 		}
-		else if (DefaultPosition != null && DefaultPosition.Length >= 2)
+		else if (DefaultPosition != null)
 		{
 			tile = new Vector2(DefaultPosition[0], DefaultPosition[1]);
 		}

@@ -1,6 +1,6 @@
 /// <summary>
-/// Holds the type of the state the game's UI is in, which the map interactions name (UIState);
-/// no state is read or set through it yet.
+/// Holds UIState, the type the map interactions alias (using UIState = GameController.UIState);
+/// no code names a state of it, so it has no values.
 /// </summary>
 public class GameController
 {

@@ -10,7 +10,7 @@ using UnityEngine;
 /// engine itself reports (HandleUnityLog) are also batched, and checkBatch appends the batch to
 /// the log file under persistentDataPath at most every LOG_UPLOAD_FREQ_SECONDS. While
 /// GameConstants.ENABLE_SESSION_LOG is on, SessionLog keeps a timeline of the session's main steps
-/// in the session log file, written out by Update.
+/// in the session log file, written out by Update (which checkBatch runs).
 /// </summary>
 public static class GameLog
 {
@@ -163,11 +163,13 @@ public static class GameLog
 	}
 
 	/// <summary>
-	/// Called every frame: once LOG_UPLOAD_FREQ_SECONDS have passed since the last write, appends
-	/// the batched entries to the log file and empties the batch.
+	/// Called every frame: writes out the session timeline and, once LOG_UPLOAD_FREQ_SECONDS have
+	/// passed since the last write, appends the batched entries to the log file and empties the
+	/// batch.
 	/// </summary>
 	public static void checkBatch()
 	{
+		Update();
 		float now = Time.realtimeSinceStartup;
 		if (lastBatchTime < 0f)
 		{

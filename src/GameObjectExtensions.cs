@@ -89,14 +89,6 @@ public static class GameObjectExtensions
 	}
 
 	/// <summary>
-	/// Whether the object a component is on also has a T.
-	/// </summary>
-	public static bool HasComponent<T>(this Component component)
-	{
-		return component.gameObject.HasComponent<T>();
-	}
-
-	/// <summary>
 	/// The name of the prefab go was made from: its name without the "(Clone)" instantiation adds.
 	/// </summary>
 	public static string PrefabName(this GameObject go)
@@ -209,12 +201,11 @@ public static class GameObjectExtensions
 	/// </summary>
 	public static bool Inherits(this GameObject entity, string ancestorId)
 	{
-		HashSet<string> seen = new HashSet<string>();
 		GameObject current = entity;
 		while (current != null)
 		{
 			JuiceboxGameObjectComponent identity = current.GetComponent<JuiceboxGameObjectComponent>();
-			if (identity == null || !seen.Add(identity.EntityTemplateId ?? string.Empty))
+			if (identity == null)
 			{
 				return false;
 			}

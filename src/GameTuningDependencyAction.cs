@@ -2,7 +2,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Startup step that reads the tuning tables (injury times, storage capacities, opponent costs)
-/// from the master tuning template into GameTuningManager.
+/// from the master tuning template into GameTuningManager, and the growth curves (account and
+/// hero levels) into GrowthCurveManager.
 /// </summary>
 public class GameTuningDependencyAction : IDependencyAction
 {
@@ -32,6 +33,7 @@ public class GameTuningDependencyAction : IDependencyAction
 	public void Execute()
 	{
 		ServiceLocator.GameTuningManager.init();
+		ServiceLocator.GrowthCurveManager.init();
 		Executor.onActionComplete( this );
 	}
 }

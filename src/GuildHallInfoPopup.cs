@@ -16,14 +16,11 @@ public class GuildHallInfoPopup : InfoPopup
 		Capacity.text = JB.LocWithParams("info_pop_cap", Hash.Create("cap", currentValue.ToString("N0")));
 
 		ResourceProtectionComponent protection = entityTemplate.GetComponent<ResourceProtectionComponent>();
-		if (protection != null)
-		{
-			// Protection is a 0-1 share; shown as a percentage.
-			double coinProtected = protection.CoinProtected * 100;
-			double materialsProtected = protection.MaterialsProtected * 100;
-			GoldProtectedLabel.text = JB.LocWithParams("building_gold_protected", "Buildings", Hash.Create("percentage", coinProtected.ToString("N0")));
-			ArchonProtectedLabel.text = JB.LocWithParams("building_archon_protected", "Buildings", Hash.Create("percentage", materialsProtected.ToString("N0")));
-		}
+		// Protection is a 0-1 share; shown as a percentage.
+		double coinProtected = protection.CoinProtected * 100;
+		double materialsProtected = protection.MaterialsProtected * 100;
+		GoldProtectedLabel.text = JB.LocWithParams("building_gold_protected", "Buildings", Hash.Create("percentage", coinProtected.ToString("N0")));
+		ArchonProtectedLabel.text = JB.LocWithParams("building_archon_protected", "Buildings", Hash.Create("percentage", materialsProtected.ToString("N0")));
 
 		ServiceLocator.UIManager.OnPopupReady(this);
 	}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -28,12 +27,12 @@ public class HeroAppearanceComponent : BaseComponent
 			{
 				foreach (object hex in list)
 				{
-					colors.Add(ParseHex(hex as string));
+					colors.Add(Util.HexToColor(hex as string));
 				}
 			}
 			else if (kvp.Value is string)
 			{
-				colors.Add(ParseHex((string)kvp.Value));
+				colors.Add(Util.HexToColor((string)kvp.Value));
 			}
 			HairColors[kvp.Key] = colors;
 		}
@@ -50,27 +49,5 @@ public class HeroAppearanceComponent : BaseComponent
 			return new List<Color>(colors);
 		}
 		return new List<Color>();
-	}
-
-	protected static Color ParseHex(string hex)
-	{
-		if (string.IsNullOrEmpty(hex))
-		{
-			return Color.white;
-		}
-		hex = hex.TrimStart('#');
-		try
-		{
-			float r = Convert.ToInt32(hex.Substring(0, 2), 16) / 255f;
-			float g = Convert.ToInt32(hex.Substring(2, 2), 16) / 255f;
-			float b = Convert.ToInt32(hex.Substring(4, 2), 16) / 255f;
-			float a = hex.Length >= 8 ? Convert.ToInt32(hex.Substring(6, 2), 16) / 255f : 1f;
-			return new Color(r, g, b, a);
-		}
-		catch (Exception)
-		{
-			GameLog.warn("HeroAppearanceComponent: bad colour " + hex);
-			return Color.white;
-		}
 	}
 }

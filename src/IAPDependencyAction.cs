@@ -54,7 +54,6 @@ public class IAPDependencyAction : IDependencyAction
 			ServiceLocator.IAP = new EditorIAPManager();
 		}
 
-		GameLog.info( "IAP: using " + ServiceLocator.IAP.GetType().Name );
 		ServiceLocator.IAP.Init( OnStoreReady );
 
 		// The iOS store answers nothing, so it is ready as soon as it is set up.
@@ -75,9 +74,6 @@ public class IAPDependencyAction : IDependencyAction
 			return;
 		}
 		m_completed = true;
-
-		List< InAppPurchaseComponent > available = ServiceLocator.IAP.GetAvailablePurchases();
-		GameLog.info( "IAP: store ready with " + ( available == null ? 0 : available.Count ) + " purchases" );
 		Executor.onActionComplete( this );
 	}
 }

@@ -34,19 +34,13 @@ public class IAPWarningDependencyAction : IDependencyAction
 
 	public void Execute()
 	{
-		if (GameConstants.ENABLE_IAP_WARNING && ServiceLocator.IAP != null)
+		if (GameConstants.ENABLE_IAP_WARNING)
 		{
 			List< InAppPurchaseComponent > available = ServiceLocator.IAP.GetAvailablePurchases();
 			if (available == null || available.Count == 0)
 			{
-				GameLog.warn( "IAP: no purchases available, warning the player" );
-				if (ServiceLocator.Stats != null)
-				{
-					ServiceLocator.Stats.Count( "iap", "unavailable_warning" );
-				}
-
 				OneButtonPopup popup = ServiceLocator.UIManager.OpenPopupImmediate< OneButtonPopup >( "DefaultPopup" );
-				popup.Setup( "Store Unavailable", "Purchases are not available on this device right now. Please check your store account and try again later.", "OK", ServiceLocator.MainGame, "OnAlertClosed" );
+				popup.Setup( "Store Unavailable", "Purchases are not available on this device right now. Please check your store account and try again later.", JB.Loc("button_label_ok"), ServiceLocator.MainGame, "OnAlertClosed" );
 			}
 		}
 

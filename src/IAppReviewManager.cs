@@ -1,10 +1,6 @@
 /// <summary>
-/// The platform's store review prompt.
+/// The platform's store review prompt (AndroidAppReviewManager, EditorAppReviewManager).
 /// </summary>
 public interface IAppReviewManager
 {
-	/// <summary>
-	/// True when the platform showed its review prompt.
-	/// </summary>
-	bool PromptAppReview();
 }

@@ -4,11 +4,4 @@
 public interface IExtLeaderboardManager
 {
 	void Init();
-
-	bool IsEnabled();
-
-	/// <summary>
-	/// Sends the player's scores to the platform when enabled.
-	/// </summary>
-	void Report();
 }

@@ -11,14 +11,7 @@ public interface IIAPManager
 	/// </summary>
 	void Init(Callback callback);
 
-	void Reset(Callback callback);
-
 	List<InAppPurchaseComponent> GetAvailablePurchases();
-
-	/// <summary>
-	/// Confirms with the server purchases the store holds that were never confirmed.
-	/// </summary>
-	void ReconcilePurchaseHistory(bool aggressive);
 
 	void BeginPurchase(InAppPurchaseComponent purchase, string source, string sourceId, IAPCompleteCallback resultCallback, object extraData, string ltoId);
 }

@@ -15,42 +15,24 @@ public class InfoPopup : PopupBehavior
 
 	public GameObject IconContainer;
 
-	protected string EntityId;
-
-	protected GameObject EntityTemplate;
-
-	protected EntityPersistentData PersistentData;
-
 	protected double currentValue;
 
 	protected double capacityValue;
 
 	public virtual void Init(string entityId, GameObject entityTemplate, EntityPersistentData persistentData)
 	{
-		EntityId = entityId;
-		EntityTemplate = entityTemplate;
-		PersistentData = persistentData;
-
 		string entityTemplateId = entityTemplate.GetEntityTemplateId();
-		Title.text = JB.Loc(entityTemplateId, "Buildings");
-		if (Description != null)
-		{
-			Description.text = JB.Loc(entityTemplateId + "_desc", "Buildings");
-		}
+		Title.text = JB.Loc(entityTemplateId + "_title", "Buildings");
+		Description.text = JB.Loc(entityTemplateId + "_desc", "Buildings");
 		Capacity.text = string.Empty;
 
 		SetIcon(entityTemplate);
 	}
 
-	public virtual void SetIcon(GameObject entityTemplate)
+	protected void SetIcon(GameObject entityTemplate)
 	{
-		if (IconContainer == null)
-		{
-			return;
-		}
-
 		AssetComponent asset = entityTemplate.GetComponent<AssetComponent>();
-		if (asset == null || string.IsNullOrEmpty(asset.Icon))
+		if (asset == null)
 		{
 			GameLog.warn("No icon for " + entityTemplate.GetEntityTemplateId());
 			return;

@@ -9,10 +9,8 @@ using UnityEngine;
 /// </summary>
 public class InstallCheckDependencyAction : IDependencyAction
 {
-	/// <summary>
-	/// PlayerPrefs key holding the UTC time of the first launch of this install.
-	/// </summary>
-	public static string INSTALL_KEY = "INSTALL_TIME";
+	// PlayerPrefs key holding the UTC time of the first launch of this install.
+	private const string INSTALL_KEY = "INSTALL_TIME";
 
 	private DependencyExecutor m_executor;
 

@@ -9,23 +9,11 @@ using UnityEngine;
 /// </summary>
 public static class InternetConnectivityTester
 {
-	/// <summary>
-	/// Seconds the test request may take before it counts as failed.
-	/// </summary>
-	public static float TIMEOUT_SECONDS = 10f;
-
-	private static bool m_IsConnected = true;
+	// Seconds the test request may take before it counts as failed.
+	private const float TIMEOUT_SECONDS = 10f;
 
 	/// <summary>
-	/// The result of the last finished test.
-	/// </summary>
-	public static bool IsConnected
-	{
-		get { return m_IsConnected; }
-	}
-
-	/// <summary>
-	/// Starts a test; IsConnected holds the result once it is done.
+	/// Starts a test whose only outcome is the log line.
 	/// </summary>
 	public static void Test()
 	{
@@ -85,27 +73,10 @@ public static class InternetConnectivityTester
 
 	private static void Finish(bool connected, string reason, Action<bool> onResult)
 	{
-		if (connected != m_IsConnected)
+		if (!connected)
 		{
-			if (connected)
-			{
-				GameLog.info("Internet connection restored");
-			}
-			else
-			{
-				GameLog.warn("No internet connection: " + reason);
-				if (ServiceLocator.Stats != null)
-				{
-					ServiceLocator.Stats.Count("system", "no_internet");
-				}
-			}
+			GameLog.warn("No internet connection: " + reason);
 		}
-		else if (!connected)
-		{
-			GameLog.warn("Still no internet connection: " + reason);
-		}
-
-		m_IsConnected = connected;
 		if (onResult != null)
 		{
 			onResult(connected);

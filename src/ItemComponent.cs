@@ -86,7 +86,7 @@ public class ItemComponent : BaseComponent
 	/// </summary>
 	public bool IsCraftable()
 	{
-		return Requirements != null && Requirements.HasNonEmptyRequirements("Recipe");
+		return Requirements.HasNonEmptyRequirements("Recipe");
 	}
 
 	/// <summary>

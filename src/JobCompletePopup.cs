@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Opened when a forge job starts: shows the job as running until the server's result arrives
-/// (GetResult), then the item won, with buttons to close or run the same job again.
+/// (GetResult), then the item won.
 /// </summary>
 public class JobCompletePopup : PopupBehavior
 {
@@ -18,11 +18,7 @@ public class JobCompletePopup : PopupBehavior
 
 	public GameObject ResultIconContainer;
 
-	public GameObject RepeatButton;
-
 	protected JobsPopup jobsPopup;
-
-	protected string entityId;
 
 	protected string jobEntityTemplateId;
 
@@ -31,7 +27,6 @@ public class JobCompletePopup : PopupBehavior
 	public void Init(JobsPopup pop, string eId, string jobEtId)
 	{
 		jobsPopup = pop;
-		entityId = eId;
 		jobEntityTemplateId = jobEtId;
 		hasResult = false;
 
@@ -39,7 +34,6 @@ public class JobCompletePopup : PopupBehavior
 		ResultLabel.text = string.Empty;
 		WaitingRoot.SetActive(true);
 		ResultRoot.SetActive(false);
-		RepeatButton.SetActive(false);
 		RefreshTries();
 
 		ServiceLocator.UIManager.OnPopupReady(this);
@@ -59,12 +53,7 @@ public class JobCompletePopup : PopupBehavior
 		ResultIconContainer.LoadResourceIcon(resultId);
 
 		RefreshTries();
-		RepeatButton.SetActive(jobsPopup != null);
-
-		if (jobsPopup != null)
-		{
-			jobsPopup.RefreshAllPanels();
-		}
+		jobsPopup.RefreshAllPanels();
 	}
 
 	protected void RefreshTries()
@@ -72,32 +61,6 @@ public class JobCompletePopup : PopupBehavior
 		JobComponent job = ServiceLocator.EntityTemplates.getEntityTemplateByName(jobEntityTemplateId).GetComponent<JobComponent>();
 		int triesLeft = job.DailyCap - GameState.Player.CheckJobHistory(jobEntityTemplateId);
 		TriesLabel.text = JB.LocWithParams("job_tries_left", Hash.Create("tries", Mathf.Max(0, triesLeft).ToString("N0")));
-	}
-
-	/// <summary>
-	/// Runs the job again through the jobs popup, which checks tries and materials first.
-	/// </summary>
-	public void OnRepeatClick()
-	{
-		if (!hasResult)
-		{
-			return;
-		}
-		JobsPopup pop = jobsPopup;
-		string jobId = jobEntityTemplateId;
-		Close();
-		if (pop != null)
-		{
-			pop.HandleJobStart(jobId, true);
-		}
-	}
-
-	public void OnOkClick()
-	{
-		if (hasResult)
-		{
-			Close();
-		}
 	}
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// A character rig. There is no skeletal renderer, so the rig stands in for the art: it keeps the
@@ -17,7 +16,6 @@ public class JuiceboxCharacterController : MonoBehaviour
 	/// </summary>
 	public const float ANIMATION_DURATION = 1.0f;
 
-	public string AssetName;
 	public bool loop = true;
 	public string enqueuedAnimation;
 	public float AnimationSpeed = 1.0f;
@@ -66,7 +64,6 @@ public class JuiceboxCharacterController : MonoBehaviour
 		}
 
 		JuiceboxCharacterController controller = rigObject.AddComponent<JuiceboxCharacterController>();
-		controller.AssetName = rigName;
 		controller.Load();
 		return controller;
 	}
@@ -197,21 +194,11 @@ public class JuiceboxCharacterController : MonoBehaviour
 
 	public void SetSlotAttachment(int slotIndex, string attachmentName)
 	{
-		if (skeleton == null || slotIndex < 0 || slotIndex >= skeleton.Slots.Count)
-		{
-			GameLog.warn("SetSlotAttachment: no slot " + slotIndex + " on rig " + AssetName);
-			return;
-		}
 		skeleton.Slots[slotIndex].Attachment = attachmentName;
 	}
 
 	public void SetSlotColor(int slotIndex, Color color)
 	{
-		if (skeleton == null || slotIndex < 0 || slotIndex >= skeleton.Slots.Count)
-		{
-			GameLog.warn("SetSlotColor: no slot " + slotIndex + " on rig " + AssetName);
-			return;
-		}
 		skeleton.Slots[slotIndex].Color = color;
 	}
 

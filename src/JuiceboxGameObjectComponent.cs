@@ -30,7 +30,7 @@ public class JuiceboxGameObjectComponent : BaseComponent
 		}
 
 		Inherits = componentData.SafeGetString("Inherits", null);
-		IsAbstract = componentData.ContainsKey("IsAbstract") && componentData["IsAbstract"] != null && Convert.ToBoolean(componentData["IsAbstract"]);
+		IsAbstract = componentData.SafeGetBool("IsAbstract", false);
 		StatsId = componentData.SafeGetString("StatsId", null);
 
 		List<object> tags = componentData.ContainsKey("Tags") ? componentData["Tags"] as List<object> : null;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Details of a player picked on the PvP leaderboard: rank, name, guild, level, power, trophies
-/// and wins, with a button to visit their town.
+/// and wins.
 /// </summary>
 public class LeaderboardFlyout : PopupBehavior
 {
@@ -26,17 +26,8 @@ public class LeaderboardFlyout : PopupBehavior
 
 	public GameObject GuildBannerRoot;
 
-	public GameObject ViewBaseGO;
-
-	protected int Rank;
-
-	protected PlayerSocial Data;
-
 	public void Setup(int rank, PlayerSocial data)
 	{
-		Rank = rank;
-		Data = data;
-
 		PlayerName.text = data.ScreenName;
 		RankLabel.text = rank.ToString("N0");
 		LevelLabel.text = JB.LocWithParams("level_label", Hash.Create("level", data.Level.ToString("N0")));
@@ -54,22 +45,6 @@ public class LeaderboardFlyout : PopupBehavior
 			GuildSigil.Render(GuildBannerRoot, data, 5);
 		}
 
-		// Fabricated entries are not real players and have no town to visit.
-		ViewBaseGO.SetActive(!data.Fabricated && data.PlayerId != GameState.Player.PlayerId);
-
 		ServiceLocator.UIManager.OnPopupReady(this);
-	}
-
-	public void OnViewBaseClicked()
-	{
-		ServiceLocator.UIManager.QueueSceneChange(false);
-		ViewUserTransaction txn = new ViewUserTransaction(Data.PlayerId, Rank);
-		txn.queue();
-	}
-
-	public override void Close()
-	{
-		ServiceLocator.SoundManager.SlideOut();
-		base.Close();
 	}
 }

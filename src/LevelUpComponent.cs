@@ -7,12 +7,8 @@ public class LevelUpComponent : BaseComponent
 	{
 		get
 		{
-			JuiceboxGameObjectComponent jgoc = gameObject.GetComponent<JuiceboxGameObjectComponent>();
-			if (jgoc == null || jgoc.Data == null || jgoc.Data.LevelUp == null)
-			{
-				return 0;
-			}
-			return jgoc.Data.LevelUp.currentLevel;
+			EntityPersistentData data = gameObject.GetData();
+			return data != null && data.LevelUp != null ? data.LevelUp.currentLevel : 0;
 		}
 	}
 }

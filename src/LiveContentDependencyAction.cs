@@ -43,7 +43,7 @@ public class LiveContentDependencyAction : IDependencyAction
 		FetchLiveContent();
 	}
 
-	public void FetchLiveContent()
+	private void FetchLiveContent()
 	{
 		string platformString = GameConstants.IS_KINDLE ? "Kindle" : Application.platform.ToString();
 		JSONHTTPRequest request = new JSONHTTPRequest( GameConstants.BASE_SERVER_URL + "liveContent?platform=" + platformString + "&clientVersion=" + GameConstants.APP_VERSION + "&manifestVersion=" + GameConstants.MANIFEST_VERSION );

@@ -23,9 +23,4 @@ public class LoadTimesPopup : PopupBehavior
 
 		ServiceLocator.UIManager.OnPopupReady(this);
 	}
-
-	public void OnCloseClicked()
-	{
-		Close();
-	}
 }

@@ -46,29 +46,15 @@ public class LoadingScreen : MonoBehaviour
 	/// </summary>
 	public void BeginShow(TimeoutHandler onHiddenCallback, bool blockInput, bool showClouds, bool switchScene, bool doZoom, bool showSearchBar)
 	{
-		GameLog.info("LoadingScreen.BeginShow switchScene=" + switchScene);
-
 		onHidden = onHiddenCallback;
 		zoomOnHide = doZoom;
 		isHiding = false;
 		transitionId++;
 
-		if (InputBlocker != null)
-		{
-			InputBlocker.SetActive(blockInput);
-		}
-		if (Clouds != null)
-		{
-			Clouds.SetActive(showClouds);
-		}
-		if (SearchBar != null)
-		{
-			SearchBar.SetActive(showSearchBar);
-		}
-		if (ServiceLocator.LoadingScreenCamera != null)
-		{
-			ServiceLocator.LoadingScreenCamera.zoomScale = 1f;
-		}
+		InputBlocker.SetActive(blockInput);
+		Clouds.SetActive(showClouds);
+		SearchBar.SetActive(showSearchBar);
+		ServiceLocator.LoadingScreenCamera.zoomScale = 1f;
 
 		bool alreadyCovering = IsShown && !isShowing;
 		gameObject.SetActive(true);
@@ -123,8 +109,6 @@ public class LoadingScreen : MonoBehaviour
 			return;
 		}
 
-		GameLog.info("LoadingScreen.BeginHide");
-
 		isHiding = true;
 		isShowing = false;
 		switchScenePending = false;
@@ -156,7 +140,7 @@ public class LoadingScreen : MonoBehaviour
 		float elapsed = 0f;
 		while (elapsed < HideDuration)
 		{
-			if (zoomOnHide && ServiceLocator.LoadingScreenCamera != null)
+			if (zoomOnHide)
 			{
 				ServiceLocator.LoadingScreenCamera.zoomScale = Mathf.Lerp(1f, ZoomScale, elapsed / HideDuration);
 			}
@@ -169,10 +153,7 @@ public class LoadingScreen : MonoBehaviour
 			yield break;
 		}
 
-		if (ServiceLocator.LoadingScreenCamera != null)
-		{
-			ServiceLocator.LoadingScreenCamera.zoomScale = 1f;
-		}
+		ServiceLocator.LoadingScreenCamera.zoomScale = 1f;
 
 		isHiding = false;
 		IsShown = false;

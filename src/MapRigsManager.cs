@@ -12,9 +12,9 @@ public class MapRigsManager : BaseUpdateable
 	/// <summary>
 	/// Walking speed in world units a second.
 	/// </summary>
-	public static float WALK_SPEED = 60f;
-	public static float MIN_IDLE_SECONDS = 3f;
-	public static float MAX_IDLE_SECONDS = 8f;
+	private const float WALK_SPEED = 60f;
+	private const float MIN_IDLE_SECONDS = 3f;
+	private const float MAX_IDLE_SECONDS = 8f;
 
 	private class MapRig
 	{

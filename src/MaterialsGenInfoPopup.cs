@@ -16,7 +16,7 @@ public class MaterialsGenInfoPopup : InfoPopup
 		currentValue = harvest.GetCurrentHarvestRate(persistentData) * 60.0 * 60.0;
 		capacityValue = harvest.HarvestCapacity;
 
-		RateLabel.text = JB.LocWithParams("info_production_rate", Hash.Create("resourceName", JB.Loc(harvest.HarvestResource, "Resources"), "rate", currentValue.ToString("N0")));
+		RateLabel.text = JB.LocWithParams("rate_per_hour", Hash.Create("resourceName", JB.Loc(harvest.HarvestResource, "Resources"), "rate", currentValue.ToString("N0")));
 		Capacity.text = JB.LocWithParams("upgrade_capacity_label", Hash.Create("resourceName", JB.Loc("{0}_title".Fmt(entityTemplate.GetEntityTemplateId()), "Buildings"), "resourceCapacityNumber", capacityValue.ToString("N0")));
 		ServiceLocator.UIManager.OnPopupReady(this);
 	}

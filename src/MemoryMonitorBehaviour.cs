@@ -8,8 +8,6 @@ public class MemoryMonitorBehaviour : MonoBehaviour
 {
 	public const float REPORT_INTERVAL_SECONDS = 30f;
 
-	public static MemoryMonitorBehaviour Instance;
-
 	public static float LastLoadTime;
 
 	public float FramesPerSecond;
@@ -24,15 +22,9 @@ public class MemoryMonitorBehaviour : MonoBehaviour
 
 	public static void Init(GameObject root)
 	{
-		if (root == null)
+		if (root.GetComponent<MemoryMonitorBehaviour>() == null)
 		{
-			return;
-		}
-
-		Instance = root.GetComponent<MemoryMonitorBehaviour>();
-		if (Instance == null)
-		{
-			Instance = root.AddComponent<MemoryMonitorBehaviour>();
+			root.AddComponent<MemoryMonitorBehaviour>();
 		}
 	}
 

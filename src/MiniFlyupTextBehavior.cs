@@ -38,10 +38,6 @@ public class MiniFlyupTextBehavior : MonoBehaviour
 	{
 		this.SetTimeout(HangTime, delegate
 		{
-			if (this == null)
-			{
-				return;
-			}
 			TweenUtil.FadeOut(Text.gameObject, FadeTime, 0f, OnFadeComplete);
 		});
 	}

@@ -19,10 +19,8 @@ public class MultiObjectPool
 	/// </summary>
 	public bool TagObjectsOnInit = false;
 
-	/// <summary>
-	/// The most copies kept for a pool that Checkout created.
-	/// </summary>
-	public int DefaultMaxSize = 10;
+	// The most copies kept for a pool that Checkout created.
+	private const int DefaultMaxSize = 10;
 
 	private class Pool
 	{

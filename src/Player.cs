@@ -219,7 +219,7 @@ public class Player : MonoBehaviour
 		LifetimeSpendUSD = data.SafeGetDouble("LifetimeSpendUSD", 0);
 
 		PendingGrants = new Dictionary<string, List<Grant>>();
-		Dictionary<string, object> pending = data.ContainsKey("PendingGrants") ? data.GetSubtree("PendingGrants") : null;
+		Dictionary<string, object> pending = data.GetSubtree("PendingGrants");
 		if (pending != null)
 		{
 			foreach (KeyValuePair<string, object> kvp in pending)
@@ -273,11 +273,6 @@ public class Player : MonoBehaviour
 	/// </summary>
 	public void loadFromLocalData(List<CombatHeroElement> heroes)
 	{
-		if (heroes == null)
-		{
-			return;
-		}
-
 		foreach (CombatHeroElement hero in heroes)
 		{
 			EntityPersistentData data;
@@ -296,19 +291,7 @@ public class Player : MonoBehaviour
 				data = new EntityPersistentData();
 				data.Initialize(template);
 				data.Stats.EvolveLevel = hero.Evolve > 0 ? hero.Evolve : 1;
-				data.Stats.HairType = hero.HairType;
 				data.Stats.XP = ServiceLocator.GrowthCurveManager.GetXpRequiredForHeroLevel(hero.Level);
-				if (data.Stats.Traits == null)
-				{
-					data.Stats.Traits = new Dictionary<string, int>();
-				}
-				if (hero.Traits != null)
-				{
-					foreach (CombatTraitElement trait in hero.Traits)
-					{
-						data.Stats.Traits[trait.Name] = trait.Level;
-					}
-				}
 				data.Stats.SyncWithCombatConfig(hero, statComponent);
 			}
 
@@ -325,7 +308,7 @@ public class Player : MonoBehaviour
 	protected static Dictionary<string, double> ReadDoubles(Dictionary<string, object> data, string key)
 	{
 		Dictionary<string, double> result = new Dictionary<string, double>();
-		Dictionary<string, object> raw = data.ContainsKey(key) ? data[key] as Dictionary<string, object> : null;
+		Dictionary<string, object> raw = data.GetSubtree(key);
 		if (raw != null)
 		{
 			foreach (KeyValuePair<string, object> kvp in raw)
@@ -381,7 +364,7 @@ public class Player : MonoBehaviour
 	protected static Dictionary<string, EntityPersistentData> ReadEntities(Dictionary<string, object> data, string key)
 	{
 		Dictionary<string, EntityPersistentData> result = new Dictionary<string, EntityPersistentData>();
-		Dictionary<string, object> raw = data.ContainsKey(key) ? data[key] as Dictionary<string, object> : null;
+		Dictionary<string, object> raw = data.GetSubtree(key);
 		if (raw != null)
 		{
 			foreach (KeyValuePair<string, object> kvp in raw)
@@ -476,7 +459,6 @@ public class Player : MonoBehaviour
 	public void OnUserUIIdled()
 	{
 		LastLogoutDate = PlayerNowTime;
-		GameLog.info("Player " + PlayerId + " went idle");
 	}
 
 	public void SendSupportEmail()
@@ -1047,8 +1029,7 @@ public class Player : MonoBehaviour
 
 	public double GetCounterValue(string name, double defaultValue)
 	{
-		double value;
-		return Counters.TryGetValue(name, out value) ? value : defaultValue;
+		return Counters.GetOrDefault(name, defaultValue);
 	}
 
 	public void SetCounterValue(string name, double counterVal)
@@ -1069,8 +1050,7 @@ public class Player : MonoBehaviour
 	public double GetDailyCounterValue(string name, double defaultValue = 0)
 	{
 		CheckDailyReset();
-		double value;
-		return DailyCounters.TryGetValue(name, out value) ? value : defaultValue;
+		return DailyCounters.GetOrDefault(name, defaultValue);
 	}
 
 	public void SetDailyCounterValue(string name, double value)
@@ -1091,8 +1071,7 @@ public class Player : MonoBehaviour
 
 	public double GetFlagValue(string name, double defaultValue = 0)
 	{
-		double value;
-		return Flags.TryGetValue(name, out value) ? value : defaultValue;
+		return Flags.GetOrDefault(name, defaultValue);
 	}
 
 	public void setFlag(string name, double value)
@@ -1115,8 +1094,7 @@ public class Player : MonoBehaviour
 	/// </summary>
 	public double GetTicker(string name)
 	{
-		double value;
-		return Tickers.TryGetValue(name, out value) ? value : -1;
+		return Tickers.GetOrDefault(name, -1);
 	}
 
 	public void AddTicker(string name, double endTime)
@@ -1130,20 +1108,14 @@ public class Player : MonoBehaviour
 	/// </summary>
 	public double UpdatePlayerHistory(string counterName, double deltaVal, double defaultValue = 0)
 	{
-		double value;
-		if (!PlayerHistory.TryGetValue(counterName, out value))
-		{
-			value = defaultValue;
-		}
-		value += deltaVal;
+		double value = PlayerHistory.GetOrDefault(counterName, defaultValue) + deltaVal;
 		PlayerHistory[counterName] = value;
 		return value;
 	}
 
 	public double GetPlayerHistoryValue(string counterName)
 	{
-		double value;
-		return PlayerHistory.TryGetValue(counterName, out value) ? value : 0;
+		return PlayerHistory.GetOrDefault(counterName, 0);
 	}
 
 	public void ClaimAchievement(string achievementId)
@@ -1162,8 +1134,7 @@ public class Player : MonoBehaviour
 	public int CheckJobHistory(string jobEtId)
 	{
 		CheckDailyReset();
-		int tries;
-		return JobHistory.TryGetValue(jobEtId, out tries) ? tries : 0;
+		return JobHistory.GetOrDefault(jobEtId, 0);
 	}
 
 	public void IncrementJobHistory(string jobEtId)
@@ -1294,16 +1265,12 @@ public class Player : MonoBehaviour
 		double price = 0;
 		if (ServiceLocator.IAP != null)
 		{
-			List<InAppPurchaseComponent> available = ServiceLocator.IAP.GetAvailablePurchases();
-			if (available != null)
+			foreach (InAppPurchaseComponent iap in ServiceLocator.IAP.GetAvailablePurchases())
 			{
-				foreach (InAppPurchaseComponent iap in available)
+				if (iap.SkuName == skuName)
 				{
-					if (iap != null && iap.SkuName == skuName)
-					{
-						price = Convert.ToDouble(iap.DefaultMSRP);
-						break;
-					}
+					price = Convert.ToDouble(iap.DefaultMSRP);
+					break;
 				}
 			}
 		}

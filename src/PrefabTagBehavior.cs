@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Marks the wrapper of a pooled effect prefab. When the effect inside is used without its wrapper,
-/// ApplyCopy carries the marking (tag and layer) over to it.
+/// Marks a pooled copy with the name of the prefab it was made from. When the effect inside a
+/// wrapper is used without the wrapper, ApplyCopy carries the marking over to it.
 /// </summary>
 public class PrefabTagBehavior : MonoBehaviour
 {
@@ -15,8 +15,6 @@ public class PrefabTagBehavior : MonoBehaviour
 		{
 			copy = target.AddComponent<PrefabTagBehavior>();
 		}
-		copy.Tag = string.IsNullOrEmpty(Tag) ? gameObject.tag : Tag;
-		target.tag = gameObject.tag;
-		target.layer = gameObject.layer;
+		copy.Tag = Tag;
 	}
 }

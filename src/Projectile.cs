@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A missile in flight (an arrow, a fireball): it travels from where it was fired to its target
-/// point at Speed units a second, rising by Arc at mid-flight, turning along its path when it
+/// point at its speed (units a second), rising by its arc at mid-flight, turning along its path when it
 /// may rotate. On arrival it runs OnImpactCallback (with Projectile.current naming it, so the
 /// impact's effects can start from it) and is removed. It holds still while the fight is paused
 /// or in bullet time, and steps with the fight's fixed 1/60 s clock.
@@ -18,23 +18,22 @@ public class Projectile : MonoBehaviour
 
 	public TimeoutHandler OnImpactCallback;
 
-	public Vector3 From;
-	public Vector3 To;
-	public float Speed;
-	public float Arc;
-	public bool CanRotate;
-
+	protected Vector3 from;
+	protected Vector3 to;
+	protected float speed;
+	protected float arc;
+	protected bool canRotate;
 	protected float distance;
 	protected float travelled;
 	protected bool isFlying;
 
 	public void Launch(Vector3 from, Vector3 to, float speed, bool canRotate, float arc)
 	{
-		From = from;
-		To = to;
-		Speed = speed > 0f ? speed : DEFAULT_SPEED;
-		CanRotate = canRotate;
-		Arc = arc;
+		this.from = from;
+		this.to = to;
+		this.speed = speed > 0f ? speed : DEFAULT_SPEED;
+		this.canRotate = canRotate;
+		this.arc = arc;
 		distance = Vector3.Distance(new Vector3(from.x, from.y, 0f), new Vector3(to.x, to.y, 0f));
 		travelled = 0f;
 		isFlying = true;
@@ -58,15 +57,15 @@ public class Projectile : MonoBehaviour
 		{
 			step *= 2f;
 		}
-		travelled += Speed * step;
+		travelled += speed * step;
 		float t = distance > 0f ? Mathf.Clamp01(travelled / distance) : 1f;
 
 		Vector3 previous = gameObject.transform.position;
-		Vector3 pos = Vector3.Lerp(From, To, t);
-		pos.y += Arc * 4f * t * (1f - t);
+		Vector3 pos = Vector3.Lerp(from, to, t);
+		pos.y += arc * 4f * t * (1f - t);
 		gameObject.transform.position = pos;
 
-		if (CanRotate)
+		if (canRotate)
 		{
 			Vector3 direction = pos - previous;
 			if (direction.x != 0f || direction.y != 0f)

@@ -4,11 +4,9 @@
 /// </summary>
 public static class PurchaseUtil
 {
-	public const string PREMIUM_RESOURCE = "e_resource_premium";
-
 	public static bool CanAffordPremiumPurchase(double gemCost)
 	{
-		return GameState.Player.GetResourceValue(PREMIUM_RESOURCE) >= gemCost;
+		return GameState.Player.GetResourceValue(Player.RESOURCE_PREMIUM) >= gemCost;
 	}
 
 	/// <summary>
@@ -25,6 +23,6 @@ public static class PurchaseUtil
 	public static void ShowConfirmPremiumSpendPopup(string title, string body, double gemCost, EventDelegate onConfirmed)
 	{
 		OneButtonPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", true, false);
-		popup.SetupBuy(title, body, gemCost.ToString("N0"), onConfirmed, PREMIUM_RESOURCE);
+		popup.SetupBuy(title, body, gemCost.ToString("N0"), onConfirmed, Player.RESOURCE_PREMIUM);
 	}
 }

@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The entry screen of a mission fight (a combat template with ShowEntryScreen): the mission's
-/// title and food cost with Fight and Back buttons. Fight starts the intro; the screen then slides
-/// away and hands over to the combat HUD.
+/// title and food cost. When the fight starts the screen slides away and hands over to the combat
+/// HUD.
 /// </summary>
 public class PveViewOpponentHUD : MonoBehaviour
 {
@@ -18,8 +18,6 @@ public class PveViewOpponentHUD : MonoBehaviour
 	public UILabel FoodCostLabel;
 
 	public UILabel FightButtonLabel;
-
-	protected bool isTransitioning;
 
 	protected PumpQueue actionPump;
 
@@ -37,35 +35,12 @@ public class PveViewOpponentHUD : MonoBehaviour
 		ServiceLocator.SoundManager.AddBackgroundMusic("CombatSelectTheme");
 	}
 
-	public void OnFightClick()
-	{
-		if (isTransitioning)
-		{
-			return;
-		}
-		isTransitioning = true;
-		ServiceLocator.SoundManager.PlayClip("GM_press_start_combat_button_01");
-		PvpMapScene scene = ServiceLocator.SceneManager.GetActiveScene() as PvpMapScene;
-		scene.Intro();
-	}
-
-	public void OnBackClick()
-	{
-		if (isTransitioning)
-		{
-			return;
-		}
-		isTransitioning = true;
-		ServiceLocator.PvpManager.ExitCombat();
-	}
-
 	/// <summary>
 	/// Slides the header up and the footer down by 200 units over 0.5 s, hides them, then waits a
 	/// further 1 s before invoking callback.
 	/// </summary>
 	public void TransitionOut(TimeoutHandler callback)
 	{
-		isTransitioning = true;
 		float duration = 0.5f;
 		float moveAmt = 200f;
 

@@ -36,7 +36,7 @@ public class PvpBattleResult
 
 	public bool HasExtraRewards
 	{
-		get { return ExtraRewards != null && ExtraRewards.Count > 0; }
+		get { return ExtraRewards.Count > 0; }
 	}
 
 	/// <summary>
@@ -44,11 +44,6 @@ public class PvpBattleResult
 	/// </summary>
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
-		if (data == null)
-		{
-			return;
-		}
-
 		AttackerId = data.SafeGetString("AttackerId", null);
 		AttackerName = data.SafeGetString("AttackerName", null);
 		DefenderName = data.SafeGetString("DefenderName", null);
@@ -69,7 +64,7 @@ public class PvpBattleResult
 		TauntId = data.SafeGetString("TauntId", null);
 
 		ExtraRewards = new Dictionary<string, int>();
-		Dictionary<string, object> extra = data.ContainsKey("ExtraRewards") ? data["ExtraRewards"] as Dictionary<string, object> : null;
+		Dictionary<string, object> extra = data.GetSubtree("ExtraRewards");
 		if (extra != null)
 		{
 			foreach (KeyValuePair<string, object> kvp in extra)

@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The HUD during a fight: the battle timer, one ability button per commanding hero, the stars
-/// earned, and the end-battle (retreat) and settings buttons. It slides in before the fight and
-/// out after it; running out of time or retreating ends the fight.
+/// earned, and the end-battle (retreat) button. It slides in before the fight and out after it;
+/// running out of time or retreating ends the fight.
 /// </summary>
 public class PvpCombatHUD : MonoBehaviour
 {
@@ -19,10 +19,6 @@ public class PvpCombatHUD : MonoBehaviour
 	public GameObject AbilityRoot;
 
 	public UIButton EndBattleButton;
-
-	public GameObject SettingsButton;
-
-	public GameObject DeveloperButton;
 
 	public GameObject[] Stars;
 
@@ -43,8 +39,6 @@ public class PvpCombatHUD : MonoBehaviour
 
 	protected int starsShown;
 
-	protected bool isTransitioning;
-
 	protected PumpQueue actionPump;
 
 	public void Init()
@@ -57,10 +51,7 @@ public class PvpCombatHUD : MonoBehaviour
 				star.SetActive(false);
 			}
 		}
-		if (StarLabel != null)
-		{
-			StarLabel.text = string.Empty;
-		}
+		StarLabel.text = string.Empty;
 
 		timerDisplay = Timer.GetComponent<TimerDisplay>();
 		if (timerDisplay == null)
@@ -73,10 +64,6 @@ public class PvpCombatHUD : MonoBehaviour
 		BuildAbilities();
 		AbilityRoot.SetActive(false);
 
-		if (DeveloperButton != null)
-		{
-			DeveloperButton.SetActive(GameConstants.isEditor);
-		}
 		SyncFTUEHud();
 	}
 
@@ -104,8 +91,8 @@ public class PvpCombatHUD : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The retreat button (where the fight allows quitting) and settings are only offered once
-	/// the tutorials are done.
+	/// The retreat button (where the fight allows quitting) is only offered once the tutorials are
+	/// done.
 	/// </summary>
 	public void SyncFTUEHud()
 	{
@@ -118,10 +105,6 @@ public class PvpCombatHUD : MonoBehaviour
 			canQuit = combatComponent != null && combatComponent.CanQuit;
 		}
 		EndBattleButton.gameObject.SetActive(tutorialDone && canQuit && !ServiceLocator.PvpManager.IsReplay);
-		if (SettingsButton != null)
-		{
-			SettingsButton.SetActive(tutorialDone);
-		}
 	}
 
 	public void ShowAbilities()
@@ -145,10 +128,7 @@ public class PvpCombatHUD : MonoBehaviour
 			TweenUtil.Pulse(star, 1.4f, 0.3f);
 		}
 		starsShown++;
-		if (StarLabel != null)
-		{
-			StarLabel.text = JB.Loc(reasonKey);
-		}
+		StarLabel.text = JB.Loc(reasonKey);
 		ServiceLocator.UIManager.ShowFlyupText(JB.Loc(reasonKey), FlyupTextBehavior.GOLD, "FlyupText");
 	}
 
@@ -192,18 +172,6 @@ public class PvpCombatHUD : MonoBehaviour
 		ServiceLocator.CombatManager.Finish();
 	}
 
-	/* Buttons */
-
-	public void OnEndBattleClick()
-	{
-		if (ServiceLocator.UIManager.NumPopups > 0)
-		{
-			return;
-		}
-		RetreatPopup = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", true, false);
-		RetreatPopup.Setup2Buttons(JB.Loc("retreat_title"), JB.Loc("retreat_body"), JB.Loc("button_label_retreat"), JB.Loc("button_label_fight"), this, "OnQuitConfirmClick", null);
-	}
-
 	/// <summary>
 	/// The player retreats: the round records the forfeit and the fight finishes.
 	/// </summary>
@@ -215,18 +183,6 @@ public class PvpCombatHUD : MonoBehaviour
 		ServiceLocator.CombatManager.Finish();
 	}
 
-	public void OnSettingsClick()
-	{
-		PVPSettingsPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<PVPSettingsPopup>("PVPSettingsPopup", true, false);
-		popup.Setup(this);
-	}
-
-	public void OnDeveloperClick()
-	{
-		DeveloperPopup popup = ServiceLocator.UIManager.OpenPopupImmediate<DeveloperPopup>("DeveloperPopup", true, false);
-		popup.Setup(this);
-	}
-
 	/* Transitions */
 
 	/// <summary>
@@ -234,7 +190,6 @@ public class PvpCombatHUD : MonoBehaviour
 	/// </summary>
 	public void TransitionIn(TimeoutHandler callback)
 	{
-		isTransitioning = true;
 		float duration = 0.5f;
 		float moveAmt = 200f;
 
@@ -247,14 +202,7 @@ public class PvpCombatHUD : MonoBehaviour
 
 		actionPump = new PumpQueue();
 		actionPump.Interval = 0;
-		actionPump.OnCompleteCallback = delegate
-		{
-			isTransitioning = false;
-			if (callback != null)
-			{
-				callback();
-			}
-		};
+		actionPump.OnCompleteCallback = callback;
 		actionPump.AddMove(HeaderRoot, headerPos, duration);
 		actionPump.AddMove(FooterRoot, footerPos, duration);
 		actionPump.AddPause(duration);
@@ -266,7 +214,6 @@ public class PvpCombatHUD : MonoBehaviour
 	/// </summary>
 	public void TransitionOut()
 	{
-		isTransitioning = true;
 		float duration = 0.5f;
 		float moveAmt = 200f;
 
@@ -279,7 +226,6 @@ public class PvpCombatHUD : MonoBehaviour
 		{
 			HeaderRoot.SetActive(false);
 			FooterRoot.SetActive(false);
-			isTransitioning = false;
 		});
 		actionPump.Start();
 	}

@@ -12,8 +12,9 @@ public class RecruitInfoPopup : InfoPopup
 	{
 		base.Init(entityId, entityTemplate, persistentData);
 
-		// Each upgrade level unlocks one more tier; level 0 has the first.
-		int level = (persistentData != null && persistentData.Upgrade != null) ? persistentData.Upgrade.UpgradeLevel : 0;
+		// Each upgrade level unlocks one more tier; level 0 (or a building without upgrades) has the
+		// first.
+		int level = persistentData.Upgrade != null ? persistentData.Upgrade.UpgradeLevel : 0;
 		currentValue = level + 1;
 		Capacity.text = JB.LocWithParams("info_hero_tiers_unlocked", Hash.Create("tier", currentValue.ToString("N0")));
 

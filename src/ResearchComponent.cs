@@ -61,17 +61,6 @@ public class ResearchComponent : BaseComponent
 	/// </summary>
 	public void BeginResearch(EntityPersistentData building)
 	{
-		if (building.Research == null)
-		{
-			building.Research = new ResearchContainerData();
-			building.Research.Init();
-			building.Research.Data = building;
-		}
-		if (building.Research.ActiveResearch == null)
-		{
-			building.Research.Init();
-		}
-
 		string researchId = GetEntityTemplateId();
 		building.Research.ActiveResearch[researchId] = (int)(ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d);
 

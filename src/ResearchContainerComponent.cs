@@ -106,30 +106,10 @@ public class ResearchContainerComponent : BaseComponent
 	/// </summary>
 	public void CompleteResearch(ResearchInProgress inProgress, bool isRush)
 	{
-		if (inProgress == null)
-		{
-			return;
-		}
+		inProgress.Container.ActiveResearch.Remove(inProgress.EntityTemplateId);
+		ServiceLocator.TriggerManager.HandleTrigger(inProgress.Research.gameObject, "OnComplete", null);
 
-		string buildingId = null;
-		if (inProgress.Container != null)
-		{
-			if (inProgress.Container.ActiveResearch != null)
-			{
-				inProgress.Container.ActiveResearch.Remove(inProgress.EntityTemplateId);
-			}
-			if (inProgress.Container.Data != null)
-			{
-				buildingId = inProgress.Container.Data.EntityId;
-			}
-		}
-
-		if (inProgress.Research != null)
-		{
-			ServiceLocator.TriggerManager.HandleTrigger(inProgress.Research.gameObject, "OnComplete", null);
-		}
-
-		CompleteResearchTransaction transaction = new CompleteResearchTransaction(buildingId, inProgress.EntityTemplateId, isRush);
+		CompleteResearchTransaction transaction = new CompleteResearchTransaction(inProgress.Container.Data.EntityId, inProgress.EntityTemplateId, isRush);
 		transaction.queue();
 	}
 }

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A research running in a lab: which, since when (server seconds), and the lab's state it
 /// belongs to.
@@ -13,10 +11,6 @@ public class ResearchInProgress
 
 	public bool IsComplete
 	{
-		get
-		{
-			int duration = Research != null ? Research.DurationSeconds : 0;
-			return ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d >= StartedAt + duration;
-		}
+		get { return ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d >= StartedAt + Research.DurationSeconds; }
 	}
 }

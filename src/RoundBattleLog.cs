@@ -24,8 +24,7 @@ public class RoundBattleLog
 	/// </summary>
 	public int GetHealth(string entityId)
 	{
-		int value;
-		return m_Health.TryGetValue(entityId, out value) ? value : 0;
+		return m_Health.GetOrDefault(entityId, 0);
 	}
 
 	public void SetHealth(string entityId, int health)
@@ -35,8 +34,7 @@ public class RoundBattleLog
 
 	public int GetMeter(string entityId)
 	{
-		int value;
-		return m_Meter.TryGetValue(entityId, out value) ? value : 0;
+		return m_Meter.GetOrDefault(entityId, 0);
 	}
 
 	public void SetMeter(string entityId, int meter)

@@ -73,7 +73,7 @@ public class RowFormation : IFormation
 			return;
 		}
 
-		bool isOffense = Team == null || Team.IsOffense;
+		bool isOffense = Team.IsOffense;
 		float limit = isOffense ? float.PositiveInfinity : float.NegativeInfinity;
 		foreach (CombatEntryComponent entry in front)
 		{

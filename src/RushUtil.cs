@@ -7,8 +7,6 @@ using UnityEngine;
 /// </summary>
 public static class RushUtil
 {
-	public const string PREMIUM_RESOURCE = "e_resource_premium";
-
 	/// <summary>
 	/// The entity id of the cheapest upgrade to rush, or null when nothing is upgrading.
 	/// </summary>
@@ -58,10 +56,6 @@ public static class RushUtil
 		EntityPersistentData data = GameState.Map.Fixtures[entityId];
 		GameObject template = ServiceLocator.EntityTemplates.getEntityTemplateByName(data.EntityTemplateId);
 		UpgradeComponent upgrade = template.GetComponent<UpgradeComponent>();
-		if (upgrade == null || data.Upgrade == null)
-		{
-			return int.MaxValue;
-		}
 
 		int remainingTime = (int)(data.Upgrade.UpgradeCompleteTime - ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d);
 		if (remainingTime < 0)
@@ -72,6 +66,6 @@ public static class RushUtil
 		Dictionary<string, object> context = new Dictionary<string, object>();
 		context["timeRemaining"] = remainingTime;
 		Dictionary<string, int> amounts = upgrade.UpgradeRequirements.GetConsumeAmounts("Rush", context);
-		return amounts != null && amounts.ContainsKey(PREMIUM_RESOURCE) ? amounts[PREMIUM_RESOURCE] : 0;
+		return amounts.GetOrDefault(Player.RESOURCE_PREMIUM, 0);
 	}
 }

@@ -115,6 +115,8 @@ public class ServiceLocatorDependencyAction : IDependencyAction
         go.name = "HookManager";
         ServiceLocator.UIHookManager = go.AddComponent<UIHookManager>();
         go.name = "UIHookManager";
+        // Each accepted button click may end the running tutorial step.
+        UIButton.onAnyButtonClick = delegate(UIButton button) { ServiceLocator.UIHookManager.TryEndOnUIClick(button.gameObject); };
         
         ServiceLocator.RecruitmentManager = new RecruitmentManager();
         ServiceLocator.HospitalManager = new HospitalManager();

@@ -17,7 +17,7 @@ public class StatisticsData : BaseComponentPersistentData
 	public int HairType = 1;
 	public List<string> CurrentEquipment;
 	public int[] EnchantmentLevels;
-	public Dictionary<string, int> Traits;
+	public Dictionary<string, int> Traits = new Dictionary<string, int>();
 
 	public double StrengthBonus;
 	public double AgilityBonus;
@@ -94,10 +94,6 @@ public class StatisticsData : BaseComponentPersistentData
 	public override void LoadPersistentData(Dictionary<string, object> componentData, EntityPersistentData bag)
 	{
 		base.LoadPersistentData(componentData, bag);
-		if (componentData == null)
-		{
-			return;
-		}
 
 		if (componentData.ContainsKey("CurrentEquipment"))
 		{
@@ -133,11 +129,7 @@ public class StatisticsData : BaseComponentPersistentData
 		}
 
 		Traits = new Dictionary<string, int>();
-		Dictionary<string, object> traits = null;
-		if (componentData.ContainsKey("Traits"))
-		{
-			traits = componentData["Traits"] as Dictionary<string, object>;
-		}
+		Dictionary<string, object> traits = componentData.GetSubtree("Traits");
 		if (traits != null)
 		{
 			foreach (KeyValuePair<string, object> pair in traits)
@@ -203,10 +195,6 @@ public class StatisticsData : BaseComponentPersistentData
 			HairType = stats.HairType;
 		}
 
-		if (Traits == null)
-		{
-			Traits = new Dictionary<string, int>();
-		}
 		if (hero.Traits != null)
 		{
 			foreach (CombatTraitElement trait in hero.Traits)

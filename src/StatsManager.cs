@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,15 +9,11 @@ using UnityEngine;
 /// </summary>
 public class StatsManager
 {
-	/// <summary>
-	/// The Countly key used once the server marks the device as a staging device.
-	/// </summary>
-	public static string COUNTLY_DEV_APP_ID = "YOUR_COUNTLY_DEV_APP_KEY";
+	// The Countly key used once the server marks the device as a staging device.
+	private const string COUNTLY_DEV_APP_ID = "YOUR_COUNTLY_DEV_APP_KEY";
 
-	/// <summary>
-	/// Only one launch in this many sends the events passed to CountSample.
-	/// </summary>
-	public static int SAMPLE_RATE = 10;
+	// Only one launch in this many sends the events passed to CountSample.
+	private const int SAMPLE_RATE = 10;
 
 	private static readonly string[] TAXONOMY = new string[] { "kingdom", "phylum", "class", "order", "family", "genus", "species", "variety" };
 
@@ -161,7 +156,7 @@ public class StatsManager
 	/// </summary>
 	public void CountSample(params string[] names)
 	{
-		if (SAMPLE_RATE <= 1 || PlayerPreferences.WarnSampling % SAMPLE_RATE == 0)
+		if (PlayerPreferences.WarnSampling % SAMPLE_RATE == 0)
 		{
 			Count(names);
 		}
@@ -288,14 +283,7 @@ public class StatsManager
 
 		if (m_Countly != null && m_Countly.Enabled)
 		{
-			try
-			{
-				m_Countly.Count(eventName, sum, segmentation);
-			}
-			catch (Exception e)
-			{
-				GameLog.warn("[STATS] could not post " + eventName + ": " + e.Message);
-			}
+			m_Countly.Count(eventName, sum, segmentation);
 		}
 	}
 

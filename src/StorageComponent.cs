@@ -42,12 +42,6 @@ public class StorageComponent : BaseComponent
 	/// </summary>
 	public void StoreHero(EntityPersistentData persistData, string sourceBuilding, string residentId)
 	{
-		if (persistData.Storage == null)
-		{
-			persistData.Storage = new StorageData();
-			persistData.Storage.Init();
-			persistData.Storage.Data = persistData;
-		}
 		if (!persistData.Storage.Residents.Contains(residentId))
 		{
 			persistData.Storage.Residents.Add(residentId);

@@ -79,7 +79,6 @@ public class TraitComponent : BaseComponent
 			}
 			m_SortedActions = sorted;
 		}
-		// A copy, so callers may drop entries while they search.
-		return new List<CombatActionComponent>(m_SortedActions);
+		return m_SortedActions;
 	}
 }

@@ -1,13 +1,6 @@
 /// <summary>
-/// One trait (ability) fired in combat: by which entry, which trait, and at which combat step.
+/// One trait (ability) fired in combat; CombatManager keeps a list of them that nothing reads yet.
 /// </summary>
 public class TraitLog
 {
-	public string EntityId;
-	public string TraitEntityTemplateId;
-	public int Step;
-
-	public TraitLog()
-	{
-	}
 }

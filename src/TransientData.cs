@@ -15,11 +15,8 @@ public class TransientData : BaseComponentPersistentData
 
 	public override void LoadPersistentData(Dictionary<string, object> componentData, EntityPersistentData bag)
 	{
-		if (componentData != null)
-		{
-			EndTime = (int)componentData.SafeGetDouble("EndTime", 0);
-			Uses = componentData.SafeGetInt("Uses", 0);
-		}
+		EndTime = (int)componentData.SafeGetDouble("EndTime", 0);
+		Uses = componentData.SafeGetInt("Uses", 0);
 		Data = bag;
 	}
 }

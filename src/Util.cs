@@ -306,7 +306,7 @@ public static class Util
 
 	/// <summary>
 	/// Starts loading what the hero reveal shows (the hero's portrait and icon) so it is ready
-	/// when the reveal opens. The loaded objects only warm the cache and are dropped.
+	/// when the reveal opens (ResourceCache.Prefetch drops the objects it makes).
 	/// </summary>
 	public static void PrefetchHeroRevealAssets(EntityPersistentData hero)
 	{
@@ -322,19 +322,11 @@ public static class Util
 		}
 		if (!string.IsNullOrEmpty(assets.Profile))
 		{
-			ServiceLocator.ResourceCache.Prefetch(assets.Profile, DropPrefetched);
+			ServiceLocator.ResourceCache.Prefetch(assets.Profile);
 		}
 		if (!string.IsNullOrEmpty(assets.Icon))
 		{
-			ServiceLocator.ResourceCache.Prefetch(assets.Icon, DropPrefetched);
-		}
-	}
-
-	private static void DropPrefetched(GameObject go)
-	{
-		if (go != null)
-		{
-			UnityEngine.Object.Destroy(go);
+			ServiceLocator.ResourceCache.Prefetch(assets.Icon);
 		}
 	}
 

@@ -13,4 +13,16 @@ namespace UnityEngine
 	public sealed class HideInInspector : Attribute
 	{
 	}
+
+	/// <summary>Components that AddComponent adds first, when the object lacks them.</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public readonly Type m_Type0;
+
+		public RequireComponent(Type requiredComponent)
+		{
+			m_Type0 = requiredComponent;
+		}
+	}
 }

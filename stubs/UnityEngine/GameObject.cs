@@ -98,6 +98,13 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (GetComponent(required.m_Type0) == null)
+				{
+					AddComponent(required.m_Type0);
+				}
+			}
 			Component component = (Component)Activator.CreateInstance(componentType, true);
 			if (component is Transform t)
 			{

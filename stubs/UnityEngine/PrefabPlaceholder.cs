@@ -93,7 +93,7 @@ namespace UnityEngine
 			return component;
 		}
 
-		static void FillFields(Component component, int depth)
+		internal static void FillFields(Component component, int depth)
 		{
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			for (Type t = component.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -104,9 +104,13 @@ namespace UnityEngine
 						continue;
 					if (!IsSerialized(field) || field.GetValue(component) as Object != null)
 						continue;
-					GameObject child = new GameObject(field.Name, false);
-					child.transform.SetParent(component.transform, false);
-					if (fieldType == typeof(GameObject))
+					Transform held = component.transform.Find(field.Name);
+					GameObject child = held != null ? held.gameObject : new GameObject(field.Name, false);
+					if (held == null)
+						child.transform.SetParent(component.transform, false);
+					if (held != null && typeof(Component).IsAssignableFrom(fieldType) && fieldType != typeof(Transform) && child.GetComponent(fieldType) != null)
+						field.SetValue(component, child.GetComponent(fieldType));
+					else if (fieldType == typeof(GameObject))
 						field.SetValue(component, child);
 					else if (fieldType == typeof(Transform))
 						field.SetValue(component, child.transform);

@@ -49,7 +49,7 @@ namespace UnityEngine
 			}
 			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
-				GameObject prefab = PrefabPlaceholder.Build(leaf, path);
+				GameObject prefab = HeldPrefab.Load(root, path) ?? PrefabPlaceholder.Build(leaf, path);
 				if (type == typeof(Object) || type == typeof(GameObject))
 					return prefab;
 				return prefab.GetComponent(type) ?? PrefabPlaceholder.AddFilled(prefab, type);

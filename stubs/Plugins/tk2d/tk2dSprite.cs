@@ -76,6 +76,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 	}
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
 	[SerializeField] protected tk2dSpriteCollectionData collection;

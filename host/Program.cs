@@ -1,0 +1,86 @@
+// The host's command line: Host --server URL [--resources DIR] [--data DIR]. It starts the game against the
+// server, then reads input lines from stdin, one a line:
+//   tap PATH          the click NGUI's UICamera sends to the object at that hierarchy path
+//   type PATH TEXT    the text typed into the UIInput at PATH, submitted
+//   alert BUTTON      a tap on that button of the platform alert on screen
+//   wait SECONDS      runs frames for that much game time
+//   show              the active scene, the open popups and each visible label's text
+//   quit              ends the game (as does the end of the input)
+using System;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string server = null, resources = null, data = null;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			switch (args[i])
+			{
+				case "--server": server = args[i + 1]; break;
+				case "--resources": resources = args[i + 1]; break;
+				case "--data": data = args[i + 1]; break;
+				default: return Usage("Unknown option " + args[i]);
+			}
+		}
+		if (server == null)
+			return Usage("--server is required");
+		if (!server.EndsWith("/"))
+			server += "/";
+
+		GameHost host = new GameHost(resources, data);
+		host.Start(server);
+		string line;
+		while (!host.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			int space = line.IndexOf(' ');
+			string command = space < 0 ? line : line.Substring(0, space);
+			string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+			switch (command)
+			{
+				case "":
+					break;
+				case "tap":
+					Report(host.Tap(rest), "no active object at " + rest);
+					break;
+				case "type":
+					Report(host.Type(rest), "no active UIInput in " + rest);
+					break;
+				case "alert":
+					Report(host.ClickAlert(rest), "no alert on screen");
+					break;
+				case "wait":
+					float seconds;
+					if (float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+						host.RunSeconds(seconds);
+					else
+						Console.WriteLine("? wait SECONDS");
+					break;
+				case "show":
+					Console.Write(host.Show());
+					break;
+				case "quit":
+					host.Quit();
+					return 0;
+				default:
+					Console.WriteLine("? tap PATH | type PATH TEXT | alert BUTTON | wait SECONDS | show | quit");
+					break;
+			}
+		}
+		host.Quit();
+		return 0;
+	}
+
+	static void Report(bool done, string failure)
+	{
+		Console.WriteLine(done ? "ok" : "? " + failure);
+	}
+
+	static int Usage(string message)
+	{
+		Console.Error.WriteLine(message);
+		Console.Error.WriteLine("usage: Host --server http://127.0.0.1:PORT/ [--resources DIR] [--data DIR]");
+		return 2;
+	}
+}

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The start as a player sees it: the server stand-in on a free 127.0.0.1 port (in-process), the host's
+/// code driving the game from the root scene into the town.
+/// </summary>
+public class StartTests
+{
+	[Fact]
+	public void NewPlayerReachesTheTownWithTheHudShowingTheirResources()
+	{
+		string work = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
+		int port = FreePort();
+		Thread server = new Thread(() => GameServer.Program.Main(new[] { "--port", port.ToString(), "--data", Path.Combine(work, "server") }));
+		server.IsBackground = true;
+		server.Start();
+		Assert.True(WaitForPort(port, TimeSpan.FromSeconds(20)), "the server stand-in did not start");
+
+		EngineHost.Reset();
+		GameHost host = new GameHost(null, Path.Combine(work, "client"));
+		host.Start("http://127.0.0.1:" + port + "/");
+		bool inTown = host.RunUntil(() => host.ActiveSceneName() == "MapScene" && host.Show().Contains("CoinLabel: 1,000"), 30f);
+		string screen = host.Show();
+		host.Quit();
+
+		Assert.True(inTown, screen);
+		Assert.Contains("scene: MapScene", screen);
+		// The new player's wallet (stubs/GameServer/newplayer.json) on the town HUD.
+		Assert.Contains("FoodLabel: 500/5000", screen);
+		Assert.Contains("MaterialLabel: 100", screen);
+		Assert.Contains("PremiumLabel: 50", screen);
+	}
+
+	static int FreePort()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	static bool WaitForPort(int port, TimeSpan timeout)
+	{
+		DateTime end = DateTime.UtcNow + timeout;
+		while (DateTime.UtcNow < end)
+		{
+			try
+			{
+				using (TcpClient client = new TcpClient())
+				{
+					client.Connect(IPAddress.Loopback, port);
+					return true;
+				}
+			}
+			catch (SocketException)
+			{
+				Thread.Sleep(100);
+			}
+		}
+		return false;
+	}
+}

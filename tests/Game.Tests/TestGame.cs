@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Threading;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// The engine's state is static: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// What the boot steps set up for the parts under test: a fresh engine, the entity templates read from
+/// Resources as in the editor, the game clock; and the server stand-in, in-process.
+/// </summary>
+public static class TestGame
+{
+	public static void Start()
+	{
+		EngineHost.Reset();
+		EngineHost.ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+		GameConstants.PARSE_ENTITY_TEMPLATES = true;
+		ServiceLocator.EntityTemplates = new EntityTemplateManager();
+		ServiceLocator.EntityTemplates.loadTemplatesFromPrefab();
+		// The clock as the frame loop and the first batch answer set it.
+		ServiceLocator.time = new GameTime();
+		ServiceLocator.time.updateTimers();
+		ServiceLocator.time.serverAbsoluteTimeInMilliseconds = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		ServiceLocator.time.updateTimers();
+		ServiceLocator.EventManager = new EventManager();
+	}
+
+	/// <summary>
+	/// The server stand-in's answer to the InitUser call of a new account (its own data folder), as the client's JSON
+	/// reader reads it.
+	/// </summary>
+	public static Dictionary<string, object> InitUserAnswer()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		Services services = new Services(new Store(dir, Path.Combine(AppContext.BaseDirectory, "newplayer.json")), new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "test-device" }, { "platformId", "android" } }, null);
+		JsonObject top = new JsonObject
+		{
+			["Userid"] = account["platformUserId"].DeepClone(),
+			["AuthHash"] = account["authHash"].DeepClone(),
+			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = "InitUser" } } }
+		};
+		Dictionary<string, object> body = Json.Deserialize(Protocol.Serialize(services.Batch(top, false))) as Dictionary<string, object>;
+		return ((body["CallResponses"] as List<object>)[0] as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
+	}
+
+	/// <summary>The player InitUserTransaction makes from that answer.</summary>
+	public static Player LoadPlayer(Dictionary<string, object> initUser)
+	{
+		GameState.Player = new GameObject("Player").AddComponent<Player>();
+		GameState.Player.loadFromServerData(initUser["player"] as Dictionary<string, object>, true);
+		return GameState.Player;
+	}
+
+	/// <summary>The server stand-in's program on a free port of 127.0.0.1, serving until the test process ends.</summary>
+	public static string RunServer(string key)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		Thread thread = new Thread(() => GameServer.Program.Main(new[] { "--port", port.ToString(), "--data", dir, "--key", key }));
+		thread.IsBackground = true;
+		thread.Start();
+		for (int i = 0; i < 200; i++)
+		{
+			try
+			{
+				using (TcpClient client = new TcpClient("127.0.0.1", port))
+				{
+					break;
+				}
+			}
+			catch (SocketException)
+			{
+				Thread.Sleep(50);
+			}
+		}
+		return "http://127.0.0.1:" + port + "/";
+	}
+
+	/// <summary>A new account on the running server stand-in, made through its createAccount endpoint.</summary>
+	public static void CreateAccount(string url, out string userId, out string authHash)
+	{
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			Dictionary<string, object> data = (Json.Deserialize(http.GetStringAsync(url + "createAccount?deviceId=" + Guid.NewGuid().ToString("N") + "&platformId=android").Result) as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
+			userId = (string)data["platformUserId"];
+			authHash = (string)data["authHash"];
+		}
+	}
+
+	/// <summary>
+	/// The game's transaction manager posting to the server at url as the signed-in account: what the boot
+	/// steps set up for it (a clock not yet synced, update queue, coroutine runner, scene manager, inbox, stats, credentials).
+	/// </summary>
+	public static TransactionManager Transactions(string url, string userId, string authHash)
+	{
+		GameConstants.BASE_SERVER_URL = url;
+		GameState.Authentication.PlatformUserId = userId;
+		GameState.Authentication.AuthenticationToken = authHash;
+		ServiceLocator.time = new GameTime();
+		ServiceLocator.time.updateTimers();
+		ServiceLocator.UpdateQueue = new UpdateQueue();
+		ServiceLocator.CoroutineEngine = new GameObject("Coroutines").AddComponent<CoroutineRunner>();
+		ServiceLocator.SceneManager = new GameObject("SceneManager").AddComponent<SceneManager>();
+		ServiceLocator.Inbox = new InboxManager();
+		ServiceLocator.Stats = new StatsManager();
+		ServiceLocator.TransactionManager = new TransactionManager();
+		ServiceLocator.TransactionManager.Init();
+		return ServiceLocator.TransactionManager;
+	}
+
+	public static bool RunFramesUntil(Func<bool> condition, int maxFrames = 600)
+	{
+		for (int i = 0; i < maxFrames && !condition(); i++)
+		{
+			EngineHost.RunFrame(1f / 30f);
+			Thread.Sleep(5);
+		}
+		return condition();
+	}
+}
+
+/// <summary>
+/// A test of the game: starts it as TestGame.Start does, and afterwards puts back the game's statics it set, so a
+/// test after it (the host's start among them) begins from a fresh process's state.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+	static readonly string BaseServerUrl = GameConstants.BASE_SERVER_URL;
+	static readonly bool ParseEntityTemplates = GameConstants.PARSE_ENTITY_TEMPLATES;
+
+	protected GameTest()
+	{
+		TestGame.Start();
+	}
+
+	public void Dispose()
+	{
+		foreach (string field in new[] { "EntityTemplates", "time", "EventManager", "Stats", "UpdateQueue", "CoroutineEngine", "SceneManager", "Inbox", "TransactionManager", "Chat", "PvpManager" })
+		{
+			typeof(ServiceLocator).GetField(field).SetValue(null, null);
+		}
+		// The billing plug-in's events outlive the managers that listen to them.
+		foreach (System.Reflection.FieldInfo field in typeof(GoogleIABManager).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+		{
+			if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+			{
+				field.SetValue(null, null);
+			}
+		}
+		GameState.Player = null;
+		GameState.Map = GameState.PlayerMap = null;
+		GameState.Authentication = new Authentication();
+		GameConstants.BASE_SERVER_URL = BaseServerUrl;
+		GameConstants.PARSE_ENTITY_TEMPLATES = ParseEntityTemplates;
+		EngineHost.Reset();
+	}
+}
+
+/// <summary>A plain script to run coroutines on, as the game's root object does.</summary>
+public class CoroutineRunner : MonoBehaviour
+{
+}
