@@ -27,7 +27,8 @@ public class GameHost
 
 	/// <summary>
 	/// The editor runs in its project folder and the game reads editor paths from it (ResourceCache.init:
-	/// "Assets/Fixtures"); the host plays in a project folder of its own, with no assets.
+	/// "Assets/Fixtures", Language: "Assets/Localization/Compiled"); the host plays in a project folder of its
+	/// own, with no assets.
 	/// </summary>
 	public string ProjectFolder = Path.Combine(AppContext.BaseDirectory, "EditorProject");
 
@@ -59,11 +60,21 @@ public class GameHost
 		if (Platform == RuntimePlatform.WindowsEditor || Platform == RuntimePlatform.OSXEditor)
 		{
 			Directory.CreateDirectory(Path.Combine(ProjectFolder, "Assets", "Fixtures"));
+			// The editor counts a language as there when its compiled text file is (Language.HasLanguageFile);
+			// its sheets are read from Resources/Languages/Prefab/<code>.
+			string compiled = Path.Combine(ProjectFolder, "Assets", "Localization", "Compiled");
+			Directory.CreateDirectory(compiled);
+			string languages = Path.Combine(ResourcesRoot, "Languages", "Prefab");
+			if (Directory.Exists(languages))
+				foreach (string language in Directory.GetDirectories(languages))
+					File.WriteAllText(Path.Combine(compiled, Path.GetFileName(language) + ".txt"), "");
 			Directory.SetCurrentDirectory(ProjectFolder);
 		}
 		Assembly.Load("Assembly-CSharp");
 
 		ReceiveEnvironment("{\"BASE_SERVER_URL\": \"" + serverUrl + "\"}");
+		// The connectivity test (InternetConnectivityTester: any answer without an error) asks the same server.
+		SetGameConstant("CONNECTIVITY_TEST_URL", serverUrl + "version");
 
 		EngineHost.SceneBuilder = RootScene.Build;
 		Application.LoadLevel(RootScene.Name);
@@ -203,6 +214,17 @@ public class GameHost
 		for (Transform p = t.parent; p != null; p = p.parent)
 			path = p.name + "/" + path;
 		return path;
+	}
+
+	/// <summary>Sets one of the game's GameConstants settings.</summary>
+	public static void SetGameConstant(string field, object value)
+	{
+		System.Type constants = System.Type.GetType("GameConstants, Assembly-CSharp");
+		FieldInfo info = constants != null ? constants.GetField(field, BindingFlags.Public | BindingFlags.Static) : null;
+		if (info == null)
+			Debug.LogWarning("Host: no GameConstants." + field + " to set");
+		else
+			info.SetValue(null, value);
 	}
 
 	/// <summary>Sets one of the game's ServiceLocator registrations (as the scene's bindings do).</summary>

@@ -66,18 +66,7 @@ public class AssetComponent : BaseComponent
 			}
 		}
 
-		ChildAttachments = new List<RigChildAttachment>();
-		List<object> attachments = componentData.ContainsKey("ChildAttachments") ? componentData["ChildAttachments"] as List<object> : null;
-		if (attachments != null)
-		{
-			foreach (object entry in attachments)
-			{
-				if (entry is Dictionary<string, object>)
-				{
-					ChildAttachments.Add(RigChildAttachment.Load((Dictionary<string, object>)entry));
-				}
-			}
-		}
+		ChildAttachments = componentData.LoadList("ChildAttachments", RigChildAttachment.Load);
 
 		fixtureBones = new Dictionary<string, FixtureBone>();
 		Dictionary<string, object> bones = componentData.GetSubtree("FixtureBones");

@@ -36,6 +36,20 @@ public class BaseComponent : MonoBehaviour
 	}
 
 	/// <summary>
+	/// The requirements dictionary under key ("Requirements" unless named) as a collection:
+	/// empty, never null, when the key is missing.
+	/// </summary>
+	protected static RequirementCollection ReadRequirements(Dictionary<string, object> componentData, string key = "Requirements")
+	{
+		RequirementCollection requirements = new RequirementCollection();
+		if (componentData.ContainsKey(key))
+		{
+			requirements.Initialize(componentData[key] as Dictionary<string, object>);
+		}
+		return requirements;
+	}
+
+	/// <summary>
 	/// Called on each component of a freshly created entity instance.
 	/// </summary>
 	public virtual void OnNewEntity()

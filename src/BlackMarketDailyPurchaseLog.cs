@@ -19,21 +19,11 @@ public class BlackMarketDailyPurchaseLog
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
 		DayKey = data.SafeGetString("DayKey", null);
-		OfferSets = new List<BlackMarketOfferSet>();
-		List<object> sets = data.ContainsKey("OfferSets") ? data["OfferSets"] as List<object> : null;
-		if (sets == null)
+		OfferSets = data.LoadList("OfferSets", delegate(Dictionary<string, object> setData)
 		{
-			return;
-		}
-		foreach (object raw in sets)
-		{
-			Dictionary<string, object> setData = raw as Dictionary<string, object>;
-			if (setData != null)
-			{
-				BlackMarketOfferSet set = new BlackMarketOfferSet();
-				set.loadFromServerData(setData);
-				OfferSets.Add(set);
-			}
-		}
+			BlackMarketOfferSet set = new BlackMarketOfferSet();
+			set.loadFromServerData(setData);
+			return set;
+		});
 	}
 }

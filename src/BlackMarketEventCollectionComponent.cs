@@ -15,20 +15,7 @@ public class BlackMarketEventCollectionComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		List<BlackMarketEventCollectionItem> items = new List<BlackMarketEventCollectionItem>();
-		List<object> rawItems = componentData.ContainsKey("BlackMarketEventCollectionItems") ? componentData["BlackMarketEventCollectionItems"] as List<object> : null;
-		if (rawItems != null)
-		{
-			foreach (object raw in rawItems)
-			{
-				Dictionary<string, object> itemData = raw as Dictionary<string, object>;
-				if (itemData != null)
-				{
-					items.Add(BlackMarketEventCollectionItem.Load(itemData));
-				}
-			}
-		}
-		BlackMarketEventCollectionItems = items.ToArray();
+		BlackMarketEventCollectionItems = componentData.LoadList("BlackMarketEventCollectionItems", BlackMarketEventCollectionItem.Load).ToArray();
 
 		if (EventResourceItems == null)
 		{

@@ -17,21 +17,11 @@ public class BlackMarketEventHistory
 	/// </summary>
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
-		PurchaseLogs = new List<BlackMarketEventPurchaseLog>();
-		List<object> logs = data.ContainsKey("PurchaseLogs") ? data["PurchaseLogs"] as List<object> : null;
-		if (logs == null)
+		PurchaseLogs = data.LoadList("PurchaseLogs", delegate(Dictionary<string, object> logData)
 		{
-			return;
-		}
-		foreach (object raw in logs)
-		{
-			Dictionary<string, object> logData = raw as Dictionary<string, object>;
-			if (logData != null)
-			{
-				BlackMarketEventPurchaseLog log = new BlackMarketEventPurchaseLog();
-				log.loadFromServerData(logData);
-				PurchaseLogs.Add(log);
-			}
-		}
+			BlackMarketEventPurchaseLog log = new BlackMarketEventPurchaseLog();
+			log.loadFromServerData(logData);
+			return log;
+		});
 	}
 }

@@ -18,21 +18,11 @@ public class BlackMarketEventPurchaseLog
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
 		EventEntityTemplateID = data.SafeGetString("EventEntityTemplateID", null);
-		PurchaseSlots = new List<BlackMarketEventPurchaseSlot>();
-		List<object> slots = data.ContainsKey("PurchaseSlots") ? data["PurchaseSlots"] as List<object> : null;
-		if (slots == null)
+		PurchaseSlots = data.LoadList("PurchaseSlots", delegate(Dictionary<string, object> slotData)
 		{
-			return;
-		}
-		foreach (object raw in slots)
-		{
-			Dictionary<string, object> slotData = raw as Dictionary<string, object>;
-			if (slotData != null)
-			{
-				BlackMarketEventPurchaseSlot slot = new BlackMarketEventPurchaseSlot();
-				slot.loadFromServerData(slotData);
-				PurchaseSlots.Add(slot);
-			}
-		}
+			BlackMarketEventPurchaseSlot slot = new BlackMarketEventPurchaseSlot();
+			slot.loadFromServerData(slotData);
+			return slot;
+		});
 	}
 }

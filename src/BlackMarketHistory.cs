@@ -16,21 +16,11 @@ public class BlackMarketHistory
 	/// </summary>
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
-		Days = new List<BlackMarketDailyPurchaseLog>();
-		List<object> days = data.ContainsKey("Days") ? data["Days"] as List<object> : null;
-		if (days == null)
+		Days = data.LoadList("Days", delegate(Dictionary<string, object> dayData)
 		{
-			return;
-		}
-		foreach (object raw in days)
-		{
-			Dictionary<string, object> dayData = raw as Dictionary<string, object>;
-			if (dayData != null)
-			{
-				BlackMarketDailyPurchaseLog day = new BlackMarketDailyPurchaseLog();
-				day.loadFromServerData(dayData);
-				Days.Add(day);
-			}
-		}
+			BlackMarketDailyPurchaseLog day = new BlackMarketDailyPurchaseLog();
+			day.loadFromServerData(dayData);
+			return day;
+		});
 	}
 }

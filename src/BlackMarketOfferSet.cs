@@ -19,21 +19,11 @@ public class BlackMarketOfferSet
 	public void loadFromServerData(Dictionary<string, object> data)
 	{
 		RefreshCount = data.SafeGetInt("RefreshCount", 0);
-		Purchases = new List<BlackMarketPurchaseSlot>();
-		List<object> purchases = data.ContainsKey("Purchases") ? data["Purchases"] as List<object> : null;
-		if (purchases == null)
+		Purchases = data.LoadList("Purchases", delegate(Dictionary<string, object> slotData)
 		{
-			return;
-		}
-		foreach (object raw in purchases)
-		{
-			Dictionary<string, object> slotData = raw as Dictionary<string, object>;
-			if (slotData != null)
-			{
-				BlackMarketPurchaseSlot slot = new BlackMarketPurchaseSlot();
-				slot.loadFromServerData(slotData);
-				Purchases.Add(slot);
-			}
-		}
+			BlackMarketPurchaseSlot slot = new BlackMarketPurchaseSlot();
+			slot.loadFromServerData(slotData);
+			return slot;
+		});
 	}
 }

@@ -156,13 +156,7 @@ public class ChatView : MonoBehaviour
 		UnreadCount = 0;
 		RefreshBadge();
 		RenderActiveChannel();
-		Hashtable hashtable = new Hashtable();
-		hashtable["from"] = XPositionIn;
-		hashtable["to"] = XPositionOut;
-		hashtable["time"] = TweenDuration;
-		hashtable["OnUpdate"] = "UpdateNubPosition";
-		hashtable["OnComplete"] = "OnAnimationComplete";
-		iTween.ValueTo(gameObject, hashtable);
+		SlideNub(XPositionIn, XPositionOut);
 		IntercepterGO.SetActive(true);
 	}
 
@@ -171,14 +165,23 @@ public class ChatView : MonoBehaviour
 		ServiceLocator.SoundManager.SlideIn();
 		m_IsTweening = true;
 		m_IsOut = false;
+		SlideNub(XPositionOut, XPositionIn);
+		IntercepterGO.SetActive(false);
+	}
+
+	/// <summary>
+	/// Tweens the panel's left anchor from one x to the other, through UpdateNubPosition, and
+	/// calls OnAnimationComplete at the end.
+	/// </summary>
+	void SlideNub(float from, float to)
+	{
 		Hashtable hashtable = new Hashtable();
-		hashtable["from"] = XPositionOut;
-		hashtable["to"] = XPositionIn;
+		hashtable["from"] = from;
+		hashtable["to"] = to;
 		hashtable["time"] = TweenDuration;
 		hashtable["OnUpdate"] = "UpdateNubPosition";
 		hashtable["OnComplete"] = "OnAnimationComplete";
 		iTween.ValueTo(gameObject, hashtable);
-		IntercepterGO.SetActive(false);
 	}
 
 	public void UpdateNubPosition(float val)

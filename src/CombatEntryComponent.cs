@@ -117,23 +117,19 @@ public class CombatEntryComponent : MonoBehaviour
 	public void InitHero(string entityId, string entityTemplateId, CombatTeam team, HealthBar healthBar, TimeoutHandler onLoaded)
 	{
 		IsHero = true;
-		Setup(entityId, entityTemplateId, team, healthBar);
+		SetupUnit(entityId, entityTemplateId, team, healthBar, onLoaded);
 		Data = team.GetHeroData(entityId);
-		onLoadedCallback = onLoaded;
-		EffectsPos = new Vector3(0f, 40f, 0f);
 		RefreshStats();
 	}
 
 	public void InitCreature(string entityTemplateId, string creatureId, CombatTeam team, HealthBar healthBar, TimeoutHandler onLoaded)
 	{
 		IsCreature = true;
-		Setup(creatureId, entityTemplateId, team, healthBar);
+		SetupUnit(creatureId, entityTemplateId, team, healthBar, onLoaded);
 		if (creatureId != null && ServiceLocator.PvpManager.AttackUnitData != null && ServiceLocator.PvpManager.AttackUnitData.ContainsKey(creatureId))
 		{
 			Data = team.GetCreatureData(creatureId);
 		}
-		onLoadedCallback = onLoaded;
-		EffectsPos = new Vector3(0f, 40f, 0f);
 		RefreshStats();
 	}
 
@@ -151,6 +147,17 @@ public class CombatEntryComponent : MonoBehaviour
 		HoldsFormation = false;
 		CombatRow = -1;
 		RefreshStats();
+	}
+
+	/// <summary>
+	/// Setup for a hero or a creature: a unit whose art loads (onLoaded runs then) and whose
+	/// effects show 40 units above its feet.
+	/// </summary>
+	protected void SetupUnit(string entityId, string entityTemplateId, CombatTeam team, HealthBar healthBar, TimeoutHandler onLoaded)
+	{
+		Setup(entityId, entityTemplateId, team, healthBar);
+		onLoadedCallback = onLoaded;
+		EffectsPos = new Vector3(0f, 40f, 0f);
 	}
 
 	protected void Setup(string entityId, string entityTemplateId, CombatTeam team, HealthBar healthBar)

@@ -13,19 +13,6 @@ public class DailyBonusComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		List<DailyBonusElement> schedule = new List<DailyBonusElement>();
-		List<object> raw = componentData.ContainsKey("Schedule") ? componentData["Schedule"] as List<object> : null;
-		if (raw != null)
-		{
-			foreach (object entry in raw)
-			{
-				Dictionary<string, object> data = entry as Dictionary<string, object>;
-				if (data != null)
-				{
-					schedule.Add(DailyBonusElement.Load(data));
-				}
-			}
-		}
-		Schedule = schedule.ToArray();
+		Schedule = componentData.LoadList("Schedule", DailyBonusElement.Load).ToArray();
 	}
 }

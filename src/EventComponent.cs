@@ -33,32 +33,7 @@ public class EventComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		Actions = new List<EventAction>();
-		List<object> actions = componentData.ContainsKey("Actions") ? componentData["Actions"] as List<object> : null;
-		if (actions != null)
-		{
-			foreach (object entry in actions)
-			{
-				Dictionary<string, object> data = entry as Dictionary<string, object>;
-				if (data != null)
-				{
-					Actions.Add(EventAction.Load(data));
-				}
-			}
-		}
-
-		Rewards = new List<EventReward>();
-		List<object> rewards = componentData.ContainsKey("Rewards") ? componentData["Rewards"] as List<object> : null;
-		if (rewards != null)
-		{
-			foreach (object entry in rewards)
-			{
-				Dictionary<string, object> data = entry as Dictionary<string, object>;
-				if (data != null)
-				{
-					Rewards.Add(EventReward.Load(data));
-				}
-			}
-		}
+		Actions = componentData.LoadList("Actions", EventAction.Load);
+		Rewards = componentData.LoadList("Rewards", EventReward.Load);
 	}
 }

@@ -9,11 +9,7 @@ public class ExcavateComponent : BaseComponent
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
-		ExcavateRequirements = new RequirementCollection();
-		if (componentData.ContainsKey("ExcavateRequirements"))
-		{
-			ExcavateRequirements.Initialize(componentData["ExcavateRequirements"] as Dictionary<string, object>);
-		}
+		ExcavateRequirements = ReadRequirements(componentData, "ExcavateRequirements");
 
 		base.InitializeComponent(entityName, componentData);
 	}

@@ -14,11 +14,7 @@ public class FixtureComponent : BaseComponent
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
-		FixtureRequirements = new RequirementCollection();
-		if (componentData.ContainsKey("FixtureRequirements"))
-		{
-			FixtureRequirements.Initialize(componentData["FixtureRequirements"] as Dictionary<string, object>);
-		}
+		FixtureRequirements = ReadRequirements(componentData, "FixtureRequirements");
 
 		base.InitializeComponent(entityName, componentData);
 	}

@@ -11,17 +11,6 @@ public class ForgeComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		JobGroups = new List<string>();
-		List<object> groups = componentData.ContainsKey("JobGroups") ? componentData["JobGroups"] as List<object> : null;
-		if (groups != null)
-		{
-			foreach (object group in groups)
-			{
-				if (group != null)
-				{
-					JobGroups.Add(group.ToString());
-				}
-			}
-		}
+		JobGroups = componentData.GetStrings("JobGroups");
 	}
 }

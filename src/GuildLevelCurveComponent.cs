@@ -11,19 +11,6 @@ public class GuildLevelCurveComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		List<GuildLevelCurveEntry> entries = new List<GuildLevelCurveEntry>();
-		List<object> raw = componentData.ContainsKey("CurveData") ? componentData["CurveData"] as List<object> : null;
-		if (raw != null)
-		{
-			foreach (object entry in raw)
-			{
-				Dictionary<string, object> data = entry as Dictionary<string, object>;
-				if (data != null)
-				{
-					entries.Add(GuildLevelCurveEntry.Load(data));
-				}
-			}
-		}
-		CurveData = entries.ToArray();
+		CurveData = componentData.LoadList("CurveData", GuildLevelCurveEntry.Load).ToArray();
 	}
 }

@@ -14,18 +14,7 @@ public class GuildLevelCurveEntry
 		GuildLevelCurveEntry entry = new GuildLevelCurveEntry();
 		entry.Level = data.SafeGetInt("Level", 0);
 		entry.AetherDistance = data.SafeGetInt("AetherDistance", 0);
-		List<object> rewards = data.ContainsKey("LevelRewards") ? data["LevelRewards"] as List<object> : null;
-		if (rewards != null)
-		{
-			foreach (object reward in rewards)
-			{
-				Dictionary<string, object> grantData = reward as Dictionary<string, object>;
-				if (grantData != null)
-				{
-					entry.LevelRewards.Add(Grant.CreateFromData(grantData));
-				}
-			}
-		}
+		entry.LevelRewards.AddRange(data.LoadList("LevelRewards", Grant.CreateFromData));
 		return entry;
 	}
 }

@@ -44,14 +44,7 @@ public class HeroManager
 			return null;
 		}
 
-		foreach (EntityPersistentData quest in GameState.Player.Quests.Values)
-		{
-			if (quest.Quest != null && quest.Quest.QuestHeroes != null && quest.Quest.QuestHeroes.Contains(heroEntityId))
-			{
-				return quest;
-			}
-		}
-		return null;
+		return GameState.Player.GetHeroQuest(heroEntityId);
 	}
 
 	/// <summary>
@@ -59,20 +52,7 @@ public class HeroManager
 	/// </summary>
 	public EntityPersistentData GetHeroRecruitmentData(string heroEntityId)
 	{
-		Map map = PlayerMap;
-		if (map == null || string.IsNullOrEmpty(heroEntityId))
-		{
-			return null;
-		}
-
-		foreach (EntityPersistentData fixture in map.Fixtures.Values)
-		{
-			if (fixture.Recruitment != null && (fixture.Recruitment.Hero0 == heroEntityId || fixture.Recruitment.Hero1 == heroEntityId))
-			{
-				return fixture;
-			}
-		}
-		return null;
+		return Player.FindRecruitmentPortal(PlayerMap, heroEntityId);
 	}
 
 	/// <summary>

@@ -13,11 +13,7 @@ public class HospitalComponent : BaseComponent
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
-		HealRequirements = new RequirementCollection();
-		if (componentData.ContainsKey("HealRequirements"))
-		{
-			HealRequirements.Initialize(componentData["HealRequirements"] as Dictionary<string, object>);
-		}
+		HealRequirements = ReadRequirements(componentData, "HealRequirements");
 
 		base.InitializeComponent(entityName, componentData);
 	}

@@ -26,11 +26,7 @@ public class ItemComponent : BaseComponent
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
-		Requirements = new RequirementCollection();
-		if (componentData.ContainsKey("Requirements"))
-		{
-			Requirements.Initialize(componentData["Requirements"] as Dictionary<string, object>);
-		}
+		Requirements = ReadRequirements(componentData);
 
 		Dictionary<string, object> material = componentData.GetSubtree("EnchantmentMaterial");
 		EnchantmentMaterial = material != null ? EnchantmentMaterialData.Load(material) : null;

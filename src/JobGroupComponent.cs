@@ -11,11 +11,7 @@ public class JobGroupComponent : BaseComponent
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
-		Requirements = new RequirementCollection();
-		if (componentData.ContainsKey("Requirements"))
-		{
-			Requirements.Initialize(componentData["Requirements"] as Dictionary<string, object>);
-		}
+		Requirements = ReadRequirements(componentData);
 
 		base.InitializeComponent(entityName, componentData);
 	}

@@ -33,17 +33,7 @@ public class JuiceboxGameObjectComponent : BaseComponent
 		IsAbstract = componentData.SafeGetBool("IsAbstract", false);
 		StatsId = componentData.SafeGetString("StatsId", null);
 
-		List<object> tags = componentData.ContainsKey("Tags") ? componentData["Tags"] as List<object> : null;
-		if (tags != null)
-		{
-			foreach (object tag in tags)
-			{
-				if (tag != null)
-				{
-					Tags.Add(tag.ToString());
-				}
-			}
-		}
+		Tags.AddRange(componentData.GetStrings("Tags"));
 	}
 
 	/// <summary>

@@ -128,6 +128,7 @@ public static class Language {
 
 			GameObject sheet = null;
 			if (GameConstants.isEditor) {
+				sheet = (GameObject)Resources.Load("Languages/Prefab/" + newLangTag + "/" + title);
 			} else {
 				sheet = (GameObject)LocalizationBundle.GetGameObject(title);
 			}

@@ -11,19 +11,6 @@ public class LevelCurveComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		List<LevelCurveEntry> entries = new List<LevelCurveEntry>();
-		List<object> raw = componentData.ContainsKey("CurveData") ? componentData["CurveData"] as List<object> : null;
-		if (raw != null)
-		{
-			foreach (object entry in raw)
-			{
-				Dictionary<string, object> data = entry as Dictionary<string, object>;
-				if (data != null)
-				{
-					entries.Add(LevelCurveEntry.Load(data));
-				}
-			}
-		}
-		CurveData = entries.ToArray();
+		CurveData = componentData.LoadList("CurveData", LevelCurveEntry.Load).ToArray();
 	}
 }

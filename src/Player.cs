@@ -166,29 +166,27 @@ public class Player : MonoBehaviour
 			GuildMembership.loadFromServerObject(data.GetSubtree("GuildMembership"));
 		}
 
-		GuildInviteSent = ReadStrings(data, "GuildInviteSent");
-		ClaimedRewardIds = ReadStrings(data, "ClaimedRewardIds");
-		ClaimedAchievements = ReadStrings(data, "ClaimedAchievements");
-		DefenseLeaders = ReadStrings(data, "DefenseLeaders");
-		DefenseTroops = ReadStrings(data, "DefenseTroops");
+		GuildInviteSent = data.GetStrings("GuildInviteSent");
+		ClaimedRewardIds = data.GetStrings("ClaimedRewardIds");
+		ClaimedAchievements = data.GetStrings("ClaimedAchievements");
+		DefenseLeaders = data.GetStrings("DefenseLeaders");
+		DefenseTroops = data.GetStrings("DefenseTroops");
 
-		DefenseHistory = new List<PvpBattleResult>();
-		foreach (Dictionary<string, object> entry in ReadObjects(data, "DefenseHistory"))
+		DefenseHistory = data.LoadList("DefenseHistory", delegate(Dictionary<string, object> entry)
 		{
 			PvpBattleResult result = new PvpBattleResult();
 			result.loadFromServerData(entry);
-			DefenseHistory.Add(result);
-		}
+			return result;
+		});
 
 		ShieldEndTime = data.SafeGetDouble("ShieldEndTime", 0);
 
-		Subscriptions = new List<Subscription>();
-		foreach (Dictionary<string, object> entry in ReadObjects(data, "Subscriptions"))
+		Subscriptions = data.LoadList("Subscriptions", delegate(Dictionary<string, object> entry)
 		{
 			Subscription sub = new Subscription();
 			sub.loadFromServerData(entry);
-			Subscriptions.Add(sub);
-		}
+			return sub;
+		});
 
 		BlackMarketHistory = new BlackMarketHistory();
 		if (data.ContainsKey("BlackMarketHistory") && data["BlackMarketHistory"] != null)
@@ -203,19 +201,14 @@ public class Player : MonoBehaviour
 			BlackMarketEventHistory.loadFromServerData(data.GetSubtree("BlackMarketEventHistory"));
 		}
 
-		PurchaseHistory = new List<PurchaseOrder>();
-		foreach (Dictionary<string, object> entry in ReadObjects(data, "PurchaseHistory"))
+		PurchaseHistory = data.LoadList("PurchaseHistory", delegate(Dictionary<string, object> entry)
 		{
 			PurchaseOrder order = new PurchaseOrder();
 			order.loadFromServerData(entry);
-			PurchaseHistory.Add(order);
-		}
+			return order;
+		});
 
-		SpendHistory = new List<KeyValuePair<double, double>>();
-		foreach (Dictionary<string, object> entry in ReadObjects(data, "SpendHistory"))
-		{
-			SpendHistory.Add(new KeyValuePair<double, double>(entry.SafeGetDouble("Date", 0), entry.SafeGetDouble("Amount", 0)));
-		}
+		SpendHistory = data.LoadList("SpendHistory", entry => new KeyValuePair<double, double>(entry.SafeGetDouble("Date", 0), entry.SafeGetDouble("Amount", 0)));
 		LifetimeSpendUSD = data.SafeGetDouble("LifetimeSpendUSD", 0);
 
 		PendingGrants = new Dictionary<string, List<Grant>>();
@@ -316,41 +309,6 @@ public class Player : MonoBehaviour
 				if (kvp.Value != null)
 				{
 					result[kvp.Key] = Convert.ToDouble(kvp.Value);
-				}
-			}
-		}
-		return result;
-	}
-
-	protected static List<string> ReadStrings(Dictionary<string, object> data, string key)
-	{
-		List<string> result = new List<string>();
-		List<object> raw = data.ContainsKey(key) ? data[key] as List<object> : null;
-		if (raw != null)
-		{
-			foreach (object item in raw)
-			{
-				if (item != null)
-				{
-					result.Add(item.ToString());
-				}
-			}
-		}
-		return result;
-	}
-
-	protected static List<Dictionary<string, object>> ReadObjects(Dictionary<string, object> data, string key)
-	{
-		List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
-		List<object> raw = data.ContainsKey(key) ? data[key] as List<object> : null;
-		if (raw != null)
-		{
-			foreach (object item in raw)
-			{
-				Dictionary<string, object> entry = item as Dictionary<string, object>;
-				if (entry != null)
-				{
-					result.Add(entry);
 				}
 			}
 		}
@@ -803,21 +761,19 @@ public class Player : MonoBehaviour
 	/// </summary>
 	public double GetResourceValueInProducers(string resource)
 	{
-		double total = 0;
-		Map map = OwnMap;
-		if (map == null)
-		{
-			return 0;
-		}
-		foreach (EntityPersistentData ep in map.GetHarvestPointsForResource(resource))
-		{
-			HarvestComponent hc = ep.EntityTemplate.GetComponent<HarvestComponent>();
-			total += hc.GetCurrentHarvestValue(ep);
-		}
-		return Math.Floor(total);
+		return Math.Floor(SumOverProducers(resource, (hc, ep) => hc.GetCurrentHarvestValue(ep)));
 	}
 
 	public double GetTotalResourceProductionRatePerHour(string resource)
+	{
+		return SumOverProducers(resource, (hc, ep) => hc.GetCurrentHarvestRate(ep));
+	}
+
+	/// <summary>
+	/// Adds up one figure of every harvest building of the own map that produces the resource
+	/// (0 without a map).
+	/// </summary>
+	double SumOverProducers(string resource, Func<HarvestComponent, EntityPersistentData, double> valueOf)
 	{
 		double total = 0;
 		Map map = OwnMap;
@@ -828,7 +784,7 @@ public class Player : MonoBehaviour
 		foreach (EntityPersistentData ep in map.GetHarvestPointsForResource(resource))
 		{
 			HarvestComponent hc = ep.EntityTemplate.GetComponent<HarvestComponent>();
-			total += hc.GetCurrentHarvestRate(ep);
+			total += valueOf(hc, ep);
 		}
 		return total;
 	}
@@ -1528,31 +1484,47 @@ public class Player : MonoBehaviour
 
 	public bool IsHeroQuesting(string heroId)
 	{
+		return GetHeroQuest(heroId) != null;
+	}
+
+	/// <summary>
+	/// The quest the hero is on; null when it is on none.
+	/// </summary>
+	public EntityPersistentData GetHeroQuest(string heroId)
+	{
 		foreach (EntityPersistentData quest in Quests.Values)
 		{
 			if (quest.Quest != null && quest.Quest.QuestHeroes != null && quest.Quest.QuestHeroes.Contains(heroId))
 			{
-				return true;
+				return quest;
 			}
 		}
-		return false;
+		return null;
 	}
 
 	public bool IsHeroRecruiting(string heroId)
 	{
-		Map map = OwnMap;
+		return FindRecruitmentPortal(OwnMap, heroId) != null;
+	}
+
+	/// <summary>
+	/// The recruitment portal of the map the hero is recruiting at; null when it is at none or
+	/// there is no map.
+	/// </summary>
+	public static EntityPersistentData FindRecruitmentPortal(Map map, string heroId)
+	{
 		if (map == null || string.IsNullOrEmpty(heroId))
 		{
-			return false;
+			return null;
 		}
 		foreach (EntityPersistentData fixture in map.Fixtures.Values)
 		{
 			if (fixture.Recruitment != null && (fixture.Recruitment.Hero0 == heroId || fixture.Recruitment.Hero1 == heroId))
 			{
-				return true;
+				return fixture;
 			}
 		}
-		return false;
+		return null;
 	}
 
 	/// <summary>

@@ -91,6 +91,22 @@ public class PumpQueue
 	}
 
 	/// <summary>
+	/// Slides a HUD's header up and its footer down by distance over duration seconds, waits for
+	/// the slide, then hides both.
+	/// </summary>
+	public void AddSlideOut(GameObject header, GameObject footer, float distance, float duration)
+	{
+		AddMove(header, header.transform.localPosition + new Vector3(0f, distance, 0f), duration);
+		AddMove(footer, footer.transform.localPosition + new Vector3(0f, -distance, 0f), duration);
+		AddPause(duration);
+		AddCallback(delegate
+		{
+			header.SetActive(false);
+			footer.SetActive(false);
+		});
+	}
+
+	/// <summary>
 	/// Pulses go to scale times its size over duration seconds, putting text on its label as the
 	/// pulse starts; the queue waits for the pulse.
 	/// </summary>

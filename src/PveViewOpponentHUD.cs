@@ -47,14 +47,7 @@ public class PveViewOpponentHUD : MonoBehaviour
 		actionPump = new PumpQueue();
 		actionPump.Interval = 0;
 		actionPump.OnCompleteCallback = callback;
-		actionPump.AddMove(HeaderRoot, HeaderRoot.transform.localPosition + new Vector3(0f, moveAmt, 0f), duration);
-		actionPump.AddMove(FooterRoot, FooterRoot.transform.localPosition + new Vector3(0f, -moveAmt, 0f), duration);
-		actionPump.AddPause(duration);
-		actionPump.AddCallback(delegate
-		{
-			HeaderRoot.SetActive(false);
-			FooterRoot.SetActive(false);
-		});
+		actionPump.AddSlideOut(HeaderRoot, FooterRoot, moveAmt, duration);
 		actionPump.AddPause(duration * 2);
 		actionPump.Start();
 	}

@@ -219,14 +219,7 @@ public class PvpCombatHUD : MonoBehaviour
 
 		actionPump = new PumpQueue();
 		actionPump.Interval = 0;
-		actionPump.AddMove(HeaderRoot, HeaderRoot.transform.localPosition + new Vector3(0f, moveAmt, 0f), duration);
-		actionPump.AddMove(FooterRoot, FooterRoot.transform.localPosition + new Vector3(0f, -moveAmt, 0f), duration);
-		actionPump.AddPause(duration);
-		actionPump.AddCallback(delegate
-		{
-			HeaderRoot.SetActive(false);
-			FooterRoot.SetActive(false);
-		});
+		actionPump.AddSlideOut(HeaderRoot, FooterRoot, moveAmt, duration);
 		actionPump.Start();
 	}
 }

@@ -34,15 +34,7 @@ public class ResearchContainerComponent : BaseComponent
 	{
 		get
 		{
-			List<ResearchComponent> result = new List<ResearchComponent>();
-			foreach (ResearchComponent research in ResearchTemplates)
-			{
-				if (!research.Requirements.HasRequirements("Visible") || research.Requirements.Check("Visible").Success)
-				{
-					result.Add(research);
-				}
-			}
-			return result;
+			return ResearchTemplates.FindAll(research => !research.Requirements.HasRequirements("Visible") || research.Requirements.Check("Visible").Success);
 		}
 	}
 
@@ -53,15 +45,7 @@ public class ResearchContainerComponent : BaseComponent
 	{
 		get
 		{
-			List<ResearchComponent> result = new List<ResearchComponent>();
-			foreach (ResearchComponent research in AvailableResearch)
-			{
-				if (!research.IsLocked)
-				{
-					result.Add(research);
-				}
-			}
-			return result;
+			return AvailableResearch.FindAll(research => !research.IsLocked);
 		}
 	}
 

@@ -14,18 +14,7 @@ public class StorageData : BaseComponentPersistentData
 
 	public override void LoadPersistentData(Dictionary<string, object> componentData, EntityPersistentData bag)
 	{
-		Residents = new List<string>();
-		List<object> residents = componentData.ContainsKey("Residents") ? componentData["Residents"] as List<object> : null;
-		if (residents != null)
-		{
-			foreach (object resident in residents)
-			{
-				if (resident != null)
-				{
-					Residents.Add(resident.ToString());
-				}
-			}
-		}
+		Residents = componentData.GetStrings("Residents");
 		Data = bag;
 	}
 }

@@ -27,11 +27,7 @@ public class TraitComponent : BaseComponent
 			CombatActions = new string[0];
 		}
 
-		TraitRequirement = new RequirementCollection();
-		if (componentData.ContainsKey("TraitRequirement"))
-		{
-			TraitRequirement.Initialize(componentData["TraitRequirement"] as Dictionary<string, object>);
-		}
+		TraitRequirement = ReadRequirements(componentData, "TraitRequirement");
 	}
 
 	/// <summary>

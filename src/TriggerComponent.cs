@@ -131,32 +131,13 @@ public class TriggerComponent : BaseComponent
 	/// </summary>
 	public static TriggerData[] populateTriggerArray(string entityName, string triggerType, List<object> entries)
 	{
-		List<TriggerData> result = new List<TriggerData>();
-		if (entries == null)
+		return ReadEntries("Trigger", entityName, triggerType, entries, delegate(Dictionary<string, object> data)
 		{
-			return result.ToArray();
-		}
-		foreach (object entry in entries)
-		{
-			Dictionary<string, object> data = entry as Dictionary<string, object>;
-			if (data == null)
-			{
-				GameLog.warn("Trigger " + triggerType + " of " + entityName + " is not a dictionary");
-				continue;
-			}
-
 			TriggerData trigger = new TriggerData();
 			trigger.TriggerType = triggerType;
-			trigger.ActionType = data.SafeGetString("ActionType", null);
-			trigger.ActionKey = data.SafeGetString("ActionKey", null);
-			trigger.ActionQuantity = data.SafeGetDouble("ActionQuantity", 0);
-			trigger.ActionSpeaker = data.SafeGetString("ActionSpeaker", null);
-			trigger.ActionDialog = data.SafeGetString("ActionDialog", null);
-			trigger.ActionTitle = data.SafeGetString("ActionTitle", null);
-			trigger.ActionButtonText = data.SafeGetString("ActionButtonText", null);
-			trigger.TimerDuration = data.SafeGetDouble("TimerDuration", 0);
-			trigger.TriggerExtraFlags = ReadStrings(data, "TriggerExtraFlags");
-			trigger.ParamArray = ReadParams(data);
+			ReadAction(data, out trigger.ActionType, out trigger.ActionKey, out trigger.ActionQuantity, out trigger.ActionSpeaker,
+				out trigger.ActionDialog, out trigger.ActionTitle, out trigger.ActionButtonText, out trigger.TimerDuration,
+				out trigger.TriggerExtraFlags, out trigger.ParamArray);
 
 			if (data.ContainsKey("Requirements"))
 			{
@@ -180,10 +161,8 @@ public class TriggerComponent : BaseComponent
 				}
 				trigger.DecisionOptions = decisionOptions.ToArray();
 			}
-
-			result.Add(trigger);
-		}
-		return result.ToArray();
+			return trigger;
+		});
 	}
 
 	/// <summary>
@@ -192,7 +171,24 @@ public class TriggerComponent : BaseComponent
 	/// </summary>
 	public static NarrativeTriggerData[] populateNarTriggerArray(string entityName, string triggerType, List<object> entries)
 	{
-		List<NarrativeTriggerData> result = new List<NarrativeTriggerData>();
+		return ReadEntries("Narrative trigger", entityName, triggerType, entries, delegate(Dictionary<string, object> data)
+		{
+			NarrativeTriggerData trigger = new NarrativeTriggerData();
+			trigger.TriggerType = triggerType;
+			ReadAction(data, out trigger.ActionType, out trigger.ActionKey, out trigger.ActionQuantity, out trigger.ActionSpeaker,
+				out trigger.ActionDialog, out trigger.ActionTitle, out trigger.ActionButtonText, out trigger.TimerDuration,
+				out trigger.TriggerExtraFlags, out trigger.ParamArray);
+			return trigger;
+		});
+	}
+
+	/// <summary>
+	/// Builds one item from each entry of a trigger key; entries that are not dictionaries are
+	/// skipped with a warning.
+	/// </summary>
+	static T[] ReadEntries<T>(string kind, string entityName, string triggerType, List<object> entries, Func<Dictionary<string, object>, T> build)
+	{
+		List<T> result = new List<T>();
 		if (entries == null)
 		{
 			return result.ToArray();
@@ -202,25 +198,31 @@ public class TriggerComponent : BaseComponent
 			Dictionary<string, object> data = entry as Dictionary<string, object>;
 			if (data == null)
 			{
-				GameLog.warn("Narrative trigger " + triggerType + " of " + entityName + " is not a dictionary");
+				GameLog.warn(kind + " " + triggerType + " of " + entityName + " is not a dictionary");
 				continue;
 			}
-
-			NarrativeTriggerData trigger = new NarrativeTriggerData();
-			trigger.TriggerType = triggerType;
-			trigger.ActionType = data.SafeGetString("ActionType", null);
-			trigger.ActionKey = data.SafeGetString("ActionKey", null);
-			trigger.ActionQuantity = data.SafeGetDouble("ActionQuantity", 0);
-			trigger.ActionSpeaker = data.SafeGetString("ActionSpeaker", null);
-			trigger.ActionDialog = data.SafeGetString("ActionDialog", null);
-			trigger.ActionTitle = data.SafeGetString("ActionTitle", null);
-			trigger.ActionButtonText = data.SafeGetString("ActionButtonText", null);
-			trigger.TimerDuration = data.SafeGetDouble("TimerDuration", 0);
-			trigger.TriggerExtraFlags = ReadStrings(data, "TriggerExtraFlags");
-			trigger.ParamArray = ReadParams(data);
-			result.Add(trigger);
+			result.Add(build(data));
 		}
 		return result.ToArray();
+	}
+
+	/// <summary>
+	/// The fields every action has, trigger or narrative.
+	/// </summary>
+	static void ReadAction(Dictionary<string, object> data, out string actionType, out string actionKey, out double actionQuantity,
+		out string actionSpeaker, out string actionDialog, out string actionTitle, out string actionButtonText, out double timerDuration,
+		out string[] triggerExtraFlags, out string[] paramArray)
+	{
+		actionType = data.SafeGetString("ActionType", null);
+		actionKey = data.SafeGetString("ActionKey", null);
+		actionQuantity = data.SafeGetDouble("ActionQuantity", 0);
+		actionSpeaker = data.SafeGetString("ActionSpeaker", null);
+		actionDialog = data.SafeGetString("ActionDialog", null);
+		actionTitle = data.SafeGetString("ActionTitle", null);
+		actionButtonText = data.SafeGetString("ActionButtonText", null);
+		timerDuration = data.SafeGetDouble("TimerDuration", 0);
+		triggerExtraFlags = ReadStrings(data, "TriggerExtraFlags");
+		paramArray = ReadParams(data);
 	}
 
 	protected static string[] ReadStrings(Dictionary<string, object> data, string key)

@@ -131,16 +131,7 @@ public static class TweenUtil
 	/// </summary>
 	public static void PopIn(GameObject go, float delay)
 	{
-		go.SetActive(true);
-		TweenScale tween = PrepareScale(go);
-		Vector3 baseScale = tween.from;
-		tween.from = baseScale * POP_IN_START_SCALE;
-		tween.to = baseScale;
-		tween.duration = POP_IN_DURATION;
-		tween.delay = delay;
-		tween.onFinished.Clear();
-		tween.ResetToBeginning();
-		tween.PlayForward();
+		Slam(go, POP_IN_START_SCALE, POP_IN_DURATION, delay);
 	}
 
 	/// <summary>

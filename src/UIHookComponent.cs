@@ -11,21 +11,11 @@ public class UIHookComponent : BaseComponent
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		List<UIHookElement> hooks = new List<UIHookElement>();
-		List<object> raw = componentData.ContainsKey("UIHooks") ? componentData["UIHooks"] as List<object> : null;
-		if (raw != null)
+		UIHooks = componentData.LoadList("UIHooks", delegate(Dictionary<string, object> data)
 		{
-			foreach (object entry in raw)
-			{
-				Dictionary<string, object> data = entry as Dictionary<string, object>;
-				if (data != null)
-				{
-					UIHookElement hook = new UIHookElement();
-					hook.Initialize(data);
-					hooks.Add(hook);
-				}
-			}
-		}
-		UIHooks = hooks.ToArray();
+			UIHookElement hook = new UIHookElement();
+			hook.Initialize(data);
+			return hook;
+		}).ToArray();
 	}
 }

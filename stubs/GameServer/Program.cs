@@ -1,5 +1,5 @@
 // Stands in for the game's server: a console program on 127.0.0.1 that answers the HTTP protocol the
-// client code defines (version, createAccount, login, accountCheck, batch, readonlybatch).
+// client code defines (version, liveContent, createAccount, login, accountCheck, batch, readonlybatch).
 using System;
 using System.IO;
 using System.Net;
@@ -87,6 +87,9 @@ namespace GameServer
 			{
 				case "version":
 					Reply(context, 200, Protocol.Plain(services.Version(query["platform"], query["clientVersion"])));
+					break;
+				case "liveContent":
+					Reply(context, 200, Protocol.Plain(services.LiveContent(query["platform"], query["clientVersion"], query["manifestVersion"])));
 					break;
 				case "createAccount":
 					Reply(context, 200, Protocol.Plain(services.CreateAccount(query, Protocol.ReadJson(request))));

@@ -43,6 +43,17 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// liveContent?platform=..&amp;clientVersion=..&amp;manifestVersion=.. (LiveContentDependencyAction): the seasons of
+		/// time-limited content the server runs, {seasonId: {StartTime, EndTime, type, contents}}. This stand-in runs
+		/// no seasons, so the answer is empty and the game keeps its built-in content.
+		/// </summary>
+		public JsonObject LiveContent(string platform, string clientVersion, string manifestVersion)
+		{
+			Console.WriteLine("liveContent: platform " + platform + ", client " + clientVersion + ", manifest " + manifestVersion + ": no seasons");
+			return new JsonObject();
+		}
+
+		/// <summary>
 		/// createAccount?deviceId=..&amp;platformId=..&amp;reset=..&amp;rebind=..: a device that asks to rebind without a reset
 		/// gets its account back; otherwise a new account (and player) is bound to the device.
 		/// </summary>

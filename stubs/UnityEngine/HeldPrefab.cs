@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: a prefab the Resources folder holds, as "<path>.prefab.json": its components
 // by class name with the values of their fields ("Components": {"Class": {"field": value}}), and its children
 // ("Children": [{"Name": ..., "Components": ..., "Children": ...}]). Serialized references left unset are
-// filled as for a placeholder.
+// filled as for a placeholder. A held ScriptableObject asset is "<path>.asset.json" (LoadAsset).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +21,32 @@ namespace UnityEngine
 			{
 				string leaf = path.Substring(path.LastIndexOf('/') + 1);
 				return Build(leaf, doc.RootElement, null);
+			}
+		}
+
+		/// <summary>
+		/// A ScriptableObject asset the folder holds, as "<path>.asset.json": {"Class": name, "Fields": {field: value}}.
+		/// </summary>
+		internal static ScriptableObject LoadAsset(string root, string path)
+		{
+			string file = Path.Combine(root, path.Replace('/', Path.DirectorySeparatorChar) + ".asset.json");
+			if (!File.Exists(file))
+				return null;
+			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
+			{
+				string className = doc.RootElement.GetProperty("Class").GetString();
+				Type type = ObjectLifecycle.FindType(className);
+				if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type))
+				{
+					Debug.LogWarning("Asset " + path + ": no ScriptableObject class " + className);
+					return null;
+				}
+				ScriptableObject asset = ScriptableObject.CreateInstance(type);
+				asset.name = path.Substring(path.LastIndexOf('/') + 1);
+				if (doc.RootElement.TryGetProperty("Fields", out JsonElement fields))
+					foreach (JsonProperty field in fields.EnumerateObject())
+						Set(asset, field.Name, field.Value);
+				return asset;
 			}
 		}
 
@@ -53,7 +79,7 @@ namespace UnityEngine
 			return go;
 		}
 
-		static void Set(Component component, string name, JsonElement value)
+		static void Set(object component, string name, JsonElement value)
 		{
 			FieldInfo field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			if (field == null)

@@ -158,9 +158,13 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original, position, rotation);
 		}
 
+		/// <summary>The array is of the type asked for, as in Unity, so callers may cast it ((T[])FindObjectsOfType(typeof(T))).</summary>
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return ObjectLifecycle.FindLive(type).ToArray();
+			List<Object> found = ObjectLifecycle.FindLive(type);
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 
 		public static Object FindObjectOfType(Type type)

@@ -23,6 +23,19 @@ namespace UnityEngine
 			return prefab;
 		}
 
+		/// <summary>The placeholder for an asset a bundle is asked for: only when the name names a class or a
+		/// prefabs.txt entry (a bundle hands out no blank object for other names).</summary>
+		internal static GameObject BuildNamed(string name)
+		{
+			List<Type> types = ClassesFor(name, name);
+			if (types.Count == 0)
+				return null;
+			GameObject prefab = new GameObject(name, false);
+			foreach (Type type in types)
+				AddFilled(prefab, type);
+			return prefab;
+		}
+
 		static List<Type> ClassesFor(string leaf, string path)
 		{
 			List<Type> types = new List<Type>();

@@ -27,6 +27,14 @@ namespace UnityEngine
 			request = Run(new HttpRequestMessage(HttpMethod.Get, url));
 		}
 
+		/// <summary>A bundle download (LoadFromCacheOrDownload).</summary>
+		WWW(string url, bool wantsBundle)
+		{
+			this.url = url;
+			this.wantsBundle = wantsBundle;
+			request = Run(new HttpRequestMessage(HttpMethod.Get, url));
+		}
+
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
@@ -69,7 +77,9 @@ namespace UnityEngine
 		{
 			try
 			{
-				if (message.RequestUri.IsFile)
+				if (message.RequestUri.IsFile && wantsBundle && !File.Exists(message.RequestUri.LocalPath))
+					body = new byte[0]; // bundle files are not written: a local bundle opens blank (AssetBundle)
+				else if (message.RequestUri.IsFile)
 					body = await File.ReadAllBytesAsync(message.RequestUri.LocalPath).ConfigureAwait(false);
 				else
 				{
@@ -144,7 +154,7 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Bundles hold nothing loadable here: a downloaded one is a blank bundle.</summary>
+		/// <summary>Bundles hold no art here: a downloaded one, or a local one not written, is a blank bundle (AssetBundle).</summary>
 		public AssetBundle assetBundle
 		{
 			get
@@ -178,9 +188,7 @@ namespace UnityEngine
 		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
 		{
 			Caching.Remember(url, version);
-			WWW www = new WWW(url);
-			www.wantsBundle = true;
-			return www;
+			return new WWW(url, true);
 		}
 	}
 }

@@ -25,12 +25,14 @@ public class StartTests
 		EngineHost.Reset();
 		GameHost host = new GameHost(null, Path.Combine(work, "client"));
 		host.Start("http://127.0.0.1:" + port + "/");
-		bool inTown = host.RunUntil(() => host.ActiveSceneName() == "MapScene" && host.Show().Contains("CoinLabel: 1,000"), 30f);
+		bool inTown = host.RunUntil(() => host.ActiveSceneName() == "MapScene" && host.Show().Contains("CoinLabel: 1,000") && !host.Show().Contains("LoadingUI"), 30f);
 		string screen = host.Show();
 		host.Quit();
 
 		Assert.True(inTown, screen);
 		Assert.Contains("scene: MapScene", screen);
+		// The town reported ready: the loading screen is hidden.
+		Assert.DoesNotContain("LoadingUI", screen);
 		// The new player's wallet (stubs/GameServer/newplayer.json) on the town HUD.
 		Assert.Contains("FoodLabel: 500/5000", screen);
 		Assert.Contains("MaterialLabel: 100", screen);

@@ -191,6 +191,23 @@ public class iTween : MonoBehaviour
 
 	Vector3 CurrentPosition() { return isLocal ? mTrans.localPosition : mTrans.position; }
 
+	// Where a tween heads: the matching vector of a Transform, a Vector3, or the start with
+	// whichever of "x", "y" and "z" the arguments give.
+	Vector3 Target(object target, Vector3 start, Func<Transform, Vector3> ofTransform)
+	{
+		if (target is Transform) return ofTransform((Transform)target);
+		if (target is Vector3) return (Vector3)target;
+		return WithAxes(start);
+	}
+
+	Vector3 WithAxes(Vector3 v)
+	{
+		if (Arg("x") != null) v.x = Convert.ToSingle(Arg("x"));
+		if (Arg("y") != null) v.y = Convert.ToSingle(Arg("y"));
+		if (Arg("z") != null) v.z = Convert.ToSingle(Arg("z"));
+		return v;
+	}
+
 	void TweenStart()
 	{
 		started = true;
@@ -200,33 +217,14 @@ public class iTween : MonoBehaviour
 			case "move":
 			{
 				Vector3 from = CurrentPosition();
-				Vector3 to = from;
-				object p = Arg("position");
-				if (p is Transform) to = isLocal ? ((Transform)p).localPosition : ((Transform)p).position;
-				else if (p is Vector3) to = (Vector3)p;
-				else
-				{
-					if (Arg("x") != null) to.x = Convert.ToSingle(Arg("x"));
-					if (Arg("y") != null) to.y = Convert.ToSingle(Arg("y"));
-					if (Arg("z") != null) to.z = Convert.ToSingle(Arg("z"));
-				}
 				fromValue = from;
-				toValue = to;
+				toValue = Target(Arg("position"), from, t => isLocal ? t.localPosition : t.position);
 				break;
 			}
 			case "rotate":
 			{
 				Vector3 from = isLocal ? mTrans.localEulerAngles : mTrans.eulerAngles;
-				Vector3 to = from;
-				object r = Arg("rotation");
-				if (r is Transform) to = isLocal ? ((Transform)r).localEulerAngles : ((Transform)r).eulerAngles;
-				else if (r is Vector3) to = (Vector3)r;
-				else
-				{
-					if (Arg("x") != null) to.x = Convert.ToSingle(Arg("x"));
-					if (Arg("y") != null) to.y = Convert.ToSingle(Arg("y"));
-					if (Arg("z") != null) to.z = Convert.ToSingle(Arg("z"));
-				}
+				Vector3 to = Target(Arg("rotation"), from, t => isLocal ? t.localEulerAngles : t.eulerAngles);
 				// Turn the short way round, as iTween does.
 				to = new Vector3(ShortAngle(from.x, to.x), ShortAngle(from.y, to.y), ShortAngle(from.z, to.z));
 				fromValue = from;
@@ -236,32 +234,15 @@ public class iTween : MonoBehaviour
 			case "scale":
 			{
 				Vector3 from = mTrans.localScale;
-				Vector3 to = from;
-				object s = Arg("scale");
-				if (s is Transform) to = ((Transform)s).localScale;
-				else if (s is Vector3) to = (Vector3)s;
-				else
-				{
-					if (Arg("x") != null) to.x = Convert.ToSingle(Arg("x"));
-					if (Arg("y") != null) to.y = Convert.ToSingle(Arg("y"));
-					if (Arg("z") != null) to.z = Convert.ToSingle(Arg("z"));
-				}
 				fromValue = from;
-				toValue = to;
+				toValue = Target(Arg("scale"), from, t => t.localScale);
 				break;
 			}
 			case "shake":
 			{
 				shakeOrigin = CurrentPosition();
 				object a = Arg("amount");
-				if (a is Vector3) shakeAmount = (Vector3)a;
-				else
-				{
-					shakeAmount = Vector3.zero;
-					if (Arg("x") != null) shakeAmount.x = Convert.ToSingle(Arg("x"));
-					if (Arg("y") != null) shakeAmount.y = Convert.ToSingle(Arg("y"));
-					if (Arg("z") != null) shakeAmount.z = Convert.ToSingle(Arg("z"));
-				}
+				shakeAmount = a is Vector3 ? (Vector3)a : WithAxes(Vector3.zero);
 				break;
 			}
 			case "value":
