@@ -14,23 +14,8 @@ public class GameHost
 {
 	public const float FrameSeconds = 1f / 30f;
 
-	/// <summary>
-	/// The platform the game is told it runs on. The game reads its entity templates from
-	/// Resources/Data/Templates and its prefabs from Resources only in the editor
-	/// (MainGame.onEnvironmentLoaded: PARSE_ENTITY_TEMPLATES, USE_BUNDLE_PREFABS), so the host plays it as
-	/// the editor's Play button does.
-	/// </summary>
-	public RuntimePlatform Platform = RuntimePlatform.WindowsEditor;
-
 	public string ResourcesRoot;
 	public string PersistentDataPath;
-
-	/// <summary>
-	/// The editor runs in its project folder and the game reads editor paths from it (ResourceCache.init:
-	/// "Assets/Fixtures", Language: "Assets/Localization/Compiled"); the host plays in a project folder of its
-	/// own, with no assets.
-	/// </summary>
-	public string ProjectFolder = Path.Combine(AppContext.BaseDirectory, "EditorProject");
 
 	/// <summary>Frames keep to the wall clock, as Unity's do (off: frames run back to back).</summary>
 	public bool Paced = true;
@@ -56,25 +41,14 @@ public class GameHost
 		EngineHost.ResourcesRoot = ResourcesRoot;
 		if (PersistentDataPath != null)
 			EngineHost.PersistentDataPath = PersistentDataPath;
-		Application.platform = Platform;
-		if (Platform == RuntimePlatform.WindowsEditor || Platform == RuntimePlatform.OSXEditor)
-		{
-			Directory.CreateDirectory(Path.Combine(ProjectFolder, "Assets", "Fixtures"));
-			// The editor counts a language as there when its compiled text file is (Language.HasLanguageFile);
-			// its sheets are read from Resources/Languages/Prefab/<code>.
-			string compiled = Path.Combine(ProjectFolder, "Assets", "Localization", "Compiled");
-			Directory.CreateDirectory(compiled);
-			string languages = Path.Combine(ResourcesRoot, "Languages", "Prefab");
-			if (Directory.Exists(languages))
-				foreach (string language in Directory.GetDirectories(languages))
-					File.WriteAllText(Path.Combine(compiled, Path.GetFileName(language) + ".txt"), "");
-			Directory.SetCurrentDirectory(ProjectFolder);
-		}
+		EngineHost.BundleAssets = new GameDataBundle().Asset;
 		Assembly.Load("Assembly-CSharp");
 
 		ReceiveEnvironment("{\"BASE_SERVER_URL\": \"" + serverUrl + "\"}");
 		// The connectivity test (InternetConnectivityTester: any answer without an error) asks the same server.
 		SetGameConstant("CONNECTIVITY_TEST_URL", serverUrl + "version");
+		// The asset manifest and the asset bundles come from the server stand-in's static files.
+		SetGameConstant("BASE_STATIC_URL", serverUrl + "static/");
 
 		EngineHost.SceneBuilder = RootScene.Build;
 		Application.LoadLevel(RootScene.Name);

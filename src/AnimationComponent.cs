@@ -7,13 +7,16 @@ using System.Collections.Generic;
 /// </summary>
 public class AnimationComponent : BaseComponent
 {
-	public Dictionary<string, string> Animations = new Dictionary<string, string>();
+	// The keys and the rig's animation names, as parallel lists (a prefab keeps lists, not dictionaries).
+	public List<string> AnimationKeys = new List<string>();
+	public List<string> AnimationNames = new List<string>();
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		Animations = new Dictionary<string, string>();
+		AnimationKeys = new List<string>();
+		AnimationNames = new List<string>();
 		AddPairs(componentData);
 		AddPairs(componentData.GetSubtree("Animations"));
 	}
@@ -29,7 +32,16 @@ public class AnimationComponent : BaseComponent
 			string value = kvp.Value as string;
 			if (value != null)
 			{
-				Animations[kvp.Key] = value;
+				int index = AnimationKeys.IndexOf(kvp.Key);
+				if (index >= 0)
+				{
+					AnimationNames[index] = value;
+				}
+				else
+				{
+					AnimationKeys.Add(kvp.Key);
+					AnimationNames.Add(value);
+				}
 			}
 		}
 	}
@@ -39,11 +51,7 @@ public class AnimationComponent : BaseComponent
 	/// </summary>
 	public string GetAnimation(string key)
 	{
-		string name;
-		if (key != null && Animations.TryGetValue(key, out name))
-		{
-			return name;
-		}
-		return key;
+		int index = key != null ? AnimationKeys.IndexOf(key) : -1;
+		return index >= 0 ? AnimationNames[index] : key;
 	}
 }

@@ -34,7 +34,11 @@ public class AssetComponent : BaseComponent
 	public List<AssetStateConfiguration> FixtureChildStates;
 	public List<RigChildAttachment> ChildAttachments;
 
-	protected Dictionary<string, FixtureBone> fixtureBones = new Dictionary<string, FixtureBone>();
+	// The attachment points by name, as parallel lists (a prefab keeps lists, not dictionaries).
+	[SerializeField]
+	protected List<string> fixtureBoneNames = new List<string>();
+	[SerializeField]
+	protected List<FixtureBone> fixtureBones = new List<FixtureBone>();
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
@@ -68,13 +72,15 @@ public class AssetComponent : BaseComponent
 
 		ChildAttachments = componentData.LoadList("ChildAttachments", RigChildAttachment.Load);
 
-		fixtureBones = new Dictionary<string, FixtureBone>();
+		fixtureBoneNames = new List<string>();
+		fixtureBones = new List<FixtureBone>();
 		Dictionary<string, object> bones = componentData.GetSubtree("FixtureBones");
 		if (bones != null)
 		{
 			foreach (KeyValuePair<string, object> kvp in bones)
 			{
-				fixtureBones[kvp.Key] = FixtureBone.Load(kvp.Value);
+				fixtureBoneNames.Add(kvp.Key);
+				fixtureBones.Add(FixtureBone.Load(kvp.Value));
 			}
 		}
 	}
@@ -84,11 +90,7 @@ public class AssetComponent : BaseComponent
 	/// </summary>
 	public FixtureBone GetFixtureBone(string name)
 	{
-		FixtureBone bone;
-		if (name != null && fixtureBones.TryGetValue(name, out bone))
-		{
-			return bone;
-		}
-		return null;
+		int index = name != null ? fixtureBoneNames.IndexOf(name) : -1;
+		return index >= 0 ? fixtureBones[index] : null;
 	}
 }

@@ -5,10 +5,13 @@ using System.Collections.Generic;
 /// "QuarterFull", "Active", "Collect", "Destroyed"...), read from a "state": "asset" dictionary.
 /// A named one applies to the fixture's child of that Name.
 /// </summary>
+[System.Serializable]
 public class AssetStateConfiguration
 {
 	public string Name;
-	public Dictionary<string, string> States = new Dictionary<string, string>();
+	// The states and their assets, as parallel lists (a prefab keeps lists, not dictionaries).
+	public List<string> StateNames = new List<string>();
+	public List<string> StateAssets = new List<string>();
 
 	public static AssetStateConfiguration Load(string name, Dictionary<string, object> data)
 	{
@@ -24,7 +27,8 @@ public class AssetStateConfiguration
 				}
 				else if (kvp.Value is string)
 				{
-					config.States[kvp.Key] = kvp.Value as string;
+					config.StateNames.Add(kvp.Key);
+					config.StateAssets.Add(kvp.Value as string);
 				}
 			}
 		}
@@ -36,12 +40,8 @@ public class AssetStateConfiguration
 	/// </summary>
 	public string GetStateValue(string state)
 	{
-		string value;
-		if (state != null && States.TryGetValue(state, out value))
-		{
-			return value;
-		}
-		return null;
+		int index = state != null ? StateNames.IndexOf(state) : -1;
+		return index >= 0 ? StateAssets[index] : null;
 	}
 
 	public string Default

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// One item of a black market event: what is sold, how many, the per-player limit, the evolve
 /// and promote level shown on a hero card, and the purchase requirements (the price).
 /// </summary>
+[System.Serializable]
 public class BlackMarketEventCollectionItem
 {
 	public string EntityTemplateId;

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 /// whether Amount is a fraction of the base value ("Percentage") or a flat amount.
 /// Requirements, when given, must all pass for the buff to be active.
 /// </summary>
+[System.Serializable]
 public class Buff
 {
 	public const string VALUE_TYPE_PERCENTAGE = "Percentage";

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// One day of a daily bonus schedule: what is given (Key, an entity template id) and how much,
 /// with the hero parameters when it is a hero.
 /// </summary>
+[System.Serializable]
 public class DailyBonusElement
 {
 	public string Key;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// How a hero given as a daily bonus arrives: its evolve and equipment level and its starting
 /// level.
 /// </summary>
+[System.Serializable]
 public class DailyBonusParams
 {
 	public int EvolveLevel = 1;

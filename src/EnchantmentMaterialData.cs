@@ -3,6 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// What enchanting an item takes: the material rarity and how much of it.
 /// </summary>
+[System.Serializable]
 public class EnchantmentMaterialData
 {
 	public string Rarity;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// One rule of an event: a change of the resource or counter Key (from Source, when given) of the
 /// kind Type ("Increment", "Decrement", "Delta") scores Multiplier times the change.
 /// </summary>
+[System.Serializable]
 public class EventAction
 {
 	public string Key;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// One prize band of an event: the ranks Start..End (or the top StartPercent..EndPercent) win
 /// from LootTable.
 /// </summary>
+[System.Serializable]
 public class EventReward
 {
 	public string LootTable;

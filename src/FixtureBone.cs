@@ -6,6 +6,7 @@ using System.Collections.Generic;
 /// A named attachment point on a fixture or creature asset (e.g. "HealthBar", "Effects"), as an
 /// offset from the asset's origin.
 /// </summary>
+[Serializable]
 public class FixtureBone
 {
 	public Vector3 Offset = Vector3.zero;

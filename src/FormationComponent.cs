@@ -11,20 +11,26 @@ public class FormationComponent : BaseComponent
 {
 	public float[] DefaultPosition;
 
-	protected Dictionary<string, Vector2> positions = new Dictionary<string, Vector2>();
+	// The unit template ids and their tiles, as parallel lists (a prefab keeps lists, not dictionaries).
+	[SerializeField]
+	protected List<string> positionIds = new List<string>();
+	[SerializeField]
+	protected List<Vector2> positionTiles = new List<Vector2>();
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		positions = new Dictionary<string, Vector2>();
+		positionIds = new List<string>();
+		positionTiles = new List<Vector2>();
 		Dictionary<string, object> data = componentData.GetSubtree("Positions");
 		if (data != null)
 		{
 			foreach (KeyValuePair<string, object> pair in data)
 			{
 				List<object> xy = pair.Value as List<object>;
-				positions[pair.Key] = new Vector2(Convert.ToSingle(xy[0]), Convert.ToSingle(xy[1]));
+				positionIds.Add(pair.Key);
+				positionTiles.Add(new Vector2(Convert.ToSingle(xy[0]), Convert.ToSingle(xy[1])));
 			}
 		}
 	}
@@ -35,9 +41,10 @@ public class FormationComponent : BaseComponent
 	public Vector3 GetUnitPosition(string entityTemplateId)
 	{
 		Vector2 tile = Vector2.zero;
-		if (positions.ContainsKey(entityTemplateId))
+		int index = positionIds.IndexOf(entityTemplateId);
+		if (index >= 0)
 		{
-			tile = positions[entityTemplateId];
+			tile = positionTiles[index];
 		}
 		else if (DefaultPosition != null)
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// One guild level: the aether needed to reach it and the grants it rewards.
 /// </summary>
+[System.Serializable]
 public class GuildLevelCurveEntry
 {
 	public int Level;

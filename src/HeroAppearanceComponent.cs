@@ -7,13 +7,13 @@ using System.Collections.Generic;
 /// </summary>
 public class HeroAppearanceComponent : BaseComponent
 {
-	public Dictionary<string, List<Color>> HairColors = new Dictionary<string, List<Color>>();
+	public List<HairColorSet> HairColors = new List<HairColorSet>();
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
 		base.InitializeComponent(entityName, componentData);
 
-		HairColors = new Dictionary<string, List<Color>>();
+		HairColors = new List<HairColorSet>();
 		Dictionary<string, object> hairColors = componentData.GetSubtree("HairColors");
 		if (hairColors == null)
 		{
@@ -34,7 +34,10 @@ public class HeroAppearanceComponent : BaseComponent
 			{
 				colors.Add(Util.HexToColor((string)kvp.Value));
 			}
-			HairColors[kvp.Key] = colors;
+			HairColorSet set = new HairColorSet();
+			set.Name = kvp.Key;
+			set.Colors = colors;
+			HairColors.Add(set);
 		}
 	}
 
@@ -43,10 +46,10 @@ public class HeroAppearanceComponent : BaseComponent
 	/// </summary>
 	public List<Color> ConvertHairColor(string hairColor)
 	{
-		List<Color> colors;
-		if (hairColor != null && HairColors.TryGetValue(hairColor, out colors))
+		HairColorSet set = hairColor != null ? HairColors.Find(entry => entry.Name == hairColor) : null;
+		if (set != null)
 		{
-			return new List<Color>(colors);
+			return new List<Color>(set.Colors);
 		}
 		return new List<Color>();
 	}

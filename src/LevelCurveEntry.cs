@@ -3,6 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// One level of a level curve and the total XP needed to reach it.
 /// </summary>
+[System.Serializable]
 public class LevelCurveEntry
 {
 	public int Level;

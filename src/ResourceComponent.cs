@@ -40,6 +40,7 @@ public class ResourceComponent : BaseComponent
 	public string AmountSingular;
 	public string AmountPlural;
 
+	[SerializeField]
 	protected string regenDurationEntityTemplateId;
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// A prefab (Asset) that a character rig carries on one of its bones (Bone).
 /// </summary>
+[System.Serializable]
 public class RigChildAttachment
 {
 	public string Asset;

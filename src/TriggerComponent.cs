@@ -11,17 +11,20 @@ using System.Collections.Generic;
 /// </summary>
 public class TriggerComponent : BaseComponent
 {
-	protected Dictionary<string, TriggerData[]> triggers = new Dictionary<string, TriggerData[]>();
+	// Every action of every trigger key, in order, each carrying its key as TriggerType (a prefab keeps
+	// lists, not dictionaries).
+	[SerializeField]
+	protected List<TriggerData> triggers = new List<TriggerData>();
 
 	public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
 	{
-		triggers = new Dictionary<string, TriggerData[]>();
+		triggers = new List<TriggerData>();
 		foreach (KeyValuePair<string, object> kvp in componentData)
 		{
 			List<object> list = kvp.Value as List<object>;
 			if (list != null)
 			{
-				triggers[kvp.Key] = populateTriggerArray(entityName, kvp.Key, list);
+				triggers.AddRange(populateTriggerArray(entityName, kvp.Key, list));
 			}
 		}
 
@@ -33,12 +36,8 @@ public class TriggerComponent : BaseComponent
 	/// </summary>
 	public TriggerData[] GetTriggersByKey(string key)
 	{
-		TriggerData[] result;
-		if (key != null && triggers.TryGetValue(key, out result))
-		{
-			return result;
-		}
-		return null;
+		List<TriggerData> result = key != null ? triggers.FindAll(trigger => trigger.TriggerType == key) : null;
+		return result != null && result.Count > 0 ? result.ToArray() : null;
 	}
 
 	/// <summary>

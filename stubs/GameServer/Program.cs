@@ -1,5 +1,6 @@
 // Stands in for the game's server: a console program on 127.0.0.1 that answers the HTTP protocol the
-// client code defines (version, liveContent, createAccount, login, accountCheck, batch, readonlybatch).
+// client code defines (version, liveContent, createAccount, login, accountCheck, inventoryReport, batch,
+// readonlybatch) and, under static/, the game's static files (StaticFiles: the asset manifest and bundles).
 using System;
 using System.IO;
 using System.Net;
@@ -56,6 +57,7 @@ namespace GameServer
 
 			Store store = new Store(settings.DataDir, Path.Combine(AppContext.BaseDirectory, "newplayer.json"));
 			Services services = new Services(store, settings);
+			StaticFiles files = new StaticFiles(Path.Combine(AppContext.BaseDirectory, "manifest.txt"));
 
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + settings.Port + "/");
@@ -67,7 +69,7 @@ namespace GameServer
 				HttpListenerContext context = listener.GetContext();
 				try
 				{
-					Handle(context, services);
+					Handle(context, services, files);
 				}
 				catch (Exception e)
 				{
@@ -78,10 +80,22 @@ namespace GameServer
 			return 0;
 		}
 
-		private static void Handle(HttpListenerContext context, Services services)
+		private static void Handle(HttpListenerContext context, Services services, StaticFiles files)
 		{
 			HttpListenerRequest request = context.Request;
 			string path = request.Url.AbsolutePath.Trim('/');
+			if (path.StartsWith("static/"))
+			{
+				byte[] file = files.Get(path.Substring("static/".Length), services.ManifestVersion);
+				if (file == null)
+				{
+					Console.WriteLine("No static file /" + path);
+					Reply(context, 404, "Not found");
+				}
+				else
+					Reply(context, 200, file);
+				return;
+			}
 			System.Collections.Specialized.NameValueCollection query = request.QueryString;
 			switch (path)
 			{
@@ -99,6 +113,9 @@ namespace GameServer
 					break;
 				case "accountCheck":
 					Reply(context, 200, Protocol.Plain(services.AccountCheck(query["platformId"], query["platformUserId"])));
+					break;
+				case "inventoryReport":
+					Reply(context, 200, Protocol.Plain(services.InventoryReport(Protocol.ReadJson(request) ?? new JsonObject())));
 					break;
 				case "batch":
 				case "readonlybatch":
@@ -121,8 +138,13 @@ namespace GameServer
 		private static void Reply(HttpListenerContext context, int status, string text)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(text);
-			context.Response.StatusCode = status;
 			context.Response.ContentType = "text/plain; charset=utf-8";
+			Reply(context, status, bytes);
+		}
+
+		private static void Reply(HttpListenerContext context, int status, byte[] bytes)
+		{
+			context.Response.StatusCode = status;
 			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			context.Response.OutputStream.Close();

@@ -33,13 +33,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The version check (ManifestLoadDependencyAction). "unknown" as the server version tells the client there is
-		/// no asset manifest to fetch: this stand-in serves no asset bundles.
+		/// The version check (ManifestLoadDependencyAction): this server's version and the content version whose asset
+		/// manifest the client fetches from the static files (StaticFiles).
 		/// </summary>
 		public JsonObject Version(string platform, string clientVersion)
 		{
 			Console.WriteLine("version: platform " + platform + ", client " + clientVersion);
-			return new JsonObject { ["serverVersion"] = "unknown", ["manifestVersion"] = m_Settings.ManifestVersion };
+			return new JsonObject { ["serverVersion"] = typeof(Services).Assembly.GetName().Version.ToString(), ["manifestVersion"] = m_Settings.ManifestVersion };
+		}
+
+		public string ManifestVersion
+		{
+			get { return m_Settings.ManifestVersion; }
 		}
 
 		/// <summary>
@@ -103,6 +108,17 @@ namespace GameServer
 				["platformId"] = platformId,
 				["platformUserId"] = platformUserId
 			};
+		}
+
+		/// <summary>
+		/// inventoryReport (InventoryReportingManager, a new day's first session on a device): the device and session
+		/// snapshot, logged. The client reads nothing of the answer.
+		/// </summary>
+		public JsonObject InventoryReport(JsonObject report)
+		{
+			Console.WriteLine("inventoryReport: user " + Protocol.Text(report, "Userid") + ", " + Protocol.Text(report, "ClientPlatform")
+				+ " " + Protocol.Text(report, "AppVersion") + ", manifest " + Protocol.Text(report, "ManifestVersion"));
+			return new JsonObject();
 		}
 
 		/// <summary>

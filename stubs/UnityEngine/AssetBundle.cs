@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: AssetBundle. No bundle content is written here (missing art is blank): an asset
-// asked of a bundle is the one the Resources folder holds for it under the bundle's name ("<bundle>/<name>", a
-// prefab or a ScriptableObject asset, see HeldPrefab), else the prefab Resources gives for that name: held
-// ("<name>.prefab.json") or a placeholder when the name names a MonoBehaviour class or a prefabs.txt entry.
+// asked of a bundle is the one the host's build put in it (EngineHost.BundleAssets), else the one the Resources
+// folder holds for it under the bundle's name ("<bundle>/<name>", a prefab or a ScriptableObject asset, see
+// HeldPrefab), else the prefab Resources gives for that name: held ("<name>.prefab.json") or a placeholder when
+// the name names a MonoBehaviour class or a prefabs.txt entry.
 // Other names are not in the bundle (null).
 using System.Collections.Generic;
 using System.IO;
@@ -46,7 +47,8 @@ namespace UnityEngine
 			if (!assets.TryGetValue(name, out Object asset))
 			{
 				string held = BundleName + "/" + name;
-				asset = (Object)HeldPrefab.LoadAsset(Resources.root, held) ?? HeldPrefab.Load(Resources.root, held)
+				asset = (EngineHost.BundleAssets != null ? EngineHost.BundleAssets(BundleName, name) : null)
+					?? (Object)HeldPrefab.LoadAsset(Resources.root, held) ?? HeldPrefab.Load(Resources.root, held)
 					?? HeldPrefab.Load(Resources.root, name) ?? PrefabPlaceholder.BuildNamed(name);
 				assets[name] = asset;
 			}

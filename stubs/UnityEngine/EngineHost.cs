@@ -3,6 +3,8 @@
 //   EngineHost.PersistentDataPath   the folder behind Application.persistentDataPath (default: a temp folder)
 //   EngineHost.SceneBuilder         Action<string> building a level by name when the game loads one
 //                                   (Application.LoadLevel...; after the old roots are gone)
+//   EngineHost.BundleAssets         Func<string, string, Object>: what a build put in an asset bundle, by bundle
+//                                   name and asset name (null: not built in; AssetBundle then looks in Resources)
 //   EngineHost.RunFrame(dt)         one frame of dt seconds: Start, FixedUpdate, Update, Invoke, coroutines,
 //                                   LateUpdate, end-of-frame coroutines, the pending Destroy calls, level loads
 //   EngineHost.SendApplicationPause(bool) / SendApplicationFocus(bool) / SendApplicationQuit()
@@ -14,6 +16,8 @@ namespace UnityEngine
 		static float fixedAccumulator;
 
 		public static System.Action<string> SceneBuilder { get; set; }
+
+		public static System.Func<string, string, Object> BundleAssets { get; set; }
 
 		public static string ResourcesRoot
 		{

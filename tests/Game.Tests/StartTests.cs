@@ -30,6 +30,11 @@ public class StartTests
 		host.Quit();
 
 		Assert.True(inTown, screen);
+		// The game ran as the device it is built for, its purchase checks in force, templates from the GameData bundle.
+		Assert.Equal(RuntimePlatform.Android, Application.platform);
+		Assert.False(GameConstants.isEditor);
+		Assert.Equal("prod", GameEnvironment.ENVIRONMENT);
+		Assert.False(GameConstants.PARSE_ENTITY_TEMPLATES);
 		Assert.Contains("scene: MapScene", screen);
 		// The town reported ready: the loading screen is hidden.
 		Assert.DoesNotContain("LoadingUI", screen);
@@ -37,6 +42,34 @@ public class StartTests
 		Assert.Contains("FoodLabel: 500/5000", screen);
 		Assert.Contains("MaterialLabel: 100", screen);
 		Assert.Contains("PremiumLabel: 50", screen);
+	}
+
+	[Fact]
+	public void TemplatesOfTheGameDataBundleKeepTheirDataThroughInstantiate()
+	{
+		EngineHost.Reset();
+		EngineHost.ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+		GameDataBundle bundle = new GameDataBundle();
+
+		Assert.Null(bundle.Asset("Gameboard", "EntityIndex"));
+		GameObject index = (GameObject)bundle.Asset(GameDataBundle.BundleName, "EntityIndex");
+		Assert.NotNull(index.GetComponent<EntityTemplateIndex>());
+		Assert.False(index.activeSelf);
+
+		// What createEntityByName makes of a template: a clone, keeping what Unity serializes.
+		GameObject triggers = (GameObject)UnityEngine.Object.Instantiate(bundle.Asset(GameDataBundle.BundleName, "e_map_start_triggers"));
+		TriggerData[] onStart = triggers.GetComponent<TriggerComponent>().GetTriggersByKey("OnStart");
+		Assert.Single(onStart);
+		Assert.Equal("EnableAllInteractions", onStart[0].ActionType);
+		Assert.Null(triggers.GetComponent<TriggerComponent>().GetTriggersByKey("OnSell"));
+
+		GameObject hall = (GameObject)UnityEngine.Object.Instantiate(bundle.Asset(GameDataBundle.BundleName, "e_building_guildhall_01"));
+		AssetComponent asset = hall.GetComponent<AssetComponent>();
+		Assert.Equal("e_building_guildhall_01", asset.Fixture);
+		Assert.NotNull(asset.FixtureStates);
+		Assert.Null(asset.FixtureStates.Default);
+		Assert.Null(bundle.Asset(GameDataBundle.BundleName, "e_no_such_template"));
+		EngineHost.Reset();
 	}
 
 	static int FreePort()

@@ -137,8 +137,9 @@ public static class TestGame
 /// </summary>
 public abstract class GameTest : IDisposable
 {
-	static readonly string BaseServerUrl = GameConstants.BASE_SERVER_URL;
-	static readonly bool ParseEntityTemplates = GameConstants.PARSE_ENTITY_TEMPLATES;
+	// Read as each test begins, before TestGame.Start sets them.
+	readonly string BaseServerUrl = GameConstants.BASE_SERVER_URL;
+	readonly bool ParseEntityTemplates = GameConstants.PARSE_ENTITY_TEMPLATES;
 
 	protected GameTest()
 	{
