@@ -17,9 +17,6 @@ public class GameHost
 	public string ResourcesRoot;
 	public string PersistentDataPath;
 
-	/// <summary>Frames keep to the wall clock, as Unity's do (off: frames run back to back).</summary>
-	public bool Paced = true;
-
 	public GameHost(string resourcesRoot = null, string persistentDataPath = null)
 	{
 		ResourcesRoot = resourcesRoot ?? Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -61,14 +58,10 @@ public class GameHost
 	/// </summary>
 	public void ReceiveEnvironment(string environmentJson)
 	{
-		GameObject bridge = GameObject.Find("ExternalInterface");
-		if (bridge == null)
-		{
-			bridge = new GameObject("ExternalInterface");
-			Component component = bridge.AddComponent("ExternalInterface");
-			UnityEngine.Object.DontDestroyOnLoad(bridge);
-			SetServiceLocator("ExternalInterface", component);
-		}
+		GameObject bridge = new GameObject("ExternalInterface");
+		Component component = bridge.AddComponent("ExternalInterface");
+		UnityEngine.Object.DontDestroyOnLoad(bridge);
+		SetServiceLocator("ExternalInterface", component);
 		bridge.SendMessage("ReceiveEnvironment", environmentJson);
 	}
 
@@ -79,13 +72,13 @@ public class GameHost
 			Frame();
 	}
 
-	/// <summary>One frame, kept to the wall clock when Paced.</summary>
+	/// <summary>One frame, kept to the wall clock as Unity's are.</summary>
 	public void Frame()
 	{
 		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		EngineHost.RunFrame(FrameSeconds);
 		int left = (int)(FrameSeconds * 1000f - clock.ElapsedMilliseconds);
-		if (Paced && left > 0)
+		if (left > 0)
 			System.Threading.Thread.Sleep(left);
 	}
 

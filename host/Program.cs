@@ -1,4 +1,4 @@
-// The host's command line: Host --server URL [--resources DIR] [--data DIR]. It starts the game against the
+// The host's command line: Host --server URL [--data DIR]. It starts the game against the
 // server, then reads input lines from stdin, one a line:
 //   tap PATH          the click NGUI's UICamera sends to the object at that hierarchy path
 //   type PATH TEXT    the text typed into the UIInput at PATH, submitted
@@ -12,13 +12,12 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string server = null, resources = null, data = null;
+		string server = null, data = null;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			switch (args[i])
 			{
 				case "--server": server = args[i + 1]; break;
-				case "--resources": resources = args[i + 1]; break;
 				case "--data": data = args[i + 1]; break;
 				default: return Usage("Unknown option " + args[i]);
 			}
@@ -28,7 +27,7 @@ public static class Program
 		if (!server.EndsWith("/"))
 			server += "/";
 
-		GameHost host = new GameHost(resources, data);
+		GameHost host = new GameHost(null, data);
 		host.Start(server);
 		string line;
 		while (!host.QuitRequested && (line = Console.ReadLine()) != null)
@@ -80,7 +79,7 @@ public static class Program
 	static int Usage(string message)
 	{
 		Console.Error.WriteLine(message);
-		Console.Error.WriteLine("usage: Host --server http://127.0.0.1:PORT/ [--resources DIR] [--data DIR]");
+		Console.Error.WriteLine("usage: Host --server http://127.0.0.1:PORT/ [--data DIR]");
 		return 2;
 	}
 }

@@ -9,13 +9,11 @@ public static class RootScene
 {
 	public const string Name = "RootScreen";
 
-	// The layers of GameConstants (HUD_LAYER, DIALOG_LAYER ...).
+	// The layers of GameConstants (HUD_LAYER, DIALOG_2_LAYER ...).
 	const int HudLayer = 21;
-	const int DialogLayer = 29;
 	const int Dialog2Layer = 31;
 	const int Dialog3Layer = 19;
 	const int ToasterLayer = 18;
-	const int SpotlightLayer = 30;
 	const int SlideOutLayer = 10;
 	const int SlideOutMaskLayer = 11;
 
@@ -30,24 +28,19 @@ public static class RootScene
 		GameObject cameras = new GameObject("Cameras");
 		GameObject gameboard = Tk2dCamera(cameras, "_GameboardCamera", 0, "GameboardCamera");
 		UiCamera(cameras, "HUDCamera", HudLayer, "HUDCamera");
-		UiCamera(cameras, "DialogCamera", DialogLayer, "DialogCamera");
 		Tk2dCamera(cameras, "BlurCamera", 0, "BlurCamera");
-		Tk2dCamera(cameras, "BoardUICamera", 0, "BoardUICamera");
 		Tk2dCamera(cameras, "Dialog2Camera", Dialog2Layer, "Dialog2Camera");
 		Tk2dCamera(cameras, "Dialog3Camera", Dialog3Layer, "Dialog3Camera");
 		Tk2dCamera(cameras, "ToasterCamera", ToasterLayer, "ToasterCamera");
 		Tk2dCamera(cameras, "TOPCamera", ToasterLayer, "TOPCamera");
-		Tk2dCamera(cameras, "SpotlightCamera", SpotlightLayer, "SpotlightCamera");
 		Tk2dCamera(cameras, "SlideOutCamera", SlideOutLayer, "SlideOutCamera");
 		Tk2dCamera(cameras, "SlideOutMaskCamera", SlideOutMaskLayer, "SlideOutMaskCamera");
 		Tk2dCamera(cameras, "LoadingScreenCamera", 0, "LoadingScreenCamera");
-		foreach (string sprite in new[] { "GameboardAlpha", "GameboardAdditive", "GameboardSpotlight" })
-			GameboardSprite(gameboard, sprite);
+		GameboardSprite(gameboard, "GameboardSpotlight");
 
 		GameObject uiRoots = new GameObject("UI Roots");
 		GameHost.SetServiceLocator("HUDUIRoot", UiRoot(uiRoots, "UI Root (HUD)", HudLayer));
 		GameHost.SetServiceLocator("GameboardUIRoot", UiRoot(uiRoots, "UI Root (Gameboard)", 0));
-		GameHost.SetServiceLocator("OverlayUIRoot", UiRoot(uiRoots, "UI Root (Overlay)", DialogLayer));
 
 		new GameObject("Prefabs");
 		new GameObject("Scripts");

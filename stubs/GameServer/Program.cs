@@ -10,7 +10,7 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
 	/// <summary>
-	/// The command line: --port N, --data DIR, --key SECRET, --manifest-version V.
+	/// The command line: --port N, --data DIR, --key SECRET.
 	/// </summary>
 	public class Settings
 	{
@@ -31,7 +31,6 @@ namespace GameServer
 					case "--port": s.Port = int.Parse(args[i + 1]); break;
 					case "--data": s.DataDir = args[i + 1]; break;
 					case "--key": s.Key = args[i + 1]; break;
-					case "--manifest-version": s.ManifestVersion = args[i + 1]; break;
 					default: throw new ArgumentException("Unknown option " + args[i]);
 				}
 			}
@@ -51,7 +50,7 @@ namespace GameServer
 			catch (Exception e)
 			{
 				Console.Error.WriteLine(e.Message);
-				Console.Error.WriteLine("usage: GameServer [--port 62337] [--data DIR] [--key SECRET] [--manifest-version V]");
+				Console.Error.WriteLine("usage: GameServer [--port 62337] [--data DIR] [--key SECRET]");
 				return 2;
 			}
 

@@ -137,7 +137,7 @@ namespace GameServer
 
 		/// <summary>
 		/// A batch (or read-only batch): each call answered in CallResponses under its SequenceNum. The account is the
-		/// one whose user id and auth token the batch carries; the screen name and referral id it sends are kept.
+		/// one whose user id and auth token the batch carries; the screen name it sends is kept.
 		/// </summary>
 		public JsonObject Batch(JsonObject top, bool readOnly)
 		{
@@ -153,7 +153,6 @@ namespace GameServer
 				{
 					account["ScreenName"] = screenName;
 				}
-				account["ReferralId"] = Protocol.Text(top, "ReferralId");
 				account["LastSeen"] = now;
 			}
 

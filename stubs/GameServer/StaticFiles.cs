@@ -1,4 +1,4 @@
-// The game's static file host, beside its server: the asset manifest and the asset bundles
+// Stands in for the game's static file host, beside its server: the asset manifest and the asset bundles
 // (GameConstants.BASE_STATIC_URL + "assets/versioned/...", read by ManifestLoadDependencyAction and ResourceCache).
 // The bundles it hosts are listed in manifest.txt beside the program, one "size/Name.ext,version" a line, which
 // is the manifest it serves. It holds no bundle content: a bundle file is blank (the engine stand-in's AssetBundle

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: the Android Java bridge (AndroidJavaObject, AndroidJavaClass).
-// There is no Java VM here: static fields come from a table a host can fill (seeded with the device's
-// API level), and every other Java call throws AndroidJavaException, as a failed Java call does.
+// There is no Java VM here: static fields come from a table (the device's API level), and every other
+// Java call throws AndroidJavaException, as a failed Java call does.
 using System;
 using System.Collections.Generic;
 
@@ -28,7 +28,6 @@ namespace UnityEngine
 		public void Call(string methodName, params object[] args) { throw NoVm(m_ClassName, methodName); }
 		public T Call<T>(string methodName, params object[] args) { throw NoVm(m_ClassName, methodName); }
 		public T Get<T>(string fieldName) { throw NoVm(m_ClassName, fieldName); }
-		public void Set<T>(string fieldName, T val) { throw NoVm(m_ClassName, fieldName); }
 		public void CallStatic(string methodName, params object[] args) { throw NoVm(m_ClassName, methodName); }
 		public T CallStatic<T>(string methodName, params object[] args) { throw NoVm(m_ClassName, methodName); }
 
@@ -37,7 +36,7 @@ namespace UnityEngine
 			{ "android.os.Build$VERSION.SDK_INT", 21 }
 		};
 
-		/// <summary>A static field from the table (SetStatic fills it); other fields throw.</summary>
+		/// <summary>A static field from the table; other fields throw.</summary>
 		public T GetStatic<T>(string fieldName)
 		{
 			object value;
@@ -45,8 +44,6 @@ namespace UnityEngine
 				return (T)value;
 			throw NoVm(m_ClassName, fieldName);
 		}
-
-		public void SetStatic<T>(string fieldName, T val) { s_StaticFields[m_ClassName + "." + fieldName] = val; }
 
 		public void Dispose() { }
 	}

@@ -8,7 +8,6 @@ namespace UnityEngine
 	public enum NetworkReachability
 	{
 		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
 		ReachableViaLocalAreaNetwork = 2
 	}
 
@@ -19,30 +18,22 @@ namespace UnityEngine
 		static LogCallback registeredHandler;
 		static string persistentFolder;
 
-		public static event LogCallback logMessageReceived;
-
 		/// <summary>The platform the game believes it runs on: a setting, Android unless set.</summary>
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static bool isEditor { get; set; }
-		public static bool isPlaying { get; set; } = true;
-		public static string version { get; set; } = "1.0";
-		public static string bundleIdentifier { get; set; } = "com.example.game";
+		public static string bundleIdentifier { get; } = "com.example.game";
 		public static string identifier
 		{
 			get { return bundleIdentifier; }
-			set { bundleIdentifier = value; }
 		}
-		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+		public static NetworkReachability internetReachability { get; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		/// <summary>Set by Quit: the host reads it and stops its frame loop.</summary>
 		public static bool quitRequested { get; internal set; }
 
-		public static string loadedLevelName { get; private set; } = "";
 		public static int loadedLevel { get; private set; }
 
 		/// <summary>A real writable folder; set PersistentFolder (EngineHost) to move it.</summary>
@@ -59,16 +50,6 @@ namespace UnityEngine
 		public static string dataPath
 		{
 			get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
-		}
-
-		public static string temporaryCachePath
-		{
-			get
-			{
-				string path = Path.Combine(Path.GetTempPath(), "unity-standin-cache");
-				Directory.CreateDirectory(path);
-				return path;
-			}
 		}
 
 		static string Folder(ref string field, string leaf)
@@ -99,7 +80,6 @@ namespace UnityEngine
 			try
 			{
 				registeredHandler?.Invoke(condition, stackTrace, type);
-				logMessageReceived?.Invoke(condition, stackTrace, type);
 			}
 			catch (Exception e)
 			{
@@ -130,11 +110,6 @@ namespace UnityEngine
 			Queue(name, false);
 		}
 
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			return Queue(name, false);
-		}
-
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
 			return Queue(name, true);
@@ -156,7 +131,6 @@ namespace UnityEngine
 				{
 					ObjectLifecycle.UnloadScene();
 					loadedLevel++;
-					loadedLevelName = level.name;
 					Time.timeSinceLevelLoad = 0f;
 				}
 				EngineHost.SceneBuilder?.Invoke(level.name);
@@ -168,11 +142,9 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			quitRequested = false;
-			loadedLevelName = "";
 			loadedLevel = 0;
 			pendingLevels.Clear();
 			registeredHandler = null;
-			logMessageReceived = null;
 			platform = RuntimePlatform.Android;
 			systemLanguage = SystemLanguage.English;
 			targetFrameRate = -1;

@@ -18,8 +18,6 @@ namespace UnityEngine
 
 		public bool allowSceneActivation { get; set; } = true;
 
-		public int priority { get; set; }
-
 		internal static AsyncOperation Completed()
 		{
 			AsyncOperation operation = new AsyncOperation();

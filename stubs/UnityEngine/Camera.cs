@@ -8,32 +8,13 @@ namespace UnityEngine
 	{
 		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; }
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
+		public float fieldOfView { get; } = 60f;
+		public float nearClipPlane { get; } = 0.3f;
+		public float depth { get; }
 		public int cullingMask { get; set; } = -1;
-		public int eventMask { get; set; } = -1;
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
 		public RenderTexture targetTexture { get; set; }
-		public bool useOcclusionCulling { get; set; } = true;
 		/// <summary>Normalized viewport rectangle on the screen.</summary>
-		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-
-		public static Camera current { get; internal set; }
-
-		/// <summary>The first enabled camera tagged "MainCamera".</summary>
-		public static Camera main
-		{
-			get
-			{
-				foreach (Camera cam in allCameras)
-					if (cam.CompareTag("MainCamera"))
-						return cam;
-				return null;
-			}
-		}
+		public Rect rect { get; } = new Rect(0f, 0f, 1f, 1f);
 
 		/// <summary>The enabled cameras on active objects, by depth.</summary>
 		public static Camera[] allCameras
@@ -60,12 +41,6 @@ namespace UnityEngine
 				float h = targetTexture != null ? targetTexture.height : Screen.height;
 				Rect r = rect;
 				return new Rect(r.x * w, r.y * h, r.width * w, r.height * h);
-			}
-			set
-			{
-				float w = targetTexture != null ? targetTexture.width : Screen.width;
-				float h = targetTexture != null ? targetTexture.height : Screen.height;
-				rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
 			}
 		}
 

@@ -33,16 +33,6 @@ namespace UnityEngine
 			return map[original];
 		}
 
-		internal static void Place(Object clone, Vector3 position, Quaternion rotation)
-		{
-			Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-			if (t != null)
-			{
-				t.position = position;
-				t.rotation = rotation;
-			}
-		}
-
 		/// <summary>New, not yet live objects and components mirroring the tree; fields are copied afterwards.</summary>
 		static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
 		{

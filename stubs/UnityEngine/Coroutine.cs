@@ -23,10 +23,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	/// <summary>The phases of a frame at which a waiting coroutine may resume.</summary>
 	internal enum FramePhase
 	{
@@ -80,8 +76,6 @@ namespace UnityEngine
 			{
 				case WaitForEndOfFrame _:
 					return phase == FramePhase.EndOfFrame;
-				case WaitForFixedUpdate _:
-					return phase == FramePhase.Fixed;
 				case WaitForSeconds _:
 					return phase == FramePhase.Update && Time.time >= resumeTime;
 				case Coroutine other:

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild { get; set; } = true;
+		public static bool isDebugBuild { get; } = true;
 
 		static void Write(LogType type, object message, string stackTrace)
 		{
@@ -24,17 +24,7 @@ namespace UnityEngine
 			Write(LogType.Log, message, null);
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Write(LogType.Log, message, null);
-		}
-
 		public static void LogWarning(object message)
-		{
-			Write(LogType.Warning, message, null);
-		}
-
-		public static void LogWarning(object message, Object context)
 		{
 			Write(LogType.Warning, message, null);
 		}
@@ -44,19 +34,9 @@ namespace UnityEngine
 			Write(LogType.Error, message, null);
 		}
 
-		public static void LogError(object message, Object context)
-		{
-			Write(LogType.Error, message, null);
-		}
-
 		public static void LogException(Exception exception)
 		{
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
-		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
 		}
 
 		public static void Break()

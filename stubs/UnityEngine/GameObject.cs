@@ -79,21 +79,11 @@ namespace UnityEngine
 			ObjectLifecycle.RefreshTree(this);
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return tagName == tag;
-		}
-
 		internal Component Attach(Component component)
 		{
 			component.owner = this;
 			components.Add(component);
 			return component;
-		}
-
-		internal void ReplaceTransform(Transform replacement)
-		{
-			transformComponent = replacement;
 		}
 
 		public Component AddComponent(Type componentType)
@@ -262,42 +252,6 @@ namespace UnityEngine
 			GetComponentsInChildren(false, results);
 		}
 
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> found = new List<T>();
-			for (Transform t = transformComponent; t != null; t = t.parent)
-			{
-				if (!includeInactive && !t.gameObject.activeInHierarchy)
-					continue;
-				foreach (Component c in t.gameObject.components)
-					if (Alive(c) && c is T match)
-						found.Add(match);
-			}
-			return found.ToArray();
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return GetComponentsInParent<T>(false);
-		}
-
-		public Component[] GetComponentsInParent(Type type)
-		{
-			return Array.FindAll(GetComponentsInParent<Component>(false), c => type.IsInstanceOfType(c));
-		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			Component[] found = GetComponentsInParent(type);
-			return found.Length > 0 ? found[0] : null;
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			T[] found = GetComponentsInParent<T>(false);
-			return found.Length > 0 ? found[0] : default(T);
-		}
-
 		public void SendMessage(string methodName)
 		{
 			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
@@ -318,35 +272,6 @@ namespace UnityEngine
 			bool received = Messages.Send(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessageUpwards(string methodName)
-		{
-			SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			SendMessageUpwards(methodName, null, options);
-		}
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			for (Transform t = transformComponent; t != null; t = t.parent)
-				received |= Messages.Send(t.gameObject, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
 		}
 
 		public void BroadcastMessage(string methodName, object parameter)
@@ -377,12 +302,6 @@ namespace UnityEngine
 		public static GameObject Find(string name)
 		{
 			return ObjectLifecycle.FindByPath(name);
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			GameObject[] found = FindGameObjectsWithTag(tag);
-			return found.Length > 0 ? found[0] : null;
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)

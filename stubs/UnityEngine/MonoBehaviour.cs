@@ -12,13 +12,6 @@ namespace UnityEngine
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal readonly List<Invocation> invocations = new List<Invocation>();
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return Begin(routine, null);
@@ -80,34 +73,9 @@ namespace UnityEngine
 				c.Stop();
 		}
 
-		public void Invoke(string methodName, float time)
-		{
-			invocations.Add(new Invocation(methodName, Time.time + time, -1f));
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			invocations.Add(new Invocation(methodName, Time.time + time, repeatRate));
-		}
-
 		public void CancelInvoke()
 		{
 			invocations.Clear();
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			invocations.RemoveAll(i => i.methodName == methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return invocations.Count > 0;
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return invocations.Exists(i => i.methodName == methodName);
 		}
 
 		/// <summary>Runs the Invoke calls that are due; called once a frame by the frame loop.</summary>

@@ -89,19 +89,9 @@ namespace UnityEngine
 			ObjectLifecycle.Destroy(obj, 0f);
 		}
 
-		public static void DestroyObject(Object obj, float t)
-		{
-			ObjectLifecycle.Destroy(obj, t);
-		}
-
 		public static void DestroyObject(Object obj)
 		{
 			ObjectLifecycle.Destroy(obj, 0f);
-		}
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			ObjectLifecycle.DestroyNow(obj);
 		}
 
 		public static void DestroyImmediate(Object obj)
@@ -124,25 +114,6 @@ namespace UnityEngine
 			return Cloner.Instantiate(original, parent);
 		}
 
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Instantiate(original, parent);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object clone = Cloner.Instantiate(original, null);
-			Cloner.Place(clone, position, rotation);
-			return clone;
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			Object clone = Cloner.Instantiate(original, parent);
-			Cloner.Place(clone, position, rotation);
-			return clone;
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloner.Instantiate(original, null);
@@ -151,11 +122,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
 			return (T)Cloner.Instantiate(original, parent);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation);
 		}
 
 		/// <summary>The array is of the type asked for, as in Unity, so callers may cast it ((T[])FindObjectsOfType(typeof(T))).</summary>
@@ -167,20 +133,9 @@ namespace UnityEngine
 			return typed;
 		}
 
-		public static Object FindObjectOfType(Type type)
-		{
-			List<Object> found = ObjectLifecycle.FindLive(type);
-			return found.Count > 0 ? found[0] : null;
-		}
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return ObjectLifecycle.FindLive(typeof(T)).ConvertAll(o => (T)o).ToArray();
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T));
 		}
 	}
 }

@@ -30,11 +30,6 @@ namespace UnityEngine
 			return live.FindAll(go => !go.destroyed && go.transform.parent == null);
 		}
 
-		internal static int RootIndex(GameObject go)
-		{
-			return Roots().IndexOf(go);
-		}
-
 		// ---- activation --------------------------------------------------------------------------
 
 		internal static void ComponentAdded(Component component)

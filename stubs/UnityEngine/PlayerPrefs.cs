@@ -54,11 +54,6 @@ namespace UnityEngine
 			Values[key] = value;
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			Values[key] = value;
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Values[key] = value ?? "";
@@ -67,21 +62,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue)
 		{
 			return Values.TryGetValue(key, out object value) && value is int i ? i : defaultValue;
-		}
-
-		public static int GetInt(string key)
-		{
-			return GetInt(key, 0);
-		}
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			return Values.TryGetValue(key, out object value) && value is float f ? f : defaultValue;
-		}
-
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
 		}
 
 		public static string GetString(string key, string defaultValue)

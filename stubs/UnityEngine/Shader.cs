@@ -7,9 +7,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
 
-		public bool isSupported { get { return true; } }
-		public int maximumLOD { get; set; } = -1;
-
 		/// <summary>The one Shader of that name (shaders are built in; any name is found).</summary>
 		public static Shader Find(string name)
 		{

@@ -9,14 +9,12 @@ namespace UnityEngine
 	{
 		static string s_UniqueId;
 
-		public static string deviceModel { get; set; } = "PC";
-		public static string deviceName { get; set; } = Environment.MachineName;
-		public static string operatingSystem { get; set; } = Environment.OSVersion.VersionString;
-		public static int processorCount { get; set; } = Environment.ProcessorCount;
+		public static string deviceModel { get; } = "PC";
+		public static int processorCount { get; } = Environment.ProcessorCount;
 
 		/// <summary>Physical memory in megabytes, as the runtime sees it.</summary>
-		public static int systemMemorySize { get; set; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-		public static bool supportsImageEffects { get; set; } = true;
+		public static int systemMemorySize { get; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+		public static bool supportsImageEffects { get; } = true;
 
 		/// <summary>A hex id stable for this machine and user: a hash of their names, unless a host sets one.</summary>
 		public static string deviceUniqueIdentifier
@@ -30,7 +28,6 @@ namespace UnityEngine
 				}
 				return s_UniqueId;
 			}
-			set { s_UniqueId = value; }
 		}
 	}
 }

@@ -7,24 +7,10 @@ namespace UnityEngine
 	{
 		readonly byte[] content;
 
-		public TextAsset() : this("")
-		{
-		}
-
-		public TextAsset(string text)
-		{
-			content = Encoding.UTF8.GetBytes(text ?? "");
-		}
-
 		internal TextAsset(string name, byte[] content)
 		{
 			this.name = name;
 			this.content = content;
-		}
-
-		public byte[] bytes
-		{
-			get { return content; }
 		}
 
 		/// <summary>The content as UTF-8 text, a byte order mark left out.</summary>

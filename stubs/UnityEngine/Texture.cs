@@ -8,6 +8,5 @@ namespace UnityEngine
 		public TextureWrapMode wrapMode { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
 	}
 }

@@ -48,11 +48,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform newParent)
-		{
-			SetParent(newParent, true);
-		}
-
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
 			if (newParent == parentTransform)
@@ -117,39 +112,6 @@ namespace UnityEngine
 				current = next;
 			}
 			return current;
-		}
-
-		public bool IsChildOf(Transform ancestor)
-		{
-			for (Transform t = this; t != null; t = t.parentTransform)
-				if (t == ancestor)
-					return true;
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in ChildList())
-				child.SetParent(null, true);
-		}
-
-		public int GetSiblingIndex()
-		{
-			return parentTransform != null ? parentTransform.children.IndexOf(this) : ObjectLifecycle.RootIndex(gameObject);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if (parentTransform == null)
-				return;
-			List<Transform> siblings = parentTransform.children;
-			siblings.Remove(this);
-			siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
 		}
 
 		public IEnumerator GetEnumerator()
@@ -241,11 +203,6 @@ namespace UnityEngine
 			position += relativeTo == Space.World ? translation : TransformDirection(translation);
 		}
 
-		public void Translate(float x, float y, float z)
-		{
-			Translate(new Vector3(x, y, z), Space.Self);
-		}
-
 		public void Translate(Vector3 translation, Transform relativeTo)
 		{
 			position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
@@ -263,11 +220,6 @@ namespace UnityEngine
 				localRot = localRot * turn;
 			else
 				rotation = turn * rotation;
-		}
-
-		public void Rotate(float x, float y, float z)
-		{
-			Rotate(new Vector3(x, y, z), Space.Self);
 		}
 
 		public void LookAt(Vector3 worldPosition)

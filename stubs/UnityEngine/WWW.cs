@@ -47,12 +47,6 @@ namespace UnityEngine
 			request = Run(Post(url, postData, null));
 		}
 
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
-		{
-			this.url = url;
-			request = Run(Post(url, postData, headers));
-		}
-
 		static HttpRequestMessage Post(string url, byte[] data, Dictionary<string, string> headers)
 		{
 			HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, url);
@@ -173,11 +167,6 @@ namespace UnityEngine
 		public static string EscapeURL(string s)
 		{
 			return WebUtility.UrlEncode(s);
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return WebUtility.UrlDecode(s);
 		}
 
 		public static WWW LoadFromCacheOrDownload(string url, int version)

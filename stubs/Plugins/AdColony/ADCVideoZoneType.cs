@@ -1,7 +1,4 @@
-// Stand-in for the AdColony plug-in: the kinds of video zone.
+// Stand-in for the AdColony plug-in: the kinds of video zone (the game names the type but none of its values).
 public enum ADCVideoZoneType
 {
-	None,
-	Interstitial,
-	V4VC
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Adjust attribution plug-in: keeps its app token and environment, and whether tracking was started.
+// Stand-in for the Adjust attribution plug-in: keeps its app token and environment and logs when tracking starts; no attribution server is reached from this machine.
 using UnityEngine;
 
 public class Adjust : MonoBehaviour
@@ -6,11 +6,8 @@ public class Adjust : MonoBehaviour
 	public string appToken;
 	public com.adjust.sdk.AdjustUtil.AdjustEnvironment environment = com.adjust.sdk.AdjustUtil.AdjustEnvironment.Sandbox;
 
-	public bool IsLogging { get; private set; }
-
 	public void StartLogging()
 	{
-		IsLogging = true;
 		Debug.Log("Adjust: tracking started for " + appToken + " (" + environment + ")");
 	}
 }

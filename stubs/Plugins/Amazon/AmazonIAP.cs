@@ -5,11 +5,9 @@ using UnityEngine;
 
 public static class AmazonIAP
 {
-	public static bool Started { get; private set; }
-
 	public static void kickIt()
 	{
-		Started = true;
+		// No Amazon store service to start on this machine: the requests below answer as it would without one.
 	}
 
 	public static void initiateItemDataRequest(string[] skus)

@@ -6,23 +6,22 @@ public static class AppLovin
 	// How long the SDK takes to give up on a load.
 	const float LoadTimeoutSeconds = 5f;
 
-	public static string SdkKey { get; private set; }
-	public static bool Initialized { get; private set; }
-	public static string ListenerObjectName { get; private set; }
+	// The object that hears of loads and shows.
+	static string s_ListenerObjectName;
 
 	public static void SetSdkKey(string sdkKey)
 	{
-		SdkKey = sdkKey;
+		// No ad network to sign in to on this machine.
 	}
 
 	public static void InitializeSdk()
 	{
-		Initialized = true;
+		// No ad network to reach on this machine: loads and shows below report failure.
 	}
 
 	public static void SetUnityAdListener(string gameObjectName)
 	{
-		ListenerObjectName = gameObjectName;
+		s_ListenerObjectName = gameObjectName;
 	}
 
 	public static void LoadRewardedInterstitial()
@@ -37,7 +36,7 @@ public static class AppLovin
 
 	static void Send(float delay, string ev)
 	{
-		string target = ListenerObjectName;
+		string target = s_ListenerObjectName;
 		PluginCallbacks.Post(delay, () => PluginCallbacks.SendTo(target, "onAppLovinEventReceived", ev));
 	}
 }

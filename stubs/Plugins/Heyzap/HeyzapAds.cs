@@ -6,13 +6,9 @@ public static class HeyzapAds
 {
 	public const int FLAG_NO_OPTIONS = 0;
 
-	public static string PublisherId { get; private set; }
-	public static int Options { get; private set; }
-
 	public static void start(string publisherId, int options)
 	{
-		PublisherId = publisherId;
-		Options = options;
+		// No ad network to reach on this machine: fetch and show below report failure.
 	}
 }
 

@@ -1,20 +1,11 @@
 // Stand-in for the Master Audio plug-in: the static MasterAudio API the game calls. No audio is heard; it keeps
-// which sound groups are playing (by name, with where and how loud), the playlist controllers' clip, play state
-// and volume (a fade moves the volume over frame time), and the master and playlist master volumes.
+// which sound groups are playing (by name), the playlist controllers' clip, play state and volume (a fade moves
+// the volume over frame time), and the master and playlist master volumes.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace DarkTonic.MasterAudio
 {
-	public class PlaySoundResult
-	{
-		public bool SoundPlayed;
-		public bool SoundScheduled;
-		public string SoundName;
-		public Vector3 Position;
-		public float Volume;
-	}
-
 	public class MasterAudio : MonoBehaviour
 	{
 		class Playlist
@@ -38,7 +29,7 @@ namespace DarkTonic.MasterAudio
 
 		static float sMasterVolume = 1f;
 		static float sPlaylistMasterVolume = 1f;
-		static readonly Dictionary<string, List<PlaySoundResult>> sPlaying = new Dictionary<string, List<PlaySoundResult>>();
+		static readonly HashSet<string> sPlaying = new HashSet<string>();
 		static readonly Dictionary<string, Playlist> sPlaylists = new Dictionary<string, Playlist>();
 
 		public static float MasterVolumeLevel
@@ -65,26 +56,9 @@ namespace DarkTonic.MasterAudio
 		}
 
 		/// <summary>Starts the sound group at the position; it plays (is kept) until stopped.</summary>
-		public static PlaySoundResult PlaySound3DAtVector3(string sType, Vector3 sourcePosition, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
+		public static void PlaySound3DAtVector3(string sType, Vector3 sourcePosition)
 		{
-			PlaySoundResult r = new PlaySoundResult { SoundName = sType, Position = sourcePosition, Volume = volumePercentage * sMasterVolume };
-			if (string.IsNullOrEmpty(sType)) return r;
-			r.SoundPlayed = delaySoundTime <= 0f;
-			r.SoundScheduled = delaySoundTime > 0f;
-			List<PlaySoundResult> list;
-			if (!sPlaying.TryGetValue(sType, out list))
-			{
-				list = new List<PlaySoundResult>();
-				sPlaying[sType] = list;
-			}
-			list.Add(r);
-			return r;
-		}
-
-		public static bool IsSoundGroupPlaying(string sType)
-		{
-			List<PlaySoundResult> list;
-			return sType != null && sPlaying.TryGetValue(sType, out list) && list.Count > 0;
+			if (!string.IsNullOrEmpty(sType)) sPlaying.Add(sType);
 		}
 
 		public static void StopAllOfSound(string sType)
@@ -125,9 +99,5 @@ namespace DarkTonic.MasterAudio
 			p.fadeTime = fadeTime;
 			if (fadeTime <= 0f) { p.volume = p.fadeTo; p.fadeTime = 0f; }
 		}
-
-		public static string GetPlaylistClip(string playlistControllerName) { return GetPlaylist(playlistControllerName).clip; }
-		public static bool IsPlaylistPlaying(string playlistControllerName) { Playlist p = GetPlaylist(playlistControllerName); return p.playing; }
-		public static float GetPlaylistVolume(string playlistControllerName) { return GetPlaylist(playlistControllerName).Volume; }
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the NGUI plug-in: EventDelegate, a callback named by target + method name (or a C# delegate),
-// with the method's parameters bound in a Parameter array, and the list helpers NGUI runs its events through.
+// with the method's parameters bound in a Parameter array (each a value), and the list helpers NGUI runs its
+// events through.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,33 +14,12 @@ public class EventDelegate
 	[Serializable]
 	public class Parameter
 	{
-		public UnityEngine.Object obj;
-		public string field;
 		public Type expectedType = typeof(void);
-		object mValue;
-		bool mHasValue;
 
 		public Parameter() { }
-		public Parameter(UnityEngine.Object obj, string field) { this.obj = obj; this.field = field; }
-		public Parameter(object val) { mValue = val; mHasValue = true; }
+		public Parameter(object val) { value = val; }
 
-		public object value
-		{
-			get
-			{
-				if (mHasValue) return mValue;
-				if (obj != null && !string.IsNullOrEmpty(this.field))
-				{
-					Type t = obj.GetType();
-					FieldInfo fi = t.GetField(this.field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-					if (fi != null) return fi.GetValue(obj);
-					PropertyInfo pi = t.GetProperty(this.field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-					if (pi != null) return pi.GetValue(obj, null);
-				}
-				return obj;
-			}
-			set { mValue = value; mHasValue = true; }
-		}
+		public object value;
 	}
 
 	[SerializeField] MonoBehaviour mTarget;
@@ -76,16 +56,6 @@ public class EventDelegate
 	}
 
 	public bool isValid { get { return mCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
-
-	public bool isEnabled
-	{
-		get
-		{
-			if (mCallback != null) return true;
-			if (mTarget == null) return false;
-			return mTarget.enabled;
-		}
-	}
 
 	void Set(Callback call)
 	{
@@ -173,21 +143,6 @@ public class EventDelegate
 		return true;
 	}
 
-	public void Clear()
-	{
-		mTarget = null;
-		mMethodName = null;
-		mCallback = null;
-		mParameters = null;
-		mMethod = null;
-	}
-
-	public override string ToString()
-	{
-		if (mTarget != null) return mTarget.GetType().Name + "." + mMethodName;
-		return mCallback != null ? "[delegate]" : null;
-	}
-
 	/// <summary>Runs every valid delegate of the list; one-shot ones are removed after running.</summary>
 	public static void Execute(List<EventDelegate> list)
 	{
@@ -210,14 +165,6 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list == null) return false;
-		foreach (EventDelegate del in list)
-			if (del != null && del.isValid) return true;
-		return false;
-	}
-
 	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
 	{
 		if (list == null) return null;
@@ -225,13 +172,6 @@ public class EventDelegate
 		list.Clear();
 		list.Add(del);
 		return del;
-	}
-
-	public static void Set(List<EventDelegate> list, EventDelegate del)
-	{
-		if (list == null) return;
-		list.Clear();
-		list.Add(del);
 	}
 
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback) { return Add(list, callback, false); }
@@ -256,20 +196,4 @@ public class EventDelegate
 		ev.oneShot = oneShot;
 		list.Add(ev);
 	}
-
-	public static bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return false;
-		for (int i = 0; i < list.Count; i++)
-		{
-			if (list[i] != null && list[i].mCallback == callback)
-			{
-				list.RemoveAt(i);
-				return true;
-			}
-		}
-		return false;
-	}
-
-	public static bool Remove(List<EventDelegate> list, EventDelegate ev) { return list != null && list.Remove(ev); }
 }

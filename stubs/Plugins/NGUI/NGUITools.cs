@@ -1,6 +1,5 @@
 // Stand-in for the NGUI plug-in: NGUITools (object helpers: depth adjustment, destroy, camera lookup by layer,
 // parent search) and NGUIMath (pivot offsets).
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class NGUITools
@@ -22,23 +21,19 @@ public static class NGUITools
 		return null;
 	}
 
-	/// <summary>Adds the adjustment to the depth of the panels under the object (or, with no panel, its widgets).
-	/// Returns 1 when panels were adjusted, 2 for widgets, 0 when there was nothing.</summary>
-	public static int AdjustDepth(GameObject go, int adjustment)
+	/// <summary>Adds the adjustment to the depth of the panels under the object (or, with no panel, its widgets).</summary>
+	public static void AdjustDepth(GameObject go, int adjustment)
 	{
-		if (go == null) return 0;
-		UIPanel panel = go.GetComponent<UIPanel>();
-		if (panel != null)
+		if (go == null) return;
+		if (go.GetComponent<UIPanel>() != null)
 		{
 			UIPanel[] panels = go.GetComponentsInChildren<UIPanel>(true);
 			foreach (UIPanel p in panels) p.depth = p.depth + adjustment;
-			return 1;
+			return;
 		}
-		panel = FindInParents<UIPanel>(go);
-		if (panel == null) return 0;
+		if (FindInParents<UIPanel>(go) == null) return;
 		UIWidget[] widgets = go.GetComponentsInChildren<UIWidget>(true);
 		foreach (UIWidget w in widgets) w.depth = w.depth + adjustment;
-		return 2;
 	}
 
 	public static void Destroy(UnityEngine.Object obj)

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI plug-in: the tweens the game uses — TweenAlpha and TweenColor (on a widget or panel, or,
-// in this project, a 2D Toolkit sprite), TweenPosition (local or world; this project's originIsCenterScreen
+// in this project, a 2D Toolkit sprite), TweenPosition (local; this project's originIsCenterScreen
 // measures from the centre of the UIRoot's screen), TweenScale and TweenRotation.
 using UnityEngine;
 
@@ -42,8 +42,6 @@ public class TweenAlpha : UITweener
 	}
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = Mathf.Lerp(from, to, factor); }
-
-
 }
 
 public class TweenColor : UITweener
@@ -88,7 +86,6 @@ public class TweenPosition : UITweener
 {
 	public Vector3 from;
 	public Vector3 to;
-	public bool worldSpace;
 
 	/// <summary>from/to are measured from the centre of the UI screen (the UIRoot's virtual screen) rather than the parent's origin.</summary>
 	public bool originIsCenterScreen;
@@ -96,7 +93,7 @@ public class TweenPosition : UITweener
 	/// <summary>The point from/to are measured from, in the parent's space.</summary>
 	Vector3 Origin()
 	{
-		if (!originIsCenterScreen || worldSpace) return Vector3.zero;
+		if (!originIsCenterScreen) return Vector3.zero;
 		UIRoot root = NGUITools.FindInParents<UIRoot>(gameObject);
 		if (root == null) return Vector3.zero;
 		float h = root.activeHeight;
@@ -106,12 +103,8 @@ public class TweenPosition : UITweener
 
 	public Vector3 value
 	{
-		get { return worldSpace ? transform.position : transform.localPosition - Origin(); }
-		set
-		{
-			if (worldSpace) transform.position = value;
-			else transform.localPosition = value + Origin();
-		}
+		get { return transform.localPosition - Origin(); }
+		set { transform.localPosition = value + Origin(); }
 	}
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
@@ -123,7 +116,6 @@ public class TweenScale : UITweener
 {
 	public Vector3 from = Vector3.one;
 	public Vector3 to = Vector3.one;
-	public bool updateTable;
 
 	public Vector3 value
 	{
@@ -140,7 +132,6 @@ public class TweenRotation : UITweener
 {
 	public Vector3 from;
 	public Vector3 to;
-	public bool quaternionLerp;
 
 	public Quaternion value
 	{
@@ -150,9 +141,7 @@ public class TweenRotation : UITweener
 
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
-		value = quaternionLerp
-			? Quaternion.Slerp(Quaternion.Euler(from), Quaternion.Euler(to), factor)
-			: Quaternion.Euler(new Vector3(Mathf.Lerp(from.x, to.x, factor), Mathf.Lerp(from.y, to.y, factor), Mathf.Lerp(from.z, to.z, factor)));
+		value = Quaternion.Euler(new Vector3(Mathf.Lerp(from.x, to.x, factor), Mathf.Lerp(from.y, to.y, factor), Mathf.Lerp(from.z, to.z, factor)));
 	}
 
 

@@ -1,6 +1,6 @@
-// Stand-in for the NGUI plug-in: UIButtonColor (state colours on the target widget), UIButton (click events run
+// Stand-in for the NGUI plug-in: UIButtonColor (state colours on its widget), UIButton (click events run
 // its onClick EventDelegates, state sprites, enable state, and this project's tutorial "spotlight" arrow that
-// counts the clicks a scripted step waits for) and UIButtonScale (press/hover scale).
+// counts the clicks a scripted step waits for) and UIButtonScale (press scale).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,7 +8,6 @@ public class UIButtonColor : MonoBehaviour
 {
 	public enum State { Normal, Hover, Pressed, Disabled }
 
-	public GameObject tweenTarget;
 	public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
 	public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
 	public Color disabledColor = Color.grey;
@@ -44,8 +43,7 @@ public class UIButtonColor : MonoBehaviour
 	protected virtual void OnInit()
 	{
 		mInitDone = true;
-		if (tweenTarget == null) tweenTarget = gameObject;
-		mWidget = tweenTarget.GetComponent<UIWidget>();
+		mWidget = GetComponent<UIWidget>();
 		mDefaultColor = mWidget != null ? mWidget.color : Color.white;
 	}
 
@@ -55,11 +53,6 @@ public class UIButtonColor : MonoBehaviour
 	{
 		if (!mInitDone) OnInit();
 		if (isEnabled) SetState(State.Normal, true);
-	}
-
-	protected virtual void OnHover(bool isOver)
-	{
-		if (isEnabled) SetState(isOver ? State.Hover : State.Normal, false);
 	}
 
 	protected virtual void OnPress(bool isPressed)
@@ -91,22 +84,11 @@ public class UIButtonColor : MonoBehaviour
 	void ApplyColor(Color c)
 	{
 		if (mWidget != null) mWidget.color = c;
-		if (tweenTarget == null) return;
-		// Labels under the button take the disabled tint unless they opted out of state colouring.
-		UILabel[] labels = tweenTarget.GetComponentsInChildren<UILabel>(true);
-		foreach (UILabel lbl in labels)
-		{
-			if ((UIWidget)lbl == mWidget) continue;
-			lbl.buttonStateTint = (lbl.EnableButtonStateColoration && mState == State.Disabled) ? disabledColor : Color.white;
-		}
 	}
 }
 
 public class UIButton : UIButtonColor
 {
-	/// <summary>The button whose onClick is running (null otherwise).</summary>
-	public static UIButton current;
-
 	/// <summary>Told of every click a button accepted, after its onClick ran. This project's NGUI reported button
 	/// clicks to the game's tutorial scripts; this plug-in cannot see the game, so the game side subscribes here.</summary>
 	public static System.Action<UIButton> onAnyButtonClick;
@@ -175,12 +157,6 @@ public class UIButton : UIButtonColor
 		set { mPressedSprite = value; if (mSprite != null && mState == State.Pressed) mSprite.spriteName = value; }
 	}
 
-	public string disabledSprite
-	{
-		get { return mDisabledSprite; }
-		set { mDisabledSprite = value; if (mSprite != null && mState == State.Disabled) mSprite.spriteName = value; }
-	}
-
 	protected override void OnInit()
 	{
 		base.OnInit();
@@ -208,25 +184,17 @@ public class UIButton : UIButtonColor
 		mSprite.spriteName = string.IsNullOrEmpty(name) ? mNormalSprite : name;
 	}
 
-	/// <summary>NGUI's click message: runs onClick (with UIButton.current set) when the button is enabled.
+	/// <summary>NGUI's click message: runs onClick when the button is enabled.
 	/// While another button's blocking spotlight waits for clicks, this button's clicks are held back.</summary>
 	protected virtual void OnClick()
 	{
-		if (current != null || !isEnabled) return;
+		if (!isEnabled) return;
 		if (sSpotlightBlocker != null && sSpotlightBlocker != this)
 		{
 			if (sSpotlightBlocker.mSpotlightClicks > 0 && sSpotlightBlocker.gameObject.activeInHierarchy) return;
 			sSpotlightBlocker = null;
 		}
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onClick);
-		}
-		finally
-		{
-			current = null;
-		}
+		EventDelegate.Execute(onClick);
 		if (mSpotlightClicks > 0)
 		{
 			mSpotlightClicks--;
@@ -298,8 +266,6 @@ public class UIButton : UIButtonColor
 
 public class UIButtonScale : MonoBehaviour
 {
-	public Transform tweenTarget;
-	public Vector3 hover = new Vector3(1.1f, 1.1f, 1.1f);
 	public Vector3 pressed = new Vector3(1.05f, 1.05f, 1.05f);
 
 	Vector3 mScale;
@@ -313,33 +279,25 @@ public class UIButtonScale : MonoBehaviour
 	void Init()
 	{
 		mStarted = true;
-		if (tweenTarget == null) tweenTarget = transform;
-		mScale = tweenTarget.localScale;
+		mScale = transform.localScale;
 	}
 
 	void OnDisable()
 	{
-		if (mStarted && tweenTarget != null) tweenTarget.localScale = mScale;
+		if (mStarted) transform.localScale = mScale;
 	}
 
 	void OnPress(bool isPressed)
 	{
 		if (!enabled) return;
 		if (!mStarted) Init();
-		tweenTarget.localScale = isPressed ? Vector3.Scale(mScale, pressed) : mScale;
-	}
-
-	void OnHover(bool isOver)
-	{
-		if (!enabled) return;
-		if (!mStarted) Init();
-		tweenTarget.localScale = isOver ? Vector3.Scale(mScale, hover) : mScale;
+		transform.localScale = isPressed ? Vector3.Scale(mScale, pressed) : mScale;
 	}
 
 	/// <summary>Puts the target back at its resting scale.</summary>
 	public void Reset()
 	{
 		if (!mStarted) Init();
-		else if (tweenTarget != null) tweenTarget.localScale = mScale;
+		else transform.localScale = mScale;
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for the NGUI plug-in: UIInput, a text field. It keeps its value (validated and limited as NGUI does),
-// shows it (or its default text) on its label, takes the selection, and runs onChange / onSubmit. There is no
+// Stand-in for the NGUI plug-in: UIInput, a text field. It keeps its value (validated as NGUI does), shows it (or
+// its default text) on its label, takes the selection, and runs onSubmit. There is no
 // keyboard: a host types by setting value and calling Submit(). This project's NGUI adds ForceSelect/ForceDeselect
 // and the suppressSelect / suppressDeselect / suppressKeyboard switches.
 using System.Collections.Generic;
@@ -8,19 +8,15 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-	public enum Validation { None, Integer, Float, Alphanumeric, Username, Name }
+	public enum Validation { None, Name }
 
-	/// <summary>The input whose event is running.</summary>
-	public static UIInput current;
 	/// <summary>The input that has the selection.</summary>
 	public static UIInput selection;
 
 	public UILabel label;
 	public Validation validation = Validation.None;
-	public int characterLimit;
 	public Color activeTextColor = Color.white;
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
-	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	/// <summary>Taps do not select the field (only ForceSelect does).</summary>
 	public bool suppressSelect;
@@ -56,7 +52,7 @@ public class UIInput : MonoBehaviour
 			if (mDoInit) Init();
 			return mValue;
 		}
-		set { Set(value, true); }
+		set { Set(value); }
 	}
 
 	public string text { get { return value; } set { this.value = value; } }
@@ -90,16 +86,11 @@ public class UIInput : MonoBehaviour
 
 	protected virtual void Start() { UpdateLabel(); }
 
-	public void Set(string value, bool notify = true)
+	void Set(string value)
 	{
 		if (mDoInit) Init();
-		if (value == null) value = "";
-		value = Validate(value);
-		if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
-		if (mValue == value) { UpdateLabel(); return; }
-		mValue = value;
+		mValue = Validate(value);
 		UpdateLabel();
-		if (notify) ExecuteOnChange();
 	}
 
 	/// <summary>Runs the value's characters through the field's validation, dropping those it rejects.</summary>
@@ -120,21 +111,6 @@ public class UIInput : MonoBehaviour
 	{
 		switch (validation)
 		{
-			case Validation.Integer:
-				if (ch >= '0' && ch <= '9') return ch;
-				if (ch == '-' && pos == 0 && !text.Contains("-")) return ch;
-				return (char)0;
-			case Validation.Float:
-				if (ch >= '0' && ch <= '9') return ch;
-				if (ch == '-' && pos == 0 && !text.Contains("-")) return ch;
-				if (ch == '.' && !text.Contains(".")) return ch;
-				return (char)0;
-			case Validation.Alphanumeric:
-				return char.IsLetterOrDigit(ch) && ch < 128 ? ch : (char)0;
-			case Validation.Username:
-				if (ch >= 'A' && ch <= 'Z') return (char)(ch - 'A' + 'a');
-				if ((ch >= 'a' && ch <= 'z') || (ch >= '0' && ch <= '9') || ch == '_') return ch;
-				return (char)0;
 			case Validation.Name:
 			{
 				char last = pos > 0 ? text[pos - 1] : ' ';
@@ -162,22 +138,8 @@ public class UIInput : MonoBehaviour
 		label.color = (showDefault || !isSelected) ? mDefaultColor : activeTextColor;
 	}
 
-	protected void ExecuteOnChange()
-	{
-		if (current != null || !EventDelegate.IsValid(onChange)) return;
-		current = this;
-		try { EventDelegate.Execute(onChange); }
-		finally { current = null; }
-	}
-
-	/// <summary>Runs onSubmit with UIInput.current set.</summary>
-	public void Submit()
-	{
-		if (current != null) return;
-		current = this;
-		try { EventDelegate.Execute(onSubmit); }
-		finally { current = null; }
-	}
+	/// <summary>Runs onSubmit.</summary>
+	public void Submit() { EventDelegate.Execute(onSubmit); }
 
 	/// <summary>Selects the field whatever suppressSelect says.</summary>
 	public void ForceSelect() { Select(); }

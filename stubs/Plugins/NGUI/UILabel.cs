@@ -1,5 +1,5 @@
 // Stand-in for the NGUI plug-in: UILabel (a text widget: keeps its text, font size, alignment, gradient and
-// reports the wrapped text and printed size) and NGUIText (the text layout: word wrapping against the label's
+// reports the wrapped text and printed size), UIFont (a font reference) and NGUIText (the text layout: word wrapping against the label's
 // width with a fixed glyph advance of half the font size, NGUI colour/style tags taking no room).
 using System.Collections.Generic;
 using System.Text;
@@ -19,15 +19,9 @@ public class UILabel : UIWidget
 	public bool applyGradient;
 	public Color gradientTop = Color.white;
 	public Color gradientBottom = new Color(0.7f, 0.7f, 0.7f);
-	public int spacingX;
-	public int spacingY;
-	public bool supportEncoding = true;
 
 	/// <summary>When set (the default), a UIButton's state colours reach this label; cleared, the label keeps its own colour.</summary>
 	public bool EnableButtonStateColoration = true;
-
-	/// <summary>Tint a UIButton's state puts on the drawn text (white when none); the label's own colour is kept.</summary>
-	[System.NonSerialized] public Color buttonStateTint = Color.white;
 
 	string mProcessedText;
 	Vector2 mPrintedSize;
@@ -55,18 +49,6 @@ public class UILabel : UIWidget
 	{
 		get { return mAlignment; }
 		set { if (mAlignment != value) { mAlignment = value; MarkAsChanged(); } }
-	}
-
-	public Overflow overflowMethod
-	{
-		get { return mOverflow; }
-		set { if (mOverflow != value) { mOverflow = value; MarkAsChanged(); } }
-	}
-
-	public int maxLineCount
-	{
-		get { return mMaxLineCount; }
-		set { if (mMaxLineCount != value) { mMaxLineCount = Mathf.Max(value, 0); MarkAsChanged(); } }
 	}
 
 	/// <summary>The text as laid out: wrapped to the label's width (and line limit).</summary>
@@ -99,10 +81,6 @@ public class UILabel : UIWidget
 	public void UpdateNGUIText()
 	{
 		NGUIText.fontSize = mFontSize;
-		NGUIText.spacingX = spacingX;
-		NGUIText.spacingY = spacingY;
-		NGUIText.alignment = mAlignment;
-		NGUIText.encoding = supportEncoding;
 		NGUIText.maxLines = mMaxLineCount;
 		NGUIText.rectWidth = mOverflow == Overflow.ResizeFreely ? 1000000 : mWidth;
 		NGUIText.rectHeight = mOverflow == Overflow.ClampContent ? mHeight : 1000000;
@@ -154,23 +132,19 @@ public static class NGUIText
 	public enum Alignment { Automatic, Left, Center, Right, Justified }
 
 	public static int fontSize = 16;
-	public static int spacingX;
-	public static int spacingY;
-	public static Alignment alignment = Alignment.Left;
-	public static bool encoding = true;
 	public static int maxLines;
 	public static int rectWidth = 1000000;
 	public static int rectHeight = 1000000;
 
 	static readonly Regex sTags = new Regex(@"\[(?:[0-9a-fA-F]{6}|[0-9a-fA-F]{8}|-|/?[bius]|/?sub|/?sup|/?c|/?url(?:=[^\]]*)?)\]");
 
-	/// <summary>Horizontal advance of one glyph: half the font size plus the letter spacing.</summary>
-	public static float glyphWidth { get { return fontSize * 0.5f + spacingX; } }
-	public static float lineHeight { get { return fontSize + spacingY; } }
+	/// <summary>Horizontal advance of one glyph: half the font size.</summary>
+	static float glyphWidth { get { return fontSize * 0.5f; } }
+	static float lineHeight { get { return fontSize; } }
 
 	public static string StripSymbols(string text)
 	{
-		if (string.IsNullOrEmpty(text) || !encoding) return text;
+		if (string.IsNullOrEmpty(text)) return text;
 		return sTags.Replace(text, "");
 	}
 
@@ -179,7 +153,7 @@ public static class NGUIText
 	{
 		string s = StripSymbols(line);
 		if (string.IsNullOrEmpty(s)) return 0f;
-		return s.Length * glyphWidth - spacingX;
+		return s.Length * glyphWidth;
 	}
 
 	public static Vector2 CalculatePrintedSize(string text)
@@ -188,14 +162,12 @@ public static class NGUIText
 		string[] lines = text.Split('\n');
 		float w = 0f;
 		foreach (string l in lines) w = Mathf.Max(w, CalculateWidth(l));
-		return new Vector2(w, lines.Length * lineHeight - spacingY);
+		return new Vector2(w, lines.Length * lineHeight);
 	}
-
-	public static bool WrapText(string text, out string finalText) { return WrapText(text, out finalText, false); }
 
 	/// <summary>Breaks the text into lines that fit rectWidth, at spaces where possible. Returns false when the
 	/// text needed more lines than maxLines or rectHeight allow (the lines that fit are returned).</summary>
-	public static bool WrapText(string text, out string finalText, bool keepCharCount)
+	public static bool WrapText(string text, out string finalText)
 	{
 		if (string.IsNullOrEmpty(text))
 		{
@@ -204,7 +176,7 @@ public static class NGUIText
 		}
 		int lineLimit = maxLines > 0 ? maxLines : int.MaxValue;
 		if (rectHeight < 1000000 && lineHeight > 0)
-			lineLimit = Mathf.Min(lineLimit, Mathf.Max(1, Mathf.FloorToInt((rectHeight + spacingY) / lineHeight)));
+			lineLimit = Mathf.Min(lineLimit, Mathf.Max(1, Mathf.FloorToInt(rectHeight / lineHeight)));
 		List<string> lines = new List<string>();
 		bool fits = true;
 		foreach (string para in text.Replace("\r\n", "\n").Split('\n'))

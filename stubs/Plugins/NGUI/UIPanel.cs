@@ -12,11 +12,6 @@ public class UIPanel : UIRect
 	[SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
 	[SerializeField] Vector2 mClipOffset = Vector2.zero;
 
-	int mRebuildFrame = -1;
-
-	/// <summary>The frame the panel was last asked to rebuild its draw calls (nothing is drawn).</summary>
-	public int lastRebuildFrame { get { return mRebuildFrame; } }
-
 	public override float alpha
 	{
 		get { return mAlpha; }
@@ -29,20 +24,7 @@ public class UIPanel : UIRect
 		set { mDepth = value; }
 	}
 
-	public Clipping clipping
-	{
-		get { return mClipping; }
-		set { mClipping = value; }
-	}
-
 	public bool hasClipping { get { return mClipping == Clipping.SoftClip || mClipping == Clipping.TextureMask; } }
-
-	/// <summary>Clip region (centre x, centre y, width, height) before the offset.</summary>
-	public Vector4 baseClipRegion
-	{
-		get { return mClipRange; }
-		set { mClipRange = value; }
-	}
 
 	public Vector2 clipOffset
 	{
@@ -72,31 +54,16 @@ public class UIPanel : UIRect
 		mClipRange = new Vector4(x + w * 0.5f - mClipOffset.x, y + h * 0.5f - mClipOffset.y, w, h);
 	}
 
-	public void Refresh() { mRebuildFrame = Time.frameCount; }
+	// Nothing is drawn, so the panel has no draw calls to rebuild.
+	public void Refresh() { }
 
-	public void RebuildAllDrawCalls() { mRebuildFrame = Time.frameCount; }
+	public void RebuildAllDrawCalls() { }
 }
 
 public class UIRoot : MonoBehaviour
 {
-	public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
-
-	public Scaling scalingStyle = Scaling.Constrained;
 	public int manualHeight = 720;
-	public int minimumHeight = 320;
-	public int maximumHeight = 1536;
 
-	/// <summary>The height of the virtual screen the UI is laid out in.</summary>
-	public int activeHeight
-	{
-		get
-		{
-			if (scalingStyle == Scaling.Flexible)
-			{
-				int h = Screen.height > 0 ? Screen.height : manualHeight;
-				return Mathf.Clamp(h, minimumHeight, maximumHeight);
-			}
-			return manualHeight;
-		}
-	}
+	/// <summary>The height of the virtual screen the UI is laid out in (NGUI's constrained scaling: the set height).</summary>
+	public int activeHeight { get { return manualHeight; } }
 }

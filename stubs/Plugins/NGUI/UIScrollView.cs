@@ -1,21 +1,17 @@
 // Stand-in for the NGUI plug-in: UIScrollView (moves its content inside its clipped panel: the view's transform
-// moves and the panel's clip offset moves back the other way, as NGUI does), UIDragScrollView (forwards drags on
-// an item to its scroll view) and UICenterOnChild (scrolls so a child sits at the centre of the view).
+// moves and the panel's clip offset moves back the other way, as NGUI does), UIDragScrollView (forwards presses
+// on an item to its scroll view) and UICenterOnChild (scrolls so a child sits at the centre of the view).
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+	public enum Movement { Horizontal, Vertical, Unrestricted }
 
 	public Movement movement = Movement.Horizontal;
-	public bool restrictWithinPanel = true;
 	public bool disableDragIfFits;
-	public Vector2 customMovement = new Vector2(1f, 0f);
 	public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
 
 	protected UIPanel mPanel;
-	protected bool mPressed;
-	protected bool mDragStarted;
 
 	public UIPanel panel
 	{
@@ -28,12 +24,12 @@ public class UIScrollView : MonoBehaviour
 
 	public bool canMoveHorizontally
 	{
-		get { return movement == Movement.Horizontal || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.x != 0f); }
+		get { return movement == Movement.Horizontal || movement == Movement.Unrestricted; }
 	}
 
 	public bool canMoveVertically
 	{
-		get { return movement == Movement.Vertical || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.y != 0f); }
+		get { return movement == Movement.Vertical || movement == Movement.Unrestricted; }
 	}
 
 	/// <summary>Bounds (centre, size) of the widgets under the view, in the view's space.</summary>
@@ -58,22 +54,6 @@ public class UIScrollView : MonoBehaviour
 			Bounds b = new Bounds(Vector3.zero, Vector3.zero);
 			if (any) b.SetMinMax(min, max);
 			return b;
-		}
-	}
-
-	/// <summary>Whether the content fits inside the clip region along the directions it can move.</summary>
-	public bool shouldMove
-	{
-		get
-		{
-			if (!disableDragIfFits) return true;
-			UIPanel p = panel;
-			if (p == null) return true;
-			Vector4 clip = p.finalClipRegion;
-			Bounds b = bounds;
-			if (canMoveHorizontally && b.size.x > clip.z) return true;
-			if (canMoveVertically && b.size.y > clip.w) return true;
-			return false;
 		}
 	}
 
@@ -144,41 +124,11 @@ public class UIScrollView : MonoBehaviour
 		return 0f;
 	}
 
-	/// <summary>A press on the content starts (true) or ends (false) a drag; release keeps the content in view.</summary>
+	/// <summary>A press on the content (true) or its release (false); the release keeps the content in view.</summary>
 	public void Press(bool pressed)
 	{
-		if (pressed)
-		{
-			mPressed = true;
-			mDragStarted = false;
-		}
-		else
-		{
-			mPressed = false;
-			mDragStarted = false;
-			if (restrictWithinPanel && panel != null && panel.hasClipping) RestrictWithinBounds(true);
-		}
+		if (!pressed && panel != null && panel.hasClipping) RestrictWithinBounds(true);
 	}
-
-	/// <summary>Drags the content by a delta in the view's space, along the directions it can move.</summary>
-	public void Drag(Vector2 delta)
-	{
-		if (!enabled || !gameObject.activeInHierarchy || !shouldMove) return;
-		mDragStarted = true;
-		Vector3 move = Vector3.zero;
-		if (movement == Movement.Custom)
-		{
-			move.x = delta.x * customMovement.x;
-			move.y = delta.y * customMovement.y;
-		}
-		else
-		{
-			if (canMoveHorizontally) move.x = delta.x;
-			if (canMoveVertically) move.y = delta.y;
-		}
-		MoveRelative(move);
-	}
-
 }
 
 public class UIDragScrollView : MonoBehaviour
@@ -196,13 +146,6 @@ public class UIDragScrollView : MonoBehaviour
 		UIScrollView sv = Find();
 		if (enabled && sv != null && gameObject.activeInHierarchy) sv.Press(pressed);
 	}
-
-	void OnDrag(Vector2 delta)
-	{
-		UIScrollView sv = Find();
-		if (enabled && sv != null && gameObject.activeInHierarchy) sv.Drag(delta);
-	}
-
 }
 
 public class UICenterOnChild : MonoBehaviour

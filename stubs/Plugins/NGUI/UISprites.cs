@@ -10,7 +10,6 @@ public abstract class UIBasicSprite : UIWidget
 	[SerializeField] protected Type mType = Type.Simple;
 	[SerializeField] protected Flip mFlip = Flip.Nothing;
 	[SerializeField] protected float mFillAmount = 1f;
-	[SerializeField] protected bool mInvert;
 
 	public virtual Type type
 	{
@@ -33,14 +32,6 @@ public abstract class UIBasicSprite : UIWidget
 			if (mFillAmount != v) { mFillAmount = v; MarkAsChanged(); }
 		}
 	}
-
-	public bool invert
-	{
-		get { return mInvert; }
-		set { if (mInvert != value) { mInvert = value; MarkAsChanged(); } }
-	}
-
-	public virtual Vector4 border { get; set; }
 }
 
 public class UISprite : UIBasicSprite
@@ -65,7 +56,7 @@ public class UITexture : UIBasicSprite
 		set { if (mTexture != value) { mTexture = value; MarkAsChanged(); } }
 	}
 
-	public override Vector4 border
+	public Vector4 border
 	{
 		get { return mBorder; }
 		set { if (mBorder != value) { mBorder = value; MarkAsChanged(); } }

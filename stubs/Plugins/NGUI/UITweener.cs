@@ -1,6 +1,6 @@
-// Stand-in for the NGUI plug-in: UITweener, the base of NGUI's tweens (a 0..1 factor moved by frame time over
-// duration after delay, shaped by method, run once / looped / ping-ponged, firing onFinished at the end), and
-// AnimationOrTween's enums.
+// Stand-in for the NGUI plug-in: UITweener, the base of NGUI's tweens (a 0..1 factor moved by unscaled frame
+// time over duration after delay, shaped by method, run once / looped / ping-ponged, firing onFinished at the
+// end), and AnimationOrTween's Direction.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,18 +11,13 @@ namespace AnimationOrTween
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
+	public enum Method { Linear, EaseOut }
 	public enum Style { Once, Loop, PingPong }
-
-	/// <summary>The tween whose onFinished is running.</summary>
-	public static UITweener current;
 
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
-	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
-	public bool steeperCurves;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	bool mStarted;
@@ -53,8 +48,8 @@ public abstract class UITweener : MonoBehaviour
 
 	protected virtual void Update()
 	{
-		float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-		float time = ignoreTimeScale ? Time.unscaledTime : Time.time;
+		float delta = Time.unscaledDeltaTime;
+		float time = Time.unscaledTime;
 		if (!mStarted)
 		{
 			delta = 0f;
@@ -96,29 +91,17 @@ public abstract class UITweener : MonoBehaviour
 
 	void Finish()
 	{
-		if (current != null) return;
-		current = this;
-		try
-		{
-			if (onFinished != null)
-			{
-				// Handlers may set or add to onFinished while it runs; afterwards the delegates that are not
-				// one-shot are kept after whatever the handlers put there.
-				List<EventDelegate> running = onFinished;
-				onFinished = new List<EventDelegate>();
-				EventDelegate.Execute(running);
-				foreach (EventDelegate ed in running)
-					if (ed != null && !ed.oneShot) EventDelegate.Add(onFinished, ed, false);
-			}
-		}
-		finally
-		{
-			current = null;
-		}
+		if (onFinished == null) return;
+		// Handlers may set or add to onFinished while it runs; afterwards the delegates that are not
+		// one-shot are kept after whatever the handlers put there.
+		List<EventDelegate> running = onFinished;
+		onFinished = new List<EventDelegate>();
+		EventDelegate.Execute(running);
+		foreach (EventDelegate ed in running)
+			if (ed != null && !ed.oneShot) EventDelegate.Add(onFinished, ed, false);
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
 	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
 	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
 
@@ -128,45 +111,8 @@ public abstract class UITweener : MonoBehaviour
 	public void Sample(float factor, bool isFinished)
 	{
 		float val = Mathf.Clamp01(factor);
-		switch (method)
-		{
-			case Method.EaseIn:
-				val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val));
-				if (steeperCurves) val *= val;
-				break;
-			case Method.EaseOut:
-				val = Mathf.Sin(0.5f * Mathf.PI * val);
-				if (steeperCurves) { val = 1f - val; val = 1f - val * val; }
-				break;
-			case Method.EaseInOut:
-			{
-				const float pi2 = Mathf.PI * 2f;
-				val = val - Mathf.Sin(val * pi2) / pi2;
-				if (steeperCurves)
-				{
-					val = val * 2f - 1f;
-					float sign = Mathf.Sign(val);
-					val = 1f - Mathf.Abs(val);
-					val = 1f - val * val;
-					val = sign * val * 0.5f + 0.5f;
-				}
-				break;
-			}
-			case Method.BounceIn: val = 1f - Bounce(1f - val); break;
-			case Method.BounceOut: val = Bounce(val); break;
-		}
+		if (method == Method.EaseOut) val = Mathf.Sin(0.5f * Mathf.PI * val);
 		OnUpdate(val, isFinished);
-	}
-
-	/// <summary>A ball dropped to 1, bouncing three times on the way to rest.</summary>
-	static float Bounce(float t)
-	{
-		const float n = 7.5625f;
-		if (t < 1f / 2.75f) return n * t * t;
-		if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return n * t * t + 0.75f; }
-		if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return n * t * t + 0.9375f; }
-		t -= 2.625f / 2.75f;
-		return n * t * t + 0.984375f;
 	}
 
 	public void Play() { Play(true); }

@@ -11,29 +11,12 @@ public abstract class UIRect : MonoBehaviour
 	public class AnchorPoint
 	{
 		public Transform target;
-		public float relative;
 		public int absolute;
-
-		public AnchorPoint() { }
-		public AnchorPoint(float relative) { this.relative = relative; }
-
-		public void Set(float relative, float absolute)
-		{
-			this.relative = relative;
-			this.absolute = Mathf.FloorToInt(absolute + 0.5f);
-		}
-
-		public void Set(Transform target, float relative, float absolute)
-		{
-			this.target = target;
-			Set(relative, absolute);
-		}
 	}
 
-	public AnchorPoint leftAnchor = new AnchorPoint(0f);
-	public AnchorPoint rightAnchor = new AnchorPoint(1f);
-	public AnchorPoint bottomAnchor = new AnchorPoint(0f);
-	public AnchorPoint topAnchor = new AnchorPoint(1f);
+	public AnchorPoint leftAnchor = new AnchorPoint();
+	public AnchorPoint bottomAnchor = new AnchorPoint();
+	public AnchorPoint topAnchor = new AnchorPoint();
 
 	public abstract float alpha { get; set; }
 
@@ -60,11 +43,6 @@ public abstract class UIRect : MonoBehaviour
 			}
 			return null;
 		}
-	}
-
-	public bool isAnchored
-	{
-		get { return leftAnchor.target || rightAnchor.target || bottomAnchor.target || topAnchor.target; }
 	}
 
 	/// <summary>Anchors are kept as data: nothing is laid out against a screen, so updating them only marks the rect.</summary>
@@ -102,12 +80,8 @@ public class UIWidget : UIRect
 	/// <summary>How grey the widget is drawn: 0 full colour, 1 fully greyscale.</summary>
 	public float grayscaleAmount;
 
-	/// <summary>Part of the widget drawn (x0, y0, x1, y1 in 0..1), as a progress bar's foreground uses it.</summary>
-	public Vector4 drawRegion = new Vector4(0f, 0f, 1f, 1f);
-
 	bool mLastVisible = true;
 	bool mVisibleChecked;
-	int mChangedFrame = -1;
 
 	public Color color
 	{
@@ -185,10 +159,6 @@ public class UIWidget : UIRect
 
 	public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
 
-	/// <summary>Width and height a layout should use: the override when set, else the widget's own.</summary>
-	public int layoutWidth { get { return OverrideWidth > 0 ? OverrideWidth : mWidth; } }
-	public int layoutHeight { get { return OverrideHeight > 0 ? OverrideHeight : mHeight; } }
-
 	public void SetWidth(int w) { width = w; }
 	public void SetHeight(int h) { height = h; }
 
@@ -237,7 +207,8 @@ public class UIWidget : UIRect
 		get { return enabled && gameObject.activeInHierarchy && finalAlpha > 0.001f; }
 	}
 
-	public virtual void MarkAsChanged() { mChangedFrame = Time.frameCount; }
+	/// <summary>Told when what the widget shows changed; nothing is drawn, so only widgets that lay out (UILabel) act on it.</summary>
+	public virtual void MarkAsChanged() { }
 
 	public void SetDirty() { MarkAsChanged(); }
 
@@ -253,7 +224,6 @@ public class UIWidget : UIRect
 	public void Grayscale() { grayscaleAmount = 1f; MarkAsChanged(); }
 	public void PartialGrayscale() { grayscaleAmount = 0.5f; MarkAsChanged(); }
 	public void DoColor() { grayscaleAmount = 0f; MarkAsChanged(); }
-	public bool isGrayscale { get { return grayscaleAmount > 0f; } }
 
 	protected virtual void OnEnable() { MarkAsChanged(); }
 

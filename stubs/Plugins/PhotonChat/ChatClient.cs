@@ -11,24 +11,20 @@ namespace ExitGames.Client.Photon.Chat
 		ConnectedToNameServer,
 		Authenticating,
 		Authenticated,
-		DisconnectingFromNameServer,
 		ConnectingToFrontEnd,
 		ConnectedToFrontEnd,
-		DisconnectingFromFrontEnd,
-		QueuedComingFromFrontEnd,
 		Disconnecting,
 		Disconnected
 	}
 
 	public static class ChatUserStatus
 	{
-		public const int Offline = 0;
 		public const int Online = 2;
 	}
 
+	/// <summary>How a user proves who they are (the game passes none: the user id alone names them).</summary>
 	public class AuthenticationValues
 	{
-		public string UserId;
 	}
 
 	public interface IChatClientListener
@@ -61,9 +57,6 @@ namespace ExitGames.Client.Photon.Chat
 
 		public ChatState State { get; private set; }
 		public string UserId { get; private set; }
-		public string AppId { get; private set; }
-		public string AppVersion { get; private set; }
-		public int OnlineStatus { get; private set; }
 
 		public bool CanChat
 		{
@@ -87,9 +80,7 @@ namespace ExitGames.Client.Photon.Chat
 			{
 				return false;
 			}
-			AppId = appId;
-			AppVersion = appVersion;
-			UserId = userId ?? (authValues != null ? authValues.UserId : null);
+			UserId = userId;
 			State = ChatState.ConnectingToNameServer;
 			Enqueue(() =>
 			{
@@ -185,29 +176,6 @@ namespace ExitGames.Client.Photon.Chat
 			return true;
 		}
 
-		public bool Unsubscribe(string[] channels)
-		{
-			if (!CanChat || channels == null || channels.Length == 0)
-			{
-				return false;
-			}
-			lock (s_Hub)
-			{
-				foreach (string name in channels)
-				{
-					HubChannel channel;
-					if (s_Hub.TryGetValue(name, out channel))
-					{
-						channel.Subscribers.Remove(this);
-					}
-					m_Subscribed.Remove(name);
-				}
-			}
-			string[] left = (string[])channels.Clone();
-			Enqueue(() => m_Listener.OnUnsubscribed(left));
-			return true;
-		}
-
 		/// <summary>Sends the message to every subscriber of the channel, this client included when it is one.</summary>
 		public bool PublishMessage(string channelName, object message)
 		{
@@ -239,14 +207,10 @@ namespace ExitGames.Client.Photon.Chat
 			return true;
 		}
 
+		/// <summary>No friend list is kept on this machine, so no one is told of the status; false when not connected.</summary>
 		public bool SetOnlineStatus(int status)
 		{
-			if (!CanChat)
-			{
-				return false;
-			}
-			OnlineStatus = status;
-			return true;
+			return CanChat;
 		}
 
 		void DeliverMessages(string channelName, List<KeyValuePair<string, object>> entries)

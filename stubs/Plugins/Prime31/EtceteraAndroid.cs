@@ -1,6 +1,5 @@
-// Stand-in for the Prime31 Etcetera Android plug-in: alerts wait until a host or test clicks a button; local notifications are kept in a list.
+// Stand-in for the Prime31 Etcetera Android plug-in: alerts wait until a host or test clicks a button; local notifications get an id each and are never delivered on this machine.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class EtceteraAndroid
@@ -13,24 +12,14 @@ public static class EtceteraAndroid
 		public string NegativeButton;
 	}
 
-	public class ScheduledNotification
-	{
-		public int Id;
-		public AndroidNotificationConfiguration Configuration;
-		public DateTime FireTimeUtc;
-	}
-
 	/// <summary>The alert on screen, or null.</summary>
 	public static Alert CurrentAlert { get; private set; }
-	public static readonly List<ScheduledNotification> Notifications = new List<ScheduledNotification>();
-	public static readonly List<Alert> ReviewRequests = new List<Alert>();
-	public static int AlertDialogTheme { get; private set; }
 
 	static int s_NextNotificationId = 1;
 
 	public static void setAlertDialogTheme(int theme)
 	{
-		AlertDialogTheme = theme;
+		// The theme only changes how the alert is drawn, and no alert is drawn here.
 	}
 
 	public static void showAlert(string title, string message, string positiveButton, string negativeButton)
@@ -49,35 +38,19 @@ public static class EtceteraAndroid
 		EtceteraAndroidManager.RaiseAlertButtonClicked(buttonLabel);
 	}
 
-	/// <summary>What the back key does to an open alert: closes it and reports it cancelled.</summary>
-	public static void CancelAlert()
-	{
-		if (CurrentAlert == null)
-		{
-			return;
-		}
-		CurrentAlert = null;
-		EtceteraAndroidManager.RaiseAlertCancelled();
-	}
-
 	public static void askForReviewNow(string title, string message, bool isAmazonAppStore)
 	{
-		ReviewRequests.Add(new Alert { Title = title, Message = message });
+		Debug.Log("EtceteraAndroid: review prompt \"" + title + "\" (no store app to open here)");
 	}
 
 	public static int scheduleNotification(AndroidNotificationConfiguration config)
 	{
-		ScheduledNotification n = new ScheduledNotification();
-		n.Id = s_NextNotificationId++;
-		n.Configuration = config;
-		n.FireTimeUtc = DateTime.UtcNow.AddSeconds(config.secondsFromNow);
-		Notifications.Add(n);
-		return n.Id;
+		return s_NextNotificationId++;
 	}
 
 	public static void cancelNotification(int notificationId)
 	{
-		Notifications.RemoveAll(n => n.Id == notificationId);
+		// Nothing is delivered on this machine, so there is nothing to withdraw.
 	}
 }
 
@@ -91,25 +64,12 @@ public class EtceteraAndroidManager : MonoBehaviour
 	{
 		if (alertButtonClickedEvent != null) alertButtonClickedEvent(positiveButton);
 	}
-
-	internal static void RaiseAlertCancelled()
-	{
-		if (alertCancelledEvent != null) alertCancelledEvent();
-	}
 }
 
 public class AndroidNotificationConfiguration
 {
-	public long secondsFromNow;
-	public string title;
-	public string subtitle;
-	public string tickerText;
-
+	// What the notification would show; nothing reads it on this machine.
 	public AndroidNotificationConfiguration(long secondsFromNow, string title, string subtitle, string tickerText)
 	{
-		this.secondsFromNow = secondsFromNow;
-		this.title = title;
-		this.subtitle = subtitle;
-		this.tickerText = tickerText;
 	}
 }

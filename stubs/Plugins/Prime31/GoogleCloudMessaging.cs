@@ -5,11 +5,8 @@ using UnityEngine;
 
 public static class GoogleCloudMessaging
 {
-	public static string SenderId { get; private set; }
-
 	public static void register(string gcmSenderId)
 	{
-		SenderId = gcmSenderId;
 		PluginCallbacks.Post(() => GoogleCloudMessagingManager.RaiseRegistrationFailed("SERVICE_NOT_AVAILABLE"));
 	}
 }

@@ -1,13 +1,10 @@
-// Stand-in for the Prime31 Google In-App Billing plug-in: billing is supported, the store knows only the products a test adds, and a purchase is cancelled unless a test turns purchases on.
+// Stand-in for the Prime31 Google In-App Billing plug-in: billing is supported, the store lists no product details, and a purchase is cancelled unless a test turns purchases on (then it is owned until consumed and an inventory query finds it).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 public static class GoogleIAB
 {
-	/// <summary>Products the store answers for (none unless a test or host adds some).</summary>
-	public static readonly List<GoogleSkuInfo> Products = new List<GoogleSkuInfo>();
-
 	/// <summary>Set only by tests: purchases then go through instead of being cancelled.</summary>
 	public static bool TestPurchasesSucceed;
 
@@ -15,18 +12,15 @@ public static class GoogleIAB
 	static readonly List<GooglePurchase> s_Owned = new List<GooglePurchase>();
 	static int s_NextOrder = 1;
 
-	public static string PublicKey { get; private set; }
-
 	public static void init(string publicKey)
 	{
-		PublicKey = publicKey;
 		PluginCallbacks.Post(() => GoogleIABManager.RaiseBillingSupported());
 	}
 
 	public static void queryInventory(string[] skus)
 	{
 		List<string> wanted = new List<string>(skus ?? new string[0]);
-		List<GoogleSkuInfo> found = Products.FindAll(p => wanted.Contains(p.productId));
+		List<GoogleSkuInfo> found = new List<GoogleSkuInfo>();
 		List<GooglePurchase> owned = s_Owned.FindAll(p => wanted.Contains(p.productId));
 		PluginCallbacks.Post(() => GoogleIABManager.RaiseQueryInventorySucceeded(owned, found));
 	}
@@ -38,23 +32,21 @@ public static class GoogleIAB
 			PluginCallbacks.Post(() => GoogleIABManager.RaisePurchaseFailed("User canceled. (response: -1005:User cancelled)"));
 			return;
 		}
+		string purchaseToken = Guid.NewGuid().ToString("N");
 		GooglePurchase purchase = new GooglePurchase();
 		purchase.productId = sku;
-		purchase.orderId = "test-order-" + (s_NextOrder++);
 		purchase.packageName = Application.identifier;
-		purchase.purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 		purchase.purchaseState = GooglePurchase.GooglePurchaseState.Purchased;
-		purchase.purchaseToken = Guid.NewGuid().ToString("N");
 		purchase.originalJson = MiniJSON.Json.Serialize(new Dictionary<string, object>
 		{
-			{ "orderId", purchase.orderId },
+			{ "orderId", "test-order-" + (s_NextOrder++) },
 			{ "packageName", purchase.packageName },
 			{ "productId", purchase.productId },
-			{ "purchaseTime", purchase.purchaseTime },
+			{ "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
 			{ "purchaseState", 0 },
-			{ "purchaseToken", purchase.purchaseToken },
+			{ "purchaseToken", purchaseToken },
 		});
-		purchase.signature = "test-signature-" + purchase.purchaseToken;
+		purchase.signature = "test-signature-" + purchaseToken;
 		s_Owned.Add(purchase);
 		PluginCallbacks.Post(() =>
 		{
@@ -109,24 +101,14 @@ public class GooglePurchase
 {
 	public enum GooglePurchaseState
 	{
-		Purchased,
-		Canceled,
-		Refunded
+		Purchased
 	}
 
 	public string packageName;
-	public string orderId;
 	public string productId;
-	public long purchaseTime;
 	public GooglePurchaseState purchaseState;
-	public string purchaseToken;
 	public string signature;
 	public string originalJson;
-
-	public override string ToString()
-	{
-		return string.Format("<GooglePurchase> productId: {0}, orderId: {1}, state: {2}", productId, orderId, purchaseState);
-	}
 }
 
 public class GoogleSkuInfo

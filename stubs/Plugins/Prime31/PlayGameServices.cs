@@ -54,7 +54,6 @@ public static class PlayGameServices
 
 public static class GPGManager
 {
-	public static event Action<string> authenticationSucceededEvent;
 	public static event Action<string> authenticationFailedEvent;
 
 	internal static void RaiseAuthenticationFailed(string error)
@@ -66,29 +65,18 @@ public static class GPGManager
 /// <summary>Logs the Play Game Services events while enabled.</summary>
 public class GPGSEventListener
 {
-	public string LastAuthenticationError { get; private set; }
-
 	public void Init()
 	{
-		GPGManager.authenticationSucceededEvent += OnAuthenticationSucceeded;
 		GPGManager.authenticationFailedEvent += OnAuthenticationFailed;
 	}
 
 	public void Disable()
 	{
-		GPGManager.authenticationSucceededEvent -= OnAuthenticationSucceeded;
 		GPGManager.authenticationFailedEvent -= OnAuthenticationFailed;
-	}
-
-	void OnAuthenticationSucceeded(string playerId)
-	{
-		LastAuthenticationError = null;
-		Debug.Log("GPGS: authenticationSucceededEvent: " + playerId);
 	}
 
 	void OnAuthenticationFailed(string error)
 	{
-		LastAuthenticationError = error;
 		Debug.Log("GPGS: authenticationFailedEvent: " + error);
 	}
 }

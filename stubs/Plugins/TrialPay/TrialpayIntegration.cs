@@ -1,16 +1,13 @@
 // Stand-in for the TrialPay plug-in: no offer is ever available; opening the offer wall reports that to the registered object on a later frame.
-using System.Collections.Generic;
 using UnityEngine;
 
 public class TrialpayIntegration
 {
 	static TrialpayIntegration s_Instance;
 
-	public string Sid { get; private set; }
-	public string MessageObjectName { get; private set; }
-	public string MessageMethodName { get; private set; }
-	public readonly Dictionary<string, string> VicByTouchpoint = new Dictionary<string, string>();
-	public readonly List<string> CheckedTouchpoints = new List<string>();
+	// Where the plug-in's messages go.
+	string m_MessageObjectName;
+	string m_MessageMethodName;
 
 	public static TrialpayIntegration getInstance()
 	{
@@ -23,26 +20,23 @@ public class TrialpayIntegration
 
 	public void setSid(string sid)
 	{
-		Sid = sid;
+		// No offer service to sign in to on this machine.
 	}
 
 	public void registerUnitySendMessage(string objectName, string methodName)
 	{
-		MessageObjectName = objectName;
-		MessageMethodName = methodName;
+		m_MessageObjectName = objectName;
+		m_MessageMethodName = methodName;
 	}
 
 	public void registerVic(string touchpointName, string vic)
 	{
-		VicByTouchpoint[touchpointName] = vic;
+		// Offers are never available here, whatever the touchpoint.
 	}
 
 	public void startAvailabilityCheck(string touchpointName)
 	{
-		if (!CheckedTouchpoints.Contains(touchpointName))
-		{
-			CheckedTouchpoints.Add(touchpointName);
-		}
+		// The check finds no offer: isAvailable stays false.
 	}
 
 	public bool isAvailable(string touchpointName)
@@ -52,8 +46,8 @@ public class TrialpayIntegration
 
 	public void openOfferwallForTouchpoint(string touchpointName)
 	{
-		string target = MessageObjectName;
-		string method = MessageMethodName;
+		string target = m_MessageObjectName;
+		string method = m_MessageMethodName;
 		PluginCallbacks.Post(() => PluginCallbacks.SendTo(target, method, "offerwall_unavailable:" + touchpointName));
 	}
 }

@@ -22,7 +22,7 @@ public class iTween : MonoBehaviour
 	/// <summary>The arguments of every running tween (each holds "target", "type", "method" and "id").</summary>
 	public static List<Hashtable> tweens = new List<Hashtable>();
 
-	public string id, type, method;
+	public string type;
 	public EaseType easeType = EaseType.easeOutExpo;
 	public float time = 1f, delay;
 	public bool isRunning;
@@ -100,9 +100,7 @@ public class iTween : MonoBehaviour
 	public void SetArguments(Hashtable args)
 	{
 		tweenArguments = args;
-		id = (string)args["id"];
 		type = (string)args["type"];
-		method = (string)args["method"];
 		_name = args.Contains("name") ? (string)args["name"] : null;
 		time = args.Contains("time") ? Convert.ToSingle(args["time"]) : 1f;
 		delay = args.Contains("delay") ? Convert.ToSingle(args["delay"]) : 0f;
@@ -336,14 +334,10 @@ public class iTween : MonoBehaviour
 		if (target == null) target = gameObject;
 		if (target == null) return;
 		object param = (key == "onupdate" && type == "value") ? ValueAt(Eased(percentage)) : tweenArguments[key + "params"];
-		object cb = tweenArguments[key];
-		if (cb is string)
-		{
-			if (param != null) target.SendMessage((string)cb, param, SendMessageOptions.DontRequireReceiver);
-			else target.SendMessage((string)cb, SendMessageOptions.DontRequireReceiver);
-		}
-		else if (cb is Action<object>) ((Action<object>)cb)(param);
-		else if (cb is Action) ((Action)cb)();
+		string cb = tweenArguments[key] as string;
+		if (cb == null) return;
+		if (param != null) target.SendMessage(cb, param, SendMessageOptions.DontRequireReceiver);
+		else target.SendMessage(cb, SendMessageOptions.DontRequireReceiver);
 	}
 
 	/// <summary>Ends the tween where it is and removes it.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the 2D Toolkit plug-in: tk2dCamera (a pixel-perfect orthographic camera: its Camera's
-// orthographic size follows the native resolution and the zoom factor) and tk2dButton (a sprite button:
-// pressed/up sprites, the press scale, the events, and the message sent to its target object). There is no
-// touch screen: a host presses a button with Click() / Press() / Release() / Hold().
+// orthographic size follows the native resolution and the zoom factor) and tk2dButton (a sprite button: its
+// settings and events as the game sets them, and the release animation back to the up sprite and scale).
+// There is no touch screen, so nothing presses a button.
 using UnityEngine;
 
 public class tk2dCamera : MonoBehaviour
@@ -59,6 +59,7 @@ public class tk2dButton : MonoBehaviour
 {
 	public delegate void ButtonHandlerDelegate(tk2dButton source);
 
+	// The button's settings, kept as the game sets them (there is no touch screen to press it).
 	public Camera viewCamera;
 	public string buttonDownSprite = "button_down";
 	public string buttonUpSprite = "button_up";
@@ -74,120 +75,47 @@ public class tk2dButton : MonoBehaviour
 
 	public event ButtonHandlerDelegate ButtonPressedEvent;
 	public event ButtonHandlerDelegate ButtonAutoFireEvent;
-	public event ButtonHandlerDelegate ButtonDownEvent;
-	public event ButtonHandlerDelegate ButtonUpEvent;
 
 	tk2dBaseSprite mSprite;
-	int buttonDownSpriteId = -1, buttonUpSpriteId = -1, buttonPressedSpriteId = -1;
+	int buttonUpSpriteId = -1;
 	Vector3 mDefaultScale = Vector3.one;
-	bool mPressed;
-	float mHeldTime;
 	float mScaleTimer = -1f;
-	float mScaleFrom = 1f, mScaleTo = 1f;
-
-	public bool IsPressed { get { return mPressed; } }
+	float mScaleFrom = 1f;
 
 	void Start()
 	{
-		if (viewCamera == null)
-		{
-			Camera[] cams = Camera.allCameras;
-			if (cams.Length > 0) viewCamera = cams[0];
-		}
 		mSprite = GetComponent<tk2dBaseSprite>();
 		if (mSprite != null) mDefaultScale = mSprite.scale;
 		UpdateSpriteIds();
 	}
 
-	/// <summary>Looks the up / down / pressed sprite names up in the sprite's collection.</summary>
+	/// <summary>Looks the up sprite's name up in the sprite's collection.</summary>
 	public void UpdateSpriteIds()
 	{
 		if (mSprite == null) mSprite = GetComponent<tk2dBaseSprite>();
 		if (mSprite == null) return;
-		tk2dSpriteCollectionData c = mSprite.Collection;
-		buttonDownSpriteId = string.IsNullOrEmpty(buttonDownSprite) ? -1 : c.GetSpriteIdByName(buttonDownSprite);
-		buttonUpSpriteId = string.IsNullOrEmpty(buttonUpSprite) ? -1 : c.GetSpriteIdByName(buttonUpSprite);
-		buttonPressedSpriteId = string.IsNullOrEmpty(buttonPressedSprite) ? -1 : c.GetSpriteIdByName(buttonPressedSprite);
-	}
-
-	void ShowSprite(int id)
-	{
-		if (mSprite != null && id != -1) mSprite.spriteId = id;
-	}
-
-	void StartScale(float to)
-	{
-		if (mSprite == null) return;
-		mScaleFrom = mDefaultScale.x != 0f ? mSprite.scale.x / mDefaultScale.x : 1f;
-		mScaleTo = to;
-		mScaleTimer = 0f;
-		if (scaleTime <= 0f) ApplyScale(1f);
+		buttonUpSpriteId = string.IsNullOrEmpty(buttonUpSprite) ? -1 : mSprite.Collection.GetSpriteIdByName(buttonUpSprite);
 	}
 
 	void ApplyScale(float t)
 	{
-		float s = Mathf.Lerp(mScaleFrom, mScaleTo, t);
+		float s = Mathf.Lerp(mScaleFrom, 1f, t);
 		mSprite.scale = new Vector3(mDefaultScale.x * s, mDefaultScale.y * s, mDefaultScale.z);
 		if (t >= 1f) mScaleTimer = -1f;
 	}
 
-	/// <summary>Host entry: the finger goes down on the button.</summary>
-	public void Press()
-	{
-		if (!enabled || mPressed) return;
-		mPressed = true;
-		mHeldTime = 0f;
-		ShowSprite(buttonDownSpriteId);
-		StartScale(customTweenTarget > 0f ? customTweenTarget : targetScale);
-		if (ButtonDownEvent != null) ButtonDownEvent(this);
-	}
-
-	/// <summary>Host entry: the finger lifts; over the button (inside) it counts as a press and the message is sent.</summary>
-	public void Release(bool inside = true)
-	{
-		if (!mPressed) return;
-		mPressed = false;
-		if (inside)
-		{
-			ShowSprite(buttonPressedSpriteId);
-			if (ButtonPressedEvent != null) ButtonPressedEvent(this);
-			if (targetObject != null && !string.IsNullOrEmpty(messageName))
-				targetObject.SendMessage(messageName, SendMessageOptions.DontRequireReceiver);
-		}
-		OnPressUp(this);
-	}
-
-	/// <summary>Host entry: press and release over the button.</summary>
-	public void Click()
-	{
-		Press();
-		Release(true);
-	}
-
-	/// <summary>Host entry: keeps the button held for the time (auto-fire starts after pressedWaitTime).</summary>
-	public void Hold(float seconds)
-	{
-		if (!mPressed) Press();
-		AdvanceHold(seconds);
-	}
-
-	void AdvanceHold(float dt)
-	{
-		mHeldTime += dt;
-		if (mHeldTime >= pressedWaitTime && ButtonAutoFireEvent != null) ButtonAutoFireEvent(this);
-	}
-
-	/// <summary>The release animation: back to the up sprite and scale, then ButtonUpEvent.</summary>
+	/// <summary>The release animation: back to the up sprite and, over scaleTime, the resting scale.</summary>
 	public void OnPressUp(tk2dButton source)
 	{
-		ShowSprite(buttonUpSpriteId);
-		StartScale(1f);
-		if (ButtonUpEvent != null) ButtonUpEvent(this);
+		if (mSprite == null) return;
+		if (buttonUpSpriteId != -1) mSprite.spriteId = buttonUpSpriteId;
+		mScaleFrom = mDefaultScale.x != 0f ? mSprite.scale.x / mDefaultScale.x : 1f;
+		mScaleTimer = 0f;
+		if (scaleTime <= 0f) ApplyScale(1f);
 	}
 
 	void Update()
 	{
-		if (mPressed) AdvanceHold(Time.deltaTime);
 		if (mScaleTimer >= 0f && mSprite != null)
 		{
 			mScaleTimer += Time.deltaTime;
@@ -197,7 +125,6 @@ public class tk2dButton : MonoBehaviour
 
 	void OnDisable()
 	{
-		mPressed = false;
 		if (mSprite != null) mSprite.scale = mDefaultScale;
 		mScaleTimer = -1f;
 	}

@@ -23,7 +23,6 @@ public class tk2dSpriteDefinition
 
 public class tk2dSpriteCollectionData : MonoBehaviour
 {
-	public string spriteCollectionName = "";
 	public tk2dSpriteDefinition[] spriteDefinitions = new tk2dSpriteDefinition[0];
 
 	Dictionary<string, int> mNameLookup;
@@ -175,7 +174,6 @@ public class tk2dSpriteFromTexture : MonoBehaviour
 		tk2dSpriteCollectionData data = GetComponent<tk2dSpriteCollectionData>();
 		if (data == null) data = gameObject.AddComponent<tk2dSpriteCollectionData>();
 		string name = texture != null ? texture.name : "texture";
-		data.spriteCollectionName = name;
 		data.spriteDefinitions = new tk2dSpriteDefinition[] { new tk2dSpriteDefinition { name = name } };
 		Sprite.SetSprite(data, 0);
 	}
@@ -185,19 +183,12 @@ public class tk2dTextMesh : MonoBehaviour
 {
 	[SerializeField] string _text = "";
 
-	string mCommitted = "";
-
-	/// <summary>The text to show; it is shown (FormattedText) once committed.</summary>
 	public string text
 	{
 		get { return _text; }
 		set { _text = value ?? ""; }
 	}
 
-	/// <summary>The text as last committed: what the mesh shows.</summary>
-	public string FormattedText { get { return mCommitted; } }
-
-	public void Commit() { mCommitted = _text; }
-
-	void Awake() { Commit(); }
+	// Nothing is drawn, so committing has no mesh to rebuild.
+	public void Commit() { }
 }
