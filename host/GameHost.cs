@@ -1,7 +1,8 @@
 // The host: does Unity's part for the game and no more. It builds the root scene Unity would load
 // (RootScene), hands the game its server the way a web page host does (ExternalInterface.ReceiveEnvironment),
 // runs the frame loop, and delivers a player's input: taps the way NGUI's UICamera sends them, text typed
-// into a UIInput, the button of a platform alert. Show() prints the screen as text.
+// into a UIInput, the button of a platform alert, a finger touching or dragging at a point of the screen
+// (the engine's Input, read by EasyTouch and the board's sprite buttons). Show() prints the screen as text.
 // The game's classes are reached by name, as a Unity scene and a web page reach them.
 using System;
 using System.Collections.Generic;
@@ -100,6 +101,27 @@ public class GameHost
 		return UICamera.Click(GameObject.Find(path));
 	}
 
+	/// <summary>A finger that lands at the screen point (pixels, origin bottom left) and lifts a frame later.</summary>
+	public void Touch(Vector2 point)
+	{
+		Drag(point, point);
+	}
+
+	/// <summary>A finger that lands at one screen point, moves to the other over a few frames and lifts there.</summary>
+	public void Drag(Vector2 from, Vector2 to)
+	{
+		const int steps = 10;
+		EngineHost.PointerDown(from);
+		Frame();
+		for (int i = 1; i <= steps && from != to; i++)
+		{
+			EngineHost.PointerMove(from + (to - from) * ((float)i / steps));
+			Frame();
+		}
+		EngineHost.PointerUp();
+		Frame();
+	}
+
 	/// <summary>
 	/// Types the text into the UIInput at the path and submits it. The line is "PATH TEXT": the path is the
 	/// shortest leading part of it naming an active object with a UIInput.
@@ -130,8 +152,9 @@ public class GameHost
 	}
 
 	/// <summary>
-	/// The screen as text: the active scene, the open popups, the platform alert, then each visible
-	/// label (active and enabled, with text) as "path: text", the text as drawn (without NGUI's colour codes).
+	/// The screen as text: the active scene, the open popups, the platform alert, each fixture on the board
+	/// with its entity and the screen point that touches it, then each visible label (active and enabled, with
+	/// text) as "path: text", the text as drawn (without NGUI's colour codes).
 	/// </summary>
 	public string Show()
 	{
@@ -143,6 +166,13 @@ public class GameHost
 		if (alert != null)
 			sb.Append("alert: ").Append(alert.Title).Append(" | ").Append(alert.Message)
 				.Append(" [").Append(alert.PositiveButton).Append("] [").Append(alert.NegativeButton).Append("]\n");
+		foreach (MonoBehaviour fixture in FindDerived("InteractionController", "ExcavateInteractionController"))
+		{
+			Vector2 point;
+			if (FixturePoint(fixture, out point))
+				sb.Append("fixture ").Append(Field(fixture, "EntityId")).Append(" (").Append(Field(fixture, "EntityTemplateId"))
+					.Append(") at ").Append(Mathf.RoundToInt(point.x)).Append(' ').Append(Mathf.RoundToInt(point.y)).Append('\n');
+		}
 		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
 		{
 			if (!label.enabled || !label.gameObject.activeInHierarchy || string.IsNullOrEmpty(label.text))
@@ -161,13 +191,41 @@ public class GameHost
 		return null;
 	}
 
-	/// <summary>Active scripts whose class is, or derives from, the class of that name.</summary>
-	public static List<MonoBehaviour> FindDerived(string className)
+	/// <summary>
+	/// The screen point that touches the fixture: the middle of its collider's shape, through the main camera
+	/// (the camera EasyTouch picks with); false when it has no collider or is off screen.
+	/// </summary>
+	public static bool FixturePoint(MonoBehaviour fixture, out Vector2 point)
+	{
+		point = Vector2.zero;
+		MeshCollider collider = fixture.GetComponent<MeshCollider>();
+		Camera camera = Camera.main;
+		if (collider == null || !collider.enabled || collider.sharedMesh == null || camera == null)
+			return false;
+		Vector3[] vertices = collider.sharedMesh.vertices;
+		if (vertices.Length == 0)
+			return false;
+		Vector3 sum = Vector3.zero;
+		foreach (Vector3 vertex in vertices)
+			sum += collider.transform.TransformPoint(vertex);
+		Vector3 screen = camera.WorldToScreenPoint(sum / vertices.Length);
+		point = new Vector2(screen.x, screen.y);
+		return screen.x >= 0f && screen.y >= 0f && screen.x <= Screen.width && screen.y <= Screen.height;
+	}
+
+	static object Field(object target, string name)
+	{
+		FieldInfo field = target.GetType().GetField(name, BindingFlags.Public | BindingFlags.Instance);
+		return field != null ? field.GetValue(target) : null;
+	}
+
+	/// <summary>Active scripts whose class is, or derives from, a class of those names.</summary>
+	public static List<MonoBehaviour> FindDerived(params string[] classNames)
 	{
 		List<MonoBehaviour> found = new List<MonoBehaviour>();
 		foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
 			for (System.Type t = behaviour.GetType(); t != null; t = t.BaseType)
-				if (t.Name == className)
+				if (Array.IndexOf(classNames, t.Name) >= 0)
 				{
 					found.Add(behaviour);
 					break;

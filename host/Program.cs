@@ -3,10 +3,14 @@
 //   tap PATH          the click NGUI's UICamera sends to the object at that hierarchy path
 //   type PATH TEXT    the text typed into the UIInput at PATH, submitted
 //   alert BUTTON      a tap on that button of the platform alert on screen
+//   touch X Y         a finger touching the screen at that point (pixels from the bottom left), e.g. a board fixture
+//   drag X1 Y1 X2 Y2  a finger landing at one point, moving to the other and lifting there
 //   wait SECONDS      runs frames for that much game time
-//   show              the active scene, the open popups and each visible label's text
+//   show              the active scene, the open popups, the board's fixtures and the point to touch each,
+//                     and each visible label's text
 //   quit              ends the game (as does the end of the input)
 using System;
+using UnityEngine;
 
 public static class Program
 {
@@ -49,6 +53,16 @@ public static class Program
 				case "alert":
 					Report(host.ClickAlert(rest), "no alert on screen");
 					break;
+				case "touch":
+				case "drag":
+					float[] numbers = Numbers(rest);
+					if (command == "touch" && numbers != null && numbers.Length == 2)
+						host.Touch(new Vector2(numbers[0], numbers[1]));
+					else if (command == "drag" && numbers != null && numbers.Length == 4)
+						host.Drag(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
+					else
+						Console.WriteLine("? touch X Y | drag X1 Y1 X2 Y2");
+					break;
 				case "wait":
 					float seconds;
 					if (float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
@@ -63,12 +77,23 @@ public static class Program
 					host.Quit();
 					return 0;
 				default:
-					Console.WriteLine("? tap PATH | type PATH TEXT | alert BUTTON | wait SECONDS | show | quit");
+					Console.WriteLine("? tap PATH | type PATH TEXT | alert BUTTON | touch X Y | drag X1 Y1 X2 Y2 | wait SECONDS | show | quit");
 					break;
 			}
 		}
 		host.Quit();
 		return 0;
+	}
+
+	/// <summary>The numbers of a line, or null when one is no number.</summary>
+	static float[] Numbers(string text)
+	{
+		string[] parts = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		float[] numbers = new float[parts.Length];
+		for (int i = 0; i < parts.Length; i++)
+			if (!float.TryParse(parts[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out numbers[i]))
+				return null;
+		return numbers;
 	}
 
 	static void Report(bool done, string failure)

@@ -1,5 +1,6 @@
 // The root scene Unity would load ("RootScreen"), built as EngineHost.SceneBuilder: the cameras and UI roots
-// the game looks up (by name, by layer, and through its ServiceLocator registrations), the persistent roots
+// the game looks up (by name, by layer, and through its ServiceLocator registrations), the EasyTouch object that
+// turns the finger into gestures, the persistent roots
 // MainGame.cleanupScene keeps, and the RootScreen object with its RootScreenController, LoadingScreen and
 // PanicPopup. As in a scene file, every object and reference is in place before the first Awake.
 using System;
@@ -27,6 +28,8 @@ public static class RootScene
 
 		GameObject cameras = new GameObject("Cameras");
 		GameObject gameboard = Tk2dCamera(cameras, "_GameboardCamera", 0, "GameboardCamera");
+		// The camera that sees the board is the scene's main camera: EasyTouch picks what a finger touches through it.
+		gameboard.tag = "MainCamera";
 		UiCamera(cameras, "HUDCamera", HudLayer, "HUDCamera");
 		Tk2dCamera(cameras, "BlurCamera", 0, "BlurCamera");
 		Tk2dCamera(cameras, "Dialog2Camera", Dialog2Layer, "Dialog2Camera");
@@ -46,6 +49,7 @@ public static class RootScene
 		new GameObject("Scripts");
 		new GameObject("Stats");
 		new GameObject("AudioListener").AddComponent<AudioListener>();
+		new GameObject("EasyTouch").AddComponent<EasyTouch>();
 
 		// RootScreen is built inactive, so its scripts wake up once their references are set.
 		GameObject root = new GameObject(Name);

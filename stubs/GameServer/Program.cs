@@ -10,7 +10,7 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
 	/// <summary>
-	/// The command line: --port N, --data DIR, --key SECRET.
+	/// The command line: --port N, --data DIR, --key SECRET, --newplayer FILE.
 	/// </summary>
 	public class Settings
 	{
@@ -20,6 +20,8 @@ namespace GameServer
 		public string Key = "YOUR_SECRET_KEY";
 		// The content version the version call hands out (the client's GameConstants.MANIFEST_VERSION placeholder).
 		public string ManifestVersion = "dev";
+		// The starting state of each new player (a town of its own for a run or a test).
+		public string NewPlayer = Path.Combine(AppContext.BaseDirectory, "newplayer.json");
 
 		public static Settings Parse(string[] args)
 		{
@@ -31,6 +33,7 @@ namespace GameServer
 					case "--port": s.Port = int.Parse(args[i + 1]); break;
 					case "--data": s.DataDir = args[i + 1]; break;
 					case "--key": s.Key = args[i + 1]; break;
+					case "--newplayer": s.NewPlayer = args[i + 1]; break;
 					default: throw new ArgumentException("Unknown option " + args[i]);
 				}
 			}
@@ -50,11 +53,11 @@ namespace GameServer
 			catch (Exception e)
 			{
 				Console.Error.WriteLine(e.Message);
-				Console.Error.WriteLine("usage: GameServer [--port 62337] [--data DIR] [--key SECRET]");
+				Console.Error.WriteLine("usage: GameServer [--port 62337] [--data DIR] [--key SECRET] [--newplayer FILE]");
 				return 2;
 			}
 
-			Store store = new Store(settings.DataDir, Path.Combine(AppContext.BaseDirectory, "newplayer.json"));
+			Store store = new Store(settings.DataDir, settings.NewPlayer);
 			Services services = new Services(store, settings);
 			StaticFiles files = new StaticFiles(Path.Combine(AppContext.BaseDirectory, "manifest.txt"));
 

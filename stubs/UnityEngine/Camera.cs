@@ -16,6 +16,18 @@ namespace UnityEngine
 		/// <summary>Normalized viewport rectangle on the screen.</summary>
 		public Rect rect { get; } = new Rect(0f, 0f, 1f, 1f);
 
+		/// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
+		public static Camera main
+		{
+			get
+			{
+				foreach (Camera cam in allCameras)
+					if (cam.gameObject.tag == "MainCamera")
+						return cam;
+				return null;
+			}
+		}
+
 		/// <summary>The enabled cameras on active objects, by depth.</summary>
 		public static Camera[] allCameras
 		{

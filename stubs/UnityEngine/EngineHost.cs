@@ -7,6 +7,8 @@
 //                                   name and asset name (null: not built in; AssetBundle then looks in Resources)
 //   EngineHost.RunFrame(dt)         one frame of dt seconds: Start, FixedUpdate, Update, Invoke, coroutines,
 //                                   LateUpdate, end-of-frame coroutines, the pending Destroy calls, level loads
+//   EngineHost.PointerDown(p) / PointerMove(p) / PointerUp()   the finger on the screen that Input reports
+//                                   (screen pixels, origin bottom left), from the next frame on
 //   EngineHost.SendApplicationPause(bool) / SendApplicationFocus(bool) / SendApplicationQuit()
 //   EngineHost.Reset()              destroys every object, clears PlayerPrefs in memory, resets Time and settings
 namespace UnityEngine
@@ -53,7 +55,12 @@ namespace UnityEngine
 			ObjectLifecycle.RunCoroutines(FramePhase.EndOfFrame);
 			ObjectLifecycle.RunPendingDestroys();
 			Application.LoadPendingLevels();
+			Input.EndFrame();
 		}
+
+		public static void PointerDown(Vector2 position) { Input.Down(position); }
+		public static void PointerMove(Vector2 position) { Input.Move(position); }
+		public static void PointerUp() { Input.Up(); }
 
 		public static void SendApplicationPause(bool paused)
 		{
@@ -79,6 +86,7 @@ namespace UnityEngine
 			Resources.Reset();
 			Time.Reset();
 			Application.Reset();
+			Input.Reset();
 			fixedAccumulator = 0f;
 		}
 	}

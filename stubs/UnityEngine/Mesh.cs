@@ -9,7 +9,7 @@ namespace UnityEngine
 		public Mesh() { }
 
 		// Like Unity, the arrays are copied in.
-		public Vector3[] vertices { set { m_Vertices = Copy(value); } }
+		public Vector3[] vertices { get { return Copy(m_Vertices); } set { m_Vertices = Copy(value); } }
 		public int[] triangles { set { m_Triangles = Copy(value); } }
 
 		static T[] Copy<T>(T[] source) { return source == null ? new T[0] : (T[])source.Clone(); }

@@ -61,14 +61,16 @@ public static class TestGame
 	}
 
 	/// <summary>The server stand-in's program on a free port of 127.0.0.1, serving until the test process ends.</summary>
-	public static string RunServer(string key)
+	public static string RunServer(string key, params string[] options)
 	{
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-		Thread thread = new Thread(() => GameServer.Program.Main(new[] { "--port", port.ToString(), "--data", dir, "--key", key }));
+		List<string> args = new List<string> { "--port", port.ToString(), "--data", dir, "--key", key };
+		args.AddRange(options);
+		Thread thread = new Thread(() => GameServer.Program.Main(args.ToArray()));
 		thread.IsBackground = true;
 		thread.Start();
 		for (int i = 0; i < 200; i++)
@@ -86,6 +88,25 @@ public static class TestGame
 			}
 		}
 		return "http://127.0.0.1:" + port + "/";
+	}
+
+	/// <summary>
+	/// The game started by the host's code against a server stand-in of its own, as a new player whose starting
+	/// state is the file under tests/Data (null: the server's newplayer.json), run until the town shows and the
+	/// platform's push prompt is answered.
+	/// </summary>
+	public static GameHost StartInTown(string newPlayer = null)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		List<string> args = new List<string> { "--data", Path.Combine(dir, "server") };
+		if (newPlayer != null)
+			args.AddRange(new[] { "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", newPlayer) });
+		string url = RunServer("YOUR_SECRET_KEY", args.ToArray());
+		EngineHost.Reset();
+		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		host.Start(url);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		return host;
 	}
 
 	/// <summary>A new account on the running server stand-in, made through its createAccount endpoint.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the 2D Toolkit plug-in: tk2dCamera (a pixel-perfect orthographic camera: its Camera's
 // orthographic size follows the native resolution and the zoom factor) and tk2dButton (a sprite button: its
 // settings and events as the game sets them, and the release animation back to the up sprite and scale).
-// There is no touch screen, so nothing presses a button.
+// A finger that lands on the button's collider, as its view camera sees it, presses it: the auto-fire event
+// each frame while it is held there, and on lifting there the pressed event and the message to the target.
 using UnityEngine;
 
 public class tk2dCamera : MonoBehaviour
@@ -81,6 +82,7 @@ public class tk2dButton : MonoBehaviour
 	Vector3 mDefaultScale = Vector3.one;
 	float mScaleTimer = -1f;
 	float mScaleFrom = 1f;
+	bool mHeld;
 
 	void Start()
 	{
@@ -114,8 +116,32 @@ public class tk2dButton : MonoBehaviour
 		if (scaleTime <= 0f) ApplyScale(1f);
 	}
 
+	/// <summary>Whether the screen point falls on this button's collider through the view camera.</summary>
+	bool IsUnder(Vector3 screenPoint)
+	{
+		Collider col = GetComponent<Collider>();
+		Camera cam = viewCamera != null ? viewCamera : Camera.main;
+		RaycastHit hit;
+		return col != null && col.enabled && cam != null && col.Raycast(cam.ScreenPointToRay(screenPoint), out hit, float.MaxValue);
+	}
+
 	void Update()
 	{
+		if (Input.GetMouseButtonDown(0))
+			mHeld = IsUnder(Input.mousePosition);
+		if (mHeld && Input.GetMouseButton(0) && ButtonAutoFireEvent != null)
+			ButtonAutoFireEvent(this);
+		if (mHeld && Input.GetMouseButtonUp(0))
+		{
+			mHeld = false;
+			if (IsUnder(Input.mousePosition))
+			{
+				if (ButtonPressedEvent != null)
+					ButtonPressedEvent(this);
+				if (targetObject != null && !string.IsNullOrEmpty(messageName))
+					targetObject.SendMessage(messageName, SendMessageOptions.DontRequireReceiver);
+			}
+		}
 		if (mScaleTimer >= 0f && mSprite != null)
 		{
 			mScaleTimer += Time.deltaTime;
@@ -125,6 +151,7 @@ public class tk2dButton : MonoBehaviour
 
 	void OnDisable()
 	{
+		mHeld = false;
 		if (mSprite != null) mSprite.scale = mDefaultScale;
 		mScaleTimer = -1f;
 	}
