@@ -1,8 +1,15 @@
 // Stand-in for the Unity engine: a prefab the Resources folder holds, as "<path>.prefab.json": its components
-// by class name with the values of their fields ("Components": {"Class": {"field": value}}), and its children
-// ("Children": [{"Name": ..., "Components": ..., "Children": ...}]). Serialized references left unset are
-// filled as for a placeholder. A held ScriptableObject asset is "<path>.asset.json" (LoadAsset).
+// by class name with the values of their fields ("Components": {"Class": {"field": value}}), its children
+// ("Children": [{"Name": ..., "Components": ..., "Children": ...}]) and its starting active flag ("Active": false).
+// Field values are in the form Unity serializes them: a GameObject or Component is a reference to an object of the
+// prefab, its path from the prefab root ("" the root, "Submenu/InboxRoot"), with ":Class" for a component of it
+// ("Submenu:HUDSubmenu"), resolved once the whole tree is built; a [Serializable] class is a JSON object of its
+// fields, set the same way (NGUI's onClick: [{"mTarget": ":TownHUD", "mMethodName": "OnOpenShop",
+// "mParameters": [{"value": "Gems"}]}]); arrays and List<T> are JSON arrays; a field of type object takes a string,
+// a number (an int when integral, else a float) or a bool. Serialized references left unset are then filled as for
+// a placeholder. A held ScriptableObject asset is "<path>.asset.json" (LoadAsset).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -20,7 +27,15 @@ namespace UnityEngine
 			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
 			{
 				string leaf = path.Substring(path.LastIndexOf('/') + 1);
-				return Build(leaf, doc.RootElement, null);
+				List<Action<GameObject>> links = new List<Action<GameObject>>();
+				List<Component> built = new List<Component>();
+				GameObject prefab = Build(leaf, doc.RootElement, null, links, built);
+				// the references between objects of the prefab, then what is still unset as for a placeholder
+				foreach (Action<GameObject> link in links)
+					link(prefab);
+				foreach (Component component in built)
+					PrefabPlaceholder.FillFields(component, 0);
+				return prefab;
 			}
 		}
 
@@ -45,12 +60,14 @@ namespace UnityEngine
 				asset.name = path.Substring(path.LastIndexOf('/') + 1);
 				if (doc.RootElement.TryGetProperty("Fields", out JsonElement fields))
 					foreach (JsonProperty field in fields.EnumerateObject())
-						Set(asset, field.Name, field.Value);
+						Set(asset, field.Name, field.Value, null);
 				return asset;
 			}
 		}
 
-		static GameObject Build(string name, JsonElement node, Transform parent)
+		/// <summary>The object and its children; the references met are added to links, the components to built
+		/// (children first), for Load to finish once the whole tree is there.</summary>
+		static GameObject Build(string name, JsonElement node, Transform parent, List<Action<GameObject>> links, List<Component> built)
 		{
 			GameObject go = new GameObject(name, false);
 			if (parent != null)
@@ -66,41 +83,61 @@ namespace UnityEngine
 					}
 					Component component = go.GetComponent(type) ?? go.AddComponent(type);
 					foreach (JsonProperty field in entry.Value.EnumerateObject())
-						Set(component, field.Name, field.Value);
+						Set(component, field.Name, field.Value, links);
 				}
 			if (node.TryGetProperty("Children", out JsonElement children))
 				foreach (JsonElement child in children.EnumerateArray())
-					Build(child.GetProperty("Name").GetString(), child, go.transform);
+					Build(child.GetProperty("Name").GetString(), child, go.transform, links, built);
 			foreach (Component component in go.GetComponents<Component>())
 				if (!(component is Transform))
-					PrefabPlaceholder.FillFields(component, 0);
+					built.Add(component);
 			if (node.TryGetProperty("Active", out JsonElement active) && !active.GetBoolean())
 				go.SetActive(false);
 			return go;
 		}
 
-		static void Set(object component, string name, JsonElement value)
+		static void Set(object target, string name, JsonElement value, List<Action<GameObject>> links)
 		{
-			FieldInfo field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			FieldInfo field = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			if (field == null)
 			{
-				Debug.LogWarning("Prefab: " + component.GetType().Name + " has no field " + name);
+				Debug.LogWarning("Prefab: " + target.GetType().Name + " has no field " + name);
 				return;
 			}
-			field.SetValue(component, Convert(value, field.FieldType));
+			field.SetValue(target, Convert(value, field.FieldType, links, v => field.SetValue(target, v)));
 		}
 
-		static object Convert(JsonElement value, Type type)
+		/// <summary>The value of a field of that type; a reference to an object of the prefab is left null and
+		/// given to store when links run.</summary>
+		static object Convert(JsonElement value, Type type, List<Action<GameObject>> links, Action<object> store)
 		{
-			if (type.IsArray)
+			if (value.ValueKind == JsonValueKind.Null)
+				return null;
+			if (typeof(Object).IsAssignableFrom(type))
 			{
-				List<object> items = new List<object>();
+				string reference = value.GetString();
+				if (links == null)
+					Debug.LogWarning("Asset: the reference " + reference + " is to no prefab");
+				else
+					links.Add(root => store(Find(root, reference, type)));
+				return null;
+			}
+			bool list = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+			if (type.IsArray || list)
+			{
+				Type element = list ? type.GetGenericArguments()[0] : type.GetElementType();
+				IList items = list ? (IList)Activator.CreateInstance(type) : Array.CreateInstance(element, value.GetArrayLength());
+				int i = 0;
 				foreach (JsonElement item in value.EnumerateArray())
-					items.Add(Convert(item, type.GetElementType()));
-				Array array = Array.CreateInstance(type.GetElementType(), items.Count);
-				for (int i = 0; i < items.Count; i++)
-					array.SetValue(items[i], i);
-				return array;
+				{
+					int index = i++;
+					object converted = Convert(item, element, links, v => items[index] = v);
+					if (list)
+						items.Add(converted);
+					else
+						items[index] = converted;
+				}
+				return items;
 			}
 			if (type == typeof(string))
 				return value.GetString();
@@ -108,7 +145,41 @@ namespace UnityEngine
 				return value.GetBoolean();
 			if (type.IsEnum)
 				return Enum.Parse(type, value.GetString());
+			if (type == typeof(object))
+			{
+				if (value.ValueKind == JsonValueKind.String)
+					return value.GetString();
+				if (value.ValueKind == JsonValueKind.Number)
+					return value.TryGetInt32(out int integral) ? integral : (object)(float)value.GetDouble();
+				return value.GetBoolean();
+			}
+			if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false))
+			{
+				object instance = Activator.CreateInstance(type, true);
+				foreach (JsonProperty field in value.EnumerateObject())
+					Set(instance, field.Name, field.Value, links);
+				return instance;
+			}
 			return System.Convert.ChangeType(value.GetDouble(), type);
+		}
+
+		/// <summary>The object at the path from the prefab root ("" the root), or with ":Class" its component of that class.</summary>
+		static Object Find(GameObject root, string reference, Type type)
+		{
+			int colon = reference.IndexOf(':');
+			string path = colon < 0 ? reference : reference.Substring(0, colon);
+			Transform held = path.Length == 0 ? root.transform : root.transform.Find(path);
+			Object found = null;
+			if (held != null && colon < 0)
+				found = type.IsAssignableFrom(typeof(GameObject)) ? held.gameObject : held.gameObject.GetComponent(type);
+			else if (held != null)
+				found = held.gameObject.GetComponent(reference.Substring(colon + 1));
+			if (found == null || !type.IsInstanceOfType(found))
+			{
+				Debug.LogWarning("Prefab " + root.name + ": no " + type.Name + " at \"" + reference + "\"");
+				return null;
+			}
+			return found;
 		}
 	}
 }

@@ -25,8 +25,8 @@ public class EventDelegate
 	[SerializeField] MonoBehaviour mTarget;
 	[SerializeField] string mMethodName;
 	[SerializeField] Parameter[] mParameters;
-	Callback mCallback;
-	MethodInfo mMethod;
+	[NonSerialized] Callback mCallback;
+	[NonSerialized] MethodInfo mMethod;
 	public bool oneShot;
 
 	public EventDelegate() { }
