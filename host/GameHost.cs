@@ -193,14 +193,15 @@ public class GameHost
 
 	/// <summary>
 	/// The screen point that touches the fixture: the middle of its collider's shape, through the main camera
-	/// (the camera EasyTouch picks with); false when it has no collider or is off screen.
+	/// (the camera EasyTouch picks with); false when it has no collider, is off screen, or the camera draws into
+	/// a texture and not on the screen (behind a popup).
 	/// </summary>
 	public static bool FixturePoint(MonoBehaviour fixture, out Vector2 point)
 	{
 		point = Vector2.zero;
 		MeshCollider collider = fixture.GetComponent<MeshCollider>();
 		Camera camera = Camera.main;
-		if (collider == null || !collider.enabled || collider.sharedMesh == null || camera == null)
+		if (collider == null || !collider.enabled || collider.sharedMesh == null || camera == null || camera.targetTexture != null)
 			return false;
 		Vector3[] vertices = collider.sharedMesh.vertices;
 		if (vertices.Length == 0)

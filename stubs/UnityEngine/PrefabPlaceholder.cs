@@ -113,6 +113,9 @@ namespace UnityEngine
 				foreach (FieldInfo field in t.GetFields(flags))
 				{
 					Type fieldType = field.FieldType;
+					// Unity deserializes an array or list a prefab leaves unset as an empty one, never null.
+					if ((fieldType.IsArray || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))) && IsSerialized(field) && field.GetValue(component) == null)
+						field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
 					if (fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType))
 						continue;
 					if (!IsSerialized(field) || field.GetValue(component) as Object != null)
