@@ -1,25 +1,63 @@
 // Stands in for the game's server: the answers to each endpoint and to each Service/Method of a batch,
-// computed from the request and the accounts and player state the Store keeps.
+// computed from the request and the accounts and player state the Store keeps. The calls of each part of the
+// game are answered in a file of their own (a part of this class): a method marked [Answers("Service/Method")]
+// taking the Call.
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Text.Json.Nodes;
 
 namespace GameServer
 {
-	public class Services
+	/// <summary>Marks a method of Services as the answer to these batch calls ("Service/Method").</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public class AnswersAttribute : Attribute
 	{
-		private const int ERROR_OPERATION_FAILED = 1;
+		public readonly string[] Calls;
+
+		public AnswersAttribute(params string[] calls)
+		{
+			Calls = calls;
+		}
+	}
+
+	/// <summary>One call of a batch: the account that sent it, its player state and the call's arguments.</summary>
+	public class Call
+	{
+		public JsonObject Account;
+		public JsonObject Player;
+		public JsonObject Map;
+		public JsonObject Args;
+		public long Now;
+	}
+
+	public partial class Services
+	{
+		internal const int ERROR_OPERATION_FAILED = 1;
 		private const int ERROR_INVALID_USER_ID = 2;
 		private const int ERROR_INVALID_USER_PIN = 3;
 
 		private readonly Store m_Store;
 		private readonly Settings m_Settings;
 
+		private readonly Dictionary<string, Func<Call, JsonObject>> m_Answers = new Dictionary<string, Func<Call, JsonObject>>();
+
 		public Services(Store store, Settings settings)
 		{
 			m_Store = store;
 			m_Settings = settings;
+			foreach (System.Reflection.MethodInfo method in typeof(Services).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				AnswersAttribute answers = (AnswersAttribute)Attribute.GetCustomAttribute(method, typeof(AnswersAttribute));
+				if (answers != null)
+				{
+					foreach (string call in answers.Calls)
+					{
+						m_Answers[call] = (Func<Call, JsonObject>)method.CreateDelegate(typeof(Func<Call, JsonObject>), this);
+					}
+				}
+			}
 		}
 
 		public string Key
@@ -211,6 +249,11 @@ namespace GameServer
 				case "MapService/MoveFixture":
 					return MoveFixture(map, args);
 				default:
+					Func<Call, JsonObject> answer;
+					if (m_Answers.TryGetValue(service + "/" + method, out answer))
+					{
+						return answer(new Call { Account = account, Player = player, Map = map, Args = args, Now = now });
+					}
 					Console.WriteLine("Unhandled call " + service + "/" + method + ": answered with an empty result");
 					return new JsonObject();
 			}
@@ -273,7 +316,7 @@ namespace GameServer
 		/// <summary>
 		/// The error the client reads: the plain endpoints compare errorCode as a string, the batch calls as a number.
 		/// </summary>
-		private static JsonObject Error(int code, string message, bool codeAsText)
+		internal static JsonObject Error(int code, string message, bool codeAsText)
 		{
 			Console.WriteLine("Error " + code + ": " + message);
 			return new JsonObject

@@ -11,7 +11,7 @@ namespace GameServer
 	/// state.json in the data folder: {"Accounts": {userId: account}, "Devices": {"platformId:deviceId": userId},
 	/// "Players": {userId: {"player": {...}, "map": {...}}}}. A new player's state is a copy of newplayer.json.
 	/// </summary>
-	public class Store
+	public partial class Store
 	{
 		private readonly string m_Path;
 		private readonly string m_NewPlayerPath;
