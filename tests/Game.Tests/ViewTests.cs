@@ -21,7 +21,7 @@ public class ViewTests
 	[Fact]
 	public void TheHudOpensTheBuildMenuAndTheShopAndATouchOnTheGuildHallShowsItsButtons()
 	{
-		GameHost host = TestGame.StartInTown();
+		GameHost host = TestGame.StartInTown("town.json");
 
 		OpenAndClose(host, "BuildButton", "BuildPopup", "BuildPopup(Clone)/ShopTitle: Build");
 		OpenAndClose(host, "ShopButton", "ShopPopup", "ShopPopup(Clone)/Coins: 1,000");
@@ -48,7 +48,7 @@ public class ViewTests
 	[Fact]
 	public void ADragOnEmptyGroundScrollsTheBoardAndTheFixtureFollowsTheFinger()
 	{
-		GameHost host = TestGame.StartInTown();
+		GameHost host = TestGame.StartInTown("town.json");
 		Vector2 before, after;
 		Assert.True(GameHost.FixturePoint(GameHost.FindDerived("InteractionController")[0], out before));
 
