@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public static class SystemInfo
 	{
-		static string s_UniqueId;
-
 		public static string deviceModel { get; } = "PC";
 		public static int processorCount { get; } = Environment.ProcessorCount;
 
@@ -16,17 +14,16 @@ namespace UnityEngine
 		public static int systemMemorySize { get; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
 		public static bool supportsImageEffects { get; } = true;
 
-		/// <summary>A hex id stable for this machine and user: a hash of their names, unless a host sets one.</summary>
+		/// <summary>
+		/// A hex id stable for this device: a hash of the machine's and user's names and the device's storage (the
+		/// persistent data folder), so each client data folder of a host is a device of its own.
+		/// </summary>
 		public static string deviceUniqueIdentifier
 		{
 			get
 			{
-				if (s_UniqueId == null)
-				{
-					byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
-					s_UniqueId = Convert.ToHexString(hash).ToLowerInvariant();
-				}
-				return s_UniqueId;
+				byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName + "/" + Application.persistentDataPath));
+				return Convert.ToHexString(hash).ToLowerInvariant();
 			}
 		}
 	}

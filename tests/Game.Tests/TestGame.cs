@@ -98,12 +98,31 @@ public static class TestGame
 	public static GameHost StartInTown(string newPlayer = null)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-		List<string> args = new List<string> { "--data", Path.Combine(dir, "server") };
+		return StartGame(RunServer(Path.Combine(dir, "server"), newPlayer), Path.Combine(dir, "client"));
+	}
+
+	/// <summary>
+	/// The server stand-in on a free port, keeping its accounts in the data folder (a second server on the same
+	/// folder finds the accounts the first one saved), its new players starting from the file under tests/Data.
+	/// </summary>
+	public static string RunServer(string dataDir, string newPlayer)
+	{
+		List<string> args = new List<string> { "--data", dataDir };
 		if (newPlayer != null)
 			args.AddRange(new[] { "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", newPlayer) });
-		string url = RunServer("YOUR_SECRET_KEY", args.ToArray());
+		return RunServer("YOUR_SECRET_KEY", args.ToArray());
+	}
+
+	/// <summary>
+	/// The game started by the host's code against the server at url, as the player whose PlayerPrefs are in
+	/// clientDir (a new folder: a new player), run until the town shows and the platform's push prompt is answered.
+	/// </summary>
+	public static GameHost StartGame(string url, string clientDir)
+	{
 		EngineHost.Reset();
-		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		// A new process: the credentials of a game run before in this one are gone.
+		GameState.Authentication = new Authentication();
+		GameHost host = new GameHost(null, clientDir);
 		host.Start(url);
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
 		return host;
