@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+/// <summary>The shop from the HUD: chests bought with gold or gems, their results, too few gems.</summary>
+public class ShopTests
+{
+	const string Hud = "UI Roots/UI Root (HUD)/HUD(Clone)/";
+	const string Shop = "UI Roots/UI Root (HUD)/ShopPopup(Clone)/";
+	const string Results = "UI Roots/UI Root (HUD)/ShopResultsPopup(Clone)/";
+
+	static GameHost OpenShop()
+	{
+		GameHost host = TestGame.StartInTown("shop.json");
+		Assert.True(host.Tap(Hud + "ShopButton"));
+		host.RunSeconds(1f);
+		Assert.Contains(Shop + "Treasure/Grid/Shop_e_shop_chest_gold/BuyButton/Price: 500", host.Show());
+		return host;
+	}
+
+	[Fact]
+	public void AChestBoughtWithGoldShowsWhatItGrantedAndTakesItsPrice()
+	{
+		GameHost host = OpenShop();
+
+		Assert.True(host.Tap(Shop + "Treasure/Grid/Shop_e_shop_chest_gold/BuyButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Results + "CloseButton/Label: OK"), 10f), host.Show());
+		string shown = host.Show();
+		Assert.Contains("(ShopResultsPopup)", shown);
+		Assert.Contains(Results + "Items/Slot0/Label: Food", shown);
+		Assert.Contains(Results + "Items/Slot0/Quantity: 1,000", shown);
+		Assert.Contains(Results + "Items/Slot1/Label: Stone", shown);
+		Assert.Contains(Results + "Items/Slot1/Quantity: 200", shown);
+		Assert.Contains(Hud + "CoinLabel: 500", shown);
+
+		Assert.True(host.Tap(Results + "CloseButton"));
+		host.RunSeconds(0.5f);
+		Assert.DoesNotContain("(ShopResultsPopup)", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void TooFewGemsForAChestEndInTheOutOfPremiumPopupWhoseButtonOpensTheGemsShelf()
+	{
+		GameHost host = OpenShop();
+		Assert.True(host.Tap(Shop + "Treasure/Grid/Shop_e_shop_chest_gem/BuyButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Results + "CloseButton/Label: OK"), 10f), host.Show());
+		Assert.True(host.Tap(Results + "CloseButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Hud + "PremiumLabel: 10", host.Show());
+
+		Assert.True(host.Tap(Shop + "Treasure/Grid/Shop_e_shop_chest_gem/BuyButton"));
+		host.RunSeconds(0.5f);
+		string shown = host.Show();
+		Assert.Contains("(OutOfPremiumPopup)", shown);
+		Assert.Contains("OutOfPremiumPopup(Clone)/TitleLabel: Not enough gems", shown);
+		Assert.DoesNotContain("(ShopResultsPopup)", shown);
+		Assert.Contains(Hud + "PremiumLabel: 10", shown);
+
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/OutOfPremiumPopup(Clone)/Button1"));
+		host.RunSeconds(1f);
+		Assert.DoesNotContain("(OutOfPremiumPopup)", host.Show());
+		Assert.Contains("(ShopPopup)", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>The server's answer to ShopService/VerifyPurchase for the player stored in a new data folder.</summary>
+	static JsonObject Verify(Services services, JsonObject account, string entityId)
+	{
+		JsonObject top = new JsonObject
+		{
+			["Userid"] = account["platformUserId"].DeepClone(),
+			["AuthHash"] = account["authHash"].DeepClone(),
+			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "ShopService", ["MethodInvoked"] = "VerifyPurchase", ["Args"] = new JsonObject { ["entityId"] = entityId, ["everythingToInbox"] = true } } } }
+		};
+		return services.Batch(top, false)["CallResponses"][0]["Data"] as JsonObject;
+	}
+
+	[Fact]
+	public void TheServerTakesAChestsPriceGrantsItsLootAndRefusesWhatThePlayerCannotPayOrTheShopDoesNotSell()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
+		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "shop.json")), new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "shop-device" }, { "platformId", "android" } }, null);
+
+		JsonObject bought = Verify(services, account, "e_shop_chest_gem");
+		Assert.True((bool)bought["success"]);
+		Assert.Equal(2500, (int)bought["results"]["e_resource_food"]);
+		Assert.Equal(1000, (int)bought["resultsRaw"][1]["e_resource_upgradematerials"]);
+
+		JsonObject tooFew = Verify(services, account, "e_shop_chest_gem");
+		Assert.Equal(1, (int)tooFew["errorCode"]);
+		Assert.Equal(1, (int)Verify(services, account, "e_resource_coin")["errorCode"]);
+
+		Dictionary<string, object> initUser = Json.Deserialize(Protocol.Serialize(services.Batch(new JsonObject
+		{
+			["Userid"] = account["platformUserId"].DeepClone(),
+			["AuthHash"] = account["authHash"].DeepClone(),
+			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = "InitUser" } } }
+		}, false))) as Dictionary<string, object>;
+		Dictionary<string, object> wallet = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)((List<object>)initUser["CallResponses"])[0])["Data"])["player"];
+		wallet = (Dictionary<string, object>)wallet["Wallet"];
+		Assert.Equal(10, System.Convert.ToInt32(wallet["e_resource_premium"]));
+		Assert.Equal(3000, System.Convert.ToInt32(wallet["e_resource_food"]));
+	}
+}
