@@ -62,9 +62,32 @@ namespace GameServer
 		/// </summary>
 		public static string Framed(JsonObject body, JsonObject top, string key)
 		{
+			LiftMessages(body);
 			string text = Serialize(body);
 			string hash = Hash(Text(top, "Userid") + Text(top, "AppVersion") + Text(top, "ManifestVersion") + key + text);
 			return "{\"b\":" + text + ",\"h\":\"" + hash + "\"}";
+		}
+
+		/// <summary>
+		/// The inbox messages a call hands out (its answer's "NewMessages" and "PrunedMessages") travel beside the call's
+		/// Data, where BaseTransaction.processNewMessages reads them.
+		/// </summary>
+		private static void LiftMessages(JsonObject body)
+		{
+			foreach (JsonNode node in body["CallResponses"] as JsonArray ?? new JsonArray())
+			{
+				JsonObject response = node as JsonObject;
+				JsonObject data = response?["Data"] as JsonObject;
+				foreach (string name in new[] { "NewMessages", "PrunedMessages" })
+				{
+					if (data != null && data[name] != null)
+					{
+						JsonNode messages = data[name];
+						data.Remove(name);
+						response[name] = messages;
+					}
+				}
+			}
 		}
 
 		public static string Hash(string input)
