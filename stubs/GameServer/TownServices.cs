@@ -1,0 +1,157 @@
+// Stands in for the game's server: the town's calls (MapService): a building placed, its upgrade (or
+// construction) started, completed, rushed or cancelled, a building destroyed. The client reads nothing back; the
+// player's map and wallet are kept as the client left them, so that the next InitUser and other players' views of
+// the town show them.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Services
+	{
+		private static JsonObject Fixture(Call call, out JsonObject persistent)
+		{
+			persistent = null;
+			JsonObject fixture = (call.Map["Fixtures"] as JsonObject)?[Protocol.Text(call.Args, "entityId")] as JsonObject;
+			if (fixture != null)
+			{
+				if (!(fixture["PersistentData"] is JsonObject))
+				{
+					fixture["PersistentData"] = new JsonObject();
+				}
+				persistent = (JsonObject)fixture["PersistentData"];
+				if (!(persistent["Upgrade"] is JsonObject))
+				{
+					persistent["Upgrade"] = new JsonObject { ["UpgradeLevel"] = 0 };
+				}
+			}
+			return fixture;
+		}
+
+		/// <summary>The wallet less (or, negative, plus) each amount.</summary>
+		private static void Spend(Call call, Dictionary<string, double> amounts, double factor = 1)
+		{
+			if (!(call.Player["Wallet"] is JsonObject))
+			{
+				call.Player["Wallet"] = new JsonObject();
+			}
+			JsonObject wallet = (JsonObject)call.Player["Wallet"];
+			foreach (KeyValuePair<string, double> amount in amounts)
+			{
+				wallet[amount.Key] = Math.Max(0, TownTemplates.Number(wallet, amount.Key) - Math.Floor(amount.Value * factor));
+			}
+		}
+
+		/// <summary>MapPlaceFixtureTransaction: a new fixture of the template at the tile, its purchase paid.</summary>
+		[Answers("MapService/PlaceFixture")]
+		private JsonObject PlaceFixture(Call call)
+		{
+			string entityId = Protocol.Text(call.Args, "entityId");
+			string template = Protocol.Text(call.Args, "entityTemplateId");
+			JsonObject shop = TownTemplates.Component(template, "Shop");
+			if (TownTemplates.Component(template, "Fixture") == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No building " + template, false);
+			}
+			if (!(call.Map["Fixtures"] is JsonObject))
+			{
+				call.Map["Fixtures"] = new JsonObject();
+			}
+			JsonObject fixtures = (JsonObject)call.Map["Fixtures"];
+			if (fixtures[entityId] != null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Fixture " + entityId + " exists", false);
+			}
+			fixtures[entityId] = new JsonObject
+			{
+				["Name"] = template,
+				["PersistentData"] = new JsonObject
+				{
+					["Fixture"] = new JsonObject { ["XPos"] = call.Args["tileX"]?.DeepClone(), ["YPos"] = call.Args["tileY"]?.DeepClone() },
+					["Upgrade"] = new JsonObject { ["UpgradeLevel"] = 0 }
+				}
+			};
+			Spend(call, TownTemplates.Consumed(shop, "ShopRequirements", "Purchase"));
+			return new JsonObject();
+		}
+
+		/// <summary>UpgradeFixtureStartTransaction: the upgrade's cost paid, its completion time its template's time from now.</summary>
+		[Answers("MapService/StartUpgradeFixture")]
+		private JsonObject StartUpgradeFixture(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			JsonObject upgrade = fixture == null ? null : TownTemplates.Component(Protocol.Text(fixture, "Name"), "Upgrade");
+			if (upgrade == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No upgrade for " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			Spend(call, TownTemplates.Consumed(upgrade, "UpgradeRequirements", "Upgrade"));
+			persistent["Upgrade"]["UpgradeCompleteTime"] = call.Now / 1000.0 + TownTemplates.Number(upgrade, "UpgradeTime");
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// UpgradeFixtureCompleteTransaction and UpgradeFixtureRushTransaction: the fixture becomes its upgrade's
+		/// template, a level up; a rush pays its premium cost.
+		/// </summary>
+		[Answers("MapService/CompleteUpgradeFixture", "MapService/RushUpgradeFixture")]
+		private JsonObject CompleteUpgradeFixture(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			JsonObject upgrade = fixture == null ? null : TownTemplates.Component(Protocol.Text(fixture, "Name"), "Upgrade");
+			string next = Protocol.Text(upgrade, "UpgradeEntityTemplateId");
+			if (next == "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "No upgrade for " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			if (call.Args["instant"] != null)
+			{
+				Spend(call, TownTemplates.Consumed(upgrade, "UpgradeRequirements", "Rush"));
+			}
+			fixture["Name"] = next;
+			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;
+			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>CancelUpgradeTransaction: the upgrade stops, half its coin and materials cost back (UpgradeComponent.CancelUpgrade).</summary>
+		[Answers("MapService/CancelUpgrade")]
+		private JsonObject CancelUpgrade(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			JsonObject upgrade = fixture == null ? null : TownTemplates.Component(Protocol.Text(fixture, "Name"), "Upgrade");
+			if (upgrade == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No upgrade for " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			Dictionary<string, double> refund = new Dictionary<string, double>();
+			foreach (KeyValuePair<string, double> amount in TownTemplates.Consumed(upgrade, "UpgradeRequirements", "Upgrade"))
+			{
+				if (amount.Key == "e_resource_coin" || amount.Key == "e_resource_upgradematerials")
+				{
+					refund[amount.Key] = -Math.Floor(amount.Value / 2);
+				}
+			}
+			Spend(call, refund);
+			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>DestroyBuildingTransaction: the fixture leaves the town.</summary>
+		[Answers("MapService/DestroyBuilding")]
+		private JsonObject DestroyBuilding(Call call)
+		{
+			JsonObject fixtures = call.Map["Fixtures"] as JsonObject;
+			string entityId = Protocol.Text(call.Args, "entityId");
+			if (fixtures == null || !fixtures.Remove(entityId))
+			{
+				return Error(ERROR_OPERATION_FAILED, "No fixture " + entityId, false);
+			}
+			return new JsonObject();
+		}
+	}
+}
