@@ -64,3 +64,28 @@ public class TownBuildTests
 		host.Quit();
 	}
 }
+
+public class TownBuildRuleTests
+{
+	[Fact]
+	public void ASecondGarrisonIsLockedAtItsCapWithTheGamesMessage()
+	{
+		GameHost host = TestGame.StartInTown("building.json");
+		GameHost.SetGameConstant("SCREEN_WIDTH", Screen.width);
+		GameHost.SetGameConstant("SCREEN_HEIGHT", Screen.height);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/HUD(Clone)/BuildButton"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/BuildPopup(Clone)/Buildings/Grid/Shop_e_building_armysize_00"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (Gameboard)/PurchaseMenuRoot(Clone)/ContextCheckButton(Clone)"));
+		host.RunSeconds(1f);
+
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/HUD(Clone)/BuildButton"));
+		host.RunSeconds(1f);
+		Assert.Contains("Shop_e_building_armysize_00/BuiltLabel: 1/1", host.Show());
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/BuildPopup(Clone)/Buildings/Grid/Shop_e_building_armysize_00"));
+		host.RunSeconds(0.2f);
+		Assert.Contains("You have built all the Garrison you can.", host.Show());
+		host.Quit();
+	}
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+/// <summary>The server stand-in keeps the town the building calls state, as the next InitUser reads it back.</summary>
+public class TownServerTests
+{
+	static JsonObject Call(Services services, JsonObject account, string method, JsonObject args)
+	{
+		JsonObject top = new JsonObject
+		{
+			["Userid"] = account["platformUserId"].DeepClone(),
+			["AuthHash"] = account["authHash"].DeepClone(),
+			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = method.Split('/')[0], ["MethodInvoked"] = method.Split('/')[1], ["Args"] = args } } }
+		};
+		return (services.Batch(top, false)["CallResponses"] as JsonArray)[0]["Data"] as JsonObject;
+	}
+
+	[Fact]
+	public void APlacedBuildingIsPaidForTimedAndUpgradedInTheStateTheNextLoginReads()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		Services services = new Services(new Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", "building.json")), new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "town-device" }, { "platformId", "android" } }, null);
+
+		Assert.Null(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_armysize_00", ["entityId"] = "garrison", ["tileX"] = 60, ["tileY"] = -1 })["errorCode"]);
+		long before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000;
+		Assert.Null(Call(services, account, "MapService/StartUpgradeFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
+		JsonObject state = Call(services, account, "UserService/InitUser", new JsonObject());
+		JsonObject garrison = state["map"]["Fixtures"]["garrison"] as JsonObject;
+		Assert.Equal("e_building_armysize_00", (string)garrison["Name"]);
+		Assert.Equal(60, (int)garrison["PersistentData"]["Fixture"]["XPos"]);
+		Assert.InRange((double)garrison["PersistentData"]["Upgrade"]["UpgradeCompleteTime"], before + 10, before + 12);
+		Assert.Equal(800, (double)state["player"]["Wallet"]["e_resource_coin"]);
+
+		Call(services, account, "MapService/CompleteUpgradeFixture", new JsonObject { ["entityId"] = "garrison" });
+		garrison = Call(services, account, "UserService/InitUser", new JsonObject())["map"]["Fixtures"]["garrison"] as JsonObject;
+		Assert.Equal("e_building_armysize_01", (string)garrison["Name"]);
+		Assert.Equal(1, (double)garrison["PersistentData"]["Upgrade"]["UpgradeLevel"]);
+
+		// A building the templates lack is refused.
+		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
+	}
+}
