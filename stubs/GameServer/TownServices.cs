@@ -43,6 +43,39 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>
+		/// The counters the template's triggers of that kind raise or set (TriggerManager: IncrementCounter,
+		/// SetCounter), as the client applied them: a garrison's troop slots, say.
+		/// </summary>
+		private static void ApplyCounterTriggers(Call call, string template, string kind)
+		{
+			JsonArray triggers = TownTemplates.Component(template, "Trigger")?[kind] as JsonArray;
+			if (triggers == null)
+			{
+				return;
+			}
+			if (!(call.Player["Counters"] is JsonObject))
+			{
+				call.Player["Counters"] = new JsonObject();
+			}
+			JsonObject counters = (JsonObject)call.Player["Counters"];
+			foreach (JsonNode node in triggers)
+			{
+				JsonObject trigger = node as JsonObject;
+				string key = Protocol.Text(trigger, "ActionKey");
+				double quantity = Math.Truncate(TownTemplates.Number(trigger, "ActionQuantity"));
+				switch (Protocol.Text(trigger, "ActionType"))
+				{
+					case "IncrementCounter":
+						counters[key] = TownTemplates.Number(counters, key) + quantity;
+						break;
+					case "SetCounter":
+						counters[key] = quantity;
+						break;
+				}
+			}
+		}
+
 		/// <summary>MapPlaceFixtureTransaction: a new fixture of the template at the tile, its purchase paid.</summary>
 		[Answers("MapService/PlaceFixture")]
 		private JsonObject PlaceFixture(Call call)
@@ -73,6 +106,7 @@ namespace GameServer
 				}
 			};
 			Spend(call, TownTemplates.Consumed(shop, "ShopRequirements", "Purchase"));
+			ApplyCounterTriggers(call, template, "OnPlace");
 			return new JsonObject();
 		}
 
@@ -111,6 +145,7 @@ namespace GameServer
 			{
 				Spend(call, TownTemplates.Consumed(upgrade, "UpgradeRequirements", "Rush"));
 			}
+			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnUpgradeComplete");
 			fixture["Name"] = next;
 			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;
 			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;

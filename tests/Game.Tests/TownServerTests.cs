@@ -40,6 +40,15 @@ public class TownServerTests
 		Assert.Equal("e_building_armysize_01", (string)garrison["Name"]);
 		Assert.Equal(1, (double)garrison["PersistentData"]["Upgrade"]["UpgradeLevel"]);
 
+		// The next level's upgrade: paid, and its completion raises the troop slots its trigger names.
+		Call(services, account, "MapService/StartUpgradeFixture", new JsonObject { ["entityId"] = "garrison" });
+		Call(services, account, "MapService/RushUpgradeFixture", new JsonObject { ["entityId"] = "garrison", ["instant"] = false });
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.Equal("e_building_armysize_02", (string)state["map"]["Fixtures"]["garrison"]["Name"]);
+		Assert.Equal(700, (double)state["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(45, (double)state["player"]["Wallet"]["e_resource_premium"]);
+		Assert.Equal(5, (double)state["player"]["Counters"]["ArmyMax"]);
+
 		// A building the templates lack is refused.
 		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
 	}

@@ -1,0 +1,47 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A building's upgrade as a player starts it from its context buttons, and its rush.</summary>
+public class TownUpgradeTests
+{
+	const string Hud = "UI Roots/UI Root (HUD)/";
+
+	[Fact]
+	public void AGarrisonsUpgradeIsPaidCountsDownAndIsRushedToTheNextLevel()
+	{
+		GameHost host = TestGame.StartInTown("upgrade.json");
+		Match garrison = Regex.Match(host.Show(), @"fixture fixture_garrison \(e_building_armysize_01\) at (\d+) (\d+)");
+		Assert.True(garrison.Success, host.Show());
+		host.Touch(new Vector2(float.Parse(garrison.Groups[1].Value), float.Parse(garrison.Groups[2].Value)));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"), host.Show());
+		host.RunSeconds(1f);
+		string popup = host.Show();
+		Assert.Contains("(GarrisonUpgradePopup)", popup);
+		Assert.Contains("GarrisonUpgradePopup(Clone)/Title: Upgrade to Level 2", popup);
+		Assert.Contains("GarrisonUpgradePopup(Clone)/TroopLabel: Troop slots: 10 + 5", popup);
+		Assert.Contains("GarrisonUpgradePopup(Clone)/ReqLabel1: 100", popup);
+		Assert.Contains("GarrisonUpgradePopup(Clone)/ReqLabel3: 20s", popup);
+
+		Assert.True(host.Tap(Hud + "GarrisonUpgradePopup(Clone)/UpgradeButton"));
+		host.RunSeconds(1f);
+		string upgrading = host.Show();
+		Assert.Contains("CoinLabel: 900", upgrading);
+		Assert.Contains("ChicGuitarPick(Clone)/TimerText: 1m", upgrading);
+		Assert.Contains("ContextUpgrade/Text: Rush", upgrading);
+
+		// The rush button's popup prices the rest of the time in gems, and its button finishes the upgrade.
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(1f);
+		Assert.Contains("RushPopup(Clone)/BodyLabel: Finish the Garrison now for 5 gems?", host.Show());
+		Assert.True(host.Tap(Hud + "RushPopup(Clone)/Button1"));
+		host.RunSeconds(1f);
+		string rushed = host.Show();
+		Assert.Contains("fixture fixture_garrison (e_building_armysize_02)", rushed);
+		Assert.Contains("PremiumLabel: 45", rushed);
+		Assert.Contains("FlyupText(Clone)/Text: Garrison is now level 2!", rushed);
+		Assert.Equal(15, GameState.Player.GetCounterValue("ArmyMax"));
+		host.Quit();
+	}
+}
