@@ -1,4 +1,8 @@
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -40,5 +44,67 @@ public class ResourceTests
 		Assert.Contains("FlyupText(Clone)/Text: Your gold storage is full! Build a vault to store more gold.", host.Show());
 		Assert.Contains(Hud + "CoinLabel: 5,000", host.Show());
 		host.Quit();
+	}
+
+	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
+	class Server
+	{
+		public readonly Services Services;
+		public readonly Store Store;
+		public readonly string UserId;
+		readonly string authHash;
+
+		public Server(string newPlayer)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+			Store = new Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", newPlayer));
+			Services = new Services(Store, new Settings { DataDir = dir });
+			JsonObject account = Services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "test-device" }, { "platformId", "android" } }, null);
+			UserId = account["platformUserId"].GetValue<string>();
+			authHash = account["authHash"].GetValue<string>();
+		}
+
+		public JsonObject Call(string service, string method, JsonObject args)
+		{
+			JsonObject top = new JsonObject
+			{
+				["Userid"] = UserId,
+				["AuthHash"] = authHash,
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args } } }
+			};
+			return (JsonObject)Services.Batch(top, false)["CallResponses"][0]["Data"];
+		}
+
+		public JsonObject Player
+		{
+			get { return (JsonObject)Store.PlayerState(UserId)["player"]; }
+		}
+
+		public JsonObject Fixture(string id)
+		{
+			return (JsonObject)Store.PlayerState(UserId)["map"]["Fixtures"][id];
+		}
+	}
+
+	[Fact]
+	public void TheServerKeepsAHarvestUpToTheCapAndTheTimeOfWhatDidNotFit()
+	{
+		Server server = new Server("harvest.json");
+		double before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000d;
+
+		server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_coinmine" });
+
+		// 500 of the full mine's 1,000 gold fits; the other 500, at 2 a second, stay made: 250 s before now.
+		Assert.Equal(5000, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		double last = server.Fixture("fixture_coinmine")["PersistentData"]["Harvest"]["LastHarvestTime"].GetValue<double>();
+		Assert.InRange(last, before - 251, before - 249);
+
+		// At the cap nothing more is collected, and the producer's time is left alone.
+		server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_coinmine" });
+		Assert.Equal(5000, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		Assert.Equal(last, server.Fixture("fixture_coinmine")["PersistentData"]["Harvest"]["LastHarvestTime"].GetValue<double>());
+
+		// Something that is no producer is refused.
+		Assert.NotNull(server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_guildhall" })["errorCode"]);
 	}
 }
