@@ -46,6 +46,27 @@ public class ResourceTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
+	{
+		GameHost host = TestGame.StartInTown("storage.json");
+		Assert.Contains(Hud + "CoinCapLabel: Max: 10,000", host.Show());
+
+		// The mine's gold fills the vault's room past the first 5,000; then the vaults are full.
+		TouchFixture(host, "fixture_coinmine");
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 10,000", host.Show());
+		TouchFixture(host, "fixture_coinmine");
+		host.RunSeconds(0.3f);
+		Assert.Contains("FlyupText(Clone)/Text: Your vaults are full! Upgrade them to store more gold.", host.Show());
+
+		// Placing another vault runs its OnPlace trigger (MapScene.PlaceFixture), which raises the cap by 5,000.
+		ServiceLocator.TriggerManager.HandleTrigger(ServiceLocator.EntityTemplates.getEntityTemplateByName("e_building_coinvault_01"), "OnPlace");
+		host.RunSeconds(0.5f);
+		Assert.Equal(15000, GameState.Player.GetResourceValue("e_resource_coin_capacity"));
+		host.Quit();
+	}
+
 	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
 	class Server
 	{
