@@ -3,7 +3,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Startup step that reads the tuning tables (injury times, storage capacities, opponent costs)
 /// from the master tuning template into GameTuningManager, and the growth curves (account and
-/// hero levels) into GrowthCurveManager.
+/// hero levels) into GrowthCurveManager, and the premium and currency exchange rates into
+/// PremiumCurrencyManager and CurrencyExchangeManager.
 /// </summary>
 public class GameTuningDependencyAction : IDependencyAction
 {
@@ -34,6 +35,9 @@ public class GameTuningDependencyAction : IDependencyAction
 	{
 		ServiceLocator.GameTuningManager.init();
 		ServiceLocator.GrowthCurveManager.init();
+		ServiceLocator.PremiumCurrencyManager = new PremiumCurrencyManager();
+		ServiceLocator.CurrencyExchange = new CurrencyExchangeManager();
+		ServiceLocator.CurrencyExchange.Init();
 		Executor.onActionComplete( this );
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for the game's server: the resource calls (harvesting a producer), computed from the player's
+// Stands in for the game's server: the resource calls (harvesting a producer, buying a refill), computed from the player's
 // wallet, the fixture's state and the game's templates (GameTemplates).
 using System;
 using System.Text.Json.Nodes;
@@ -43,6 +43,36 @@ namespace GameServer
 			}
 			Console.WriteLine("harvest " + entityId + ": " + value + " " + resource);
 			return new JsonObject();
+		}
+
+		/// <summary>
+		/// ValidateResourceRefillPurchaseTransaction (a refill bought in the shop's resources shelf): the refill's
+		/// RefillAmount share of the refilled resource's capacity goes to the wallet, up to that capacity, for its
+		/// premium price (the resource's PremiumConversionRate a unit, rounded up), as ShopManager.PurchaseResourceRefill
+		/// does; "success" when it was paid.
+		/// </summary>
+		[Answers("ShopService/VerifyResourceRefillPurchase")]
+		private JsonObject VerifyResourceRefillPurchase(Call call)
+		{
+			string entityId = Protocol.Text(call.Args, "entityId");
+			JsonObject refill = GameTemplates.Component(entityId, "Resource");
+			string resource = Protocol.Text(refill, "RefillResource");
+			if (resource == "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "No refill " + entityId, false);
+			}
+			double amount = Math.Floor(Capacity(call.Player, resource) * GameTemplates.Number(refill, "RefillAmount", 1));
+			double cost = Math.Ceiling(Math.Abs(GameTemplates.Number(GameTemplates.Component(resource, "Resource"), "PremiumConversionRate") * amount));
+			double premium = WalletValue(call.Player, "e_resource_premium");
+			if (premium < cost)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Refill " + entityId + " costs " + cost + " premium, the player has " + premium, false);
+			}
+			JsonObject wallet = Child(call.Player, "Wallet");
+			wallet["e_resource_premium"] = premium - cost;
+			wallet[resource] = Math.Min(WalletValue(call.Player, resource) + amount, Capacity(call.Player, resource));
+			Console.WriteLine("refill " + entityId + ": " + amount + " " + resource + " for " + cost + " premium");
+			return new JsonObject { ["success"] = true };
 		}
 
 		/// <summary>The player's amount of a wallet resource (its template's InitialValue until the wallet holds it).</summary>

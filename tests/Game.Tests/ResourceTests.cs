@@ -67,6 +67,37 @@ public class ResourceTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void TheResourcesShopSellsGoldForGemsAndTooFewGemsEndInTheOutOfPremiumPopup()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		const string Grid = "UI Roots/UI Root (HUD)/ShopPopup(Clone)/Resources/Grid/";
+
+		// A tenth of the 5,000 gold cap for 10 gems (a gem buys 50 gold).
+		Assert.True(host.Tap(Hud + "ShopButton"));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ShopPopup(Clone)/Tabs/Resources"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Grid + "Shop_e_resource_coin_refill_small/ItemDescription: Get 500 Gold", host.Show());
+		Assert.Contains(Grid + "Shop_e_resource_coin_refill_small/BuyButton/ItemPrice: 10", host.Show());
+		Assert.True(host.Tap(Grid + "Shop_e_resource_coin_refill_small/BuyButton"));
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 1,500", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 40", host.Show());
+
+		// The full refill costs 100 gems: the game asks for more.
+		Assert.True(host.Tap(Hud + "ShopButton"));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ShopPopup(Clone)/Tabs/Resources"));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Grid + "Shop_e_resource_coin_refill_full/BuyButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("(OutOfPremiumPopup)", host.Show());
+		Assert.Contains("OutOfPremiumPopup(Clone)/TitleLabel: Not enough gems", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 40", host.Show());
+		host.Quit();
+	}
+
 	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
 	class Server
 	{
@@ -127,5 +158,20 @@ public class ResourceTests
 
 		// Something that is no producer is refused.
 		Assert.NotNull(server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_guildhall" })["errorCode"]);
+	}
+
+	[Fact]
+	public void TheServerSellsARefillForItsPriceAndRefusesOneThePlayerCannotPay()
+	{
+		Server server = new Server("town.json");
+
+		Assert.Null(server.Call("ShopService", "VerifyResourceRefillPurchase", new JsonObject { ["entityId"] = "e_resource_coin_refill_small" })["errorCode"]);
+		Assert.Equal(1500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		Assert.Equal(40, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+
+		// 100 gems for the full refill are more than the 40 left: nothing changes.
+		Assert.NotNull(server.Call("ShopService", "VerifyResourceRefillPurchase", new JsonObject { ["entityId"] = "e_resource_coin_refill_full" })["errorCode"]);
+		Assert.Equal(1500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		Assert.Equal(40, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
 	}
 }
