@@ -2,8 +2,9 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Startup step that reads the tuning tables (injury times, storage capacities, opponent costs)
-/// from the master tuning template into GameTuningManager, the growth curves (account and
-/// hero levels) into GrowthCurveManager, and the gem exchange rates into PremiumCurrencyManager.
+/// from the master tuning template into GameTuningManager, and the growth curves (account and
+/// hero levels) into GrowthCurveManager, and the premium and currency exchange rates into
+/// PremiumCurrencyManager and CurrencyExchangeManager.
 /// </summary>
 public class GameTuningDependencyAction : IDependencyAction
 {
@@ -34,8 +35,9 @@ public class GameTuningDependencyAction : IDependencyAction
 	{
 		ServiceLocator.GameTuningManager.init();
 		ServiceLocator.GrowthCurveManager.init();
-		// The gem prices of time and resources (rushes, missing resources), read from their templates.
 		ServiceLocator.PremiumCurrencyManager = new PremiumCurrencyManager();
+		ServiceLocator.CurrencyExchange = new CurrencyExchangeManager();
+		ServiceLocator.CurrencyExchange.Init();
 		Executor.onActionComplete( this );
 	}
 }

@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The town's resources as a player meets them: producers harvested, storage caps, exchange and refills.</summary>
+public class ResourceTests
+{
+	const string Hud = "UI Roots/UI Root (HUD)/HUD(Clone)/";
+
+	/// <summary>Touches the fixture at the point show gives for it.</summary>
+	static void TouchFixture(GameHost host, string entityId)
+	{
+		Match at = Regex.Match(host.Show(), "fixture " + entityId + @" \([^)]*\) at (\d+) (\d+)");
+		Assert.True(at.Success, host.Show());
+		host.Touch(new Vector2(float.Parse(at.Groups[1].Value), float.Parse(at.Groups[2].Value)));
+	}
+
+	[Fact]
+	public void TouchingAFullProducerCollectsUpToTheCapAndThenShowsTheFullMessage()
+	{
+		GameHost host = TestGame.StartInTown("harvest.json");
+
+		// The full farm's 500 food: the HUD counts up to it.
+		TouchFixture(host, "fixture_farm");
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "FoodLabel: 1,000/5000", host.Show());
+
+		// It fills again with time (a unit a second).
+		host.RunSeconds(5f);
+		TouchFixture(host, "fixture_farm");
+		host.RunSeconds(2f);
+		Assert.Matches(@"FoodLabel: 1,00[5-9]/5000", host.Show());
+
+		// The mine's 1,000 gold meets a cap 500 away: 500 of it is collected, then the gold storage is full.
+		TouchFixture(host, "fixture_coinmine");
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 5,000", host.Show());
+		TouchFixture(host, "fixture_coinmine");
+		host.RunSeconds(0.3f);
+		Assert.Contains("FlyupText(Clone)/Text: Your gold storage is full! Build a vault to store more gold.", host.Show());
+		Assert.Contains(Hud + "CoinLabel: 5,000", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
+	{
+		GameHost host = TestGame.StartInTown("storage.json");
+		Assert.Contains(Hud + "CoinCapLabel: Max: 10,000", host.Show());
+
+		// The mine's gold fills the vault's room past the first 5,000; then the vaults are full.
+		TouchFixture(host, "fixture_coinmine");
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 10,000", host.Show());
+		TouchFixture(host, "fixture_coinmine");
+		host.RunSeconds(0.3f);
+		Assert.Contains("FlyupText(Clone)/Text: Your vaults are full! Upgrade them to store more gold.", host.Show());
+
+		// Placing another vault runs its OnPlace trigger (MapScene.PlaceFixture), which raises the cap by 5,000.
+		ServiceLocator.TriggerManager.HandleTrigger(ServiceLocator.EntityTemplates.getEntityTemplateByName("e_building_coinvault_01"), "OnPlace");
+		host.RunSeconds(0.5f);
+		Assert.Equal(15000, GameState.Player.GetResourceValue("e_resource_coin_capacity"));
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheResourcesShopSellsGoldForGemsAndTooFewGemsEndInTheOutOfPremiumPopup()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		const string Grid = "UI Roots/UI Root (HUD)/ShopPopup(Clone)/Resources/Grid/";
+
+		// A tenth of the 5,000 gold cap for 10 gems (a gem buys 50 gold).
+		Assert.True(host.Tap(Hud + "ShopButton"));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ShopPopup(Clone)/Tabs/Resources"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Grid + "Shop_e_resource_coin_refill_small/ItemDescription: Get 500 Gold", host.Show());
+		Assert.Contains(Grid + "Shop_e_resource_coin_refill_small/BuyButton/ItemPrice: 10", host.Show());
+		Assert.True(host.Tap(Grid + "Shop_e_resource_coin_refill_small/BuyButton"));
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 1,500", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 40", host.Show());
+
+		// The full refill costs 100 gems: the game asks for more.
+		Assert.True(host.Tap(Hud + "ShopButton"));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ShopPopup(Clone)/Tabs/Resources"));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Grid + "Shop_e_resource_coin_refill_full/BuyButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("(OutOfPremiumPopup)", host.Show());
+		Assert.Contains("OutOfPremiumPopup(Clone)/TitleLabel: Not enough gems", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 40", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
+	class Server
+	{
+		public readonly Services Services;
+		public readonly Store Store;
+		public readonly string UserId;
+		readonly string authHash;
+
+		public Server(string newPlayer)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+			Store = new Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", newPlayer));
+			Services = new Services(Store, new Settings { DataDir = dir });
+			JsonObject account = Services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "test-device" }, { "platformId", "android" } }, null);
+			UserId = account["platformUserId"].GetValue<string>();
+			authHash = account["authHash"].GetValue<string>();
+		}
+
+		public JsonObject Call(string service, string method, JsonObject args)
+		{
+			JsonObject top = new JsonObject
+			{
+				["Userid"] = UserId,
+				["AuthHash"] = authHash,
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args } } }
+			};
+			return (JsonObject)Services.Batch(top, false)["CallResponses"][0]["Data"];
+		}
+
+		public JsonObject Player
+		{
+			get { return (JsonObject)Store.PlayerState(UserId)["player"]; }
+		}
+
+		public JsonObject Fixture(string id)
+		{
+			return (JsonObject)Store.PlayerState(UserId)["map"]["Fixtures"][id];
+		}
+	}
+
+	[Fact]
+	public void TheServerKeepsAHarvestUpToTheCapAndTheTimeOfWhatDidNotFit()
+	{
+		Server server = new Server("harvest.json");
+		double before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000d;
+
+		server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_coinmine" });
+
+		// 500 of the full mine's 1,000 gold fits; the other 500, at 2 a second, stay made: 250 s before now.
+		Assert.Equal(5000, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		double last = server.Fixture("fixture_coinmine")["PersistentData"]["Harvest"]["LastHarvestTime"].GetValue<double>();
+		Assert.InRange(last, before - 251, before - 249);
+
+		// At the cap nothing more is collected, and the producer's time is left alone.
+		server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_coinmine" });
+		Assert.Equal(5000, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		Assert.Equal(last, server.Fixture("fixture_coinmine")["PersistentData"]["Harvest"]["LastHarvestTime"].GetValue<double>());
+
+		// Something that is no producer is refused.
+		Assert.NotNull(server.Call("HarvestService", "Harvest", new JsonObject { ["entityId"] = "fixture_guildhall" })["errorCode"]);
+	}
+
+	[Fact]
+	public void TheServerSellsARefillForItsPriceAndRefusesOneThePlayerCannotPay()
+	{
+		Server server = new Server("town.json");
+
+		Assert.Null(server.Call("ShopService", "VerifyResourceRefillPurchase", new JsonObject { ["entityId"] = "e_resource_coin_refill_small" })["errorCode"]);
+		Assert.Equal(1500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		Assert.Equal(40, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+
+		// 100 gems for the full refill are more than the 40 left: nothing changes.
+		Assert.NotNull(server.Call("ShopService", "VerifyResourceRefillPurchase", new JsonObject { ["entityId"] = "e_resource_coin_refill_full" })["errorCode"]);
+		Assert.Equal(1500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+		Assert.Equal(40, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+	}
+}
