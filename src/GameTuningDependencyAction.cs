@@ -2,8 +2,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Startup step that reads the tuning tables (injury times, storage capacities, opponent costs)
-/// from the master tuning template into GameTuningManager, and the growth curves (account and
-/// hero levels) into GrowthCurveManager.
+/// from the master tuning template into GameTuningManager, the growth curves (account and
+/// hero levels) into GrowthCurveManager, and the gem exchange rates into PremiumCurrencyManager.
 /// </summary>
 public class GameTuningDependencyAction : IDependencyAction
 {
@@ -34,6 +34,8 @@ public class GameTuningDependencyAction : IDependencyAction
 	{
 		ServiceLocator.GameTuningManager.init();
 		ServiceLocator.GrowthCurveManager.init();
+		// The gem prices of time and resources (rushes, missing resources), read from their templates.
+		ServiceLocator.PremiumCurrencyManager = new PremiumCurrencyManager();
 		Executor.onActionComplete( this );
 	}
 }

@@ -1,0 +1,286 @@
+// Stands in for the game's server: the heroes' calls (HeroService): recruiting in the portal (the recruit rolled
+// from the hero templates), the oath building, naming, selling and the roster, kept in the player's state.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Services
+	{
+		private static readonly Random s_HeroRandom = new Random();
+
+		private static JsonObject Node(JsonObject parent, string name)
+		{
+			if (!(parent[name] is JsonObject))
+			{
+				parent[name] = new JsonObject();
+			}
+			return (JsonObject)parent[name];
+		}
+
+		/// <summary>The fixture's PersistentData, null when the map has no such fixture.</summary>
+		private static JsonObject FixtureData(Call call, string entityId)
+		{
+			JsonObject fixture = entityId == null ? null : (call.Map["Fixtures"] as JsonObject)?[entityId] as JsonObject;
+			return fixture == null ? null : Node(fixture, "PersistentData");
+		}
+
+		private static JsonObject PlayerHero(Call call, string heroId)
+		{
+			return heroId == null ? null : (call.Player["Heroes"] as JsonObject)?[heroId] as JsonObject;
+		}
+
+		private static double Number(JsonNode node, double fallback = 0)
+		{
+			return node == null ? fallback : double.Parse(node.ToJsonString().Trim('"'), CultureInfo.InvariantCulture);
+		}
+
+		private static void AddCounter(Call call, string name, double amount)
+		{
+			JsonObject counters = Node(call.Player, "Counters");
+			counters[name] = Number(counters[name]) + amount;
+		}
+
+		/// <summary>The recruitment block of a portal with no recruit (RecruitmentData.Init), keeping the last pair.</summary>
+		private static JsonObject EmptyRecruitment(JsonObject old)
+		{
+			return new JsonObject
+			{
+				["Hero0"] = "",
+				["Hero1"] = "",
+				["LastHero0"] = old?["Hero0"]?.DeepClone() ?? "",
+				["LastHero1"] = old?["Hero1"]?.DeepClone() ?? "",
+				["RecruitmentStartTime"] = 0,
+				["DurationOverride"] = -1,
+				["HeroResult"] = new JsonObject { ["InstanceId"] = "", ["Name"] = "", ["PersistentData"] = new JsonObject() }
+			};
+		}
+
+		private static List<string> Labels(string heroTemplate)
+		{
+			List<string> labels = new List<string>();
+			if (Store.TemplateComponent(heroTemplate, "Statistics")?["Labels"] is JsonArray array)
+			{
+				foreach (JsonNode label in array)
+				{
+					labels.Add(label.GetValue<string>());
+				}
+			}
+			return labels;
+		}
+
+		/// <summary>
+		/// The recruit of two heroes, as the portal's outcome table shows it (RecruitmentTableComponent): the table of
+		/// the pair's sexes (e_recruitment_mm/ff/mf), the heroes whose labels the pair holds between them, one drawn
+		/// by the table's weights.
+		/// </summary>
+		internal static string RollRecruit(string template0, string template1)
+		{
+			string sex0 = Protocol.Text(Store.TemplateComponent(template0, "Statistics"), "Sex");
+			string sex1 = Protocol.Text(Store.TemplateComponent(template1, "Statistics"), "Sex");
+			string table = sex0 == "Male" && sex1 == "Male" ? "e_recruitment_mm" : sex0 == "Female" && sex1 == "Female" ? "e_recruitment_ff" : "e_recruitment_mf";
+			List<string> pair = Labels(template0);
+			pair.AddRange(Labels(template1));
+			List<KeyValuePair<string, double>> outcomes = new List<KeyValuePair<string, double>>();
+			double total = 0;
+			JsonObject data = Store.TemplateComponent(table, "RecruitmentTable")?["RecruitData"] as JsonObject;
+			foreach (KeyValuePair<string, JsonNode> item in data ?? new JsonObject())
+			{
+				if (Store.Template(item.Key) == null || !Labels(item.Key).TrueForAll(pair.Contains))
+				{
+					continue;
+				}
+				outcomes.Add(new KeyValuePair<string, double>(item.Key, Number(item.Value)));
+				total += Number(item.Value);
+			}
+			double roll = s_HeroRandom.NextDouble() * total;
+			foreach (KeyValuePair<string, double> outcome in outcomes)
+			{
+				roll -= outcome.Value;
+				if (roll < 0)
+				{
+					return outcome.Key;
+				}
+			}
+			return outcomes.Count > 0 ? outcomes[outcomes.Count - 1].Key : null;
+		}
+
+		/// <summary>
+		/// StartRecruitingTransaction: the portal sends its two heroes; the answer is the recruit ("heroResult": Name,
+		/// InstanceId, PersistentData) and the portal ("eId"), kept on the portal with the start time.
+		/// </summary>
+		[Answers("HeroService/StartRecruit")]
+		private JsonObject StartRecruit(Call call)
+		{
+			string entityId = Protocol.Text(call.Args, "entityId");
+			string id0 = Protocol.Text(call.Args, "id0");
+			string id1 = Protocol.Text(call.Args, "id1");
+			JsonObject portal = FixtureData(call, entityId);
+			JsonObject hero0 = PlayerHero(call, id0);
+			JsonObject hero1 = PlayerHero(call, id1);
+			if (portal == null || hero0 == null || hero1 == null || id0 == id1)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot recruit in " + entityId + " with " + id0 + " and " + id1, false);
+			}
+			string recruit = RollRecruit(Protocol.Text(hero0, "Name"), Protocol.Text(hero1, "Name"));
+			if (recruit == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No recruit for " + Protocol.Text(hero0, "Name") + " and " + Protocol.Text(hero1, "Name"), false);
+			}
+			JsonObject heroResult = new JsonObject
+			{
+				["Name"] = recruit,
+				["InstanceId"] = "hero_" + Guid.NewGuid().ToString("N").Substring(0, 12),
+				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1 } }
+			};
+			portal["Recruitment"] = new JsonObject
+			{
+				["Hero0"] = id0,
+				["Hero1"] = id1,
+				["LastHero0"] = id0,
+				["LastHero1"] = id1,
+				["RecruitmentStartTime"] = call.Now / 1000.0,
+				["DurationOverride"] = -1,
+				["HeroResult"] = heroResult.DeepClone()
+			};
+			call.Player["LastRecruiterA"] = id0;
+			call.Player["LastRecruiterB"] = id1;
+			AddCounter(call, "RecruitStarted", 1);
+			return new JsonObject { ["heroResult"] = heroResult, ["eId"] = entityId };
+		}
+
+		/// <summary>RushRecruitTransaction: the portal's recruit is ready now (RecruitmentData.RushRecruitment).</summary>
+		[Answers("HeroService/RushRecruit", "HeroService/FinishRecruit")]
+		private JsonObject RushRecruit(Call call)
+		{
+			string entityId = Protocol.Text(call.Args, "entityId");
+			JsonObject recruitment = FixtureData(call, entityId)?["Recruitment"] as JsonObject;
+			if (recruitment == null || Protocol.Text(recruitment["HeroResult"] as JsonObject, "Name") == "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "No recruit in " + entityId, false);
+			}
+			recruitment["RecruitmentStartTime"] = 1;
+			return new JsonObject();
+		}
+
+		/// <summary>SellRecruitTransaction: the recruit waiting in the portal (or the oath building) is let go.</summary>
+		[Answers("HeroService/SellRecruit")]
+		private JsonObject SellRecruit(Call call)
+		{
+			string buildingId = Protocol.Text(call.Args, "buildingId");
+			JsonObject building = FixtureData(call, buildingId);
+			if (building == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No building " + buildingId, false);
+			}
+			if (building["Recruitment"] is JsonObject recruitment)
+			{
+				building["Recruitment"] = EmptyRecruitment(recruitment);
+				AddCounter(call, "RecruitFinished", 1);
+			}
+			else if (TakeResident(building, Protocol.Text(call.Args, "residentId")) != null)
+			{
+				AddCounter(call, "ProcessingFinished", 1);
+			}
+			return new JsonObject();
+		}
+
+		/// <summary>The resident of the building's Processing block, removed with its start time.</summary>
+		private static JsonObject TakeResident(JsonObject building, string residentId)
+		{
+			JsonObject processing = building["Processing"] as JsonObject;
+			JsonArray residents = processing?["Residents"] as JsonArray;
+			JsonArray starts = processing?["ProcessingStartTime"] as JsonArray;
+			for (int i = 0; residents != null && i < residents.Count; i++)
+			{
+				JsonObject resident = residents[i] as JsonObject;
+				if (Protocol.Text(resident, "InstanceId") == residentId)
+				{
+					residents.RemoveAt(i);
+					if (starts != null && i < starts.Count)
+					{
+						starts.RemoveAt(i);
+					}
+					return resident;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>StartProcessingHeroTransaction: the portal's recruit goes into the oath building, starting now.</summary>
+		[Answers("HeroService/StartProcessingHero")]
+		private JsonObject StartProcessingHero(Call call)
+		{
+			JsonObject dest = FixtureData(call, Protocol.Text(call.Args, "destBuildingId"));
+			JsonObject source = FixtureData(call, Protocol.Text(call.Args, "sourceBuildingId"));
+			JsonObject recruitment = source?["Recruitment"] as JsonObject;
+			JsonObject hero = recruitment?["HeroResult"] as JsonObject;
+			if (dest == null || hero == null || Protocol.Text(hero, "InstanceId") != Protocol.Text(call.Args, "residentId"))
+			{
+				return Error(ERROR_OPERATION_FAILED, "No recruit " + Protocol.Text(call.Args, "residentId") + " to process", false);
+			}
+			JsonObject processing = Node(dest, "Processing");
+			if (!(processing["Residents"] is JsonArray))
+			{
+				processing["Residents"] = new JsonArray();
+			}
+			if (!(processing["ProcessingStartTime"] is JsonArray))
+			{
+				processing["ProcessingStartTime"] = new JsonArray();
+			}
+			((JsonArray)processing["Residents"]).Add(hero.DeepClone());
+			((JsonArray)processing["ProcessingStartTime"]).Add(call.Now / 1000.0);
+			source["Recruitment"] = EmptyRecruitment(recruitment);
+			AddCounter(call, "RecruitFinished", 1);
+			AddCounter(call, "ProcessStarted", 1);
+			return new JsonObject();
+		}
+
+		/// <summary>NameHeroTransaction: the resident of the building (its recruit or oath taker) gets the name.</summary>
+		[Answers("HeroService/NameHero")]
+		private JsonObject NameHero(Call call)
+		{
+			JsonObject building = FixtureData(call, Protocol.Text(call.Args, "buildingId"));
+			string residentId = Protocol.Text(call.Args, "residentId");
+			string name = Protocol.Text(call.Args, "customName");
+			JsonObject hero = null;
+			foreach (JsonNode resident in (building?["Processing"] as JsonObject)?["Residents"] as JsonArray ?? new JsonArray())
+			{
+				if (Protocol.Text(resident as JsonObject, "InstanceId") == residentId)
+				{
+					hero = (JsonObject)resident;
+				}
+			}
+			JsonObject recruit = (building?["Recruitment"] as JsonObject)?["HeroResult"] as JsonObject;
+			if (hero == null && Protocol.Text(recruit, "InstanceId") == residentId)
+			{
+				hero = recruit;
+			}
+			if (hero == null || name.Trim() == "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot name " + residentId, false);
+			}
+			Node(Node(hero, "PersistentData"), "Statistics")["CustomName"] = name;
+			return new JsonObject();
+		}
+
+		/// <summary>AcceptHeroTransaction: the oath taker joins the player's heroes, stored now.</summary>
+		[Answers("HeroService/AcceptHero")]
+		private JsonObject AcceptHero(Call call)
+		{
+			JsonObject building = FixtureData(call, Protocol.Text(call.Args, "buildingId"));
+			JsonObject hero = building == null ? null : TakeResident(building, Protocol.Text(call.Args, "residentId"));
+			if (hero == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No resident " + Protocol.Text(call.Args, "residentId"), false);
+			}
+			Node(Node(hero, "PersistentData"), "Statistics")["StorageTimestamp"] = call.Now / 1000;
+			Node(call.Player, "Heroes")[Protocol.Text(hero, "InstanceId")] = hero;
+			AddCounter(call, "ProcessingFinished", 1);
+			AddCounter(call, "StoredHero", 1);
+			return new JsonObject();
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The heroes' jobs as a player does them, from a town with a portal, an oathstone and two heroes (heroes.json).</summary>
+public class HeroTests
+{
+	const string Hud = "UI Roots/UI Root (HUD)/";
+
+	/// <summary>The point show gives for the fixture.</summary>
+	static Vector2 FixturePoint(GameHost host, string fixture)
+	{
+		Match match = Regex.Match(host.Show(), "fixture " + fixture + @" \([^)]*\) at (\d+) (\d+)");
+		Assert.True(match.Success, host.Show());
+		return new Vector2(float.Parse(match.Groups[1].Value), float.Parse(match.Groups[2].Value));
+	}
+
+	static void Tap(GameHost host, string path, float wait = 0.5f)
+	{
+		Assert.True(host.Tap(path), path + "\n" + host.Show());
+		host.RunSeconds(wait);
+	}
+
+	/// <summary>The portal's Recruit button, the two heroes picked in its popup and sent.</summary>
+	static void SendTwoHeroes(GameHost host)
+	{
+		host.Touch(FixturePoint(host, "fixture_recruitment"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextRecruitment", 1f);
+		string popup = Hud + "BuildingRecruitPopup(Clone)/";
+		Tap(host, popup + "HeroSelect/Scroll/Grid/QuestHero_e_hero_fighter_male", 0f);
+		Tap(host, popup + "HeroSelect/Scroll/Grid/QuestHero_e_hero_magician_male", 1f);
+		Assert.Contains("BuildingRecruitPopup(Clone)/OutcomeLabel: Possible heroes: 2", host.Show());
+		Tap(host, popup + "SubmitButton", 1f);
+	}
+
+	[Fact]
+	public void TwoHeroesSentToThePortalRecruitAHeroWhoSwearsTheOathAndJoinsTheTown()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		SendTwoHeroes(host);
+		// The server's recruit counts down on the portal.
+		Assert.Contains("ChicGuitarPick(Clone)/TimerText: ", host.Show());
+
+		host.RunSeconds(3f);
+		host.Touch(FixturePoint(host, "fixture_recruitment"));
+		host.RunSeconds(3f);
+		string claim = host.Show();
+		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", claim);
+		Tap(host, Hud + "RecruitSuccessPopup(Clone)/ProcessButton", 4f);
+
+		host.Touch(FixturePoint(host, "fixture_oathstone"));
+		host.RunSeconds(3f);
+		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 3f);
+		Assert.True(host.Type(Hud + "ProcessingPopup(Clone)/NameField Zed Arrow"), host.Show());
+		Tap(host, Hud + "ProcessingPopup(Clone)/ProcessButton", 1f);
+		string placed = host.Show();
+		Assert.Matches(@"FlyupText\(Clone\)/Text: The (Fighter|Magician) joined your town!", placed);
+		Assert.Contains("HUD(Clone)/PopulationLabel: 3/5", placed);
+		host.Quit();
+	}
+}
