@@ -51,7 +51,7 @@ public class GuildSearchInterior : IGuildInterior
     #region Interior Overrides
 
     /// <see cref="IGuildInterior::Setup"/>
-    public virtual void Setup(GuildManagementPopup parent)
+    public override void Setup(GuildManagementPopup parent)
     {
         // Parent is stored by the base class before the labels are localised.
         base.Setup(parent);

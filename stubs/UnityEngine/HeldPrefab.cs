@@ -7,7 +7,7 @@
 // fields, set the same way (NGUI's onClick: [{"mTarget": ":TownHUD", "mMethodName": "OnOpenShop",
 // "mParameters": [{"value": "Gems"}]}]); arrays and List<T> are JSON arrays; a field of type object takes a string,
 // a number (an int when integral, else a float) or a bool. Serialized references left unset are then filled as for
-// a placeholder. A held ScriptableObject asset is "<path>.asset.json" (LoadAsset).
+// a placeholder; a reference set to null (the editor's None) stays null. A held ScriptableObject asset is "<path>.asset.json" (LoadAsset).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,7 +34,7 @@ namespace UnityEngine
 				foreach (Action<GameObject> link in links)
 					link(prefab);
 				foreach (Component component in built)
-					PrefabPlaceholder.FillFields(component, 0);
+					PrefabPlaceholder.FillFields(component, 0, field => IsSetNull(doc.RootElement, prefab.transform, component, field.Name));
 				return prefab;
 			}
 		}
@@ -94,6 +94,25 @@ namespace UnityEngine
 			if (node.TryGetProperty("Active", out JsonElement active) && !active.GetBoolean())
 				go.SetActive(false);
 			return go;
+		}
+
+		/// <summary>Whether the prefab sets that field of the component to null (None), as the node of its object says.</summary>
+		static bool IsSetNull(JsonElement node, Transform at, Component component, string field)
+		{
+			if (at == component.transform)
+				return node.TryGetProperty("Components", out JsonElement components)
+					&& components.TryGetProperty(component.GetType().Name, out JsonElement fields)
+					&& fields.ValueKind == JsonValueKind.Object
+					&& fields.TryGetProperty(field, out JsonElement value) && value.ValueKind == JsonValueKind.Null;
+			if (node.TryGetProperty("Children", out JsonElement children))
+				foreach (JsonElement child in children.EnumerateArray())
+				{
+					Transform next = at.Find(child.GetProperty("Name").GetString());
+					for (Transform t = component.transform; next != null && t != null; t = t.parent)
+						if (t == next)
+							return IsSetNull(child, next, component, field);
+				}
+			return false;
 		}
 
 		static void Set(object target, string name, JsonElement value, List<Action<GameObject>> links)

@@ -106,7 +106,7 @@ namespace UnityEngine
 			return component;
 		}
 
-		internal static void FillFields(Component component, int depth)
+		internal static void FillFields(Component component, int depth, Func<FieldInfo, bool> keepNull = null)
 		{
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			for (Type t = component.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -118,7 +118,7 @@ namespace UnityEngine
 						field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
 					if (fieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(fieldType))
 						continue;
-					if (!IsSerialized(field) || field.GetValue(component) as Object != null)
+					if (!IsSerialized(field) || field.GetValue(component) as Object != null || (keepNull != null && keepNull(field)))
 						continue;
 					Transform held = component.transform.Find(field.Name);
 					GameObject child = held != null ? held.gameObject : new GameObject(field.Name, false);

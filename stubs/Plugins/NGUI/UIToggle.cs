@@ -1,5 +1,6 @@
-// Stand-in for the NGUI plug-in: UIToggle (a check box: value, onChange), UIToggledObjects (activates
-// objects with a toggle's state) and UIProgressBar (a 0..1 value shown on the foreground widget; this project's
+// Stand-in for the NGUI plug-in: UIToggle (a check box: value, onChange; toggles of one group are radio
+// buttons: checking one unchecks the others, and a click does not uncheck it), UIToggledObjects (activates
+// objects with a toggle's state and deactivates others) and UIProgressBar (a 0..1 value shown on the foreground widget; this project's
 // bars also ease the shown value toward the value at updateSpeed a frame, and SyncDisplayValue snaps it).
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,6 +10,10 @@ public class UIToggle : MonoBehaviour
 	/// <summary>The toggle whose onChange is running.</summary>
 	public static UIToggle current;
 
+	/// <summary>Toggles of the group (0: none) on the screen, shown or hidden.</summary>
+	static readonly List<UIToggle> list = new List<UIToggle>();
+
+	public int group;
 	public bool startsActive;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
@@ -21,7 +26,7 @@ public class UIToggle : MonoBehaviour
 		set
 		{
 			if (!mStarted) startsActive = value;
-			else Set(value);
+			else if (group == 0 || value) Set(value);
 		}
 	}
 
@@ -32,6 +37,16 @@ public class UIToggle : MonoBehaviour
 			Collider c = GetComponent<Collider>();
 			return c == null || c.enabled;
 		}
+	}
+
+	void Awake()
+	{
+		if (group != 0) list.Add(this);
+	}
+
+	void OnDestroy()
+	{
+		list.Remove(this);
 	}
 
 	void Start()
@@ -58,6 +73,13 @@ public class UIToggle : MonoBehaviour
 			if (!forceNotify) return;
 		}
 		if (mIsActive == state && !forceNotify) return;
+		if (group != 0 && state)
+		{
+			foreach (UIToggle other in list.ToArray())
+			{
+				if (other != this && other.group == group && other.mStarted) other.Set(false);
+			}
+		}
 		mIsActive = state;
 		if (notify)
 		{
@@ -72,6 +94,7 @@ public class UIToggle : MonoBehaviour
 public class UIToggledObjects : MonoBehaviour
 {
 	public List<GameObject> activate = new List<GameObject>();
+	public List<GameObject> deactivate = new List<GameObject>();
 
 	void Awake()
 	{
@@ -85,6 +108,7 @@ public class UIToggledObjects : MonoBehaviour
 		if (t == null || !enabled) return;
 		bool val = t.value;
 		foreach (GameObject go in activate) if (go != null) go.SetActive(val);
+		foreach (GameObject go in deactivate) if (go != null) go.SetActive(!val);
 	}
 }
 

@@ -1,0 +1,278 @@
+// Stands in for the game's server: the guild calls (GuildService/...), answered from the guilds the Store keeps.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Services
+	{
+		/// <summary>Members a new guild takes (its e_resource_guild_capacity, the client's Guild.GetCapacity).</summary>
+		internal const int GUILD_CAPACITY = 20;
+
+		/// <summary>The guild of the calling player, or null.</summary>
+		private JsonObject PlayerGuild(Call call)
+		{
+			return m_Store.FindGuild(Protocol.Text(call.Player["GuildMembership"] as JsonObject, "GuildId"));
+		}
+
+		private static JsonArray Roster(JsonObject guild)
+		{
+			if (!(guild["Roster"] is JsonArray))
+			{
+				guild["Roster"] = new JsonArray();
+			}
+			return (JsonArray)guild["Roster"];
+		}
+
+		private static JsonArray PendingInvites(JsonObject guild)
+		{
+			if (!(guild["PendingInvites"] is JsonArray))
+			{
+				guild["PendingInvites"] = new JsonArray();
+			}
+			return (JsonArray)guild["PendingInvites"];
+		}
+
+		private static JsonObject Member(JsonArray list, string playerId)
+		{
+			return list.OfType<JsonObject>().FirstOrDefault(m => Protocol.Text(m, "PlayerId") == playerId);
+		}
+
+		private static double Number(JsonObject obj, string name)
+		{
+			string text = Protocol.Text(obj, name);
+			double value;
+			return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
+		}
+
+		/// <summary>A roster entry (GuildMember.loadFromServerObject) for the player, as the server knows them now.</summary>
+		private JsonObject MemberEntry(string playerId, string role, long now)
+		{
+			JsonObject account = m_Store.FindAccount(playerId);
+			JsonObject player = m_Store.PlayerState(playerId)?["player"] as JsonObject;
+			return new JsonObject
+			{
+				["PlayerId"] = playerId,
+				["Role"] = role,
+				["PlayerScreenName"] = Protocol.Text(account, "ScreenName"),
+				["JoinedOn"] = now,
+				["LastSeen"] = account?["LastSeen"]?.DeepClone() ?? now,
+				["TrophyCount"] = Number(player?["Wallet"] as JsonObject, "e_resource_pvp_trophy")
+			};
+		}
+
+		/// <summary>The player's membership (Player.GuildMembership, read back at the next login), or none.</summary>
+		private void SetMembership(string playerId, JsonObject guild, string role)
+		{
+			JsonObject player = m_Store.PlayerState(playerId)?["player"] as JsonObject;
+			if (player == null)
+			{
+				return;
+			}
+			if (guild == null)
+			{
+				player.Remove("GuildMembership");
+				return;
+			}
+			JsonObject previous = player["GuildMembership"] as JsonObject;
+			player["GuildMembership"] = new JsonObject
+			{
+				["PlayerId"] = playerId,
+				["Role"] = role,
+				["GuildId"] = guild["Id"]?.DeepClone(),
+				["GuildName"] = guild["Name"]?.DeepClone(),
+				["HeraldShapeChoice"] = guild["HeraldShapeChoice"]?.DeepClone(),
+				["HeraldColorChoice"] = guild["HeraldColorChoice"]?.DeepClone(),
+				["HeraldForegoundColorChoice"] = guild["HeraldForegoundColorChoice"]?.DeepClone(),
+				["GuildHeroes"] = previous?["GuildHeroes"]?.DeepClone() ?? new JsonObject()
+			};
+		}
+
+		private static int Capacity(JsonObject guild)
+		{
+			return (int)Number(guild["Wallet"] as JsonObject, "e_resource_guild_capacity");
+		}
+
+		/// <summary>A guild as listings show it (GuildDigest.loadFromServerData).</summary>
+		private static JsonObject Digest(JsonObject guild)
+		{
+			JsonArray roster = Roster(guild);
+			JsonObject leader = roster.OfType<JsonObject>().FirstOrDefault(m => Protocol.Text(m, "Role") == "MASTER");
+			JsonObject digest = new JsonObject();
+			foreach (string key in new[] { "Id", "Name", "Description", "HeraldShapeChoice", "HeraldColorChoice", "HeraldForegoundColorChoice", "Level", "MinTrophies", "JoinPolicy" })
+			{
+				digest[key] = guild[key]?.DeepClone();
+			}
+			digest["MaxCapacity"] = Capacity(guild);
+			digest["NumberOfMembers"] = roster.Count;
+			digest["LeaderName"] = Protocol.Text(leader, "PlayerScreenName");
+			digest["TotalTrophies"] = roster.OfType<JsonObject>().Sum(m => Number(m, "TrophyCount"));
+			return digest;
+		}
+
+		/// <summary>
+		/// CreateGuildTransaction: a new guild of that name led by the player, {"result": "OK", "guild": ...}; else the
+		/// reason as the result (NameEmpty, NameTaken, AlreadyInGuild), which the client shows as guild_creation_failed_REASON.
+		/// </summary>
+		[Answers("GuildService/CreateGuild")]
+		private JsonObject CreateGuild(Call call)
+		{
+			string name = Protocol.Text(call.Args, "guildName").Trim();
+			if (name == "")
+			{
+				return new JsonObject { ["result"] = "NameEmpty" };
+			}
+			if (m_Store.FindGuildByName(name) != null)
+			{
+				return new JsonObject { ["result"] = "NameTaken" };
+			}
+			if (PlayerGuild(call) != null)
+			{
+				return new JsonObject { ["result"] = "AlreadyInGuild" };
+			}
+			string id = Guid.NewGuid().ToString("N");
+			string playerId = Protocol.Text(call.Account, "PlatformUserId");
+			JsonObject guild = new JsonObject
+			{
+				["Id"] = id,
+				["Name"] = name,
+				["Description"] = Protocol.Text(call.Args, "description"),
+				["MOTD"] = Protocol.Text(call.Args, "motd"),
+				["JoinPolicy"] = Protocol.Text(call.Args, "joinPolicy"),
+				["HeraldShapeChoice"] = Protocol.Text(call.Args, "heraldShape"),
+				["HeraldColorChoice"] = Protocol.Text(call.Args, "heraldColor"),
+				["HeraldForegoundColorChoice"] = Protocol.Text(call.Args, "heraldForegroundColor"),
+				["MinTrophies"] = Number(call.Args, "minTrophies"),
+				["Level"] = 1,
+				["ChatChannel"] = "guild-" + id,
+				["CreatedOn"] = call.Now,
+				["Wallet"] = new JsonObject { ["e_resource_guild_capacity"] = GUILD_CAPACITY },
+				["Counters"] = new JsonObject(),
+				["Roster"] = new JsonArray { MemberEntry(playerId, "MASTER", call.Now) },
+				["PendingInvites"] = new JsonArray()
+			};
+			m_Store.Guilds[id] = guild;
+			SetMembership(playerId, guild, "MASTER");
+			Console.WriteLine("guild " + id + " \"" + name + "\" created by " + playerId);
+			return new JsonObject { ["result"] = "OK", ["guild"] = guild.DeepClone() };
+		}
+
+		/// <summary>ROGuildGetRecommendations: open guilds with room, the fullest first.</summary>
+		[Answers("GuildService/GetRecommendedGuilds")]
+		private JsonObject GetRecommendedGuilds(Call call)
+		{
+			JsonArray results = new JsonArray();
+			foreach (JsonObject guild in m_Store.Guilds.Select(g => g.Value as JsonObject)
+				.Where(g => g != null && Protocol.Text(g, "JoinPolicy") == "Open" && Roster(g).Count < Capacity(g))
+				.OrderByDescending(g => Roster(g).Count).Take(20))
+			{
+				results.Add(Digest(guild));
+			}
+			return new JsonObject { ["results"] = results };
+		}
+
+		/// <summary>GuildSearchTransaction: the guilds whose name holds the text.</summary>
+		[Answers("GuildService/FindGuildByName")]
+		private JsonObject FindGuildByName(Call call)
+		{
+			string text = Protocol.Text(call.Args, "name").Trim();
+			JsonArray results = new JsonArray();
+			foreach (JsonObject guild in m_Store.Guilds.Select(g => g.Value as JsonObject)
+				.Where(g => g != null && Protocol.Text(g, "Name").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
+			{
+				results.Add(Digest(guild));
+			}
+			return new JsonObject { ["results"] = results };
+		}
+
+		/// <summary>GuildLoadTransaction: the whole guild with its roster.</summary>
+		[Answers("GuildService/FindGuildById")]
+		private JsonObject FindGuildById(Call call)
+		{
+			JsonObject guild = m_Store.FindGuild(Protocol.Text(call.Args, "guildId"));
+			if (guild == null)
+			{
+				return new JsonObject();
+			}
+			return new JsonObject { ["guildFound"] = true, ["guild"] = guild.DeepClone() };
+		}
+
+		/// <summary>
+		/// JoinGuildTransaction: an open guild with room takes the player ("OK" and the guild); an invite-only one keeps the
+		/// request ("Pending"); a full one answers "Full".
+		/// </summary>
+		[Answers("GuildService/JoinGuild")]
+		private JsonObject JoinGuild(Call call)
+		{
+			JsonObject guild = m_Store.FindGuild(Protocol.Text(call.Args, "guildId"));
+			string playerId = Protocol.Text(call.Account, "PlatformUserId");
+			string result;
+			if (guild == null)
+			{
+				result = "NotFound";
+			}
+			else if (PlayerGuild(call) != null)
+			{
+				result = "AlreadyInGuild";
+			}
+			else if (Roster(guild).Count >= Capacity(guild))
+			{
+				result = "Full";
+			}
+			else if (Protocol.Text(guild, "JoinPolicy") != "Open")
+			{
+				if (Member(PendingInvites(guild), playerId) == null)
+				{
+					PendingInvites(guild).Add(MemberEntry(playerId, "MEMBER", call.Now));
+				}
+				JsonArray sent = call.Player["GuildInviteSent"] as JsonArray ?? new JsonArray();
+				sent.Add(Protocol.Text(guild, "Id"));
+				call.Player["GuildInviteSent"] = sent;
+				result = "Pending";
+			}
+			else
+			{
+				Roster(guild).Add(MemberEntry(playerId, "MEMBER", call.Now));
+				SetMembership(playerId, guild, "MEMBER");
+				return new JsonObject { ["joinSuccess"] = true, ["result"] = "OK", ["guild"] = guild.DeepClone() };
+			}
+			return new JsonObject { ["joinSuccess"] = false, ["result"] = result };
+		}
+
+		/// <summary>
+		/// LeaveGuildTransaction: the player leaves their guild; a leader's place goes to the longest-standing member,
+		/// and a guild left empty is gone.
+		/// </summary>
+		[Answers("GuildService/LeaveGuild")]
+		private JsonObject LeaveGuild(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			string playerId = Protocol.Text(call.Account, "PlatformUserId");
+			SetMembership(playerId, null, null);
+			if (guild == null)
+			{
+				return new JsonObject();
+			}
+			JsonArray roster = Roster(guild);
+			JsonObject member = Member(roster, playerId);
+			if (member != null)
+			{
+				roster.Remove(member);
+			}
+			if (roster.Count == 0)
+			{
+				m_Store.Guilds.Remove(Protocol.Text(guild, "Id"));
+			}
+			else if (member != null && Protocol.Text(member, "Role") == "MASTER")
+			{
+				JsonObject heir = roster.OfType<JsonObject>().OrderBy(m => Number(m, "JoinedOn")).First();
+				heir["Role"] = "MASTER";
+				SetMembership(Protocol.Text(heir, "PlayerId"), guild, "MASTER");
+			}
+			return new JsonObject();
+		}
+	}
+}
