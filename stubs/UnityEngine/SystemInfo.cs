@@ -8,6 +8,7 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		static string s_UniqueId;
+		static string s_Device;
 
 		public static string deviceModel { get; } = "PC";
 		public static int processorCount { get; } = Environment.ProcessorCount;
@@ -16,15 +17,19 @@ namespace UnityEngine
 		public static int systemMemorySize { get; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
 		public static bool supportsImageEffects { get; } = true;
 
-		/// <summary>A hex id stable for this machine and user: a hash of their names, unless a host sets one.</summary>
+		/// <summary>
+		/// A hex id stable for this machine, user and game data folder (persistentDataPath): a hash of their names, so
+		/// two games with data folders of their own are two devices.
+		/// </summary>
 		public static string deviceUniqueIdentifier
 		{
 			get
 			{
-				if (s_UniqueId == null)
+				string device = Environment.MachineName + "/" + Environment.UserName + "/" + Application.persistentDataPath;
+				if (s_UniqueId == null || s_Device != device)
 				{
-					byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
-					s_UniqueId = Convert.ToHexString(hash).ToLowerInvariant();
+					s_Device = device;
+					s_UniqueId = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(device))).ToLowerInvariant();
 				}
 				return s_UniqueId;
 			}

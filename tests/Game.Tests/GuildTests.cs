@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Alliances as players make them: two accounts on one server stand-in, their games run one after the other (the
+/// engine is static: one game at a time), each from the guilds' town (Data/guilds.json).
+/// </summary>
+public class GuildTests
+{
+	const string Hud = "UI Roots/UI Root (HUD)/";
+	const string Popup = Hud + "GuildPopup(Clone)/";
+	const string Search = Popup + "Tab1Container/Contents/GuildSearchInterior(Clone)/";
+	const string Create = Popup + "Tab2Container/Contents/GuildCreateEditInterior(Clone)/CreateEditContainerGO/";
+	const string Manage = Popup + "Tab1Container/Contents/GuildManageInterior(Clone)/";
+
+	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+	readonly string m_Url;
+
+	public GuildTests()
+	{
+		m_Url = TestGame.RunServer("YOUR_SECRET_KEY", "--data", Path.Combine(m_Dir, "server"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "guilds.json"));
+	}
+
+	/// <summary>A player's game (a device with its own data folder) started against the shared server, in the town.</summary>
+	GameHost Play(string player)
+	{
+		EngineHost.Reset();
+		GameHost host = new GameHost(null, Path.Combine(m_Dir, player));
+		host.Start(m_Url);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		return host;
+	}
+
+	/// <summary>The guild hall's guild button: the touch at the point show gives for the hall, then the button.</summary>
+	static void OpenGuildPopup(GameHost host)
+	{
+		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
+		Assert.True(hall.Success, host.Show());
+		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextGuildManagement"), host.Show());
+		host.RunSeconds(1f);
+	}
+
+	/// <summary>The create tab's form filled with the name and sent.</summary>
+	static void CreateAlliance(GameHost host, string name)
+	{
+		OpenGuildPopup(host);
+		Assert.True(host.Tap(Popup + "Tab2ButtonContainer"));
+		host.RunSeconds(0.5f);
+		if (name != null)
+		{
+			Assert.True(host.Type(Create + "AllianceName " + name));
+		}
+		Assert.True(host.Tap(Create + "CreateFooterGO/CreateButton"));
+	}
+
+	[Fact]
+	public void APlayerCreatesAnAllianceAtTheGuildHallAndLeadsIt()
+	{
+		GameHost host = Play("a");
+		CreateAlliance(host, "Iron Wolves");
+
+		Assert.True(host.RunUntil(() => host.Show().Contains(Manage + "GuildLabel: Iron Wolves"), 10f), host.Show());
+		string shown = host.Show();
+		Assert.Contains("FlyupText(Clone)/Text: Iron Wolves is founded!", shown);
+		Assert.Contains(Manage + "MembersLabel: Members: 1/20", shown);
+		Assert.Contains("GuildPlayerListItem(Clone)/RoleLabel: Leader", shown);
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests", shown);
+		// The creation cost (master tuning's GuildCreation) is paid.
+		Assert.Contains("HUD(Clone)/CoinLabel: 900", shown);
+		host.Quit();
+	}
+
+	[Fact]
+	public void ASecondPlayerFindsTheAllianceBySearchAndJoinsIt()
+	{
+		GameHost first = Play("a");
+		CreateAlliance(first, "Iron Wolves");
+		Assert.True(first.RunUntil(() => first.Show().Contains(Manage + "GuildLabel: Iron Wolves"), 10f), first.Show());
+		first.Quit();
+
+		GameHost second = Play("b");
+		OpenGuildPopup(second);
+		Assert.True(second.Type(Search + "SearchBox wolves"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/GuildNameLabel: Iron Wolves"), 10f), second.Show());
+		Assert.Contains("GuildListItem(Clone)/MembersCountLabel: 1/20", second.Show());
+
+		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("GuildDetailsPreviewInterior/ScrollRoot/Grid/GuildPlayerListItem(Clone)/RoleLabel: Leader"), 10f), second.Show());
+		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+
+		Assert.True(second.RunUntil(() => second.Show().Contains(Manage + "MembersLabel: Members: 2/20"), 10f), second.Show());
+		Assert.Contains("FlyupText(Clone)/Text: You joined Iron Wolves!", second.Show());
+		Assert.Contains(Manage + "GuildLabel: Iron Wolves", second.Show());
+		second.Quit();
+	}
+
+	[Fact]
+	public void AnEmptyOrTakenAllianceNameEndsInTheGamesMessage()
+	{
+		GameHost first = Play("a");
+		CreateAlliance(first, null);
+		first.RunSeconds(0.5f);
+		Assert.Contains("FlyupText(Clone)/Text: Enter a name for your alliance.", first.Show());
+		Assert.Contains(Create + "AllianceName/Label: Enter a name", first.Show());
+
+		Assert.True(first.Type(Create + "AllianceName Iron Wolves"));
+		Assert.True(first.Tap(Create + "CreateFooterGO/CreateButton"));
+		Assert.True(first.RunUntil(() => first.Show().Contains(Manage + "GuildLabel: Iron Wolves"), 10f), first.Show());
+		first.Quit();
+
+		GameHost second = Play("b");
+		CreateAlliance(second, "iron wolves ");
+		Assert.True(second.RunUntil(() => second.Show().Contains("FlyupText(Clone)/Text: An alliance of that name already exists."), 10f), second.Show());
+		// The player stays without an alliance, on the create form, and pays nothing.
+		Assert.Contains(Create + "CreateFooterGO/CreateButton/CreateLabel: Create", second.Show());
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", second.Show());
+		second.Quit();
+	}
+}
