@@ -32,6 +32,15 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The names of all the templates.</summary>
+		public static IEnumerable<string> Names()
+		{
+			foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Templates"), "*.json"))
+			{
+				yield return Path.GetFileNameWithoutExtension(file);
+			}
+		}
+
 		/// <summary>A component of the template ("Shop", "Loot"...), or null.</summary>
 		public static JsonObject Component(string name, string component)
 		{

@@ -1,4 +1,5 @@
-// Stand-in for the Prime31 Google In-App Billing plug-in: billing is supported, the store lists no product details, and a purchase is cancelled unless a test turns purchases on (then it is owned until consumed and an inventory query finds it).
+// Stand-in for the Prime31 Google In-App Billing plug-in: billing is supported, the store lists each product the game
+// queries (its title the SKU, priced at Google Play's price tiers in the order queried), and a purchase is cancelled unless a test turns purchases on (then it is owned until consumed and an inventory query finds it).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,6 +12,7 @@ public static class GoogleIAB
 	/// <summary>Purchases owned and not yet consumed.</summary>
 	static readonly List<GooglePurchase> s_Owned = new List<GooglePurchase>();
 	static int s_NextOrder = 1;
+	static readonly string[] s_PriceTiers = { "$0.99", "$4.99", "$9.99", "$19.99", "$49.99", "$99.99" };
 
 	public static void init(string publicKey)
 	{
@@ -21,6 +23,15 @@ public static class GoogleIAB
 	{
 		List<string> wanted = new List<string>(skus ?? new string[0]);
 		List<GoogleSkuInfo> found = new List<GoogleSkuInfo>();
+		for (int i = 0; i < wanted.Count; i++)
+		{
+			GoogleSkuInfo listed = new GoogleSkuInfo();
+			listed.productId = wanted[i];
+			listed.title = wanted[i] + " (" + Application.identifier + ")";
+			listed.description = string.Empty;
+			listed.price = s_PriceTiers[Math.Min(i, s_PriceTiers.Length - 1)];
+			found.Add(listed);
+		}
 		List<GooglePurchase> owned = s_Owned.FindAll(p => wanted.Contains(p.productId));
 		PluginCallbacks.Post(() => GoogleIABManager.RaiseQueryInventorySucceeded(owned, found));
 	}

@@ -1,0 +1,78 @@
+// Stands in for the game's server: the in-app purchases' calls (IapService), answered from the packs' templates and
+// the player state kept.
+using System;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Services
+	{
+		/// <summary>
+		/// IAPConfirmAndroidTransaction (AndroidIAPManager): the store's receipt (receiptData, the purchase's JSON;
+		/// receiptSignature, its id) for the pack whose InAppPurchase template has that SkuName on Android. A new
+		/// receipt grants the pack's Contents (its GrantResource actions, which the client grants too) and is kept in
+		/// the PurchaseHistory the client reads back; the answer then carries "success", which onComplete reads. A
+		/// receipt already kept grants nothing again and the answer has no "success".
+		/// </summary>
+		[Answers("IapService/VerifyAndroidPurchase")]
+		private JsonObject VerifyAndroidPurchase(Call call)
+		{
+			string signature = Protocol.Text(call.Args, "receiptSignature");
+			JsonObject receipt;
+			try
+			{
+				receipt = JsonNode.Parse(Protocol.Text(call.Args, "receiptData")) as JsonObject;
+			}
+			catch (System.Text.Json.JsonException)
+			{
+				receipt = null;
+			}
+			string sku = Protocol.Text(receipt, "productId");
+			string pack = null;
+			foreach (string name in Templates.Names())
+			{
+				JsonObject iap = Templates.Component(name, "InAppPurchase");
+				if (iap != null && sku != "" && Protocol.Text(iap, "SkuName") == sku && Protocol.Text(iap, "Platform") == "Android")
+				{
+					pack = name;
+				}
+			}
+			if (pack == null || signature == "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "No Android pack for the receipt " + sku, false);
+			}
+
+			JsonArray history = call.Player["PurchaseHistory"] as JsonArray;
+			if (history == null)
+			{
+				call.Player["PurchaseHistory"] = history = new JsonArray();
+			}
+			foreach (JsonNode order in history)
+			{
+				if (Protocol.Text(order as JsonObject, "TransactionId") == signature)
+				{
+					Console.WriteLine("IapService/VerifyAndroidPurchase: receipt " + signature + " already granted");
+					return new JsonObject { ["duplicate"] = true };
+				}
+			}
+
+			JsonObject wallet = call.Player["Wallet"] as JsonObject;
+			if (wallet == null)
+			{
+				call.Player["Wallet"] = wallet = new JsonObject();
+			}
+			JsonArray contents = Templates.Component(pack, "InAppPurchase")["Contents"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode action in contents)
+			{
+				if (Protocol.Text(action as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text((JsonObject)action, "ActionKey");
+					wallet[resource] = Templates.Number(wallet[resource]) + Templates.Number(action["ActionQuantity"]);
+				}
+			}
+			history.Add(new JsonObject { ["TransactionId"] = signature, ["Sku"] = sku, ["verified"] = true, ["Date"] = call.Now / 1000 });
+			Console.WriteLine("IapService/VerifyAndroidPurchase: " + pack + " granted for receipt " + signature);
+			return new JsonObject { ["success"] = true };
+		}
+	}
+}
