@@ -600,8 +600,8 @@ public class Player : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Seconds until the regenerating resource gains its next point; 0 when it does not regen or
-	/// is full.
+	/// Milliseconds until the regenerating resource gains its next point; 0 when it does not regen
+	/// or is full.
 	/// </summary>
 	public int GetTimeUntilNextTick(string name)
 	{
@@ -620,7 +620,7 @@ public class Player : MonoBehaviour
 		}
 
 		double remaining = Tickers[name] + GetEffectiveRegenRate(rc) - PlayerNowTime;
-		return remaining > 0 ? (int)Math.Ceiling(remaining / 1000d) : 0;
+		return remaining > 0 ? (int)Math.Ceiling(remaining) : 0;
 	}
 
 	/// <summary>
@@ -1747,7 +1747,7 @@ public class Player : MonoBehaviour
 		get
 		{
 			double remaining = ShieldEndTime - PlayerNowTime;
-			return remaining > 0 ? (int)Math.Ceiling(remaining / 1000d) : 0;
+			return remaining > 0 ? (int)Math.Ceiling(remaining) : 0;
 		}
 	}
 

@@ -56,11 +56,7 @@ namespace GameServer
 				}
 			}
 
-			JsonObject wallet = call.Player["Wallet"] as JsonObject;
-			if (wallet == null)
-			{
-				call.Player["Wallet"] = wallet = new JsonObject();
-			}
+			JsonObject wallet = Child(call.Player, "Wallet");
 			JsonArray contents = Templates.Component(pack, "InAppPurchase")["Contents"] as JsonArray ?? new JsonArray();
 			foreach (JsonNode action in contents)
 			{

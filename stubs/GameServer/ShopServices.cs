@@ -11,10 +11,8 @@ namespace GameServer
 
 		/// <summary>
 		/// ValidatePurchaseTransaction (ShopManager.PurchaseItem): the item's "Purchase" cost (its Shop template's
-		/// ConsumeResourceRequirements, which the client also takes when the answer comes) taken from the wallet, one
-		/// content of each of its Loot rolls granted, and what ShopManager.OnPurchaseItemComplete reads: success,
-		/// "results" (amount by entity) and "resultsRaw" (one {entity: amount} a grant). The batch answer carries no
-		/// inbox messages, so what "everythingToInbox" would send there is kept in the wallet the next login reads.
+		/// ConsumeResourceRequirements, which the client also takes when the answer comes) taken from the wallet, its
+		/// loot granted (GrantLoot), and what ShopManager.OnPurchaseItemComplete reads: success, results, resultsRaw.
 		/// </summary>
 		[Answers("ShopService/VerifyPurchase")]
 		private JsonObject VerifyPurchase(Call call)
@@ -25,11 +23,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No shop item " + entityId, false);
 			}
-			JsonObject wallet = call.Player["Wallet"] as JsonObject;
-			if (wallet == null)
-			{
-				call.Player["Wallet"] = wallet = new JsonObject();
-			}
+			JsonObject wallet = Child(call.Player, "Wallet");
 			JsonArray purchase = (shop["ShopRequirements"] as JsonObject)?["Purchase"] as JsonArray ?? new JsonArray();
 			foreach (JsonNode req in purchase)
 			{
@@ -53,6 +47,90 @@ namespace GameServer
 
 			JsonObject results = new JsonObject();
 			JsonArray resultsRaw = new JsonArray();
+			GrantLoot(entityId, wallet, results, resultsRaw);
+
+			// The client counts each purchase (ShopManager: "chest_purchased_" + the item).
+			JsonObject counters = Child(call.Player, "Counters");
+			counters["chest_purchased_" + entityId] = Templates.Number(counters["chest_purchased_" + entityId]) + 1;
+			Console.WriteLine("ShopService/VerifyPurchase: " + entityId + " grants " + results.ToJsonString());
+			return new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw };
+		}
+
+		/// <summary>
+		/// ValidateRegenItemsTransaction (ShopManager.OpenRegenItems): a free item (a Regen resource whose template has
+		/// Loot, e.g. the free chest) opened. The free items the player has are the stored count (the Resource's
+		/// InitialValue at first) plus one for each RegenDurationSecondsBase since the ticker, up to MaxQuantity, with
+		/// the ticker in the player's Tickers as the client keeps it. With one there, and while a LimitedRegen item's
+		/// DailyCounters entry is under MaxRegenPerDay, one is taken (the client takes it too), the day's count goes up
+		/// and its loot is granted (GrantLoot); otherwise the answer's "success" is false and nothing changes.
+		/// </summary>
+		[Answers("ShopService/VerifyFreeItem")]
+		private JsonObject VerifyFreeItem(Call call)
+		{
+			string entityId = Protocol.Text(call.Args, "entityId");
+			JsonObject resource = Templates.Component(entityId, "Resource");
+			if (resource == null || resource["Regen"]?.GetValue<bool>() != true)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No free item " + entityId, false);
+			}
+			JsonObject wallet = Child(call.Player, "Wallet");
+			JsonObject tickers = Child(call.Player, "Tickers");
+			JsonObject daily = Child(call.Player, "DailyCounters");
+			// The day's counts start again each UTC day; counts of no known day belong to the day they are first used
+			// on, as the client takes them.
+			long today = call.Now / 86400000;
+			if (call.Player["DailyCountersDay"] != null && (long)Templates.Number(call.Player["DailyCountersDay"]) != today)
+			{
+				daily.Clear();
+			}
+			call.Player["DailyCountersDay"] = today;
+
+			double max = resource["MaxQuantity"] != null ? Templates.Number(resource["MaxQuantity"]) : int.MaxValue;
+			double duration = Templates.Number(resource["RegenDurationSecondsBase"]) * 1000;
+			double count = wallet[entityId] != null ? Templates.Number(wallet[entityId]) : Templates.Number(resource["InitialValue"]);
+			double ticker = tickers[entityId] != null ? Templates.Number(tickers[entityId]) : call.Now;
+			while (count < max && duration > 0 && ticker + duration <= call.Now)
+			{
+				count++;
+				ticker += duration;
+			}
+			bool limited = resource["LimitedRegen"]?.GetValue<bool>() == true;
+			if (count < 1 || (limited && Templates.Number(daily[entityId]) >= Templates.Number(resource["MaxRegenPerDay"])))
+			{
+				Console.WriteLine("ShopService/VerifyFreeItem: no free " + entityId + " to open");
+				return new JsonObject { ["success"] = false };
+			}
+
+			// Time spent full does not count towards the next one.
+			tickers[entityId] = count >= max ? call.Now : ticker;
+			wallet[entityId] = count - 1;
+			daily[entityId] = Templates.Number(daily[entityId]) + 1;
+			JsonObject results = new JsonObject();
+			JsonArray resultsRaw = new JsonArray();
+			GrantLoot(entityId, wallet, results, resultsRaw);
+			Console.WriteLine("ShopService/VerifyFreeItem: " + entityId + " grants " + results.ToJsonString());
+			return new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw };
+		}
+
+		/// <summary>The player state's object under that key, made when it has none.</summary>
+		private static JsonObject Child(JsonObject parent, string key)
+		{
+			JsonObject child = parent[key] as JsonObject;
+			if (child == null)
+			{
+				parent[key] = child = new JsonObject();
+			}
+			return child;
+		}
+
+		/// <summary>
+		/// One content of each of the entity's Loot rolls (a content picked at random when a roll has several), added
+		/// to the wallet and told in results (amount by entity) and resultsRaw (one {entity: amount} a grant). The
+		/// batch answer carries no inbox messages, so what "everythingToInbox" would send there is kept in the wallet
+		/// the next login reads.
+		/// </summary>
+		private static void GrantLoot(string entityId, JsonObject wallet, JsonObject results, JsonArray resultsRaw)
+		{
 			JsonArray rolls = Templates.Component(entityId, "Loot")?["Rolls"] as JsonArray ?? new JsonArray();
 			foreach (JsonNode roll in rolls)
 			{
@@ -68,16 +146,6 @@ namespace GameServer
 				resultsRaw.Add(new JsonObject { [granted] = amount });
 				wallet[granted] = Templates.Number(wallet[granted]) + amount;
 			}
-
-			// The client counts each purchase (ShopManager: "chest_purchased_" + the item).
-			JsonObject counters = call.Player["Counters"] as JsonObject;
-			if (counters == null)
-			{
-				call.Player["Counters"] = counters = new JsonObject();
-			}
-			counters["chest_purchased_" + entityId] = Templates.Number(counters["chest_purchased_" + entityId]) + 1;
-			Console.WriteLine("ShopService/VerifyPurchase: " + entityId + " grants " + results.ToJsonString());
-			return new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw };
 		}
 	}
 }

@@ -66,14 +66,29 @@ public class ShopTests
 		host.Quit();
 	}
 
-	/// <summary>The server's answer to ShopService/VerifyPurchase for the player stored in a new data folder.</summary>
-	static JsonObject Verify(Services services, JsonObject account, string entityId)
+	[Fact]
+	public void WithTheDaysFreeChestsOpenedTheFreeChestOpensNothing()
+	{
+		GameHost host = OpenShop();
+		const string Free = Shop + "Treasure/Grid/Shop_e_shop_collection_01/";
+		Assert.Contains(Free + "FreeTimer: Free now: 0 of 2 left today", host.Show());
+
+		Assert.True(host.Tap(Free + "FreeButton"));
+		host.RunSeconds(4f);
+		string shown = host.Show();
+		Assert.DoesNotContain("(ShopResultsPopup)", shown);
+		Assert.Contains(Shop + "Food: 500", shown);
+		host.Quit();
+	}
+
+	/// <summary>The server's answer to a ShopService call for the player stored in a new data folder.</summary>
+	static JsonObject Verify(Services services, JsonObject account, string entityId, string method = "VerifyPurchase")
 	{
 		JsonObject top = new JsonObject
 		{
 			["Userid"] = account["platformUserId"].DeepClone(),
 			["AuthHash"] = account["authHash"].DeepClone(),
-			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "ShopService", ["MethodInvoked"] = "VerifyPurchase", ["Args"] = new JsonObject { ["entityId"] = entityId, ["everythingToInbox"] = true } } } }
+			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "ShopService", ["MethodInvoked"] = method, ["Args"] = new JsonObject { ["entityId"] = entityId, ["everythingToInbox"] = true } } } }
 		};
 		return services.Batch(top, false)["CallResponses"][0]["Data"] as JsonObject;
 	}
@@ -104,5 +119,28 @@ public class ShopTests
 		wallet = (Dictionary<string, object>)wallet["Wallet"];
 		Assert.Equal(10, System.Convert.ToInt32(wallet["e_resource_premium"]));
 		Assert.Equal(3000, System.Convert.ToInt32(wallet["e_resource_food"]));
+	}
+
+	[Fact]
+	public void TheServerOpensAFreeChestWhileOneHasRegeneratedAndTheDaysCountAllows()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
+		Store store = new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "town.json"));
+		Services services = new Services(store, new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "free-device" }, { "platformId", "android" } }, null);
+
+		JsonObject opened = Verify(services, account, "e_shop_collection_01", "VerifyFreeItem");
+		Assert.True((bool)opened["success"]);
+		Assert.Equal(300, (int)opened["results"]["e_resource_food"]);
+		Assert.False((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
+
+		// Eight hours on, the next one has come, and it is the day's second.
+		JsonObject player = store.PlayerState((string)account["platformUserId"])["player"] as JsonObject;
+		player["Tickers"]["e_shop_collection_01"] = Templates.Number(player["Tickers"]["e_shop_collection_01"]) - 28800000;
+		Assert.True((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
+		player["Tickers"]["e_shop_collection_01"] = Templates.Number(player["Tickers"]["e_shop_collection_01"]) - 28800000;
+		Assert.False((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
+		Assert.Equal(2, (int)Templates.Number(player["DailyCounters"]["e_shop_collection_01"]));
+		Assert.Equal(1100, (int)Templates.Number(player["Wallet"]["e_resource_food"]));
 	}
 }
