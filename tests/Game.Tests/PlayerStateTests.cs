@@ -50,7 +50,7 @@ public class PlayerStateTests : GameTest
 		Player p = TestGame.LoadPlayer(initUser);
 
 		Assert.Equal(3, p.GetResourceValue("e_resource_stamina"));
-		Assert.Equal(30, p.GetTimeUntilNextTick("e_resource_stamina"));
+		Assert.Equal(30000, p.GetTimeUntilNextTick("e_resource_stamina"));
 
 		p.Tickers["e_resource_stamina"] = now - 3600000;
 		Assert.Equal(5, p.GetResourceValue("e_resource_stamina"));
