@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+/// <summary>The daily bonus and the inbox as a player reaches them: the submenu's mailbox, its claims, their errors.</summary>
+public class InboxTests
+{
+	const string Ui = "UI Roots/UI Root (HUD)/";
+	const string Hud = Ui + "HUD(Clone)/";
+	const string Daily = Ui + "DailyBonusPopup(Clone)/";
+	const string Mailbox = Ui + "MailboxPopup(Clone)/";
+
+	/// <summary>The day's bonus popup that shows at the start is collected: its gold goes to the mailbox.</summary>
+	static void CollectDailyBonus(GameHost host)
+	{
+		host.RunSeconds(1f);
+		Assert.Contains(Daily + "BonusTitle: Gold 500", host.Show());
+		Assert.True(host.Tap(Daily + "CollectButton"));
+		host.RunSeconds(1f);
+	}
+
+	[Fact]
+	public void TheDailyBonusIsCollectedOnceAndItsGoldSentToTheMailbox()
+	{
+		GameHost host = TestGame.StartInTown("inbox.json");
+		host.RunSeconds(1f);
+		Assert.Contains(Daily + "Grid/DailyBonusItem(Clone)/BannerRoot/BannerLabel: Today", host.Show());
+		CollectDailyBonus(host);
+
+		string shown = host.Show();
+		Assert.DoesNotContain("(DailyBonusPopup)", shown);
+		Assert.Contains("FlyupText(Clone)/Text: 500 Gold was sent to your mailbox.", shown);
+		// Today's gold and the gold the server kept.
+		Assert.Contains(Hud + "Submenu/InboxLabel: 2", shown);
+		host.Quit();
+	}
+
+	[Fact]
+	public void AGoldMessageOfTheMailboxIsClaimedIntoTheWallet()
+	{
+		GameHost host = TestGame.StartInTown("inbox.json");
+		CollectDailyBonus(host);
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		string shown = host.Show();
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: You received 250 Gold!", shown);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/001/DescriptionLabel: You received 500 Gold!", shown);
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(2f);
+		shown = host.Show();
+		Assert.Contains(Hud + "CoinLabel: 1,250", shown);
+		Assert.Contains(Mailbox + "CurrentCoinsLabel: 1,250", shown);
+		Assert.DoesNotContain("Grid/002", shown);
+		Assert.Contains(Hud + "Submenu/InboxLabel: 1", shown);
+		host.Quit();
+	}
+
+	[Fact]
+	public void AClaimIntoAFullStorageIsRefusedWithTheGamesMessage()
+	{
+		GameHost host = TestGame.StartInTown("inboxfull.json");
+		CollectDailyBonus(host);
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(0.5f);
+		string shown = host.Show();
+		Assert.Contains("FlyupText(Clone)/Text: Your gold storage is full!", shown);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: You received 250 Gold!", shown);
+		Assert.Contains(Hud + "CoinLabel: 5,000", shown);
+		host.Quit();
+	}
+
+	[Fact]
+	public void ADailyBonusAlreadyTakenShowsWhenTheNextIsDueAndCannotBeCollected()
+	{
+		GameHost host = TestGame.StartInTown("dailytaken.json");
+		host.RunSeconds(1f);
+		Assert.DoesNotContain("(DailyBonusPopup)", host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/DailyBonusRoot"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Daily + "BonusBannerRoot/BonusBannerLabel: Day 2", host.Show());
+		Assert.Contains(Daily + "TimerText: Available in", host.Show());
+
+		// The collect button is off until then: its tap closes nothing and grants nothing.
+		host.Tap(Daily + "CollectButton");
+		host.RunSeconds(0.5f);
+		string shown = host.Show();
+		Assert.Contains("(DailyBonusPopup)", shown);
+		Assert.DoesNotContain("was sent to your mailbox", shown);
+		Assert.DoesNotContain("InboxLabel", shown);
+		host.Quit();
+	}
+
+	/// <summary>
+	/// The server hands each kept message out once a session, beside the answer of the first call after the login,
+	/// and a claim of a message it does not keep fails.
+	/// </summary>
+	[Fact]
+	public void KeptMessagesAreHandedOutOnceASessionAndAnUnknownClaimFails()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
+		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "inbox.json")), new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "inbox-device" }, { "platformId", "android" } }, null);
+		JsonObject Batch(string method, JsonObject args)
+		{
+			JsonObject top = new JsonObject
+			{
+				["Userid"] = account["platformUserId"].DeepClone(),
+				["AuthHash"] = account["authHash"].DeepClone(),
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = method, ["Args"] = args } } }
+			};
+			JsonObject body = JsonNode.Parse(Protocol.Framed(services.Batch(top, false), top, services.Key))["b"] as JsonObject;
+			return body["CallResponses"][0] as JsonObject;
+		}
+
+		Batch("InitUser", new JsonObject());
+		JsonObject bonus = Batch("ClaimDailyBonus", new JsonObject());
+		Assert.Equal(2, (bonus["NewMessages"] as JsonArray).Count);
+		JsonObject claim = Batch("ClaimInboxItem", new JsonObject { ["messageId"] = "msg_gold" });
+		Assert.Null(claim["Data"]["errorCode"]);
+		Assert.Null(claim["NewMessages"]);
+		JsonObject again = Batch("ClaimInboxItem", new JsonObject { ["messageId"] = "msg_gold" });
+		Assert.Equal(1, (int)again["Data"]["errorCode"]);
+
+		JsonObject login = Batch("InitUser", new JsonObject());
+		Assert.Equal(1250, (double)login["Data"]["player"]["Wallet"]["e_resource_coin"]);
+	}
+}
