@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The HUD submenu's settings, language, account name, messages of the day, panic and restart, the developer panel.</summary>
+public class SettingsTests
+{
+	const string Root = "UI Roots/UI Root (HUD)/";
+	const string Hud = Root + "HUD(Clone)/";
+	const string Settings = Root + "SettingsPanel(Clone)/";
+
+	/// <summary>The game started on this machine's client data folder against the server at url, run until the town shows.</summary>
+	static GameHost StartInTown(string url, string clientDir)
+	{
+		// A fresh process reads its preferences from PlayerPrefs again.
+		PlayerPreferences.m_MusicLevel = null;
+		PlayerPreferences.m_SoundLevel = null;
+		EngineHost.Reset();
+		GameHost host = new GameHost(null, clientDir);
+		host.Start(url);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		return host;
+	}
+
+	static string Dir()
+	{
+		return Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+	}
+
+	static string Server(string dir, params string[] options)
+	{
+		List<string> args = new List<string> { "--data", Path.Combine(dir, "server"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "town.json") };
+		args.AddRange(options);
+		return TestGame.RunServer("YOUR_SECRET_KEY", args.ToArray());
+	}
+
+	[Fact]
+	public void MusicAndSoundTurnedOffInTheSettingsStayOffAtTheNextStart()
+	{
+		string dir = Dir();
+		string url = Server(dir);
+		GameHost host = StartInTown(url, Path.Combine(dir, "client"));
+		Assert.True(host.Tap(Hud + "Submenu/SettingsButton"));
+		host.RunSeconds(0.5f);
+		string screen = host.Show();
+		Assert.Contains("(SettingsPopup)", screen);
+		Assert.Contains("Music/OnCheck: On", screen);
+		// Play Games: not signed in, as the sign-in stand-in answers.
+		Assert.Contains("GPGS/OffButton/Label: Sign in", screen);
+
+		Assert.True(host.Tap(Settings + "Music/OffButton"));
+		Assert.True(host.Tap(Settings + "Sound/OffButton"));
+		host.RunSeconds(0.5f);
+		screen = host.Show();
+		Assert.Contains("Music/OffCheck: Off", screen);
+		Assert.Contains("Sound/OffCheck: Off", screen);
+		Assert.Equal(0f, MasterAudio.PlaylistMasterVolume);
+		Assert.True(host.Tap(Settings + "CloseButton"));
+		host.RunSeconds(0.5f);
+		host.Quit();
+
+		// Kept in the preferences the next start reads (saved as the game quits).
+		string prefs = File.ReadAllText(Path.Combine(dir, "client", "PlayerPrefs.txt"));
+		Assert.Contains("PREFS_MUSIC_LEVEL\t0", prefs);
+		Assert.Contains("PREFS_SOUND_LEVEL\t0", prefs);
+	}
+}
