@@ -67,4 +67,60 @@ public class SettingsTests
 		Assert.Contains("PREFS_MUSIC_LEVEL\t0", prefs);
 		Assert.Contains("PREFS_SOUND_LEVEL\t0", prefs);
 	}
+
+	const string Naming = Root + "NamingPopup(Clone)/";
+
+	static void TypeName(GameHost host, string name)
+	{
+		Assert.True(host.Tap(Naming + "NameButton"));
+		Assert.True(host.Type(Naming + "NameButton/NameField " + name));
+		Assert.True(host.Tap(Naming + "ConfirmButton"));
+		host.RunSeconds(1f);
+	}
+
+	[Fact]
+	public void TheFirstGuildHallUpgradeAsksForTheAccountNameAndTheHudShowsIt()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		host.Touch(new Vector2(633f, 171f));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("NamingPopup(Clone)/TitleText: Name Your Guild", host.Show());
+
+		// Too short a name leaves the confirm button off: nothing is sent.
+		TypeName(host, "ab");
+		Assert.Contains("(AccountNamingPopup)", host.Show());
+
+		TypeName(host, "sir knight");
+		Assert.True(host.RunUntil(() => !host.Show().Contains("(AccountNamingPopup)"), 5f), host.Show());
+		string screen = host.Show();
+		Assert.Contains("HUD(Clone)/UserName: Sir Knight", screen);
+		host.Quit();
+	}
+
+	/// <summary>The server stand-in's answer to SetScreenNameTransaction: a name another account holds is taken.</summary>
+	[Fact]
+	public void AScreenNameAnotherAccountHoldsIsAnsweredAsTaken()
+	{
+		string dir = Dir();
+		GameServer.Services services = new GameServer.Services(new GameServer.Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", "town.json")), new GameServer.Settings { DataDir = dir });
+		Assert.False(SetScreenName(services, "first", "Sir Knight").ContainsKey("screenNameExists"));
+		Assert.True(SetScreenName(services, "second", "sir knight").ContainsKey("screenNameExists"));
+		// The holder may send its own name again.
+		Assert.False(SetScreenName(services, "first", "Sir Knight").ContainsKey("screenNameExists"));
+	}
+
+	static Dictionary<string, object> SetScreenName(GameServer.Services services, string device, string name)
+	{
+		System.Text.Json.Nodes.JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", device }, { "platformId", "android" }, { "rebind", "true" } }, null);
+		System.Text.Json.Nodes.JsonObject top = new System.Text.Json.Nodes.JsonObject
+		{
+			["Userid"] = account["platformUserId"].DeepClone(),
+			["AuthHash"] = account["authHash"].DeepClone(),
+			["Batch"] = new System.Text.Json.Nodes.JsonObject { ["Calls"] = new System.Text.Json.Nodes.JsonArray { new System.Text.Json.Nodes.JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = "SetScreenName", ["Args"] = new System.Text.Json.Nodes.JsonObject { ["screenName"] = name } } } }
+		};
+		Dictionary<string, object> body = Json.Deserialize(GameServer.Protocol.Serialize(services.Batch(top, false))) as Dictionary<string, object>;
+		return ((body["CallResponses"] as List<object>)[0] as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
+	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI plug-in: UIInput, a text field. It keeps its value (validated as NGUI does), shows it (or
-// its default text) on its label, takes the selection, and runs onSubmit. There is no
+// its default text) on its label, takes the selection, runs onChange when its value changes and onSubmit. There is no
 // keyboard: a host types by setting value and calling Submit(). This project's NGUI adds ForceSelect/ForceDeselect
 // and the suppressSelect / suppressDeselect / suppressKeyboard switches.
 using System.Collections.Generic;
@@ -17,6 +17,10 @@ public class UIInput : MonoBehaviour
 	public Validation validation = Validation.None;
 	public Color activeTextColor = Color.white;
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+
+	/// <summary>The input whose onChange is running (its handlers' changes do not run it again).</summary>
+	public static UIInput current;
 
 	/// <summary>Taps do not select the field (only ForceSelect does).</summary>
 	public bool suppressSelect;
@@ -89,8 +93,15 @@ public class UIInput : MonoBehaviour
 	void Set(string value)
 	{
 		if (mDoInit) Init();
+		string old = mValue;
 		mValue = Validate(value);
 		UpdateLabel();
+		if (mValue != old && current == null)
+		{
+			current = this;
+			try { EventDelegate.Execute(onChange); }
+			finally { current = null; }
+		}
 	}
 
 	/// <summary>Runs the value's characters through the field's validation, dropping those it rejects.</summary>

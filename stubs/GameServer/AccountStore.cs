@@ -1,0 +1,23 @@
+// Stands in for the game's server: the accounts looked up by their screen names.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Store
+	{
+		/// <summary>The account whose screen name is this one (case ignored), or null.</summary>
+		public JsonObject FindAccountByScreenName(string screenName)
+		{
+			foreach (KeyValuePair<string, JsonNode> entry in Section("Accounts"))
+			{
+				if (string.Equals(Protocol.Text(entry.Value as JsonObject, "ScreenName"), screenName, StringComparison.OrdinalIgnoreCase))
+				{
+					return entry.Value as JsonObject;
+				}
+			}
+			return null;
+		}
+	}
+}
