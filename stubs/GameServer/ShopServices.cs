@@ -112,17 +112,6 @@ namespace GameServer
 			return new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw };
 		}
 
-		/// <summary>The player state's object under that key, made when it has none.</summary>
-		private static JsonObject Child(JsonObject parent, string key)
-		{
-			JsonObject child = parent[key] as JsonObject;
-			if (child == null)
-			{
-				parent[key] = child = new JsonObject();
-			}
-			return child;
-		}
-
 		/// <summary>
 		/// One content of each of the entity's Loot rolls (a content picked at random when a roll has several), added
 		/// to the wallet and told in results (amount by entity) and resultsRaw (one {entity: amount} a grant). The
