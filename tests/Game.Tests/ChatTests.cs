@@ -42,6 +42,8 @@ public class ChatTests : GameTest
 		GameState.Authentication.PlatformUserId = "player-1";
 		GameState.Authentication.ScreenName = "Aria";
 		Player player = TestGame.LoadPlayer(TestGame.InitUserAnswer());
+		// Chat opens once the first-time flow is done.
+		player.SetCounterValue("e_uxscript_ftue_complete_completions", 1);
 		player.ChatConfiguration = new ChatConfiguration();
 		player.ChatConfiguration.loadFromServerData(new Dictionary<string, object>
 		{

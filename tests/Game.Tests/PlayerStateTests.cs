@@ -15,7 +15,8 @@ public class PlayerStateTests : GameTest
 		Assert.Equal(1000, p.GetResourceValue("e_resource_coin"));
 		Assert.Equal(50, p.GetResourceValue("e_resource_premium"));
 		Assert.Equal(10, p.GetResourceValue("e_resource_energy"));
-		Assert.Equal(1, p.Counters["e_uxscript_ftue_complete_completions"]);
+		Assert.Equal(5, p.Counters["PopulationMax"]);
+		Assert.False(p.HasCompletedFTUE);
 		Assert.True(p.HasHeroByEntityTemplateId("e_hero_fighter_male"));
 	}
 

@@ -8,12 +8,12 @@ using Xunit;
 
 /// <summary>
 /// The start as a player sees it: the server stand-in on a free 127.0.0.1 port (in-process), the host's
-/// code driving the game from the root scene into the town.
+/// code driving the game from the root scene into the town and its first-time flow.
 /// </summary>
 public class StartTests
 {
 	[Fact]
-	public void NewPlayerReachesTheTownWithTheHudShowingTheirResources()
+	public void NewPlayerLandsInTheFirstTimeFlowWithTheHudShowingTheirResources()
 	{
 		string work = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
 		int port = FreePort();
@@ -25,7 +25,8 @@ public class StartTests
 		EngineHost.Reset();
 		GameHost host = new GameHost(null, Path.Combine(work, "client"));
 		host.Start("http://127.0.0.1:" + port + "/");
-		bool inTown = host.RunUntil(() => host.ActiveSceneName() == "MapScene" && host.Show().Contains("CoinLabel: 1,000") && !host.Show().Contains("LoadingUI"), 30f);
+		bool inTown = host.RunUntil(() => host.ActiveSceneName() == "MapScene" && host.Show().Contains("CoinLabel: 1,000") && !host.Show().Contains("LoadingUI")
+			&& host.Show().Contains("HintTooltip"), 30f);
 		string screen = host.Show();
 		host.Quit();
 
@@ -42,6 +43,9 @@ public class StartTests
 		Assert.Contains("FoodLabel: 500/5000", screen);
 		Assert.Contains("MaterialLabel: 100", screen);
 		Assert.Contains("PremiumLabel: 50", screen);
+		// The first-time flow (no completion counter in newplayer.json): its first hint, the town's buttons held back.
+		Assert.Contains("HUD(Clone)/HintTooltip/Text: Touch the Portal to call your first hero.", screen);
+		Assert.DoesNotContain("BuildButton", screen);
 	}
 
 	[Fact]
@@ -59,8 +63,12 @@ public class StartTests
 		// What createEntityByName makes of a template: a clone, keeping what Unity serializes.
 		GameObject triggers = (GameObject)UnityEngine.Object.Instantiate(bundle.Asset(GameDataBundle.BundleName, "e_map_start_triggers"));
 		TriggerData[] onStart = triggers.GetComponent<TriggerComponent>().GetTriggersByKey("OnStart");
-		Assert.Single(onStart);
+		Assert.Equal(4, onStart.Length);
 		Assert.Equal("EnableAllInteractions", onStart[0].ActionType);
+		// The first-time flow's scripts, each started by its counters (requirements kept through the clone).
+		Assert.Equal("StartScriptedUX", onStart[1].ActionType);
+		Assert.Equal("e_uxscript_ftue_portal", onStart[1].ActionKey);
+		Assert.Equal(2, onStart[1].Requirements.Requirements.Length);
 		Assert.Null(triggers.GetComponent<TriggerComponent>().GetTriggersByKey("OnSell"));
 
 		GameObject hall = (GameObject)UnityEngine.Object.Instantiate(bundle.Asset(GameDataBundle.BundleName, "e_building_guildhall_01"));
