@@ -56,6 +56,7 @@ public class TutorialTests
 		Assert.True(host.Tap(Ui + "FtueHeroSelectNewPopup(Clone)/MainContainer/PickFighterFemaleButton"));
 		Assert.True(host.RunUntil(() => host.Show().Contains("(FTUENameHeroPopup)"), 3f), host.Show());
 		Assert.Contains("FTUENameHeroPopup(Clone)/ClassText: Fighter", host.Show());
+		Assert.Contains("HintTooltip/Text: Name your hero, then tap Select this hero.", host.Show());
 	}
 
 	[Fact]
