@@ -117,6 +117,10 @@ public class PubChatManager : MonoBehaviour, IChatManager
 
     public void OnReconnectPollReturned(BaseTransaction xact) {
     	this.InitializeView();
+    	// The refetched history reaches the new view (the poll's own handling found no view).
+    	if (xact.ResultsRaw != null && xact.ResultsRaw.ContainsKey("chatMessages")) {
+    		this.HandleRawMessages(xact.ResultsRaw.GetSubtree("chatMessages"));
+    	}
     }
 
 	public void RetractView() {

@@ -1,4 +1,5 @@
-// Stands in for the game's server: the guilds it keeps beside the players (state.json's "Guilds": {guildId: guild}).
+// Stands in for the game's server: the guilds it keeps beside the players (state.json's "Guilds": {guildId: guild}) and
+// the chat channels' messages ("Chat": {channelId: [message]}).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -13,9 +14,26 @@ namespace GameServer
 			get { return Section("Guilds"); }
 		}
 
+		/// <summary>Every account by user id.</summary>
+		public JsonObject Accounts
+		{
+			get { return Section("Accounts"); }
+		}
+
 		public JsonObject FindGuild(string guildId)
 		{
 			return string.IsNullOrEmpty(guildId) ? null : Guilds[guildId] as JsonObject;
+		}
+
+		/// <summary>The messages kept for a chat channel, oldest first.</summary>
+		public JsonArray ChatChannel(string channelId)
+		{
+			JsonObject chat = Section("Chat");
+			if (!(chat[channelId] is JsonArray))
+			{
+				chat[channelId] = new JsonArray();
+			}
+			return (JsonArray)chat[channelId];
 		}
 
 		/// <summary>The guild of that name, compared as players see names (case and outer spaces aside).</summary>
