@@ -121,4 +121,45 @@ public class GuildTests
 		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", second.Show());
 		second.Quit();
 	}
+
+	const string Chat = Hud + "ChatView(Clone)/Container/";
+
+	/// <summary>
+	/// The player names the town, as the guild hall's first upgrade asks (the naming popup), which joins chat; the
+	/// guild hall's upgrade popup that opens with it is left as it is.
+	/// </summary>
+	static void NameTown(GameHost host, string name)
+	{
+		const string Naming = Hud + "NamingPopup(Clone)/";
+		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
+		Assert.True(hall.Success, host.Show());
+		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Naming + "NameButton"), host.Show());
+		Assert.True(host.Type(Naming + "NameField " + name));
+		Assert.True(host.Tap(Naming + "ConfirmButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 10f), host.Show());
+	}
+
+	[Fact]
+	public void AMessageOnePlayerSendsShowsInTheOtherPlayersChat()
+	{
+		GameHost first = Play("a");
+		NameTown(first, "Aria");
+		Assert.True(first.Type(Chat + "MessageInput Hello from Aria"));
+		// The player's own message shows at once; the server has it once the batch is sent.
+		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Hello from Aria", first.Show());
+		first.RunSeconds(10f);
+		first.Quit();
+
+		GameHost second = Play("b");
+		NameTown(second, "Brom");
+		Assert.True(second.RunUntil(() => second.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 10f), second.Show());
+		string shown = second.Show();
+		Assert.Contains("ChatLogItem(Clone)/SenderNameLabel: Aria", shown);
+		Assert.Contains(Hud + "ChatView(Clone)/BadgeGO/BadgeLabel: 1", shown);
+		second.Quit();
+	}
 }
