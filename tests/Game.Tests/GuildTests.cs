@@ -100,6 +100,33 @@ public class GuildTests
 	}
 
 	[Fact]
+	public void JoiningAnInviteOnlyAllianceSendsARequest()
+	{
+		GameHost first = Play("a");
+		OpenGuildPopup(first);
+		Assert.True(first.Tap(Popup + "Tab2ButtonContainer"));
+		first.RunSeconds(0.5f);
+		Assert.True(first.Tap(Create + "AllianceTypeRight"));
+		Assert.Contains(Create + "AllianceTypeValue: Invite only", first.Show());
+		Assert.True(first.Type(Create + "AllianceName Iron Wolves"));
+		Assert.True(first.Tap(Create + "CreateFooterGO/CreateButton"));
+		Assert.True(first.RunUntil(() => first.Show().Contains(Manage + "PolicyLabel: Type: Invite"), 10f), first.Show());
+		first.Quit();
+
+		GameHost second = Play("b");
+		OpenGuildPopup(second);
+		Assert.True(second.Type(Search + "SearchBox Iron"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/PolicyLabel: Invite only"), 10f), second.Show());
+		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
+		second.RunSeconds(1f);
+		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("FlyupText(Clone)/Text: Your request to join Iron Wolves was sent."), 10f), second.Show());
+		// Still without an alliance: the join and create tabs.
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", second.Show());
+		second.Quit();
+	}
+
+	[Fact]
 	public void AnEmptyOrTakenAllianceNameEndsInTheGamesMessage()
 	{
 		GameHost first = Play("a");
@@ -148,6 +175,9 @@ public class GuildTests
 	{
 		GameHost first = Play("a");
 		NameTown(first, "Aria");
+		// An empty message is not sent.
+		Assert.True(first.Type(Chat + "MessageInput    "));
+		Assert.DoesNotContain("ChatLogItem(Clone)", first.Show());
 		Assert.True(first.Type(Chat + "MessageInput Hello from Aria"));
 		// The player's own message shows at once; the server has it once the batch is sent.
 		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Hello from Aria", first.Show());
