@@ -57,7 +57,8 @@ namespace GameServer
 					["HeraldShapeChoice"] = guild != null ? Protocol.Text(guild, "HeraldShapeChoice") : "None",
 					["HeraldColorChoice"] = guild != null ? Protocol.Text(guild, "HeraldColorChoice") : "None",
 					["HeraldForegoundColorChoice"] = guild != null ? Protocol.Text(guild, "HeraldForegoundColorChoice") : "None",
-					["Role"] = membership != null ? Protocol.Text(membership, "Role") : "None"
+					["Role"] = membership != null ? Protocol.Text(membership, "Role") : "None",
+					["Trophies"] = Number(call.Player["Wallet"] as JsonObject, "e_resource_pvp_trophy").ToString(System.Globalization.CultureInfo.InvariantCulture)
 				}
 			};
 			JsonArray log = m_Store.ChatChannel(channel);
@@ -94,6 +95,20 @@ namespace GameServer
 				answer[channel.Key] = messages;
 			}
 			return new JsonObject { ["chatMessages"] = answer };
+		}
+
+		/// <summary>ReportUserTransaction: the report on that player is kept (who reported them and when) for the moderators.</summary>
+		[Answers("UserService/ReportUser")]
+		private JsonObject ReportUser(Call call)
+		{
+			string userId = Protocol.Text(call.Args, "userId");
+			if (m_Store.FindAccount(userId) == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Unknown user " + userId, false);
+			}
+			m_Store.Reports(userId).Add(new JsonObject { ["By"] = Protocol.Text(call.Account, "PlatformUserId"), ["On"] = call.Now });
+			Console.WriteLine("report: " + userId + " reported by " + Protocol.Text(call.Account, "PlatformUserId"));
+			return new JsonObject();
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stands in for the game's server: the guilds it keeps beside the players (state.json's "Guilds": {guildId: guild}) and
-// the chat channels' messages ("Chat": {channelId: [message]}).
+// the chat channels' messages ("Chat": {channelId: [message]}) and the reports on players ("Reports").
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -34,6 +34,17 @@ namespace GameServer
 				chat[channelId] = new JsonArray();
 			}
 			return (JsonArray)chat[channelId];
+		}
+
+		/// <summary>The reports made on a player ("Reports": {userId: [{By, On}]}).</summary>
+		public JsonArray Reports(string userId)
+		{
+			JsonObject reports = Section("Reports");
+			if (!(reports[userId] is JsonArray))
+			{
+				reports[userId] = new JsonArray();
+			}
+			return (JsonArray)reports[userId];
 		}
 
 		/// <summary>The guild of that name, compared as players see names (case and outer spaces aside).</summary>

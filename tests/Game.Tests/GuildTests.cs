@@ -96,6 +96,14 @@ public class GuildTests
 		Assert.True(second.RunUntil(() => second.Show().Contains(Manage + "MembersLabel: Members: 2/20"), 10f), second.Show());
 		Assert.Contains("FlyupText(Clone)/Text: You joined Iron Wolves!", second.Show());
 		Assert.Contains(Manage + "GuildLabel: Iron Wolves", second.Show());
+
+		// A guild mate's details: the leader's row opens them, without the officers' actions for a member.
+		Assert.True(second.Tap(Manage + "ScrollRoot/Grid/GuildPlayerListItem(Clone)"));
+		second.RunSeconds(0.5f);
+		string details = second.Show();
+		Assert.Contains("popup: " + Hud + "GuildPlayerDetailsInterior(Clone) (GuildMemberDetails)", details);
+		Assert.Contains("GuildPlayerDetailsInterior(Clone)/RoleGO/PlayerRole: Leader", details);
+		Assert.DoesNotContain("KickOutButtonGO", details);
 		second.Quit();
 	}
 
