@@ -96,6 +96,41 @@ public class GuildTests
 		Assert.True(second.RunUntil(() => second.Show().Contains(Manage + "MembersLabel: Members: 2/20"), 10f), second.Show());
 		Assert.Contains("FlyupText(Clone)/Text: You joined Iron Wolves!", second.Show());
 		Assert.Contains(Manage + "GuildLabel: Iron Wolves", second.Show());
+
+		// A guild mate's details: the leader's row opens them, without the officers' actions for a member.
+		Assert.True(second.Tap(Manage + "ScrollRoot/Grid/GuildPlayerListItem(Clone)"));
+		second.RunSeconds(0.5f);
+		string details = second.Show();
+		Assert.Contains("popup: " + Hud + "GuildPlayerDetailsInterior(Clone) (GuildMemberDetails)", details);
+		Assert.Contains("GuildPlayerDetailsInterior(Clone)/RoleGO/PlayerRole: Leader", details);
+		Assert.DoesNotContain("KickOutButtonGO", details);
+		second.Quit();
+	}
+
+	[Fact]
+	public void JoiningAnInviteOnlyAllianceSendsARequest()
+	{
+		GameHost first = Play("a");
+		OpenGuildPopup(first);
+		Assert.True(first.Tap(Popup + "Tab2ButtonContainer"));
+		first.RunSeconds(0.5f);
+		Assert.True(first.Tap(Create + "AllianceTypeRight"));
+		Assert.Contains(Create + "AllianceTypeValue: Invite only", first.Show());
+		Assert.True(first.Type(Create + "AllianceName Iron Wolves"));
+		Assert.True(first.Tap(Create + "CreateFooterGO/CreateButton"));
+		Assert.True(first.RunUntil(() => first.Show().Contains(Manage + "PolicyLabel: Type: Invite"), 10f), first.Show());
+		first.Quit();
+
+		GameHost second = Play("b");
+		OpenGuildPopup(second);
+		Assert.True(second.Type(Search + "SearchBox Iron"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/PolicyLabel: Invite only"), 10f), second.Show());
+		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
+		second.RunSeconds(1f);
+		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("FlyupText(Clone)/Text: Your request to join Iron Wolves was sent."), 10f), second.Show());
+		// Still without an alliance: the join and create tabs.
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", second.Show());
 		second.Quit();
 	}
 
@@ -119,6 +154,50 @@ public class GuildTests
 		// The player stays without an alliance, on the create form, and pays nothing.
 		Assert.Contains(Create + "CreateFooterGO/CreateButton/CreateLabel: Create", second.Show());
 		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", second.Show());
+		second.Quit();
+	}
+
+	const string Chat = Hud + "ChatView(Clone)/Container/";
+
+	/// <summary>
+	/// The player names the town, as the guild hall's first upgrade asks (the naming popup), which joins chat; the
+	/// guild hall's upgrade popup that opens with it is left as it is.
+	/// </summary>
+	static void NameTown(GameHost host, string name)
+	{
+		const string Naming = Hud + "NamingPopup(Clone)/";
+		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
+		Assert.True(hall.Success, host.Show());
+		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Naming + "NameButton"), host.Show());
+		Assert.True(host.Type(Naming + "NameField " + name));
+		Assert.True(host.Tap(Naming + "ConfirmButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 10f), host.Show());
+	}
+
+	[Fact]
+	public void AMessageOnePlayerSendsShowsInTheOtherPlayersChat()
+	{
+		GameHost first = Play("a");
+		NameTown(first, "Aria");
+		// An empty message is not sent.
+		Assert.True(first.Type(Chat + "MessageInput    "));
+		Assert.DoesNotContain("ChatLogItem(Clone)", first.Show());
+		Assert.True(first.Type(Chat + "MessageInput Hello from Aria"));
+		// The player's own message shows at once; the server has it once the batch is sent.
+		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Hello from Aria", first.Show());
+		first.RunSeconds(10f);
+		first.Quit();
+
+		GameHost second = Play("b");
+		NameTown(second, "Brom");
+		Assert.True(second.RunUntil(() => second.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 10f), second.Show());
+		string shown = second.Show();
+		Assert.Contains("ChatLogItem(Clone)/SenderNameLabel: Aria", shown);
+		Assert.Contains(Hud + "ChatView(Clone)/BadgeGO/BadgeLabel: 1", shown);
 		second.Quit();
 	}
 }
