@@ -125,7 +125,15 @@ namespace GameServer
 			switch (Protocol.Text(message, "MessageType"))
 			{
 				case "ResourceGrant":
-					AddToWallet(call.Player, Protocol.Text(args, "Resource"), double.Parse(Protocol.Text(args, "Quantity"), CultureInfo.InvariantCulture));
+					double quantity = double.Parse(Protocol.Text(args, "Quantity"), CultureInfo.InvariantCulture);
+					if (Protocol.Text(args, "Resource") == "e_resource_accountxp")
+					{
+						GrantAccountXp(call.Player, quantity);
+					}
+					else
+					{
+						AddToWallet(call.Player, Protocol.Text(args, "Resource"), quantity);
+					}
 					break;
 				case "HeroGrant":
 					AddHero(call.Player, (JsonObject)message["Hero"]);
@@ -167,8 +175,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// ClaimResourceRefillInboxTransaction(messageId): the refill was granted by the client (the refill's resource
-		/// and amount come from its template), which sends the result at its next wallet sync; the message is taken.
+		/// ClaimResourceRefillInboxTransaction(messageId): the message is taken. The refill (its resource and amount are
+		/// its template's) is granted by the client; the server does not know them.
 		/// </summary>
 		[Answers("UserService/ClaimResourceRefillInboxItem")]
 		private JsonObject ClaimResourceRefillInboxItem(Call call)

@@ -10,8 +10,7 @@ public class AchievementTests
 	public void AnAchievementMetWhenTheTownShowsSendsItsGemsToTheMailbox()
 	{
 		GameHost host = TestGame.StartInTown("achievement.json");
-		host.RunSeconds(1f);
-		Assert.Contains(Hud + "Submenu/InboxLabel: 1", host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 1"), 5f), host.Show());
 		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
 		host.RunSeconds(1f);
 		Assert.Contains(Mailbox + "ScrollRoot/Grid/001/DescriptionLabel: You received 20 Gems!", host.Show());

@@ -18,7 +18,8 @@ public class InboxTests
 		host.RunSeconds(1f);
 		Assert.Contains(Daily + "BonusTitle: Gold 500", host.Show());
 		Assert.True(host.Tap(Daily + "CollectButton"));
-		host.RunSeconds(1f);
+		// Today's gold and the gold the server kept, handed out beside the claim's answer.
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
 	}
 
 	[Fact]
@@ -32,8 +33,6 @@ public class InboxTests
 		string shown = host.Show();
 		Assert.DoesNotContain("(DailyBonusPopup)", shown);
 		Assert.Contains("FlyupText(Clone)/Text: 500 Gold was sent to your mailbox.", shown);
-		// Today's gold and the gold the server kept.
-		Assert.Contains(Hud + "Submenu/InboxLabel: 2", shown);
 		host.Quit();
 	}
 
@@ -102,21 +101,7 @@ public class InboxTests
 	[Fact]
 	public void KeptMessagesAreHandedOutOnceASessionAndAnUnknownClaimFails()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
-		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "inbox.json")), new Settings { DataDir = dir });
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "inbox-device" }, { "platformId", "android" } }, null);
-		JsonObject Batch(string method, JsonObject args)
-		{
-			JsonObject top = new JsonObject
-			{
-				["Userid"] = account["platformUserId"].DeepClone(),
-				["AuthHash"] = account["authHash"].DeepClone(),
-				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = method, ["Args"] = args } } }
-			};
-			JsonObject body = JsonNode.Parse(Protocol.Framed(services.Batch(top, false), top, services.Key))["b"] as JsonObject;
-			return body["CallResponses"][0] as JsonObject;
-		}
-
+		System.Func<string, JsonObject, JsonObject> Batch = ServerSession("inbox.json");
 		Batch("InitUser", new JsonObject());
 		JsonObject bonus = Batch("ClaimDailyBonus", new JsonObject());
 		Assert.Equal(2, (bonus["NewMessages"] as JsonArray).Count);
@@ -128,5 +113,27 @@ public class InboxTests
 
 		JsonObject login = Batch("InitUser", new JsonObject());
 		Assert.Equal(1250, (double)login["Data"]["player"]["Wallet"]["e_resource_coin"]);
+	}
+
+	/// <summary>
+	/// A new account on a server stand-in of its own (its new player from the file under tests/Data): each call sent
+	/// as a batch of one, answered as the client reads it (the call's response, Data and what travels beside it).
+	/// </summary>
+	internal static System.Func<string, JsonObject, JsonObject> ServerSession(string newPlayer)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
+		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", newPlayer)), new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "test-device" }, { "platformId", "android" } }, null);
+		return (method, args) =>
+		{
+			JsonObject top = new JsonObject
+			{
+				["Userid"] = account["platformUserId"].DeepClone(),
+				["AuthHash"] = account["authHash"].DeepClone(),
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = method, ["Args"] = args } } }
+			};
+			JsonObject body = JsonNode.Parse(Protocol.Framed(services.Batch(top, false), top, services.Key))["b"] as JsonObject;
+			return body["CallResponses"][0] as JsonObject;
+		};
 	}
 }

@@ -1,0 +1,58 @@
+using System.Text.Json.Nodes;
+using Xunit;
+
+/// <summary>The account's level-up: account XP claimed past a level, the level-up popup and its rewards.</summary>
+public class LevelUpTests
+{
+	const string Ui = "UI Roots/UI Root (HUD)/";
+	const string Hud = Ui + "HUD(Clone)/";
+	const string Mailbox = Ui + "MailboxPopup(Clone)/";
+
+	[Fact]
+	public void AccountXpClaimedPastALevelRaisesItAndTheTownShowsTheLevelUpWithItsRewards()
+	{
+		GameHost host = TestGame.StartInTown("levelup.json");
+		// The achievement's claim when the town shows brings the kept messages.
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
+		Assert.Contains(Hud + "AccountLevel: 1", host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: You received 150 Experience!", host.Show());
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(1f);
+		Assert.Contains(Hud + "AccountLevel: 2", host.Show());
+		Assert.True(host.Tap(Mailbox + "CloseButton"));
+		host.RunSeconds(1f);
+
+		// The level-up shows when the town shows next (back from a battle or a visit): its auto-popups.
+		((MapScene)GameHost.FindDerived("MapScene")[0]).ProcessAutoPopups();
+		host.RunSeconds(0.2f);
+		string shown = host.Show();
+		Assert.Contains("(InfluenceLevelUpPopup)", shown);
+		Assert.Contains("InfluenceLevelUp(Clone)/Level: 2", shown);
+		host.RunSeconds(1.5f);
+		shown = host.Show();
+		Assert.Contains("RewardRootGO/InfluenceLevelUpRewardItem(Clone)/AmountLabel: <500", shown);
+		Assert.Contains("RewardRootGO/InfluenceLevelUpRewardItem(Clone)/AmountLabel: <5\n", shown);
+		// It closes itself once its rewards are shown, and they are the player's.
+		host.RunSeconds(3f);
+		shown = host.Show();
+		Assert.DoesNotContain("(InfluenceLevelUpPopup)", shown);
+		Assert.True(shown.Contains(Hud + "PremiumLabel: 55"), shown);
+		Assert.Contains(Hud + "CoinLabel: 1,500", shown);
+		host.Quit();
+	}
+
+	/// <summary>The server grants the rewards of the level that claimed XP crosses, so the next login holds them.</summary>
+	[Fact]
+	public void TheServerKeepsTheRewardsOfALevelCrossedByClaimedXp()
+	{
+		System.Func<string, JsonObject, JsonObject> batch = InboxTests.ServerSession("levelup.json");
+		batch("InitUser", new JsonObject());
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "msg_xp" })["Data"]["errorCode"]);
+		JsonNode wallet = batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"];
+		Assert.Equal(150, (double)wallet["e_resource_accountxp"]);
+		Assert.Equal(55, (double)wallet["e_resource_premium"]);
+		Assert.Equal(1500, (double)wallet["e_resource_coin"]);
+	}
+}
