@@ -175,15 +175,35 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// ClaimResourceRefillInboxTransaction(messageId): the message is taken. The refill (its resource and amount are
-		/// its template's) is granted by the client; the server does not know them.
+		/// The refills the server knows (the game's refill resource templates): the resource refilled, its capacity
+		/// resource and that capacity's starting value when the wallet holds none, and the fraction of it one refill gives.
+		/// </summary>
+		private static readonly System.Collections.Generic.Dictionary<string, (string Resource, string Capacity, double StartingCapacity, double Fraction)> Refills =
+			new System.Collections.Generic.Dictionary<string, (string, string, double, double)>
+			{
+				["e_resource_food_refill"] = ("e_resource_food", "e_resource_food_capacity", 5000, 0.5)
+			};
+
+		/// <summary>
+		/// ClaimResourceRefillInboxTransaction(messageId): the message is taken and its refill tops up the resource as the
+		/// client does (ResourceComponent.GetRefillAmount, a gain stopping at the capacity).
 		/// </summary>
 		[Answers("UserService/ClaimResourceRefillInboxItem")]
 		private JsonObject ClaimResourceRefillInboxItem(Call call)
 		{
-			if (TakeMessage(call) == null)
+			JsonObject message = TakeMessage(call);
+			if (message == null)
 			{
 				return Error(ERROR_OPERATION_FAILED, "No inbox message " + Protocol.Text(call.Args, "messageId"), false);
+			}
+			(string resource, string capacityName, double startingCapacity, double fraction) refill;
+			if (Refills.TryGetValue(Protocol.Text(message["Args"] as JsonObject, "Resource"), out refill))
+			{
+				JsonObject wallet = call.Player["Wallet"] as JsonObject ?? new JsonObject();
+				double capacity = wallet[refill.capacityName] != null ? double.Parse(wallet[refill.capacityName].ToJsonString(), CultureInfo.InvariantCulture) : refill.startingCapacity;
+				double value = wallet[refill.resource] != null ? double.Parse(wallet[refill.resource].ToJsonString(), CultureInfo.InvariantCulture) : 0;
+				double gained = Math.Max(Math.Min(value + Math.Floor(capacity * refill.fraction), capacity), value);
+				AddToWallet(call.Player, refill.resource, gained - value);
 			}
 			return WithMessages(call, new JsonObject());
 		}

@@ -94,6 +94,25 @@ public class InboxTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void AFoodRefillOfTheMailboxFillsHalfTheFoodStorage()
+	{
+		GameHost host = TestGame.StartInTown("refill.json");
+		// The achievement's claim when the town shows brings the kept refill.
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: Fills half of your food storage.", host.Show());
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(2f);
+		string shown = host.Show();
+		Assert.Contains(Hud + "FoodLabel: 3,000/5000", shown);
+		Assert.Contains("FlyupText(Clone)/Text: +2,500", shown);
+		Assert.DoesNotContain("Grid/002", shown);
+		host.Quit();
+	}
+
 	/// <summary>
 	/// The server hands each kept message out once a session, beside the answer of the first call after the login,
 	/// and a claim of a message it does not keep fails.
@@ -113,6 +132,17 @@ public class InboxTests
 
 		JsonObject login = Batch("InitUser", new JsonObject());
 		Assert.Equal(1250, (double)login["Data"]["player"]["Wallet"]["e_resource_coin"]);
+	}
+
+	/// <summary>The server tops up the refilled resource as the client does, so the next login holds it.</summary>
+	[Fact]
+	public void TheServerKeepsWhatARefillClaimGave()
+	{
+		System.Func<string, JsonObject, JsonObject> batch = ServerSession("refill.json");
+		batch("InitUser", new JsonObject());
+		Assert.Null(batch("ClaimResourceRefillInboxItem", new JsonObject { ["messageId"] = "msg_refill" })["Data"]["errorCode"]);
+		Assert.Equal(3000, (double)batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"]["e_resource_food"]);
+		Assert.Equal(1, (int)batch("ClaimResourceRefillInboxItem", new JsonObject { ["messageId"] = "msg_refill" })["Data"]["errorCode"]);
 	}
 
 	/// <summary>
