@@ -113,6 +113,42 @@ public class InboxTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void AnEventsPrizesAreSplitIntoMessagesEachClaimedOnItsOwn()
+	{
+		GameHost host = TestGame.StartInTown("event.json");
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/TitleLabel: Harvest Festival is over!", host.Show());
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/Items/Item0/Label: 300", host.Show());
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/ClaimButton"));
+		host.RunSeconds(1f);
+		string shown = host.Show();
+		Assert.Contains(Hud + "Submenu/InboxLabel: 3", shown);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: You received 300 Gold!", shown);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/001/DescriptionLabel: You received 10 Gems!", shown);
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 1,300", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>The server keeps an event's prizes as the messages the client split them into, under its ids.</summary>
+	[Fact]
+	public void TheServerKeepsAnEventsPrizesUnderTheIdsTheClientGaveThem()
+	{
+		System.Func<string, JsonObject, JsonObject> batch = ServerSession("event.json");
+		batch("InitUser", new JsonObject());
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "msg_event", ["e_resource_coin"] = "split_gold", ["e_resource_premium"] = "split_gems" })["Data"]["errorCode"]);
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "split_gold" })["Data"]["errorCode"]);
+		Assert.Equal(1300, (double)batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "split_gems" })["Data"]["errorCode"]);
+		Assert.Equal(60, (double)batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"]["e_resource_premium"]);
+	}
+
 	/// <summary>
 	/// The server hands each kept message out once a session, beside the answer of the first call after the login,
 	/// and a claim of a message it does not keep fails.
