@@ -18,7 +18,8 @@ public class InboxTests
 		host.RunSeconds(1f);
 		Assert.Contains(Daily + "BonusTitle: Gold 500", host.Show());
 		Assert.True(host.Tap(Daily + "CollectButton"));
-		host.RunSeconds(1f);
+		// Today's gold and the gold the server kept, handed out beside the claim's answer.
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
 	}
 
 	[Fact]
@@ -32,8 +33,6 @@ public class InboxTests
 		string shown = host.Show();
 		Assert.DoesNotContain("(DailyBonusPopup)", shown);
 		Assert.Contains("FlyupText(Clone)/Text: 500 Gold was sent to your mailbox.", shown);
-		// Today's gold and the gold the server kept.
-		Assert.Contains(Hud + "Submenu/InboxLabel: 2", shown);
 		host.Quit();
 	}
 
@@ -95,6 +94,61 @@ public class InboxTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void AFoodRefillOfTheMailboxFillsHalfTheFoodStorage()
+	{
+		GameHost host = TestGame.StartInTown("refill.json");
+		// The achievement's claim when the town shows brings the kept refill.
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: Fills half of your food storage.", host.Show());
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(2f);
+		string shown = host.Show();
+		Assert.Contains(Hud + "FoodLabel: 3,000/5000", shown);
+		Assert.Contains("FlyupText(Clone)/Text: +2,500", shown);
+		Assert.DoesNotContain("Grid/002", shown);
+		host.Quit();
+	}
+
+	[Fact]
+	public void AnEventsPrizesAreSplitIntoMessagesEachClaimedOnItsOwn()
+	{
+		GameHost host = TestGame.StartInTown("event.json");
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "Submenu/InboxLabel: 2"), 5f), host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/TitleLabel: Harvest Festival is over!", host.Show());
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/Items/Item0/Label: 300", host.Show());
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/ClaimButton"));
+		host.RunSeconds(1f);
+		string shown = host.Show();
+		Assert.Contains(Hud + "Submenu/InboxLabel: 3", shown);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: You received 300 Gold!", shown);
+		Assert.Contains(Mailbox + "ScrollRoot/Grid/001/DescriptionLabel: You received 10 Gems!", shown);
+
+		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		host.RunSeconds(2f);
+		Assert.Contains(Hud + "CoinLabel: 1,300", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>The server keeps an event's prizes as the messages the client split them into, under its ids.</summary>
+	[Fact]
+	public void TheServerKeepsAnEventsPrizesUnderTheIdsTheClientGaveThem()
+	{
+		System.Func<string, JsonObject, JsonObject> batch = ServerSession("event.json");
+		batch("InitUser", new JsonObject());
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "msg_event", ["e_resource_coin"] = "split_gold", ["e_resource_premium"] = "split_gems" })["Data"]["errorCode"]);
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "split_gold" })["Data"]["errorCode"]);
+		Assert.Equal(1300, (double)batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "split_gems" })["Data"]["errorCode"]);
+		Assert.Equal(60, (double)batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"]["e_resource_premium"]);
+	}
+
 	/// <summary>
 	/// The server hands each kept message out once a session, beside the answer of the first call after the login,
 	/// and a claim of a message it does not keep fails.
@@ -102,21 +156,7 @@ public class InboxTests
 	[Fact]
 	public void KeptMessagesAreHandedOutOnceASessionAndAnUnknownClaimFails()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
-		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "inbox.json")), new Settings { DataDir = dir });
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "inbox-device" }, { "platformId", "android" } }, null);
-		JsonObject Batch(string method, JsonObject args)
-		{
-			JsonObject top = new JsonObject
-			{
-				["Userid"] = account["platformUserId"].DeepClone(),
-				["AuthHash"] = account["authHash"].DeepClone(),
-				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = method, ["Args"] = args } } }
-			};
-			JsonObject body = JsonNode.Parse(Protocol.Framed(services.Batch(top, false), top, services.Key))["b"] as JsonObject;
-			return body["CallResponses"][0] as JsonObject;
-		}
-
+		System.Func<string, JsonObject, JsonObject> Batch = ServerSession("inbox.json");
 		Batch("InitUser", new JsonObject());
 		JsonObject bonus = Batch("ClaimDailyBonus", new JsonObject());
 		Assert.Equal(2, (bonus["NewMessages"] as JsonArray).Count);
@@ -128,5 +168,38 @@ public class InboxTests
 
 		JsonObject login = Batch("InitUser", new JsonObject());
 		Assert.Equal(1250, (double)login["Data"]["player"]["Wallet"]["e_resource_coin"]);
+	}
+
+	/// <summary>The server tops up the refilled resource as the client does, so the next login holds it.</summary>
+	[Fact]
+	public void TheServerKeepsWhatARefillClaimGave()
+	{
+		System.Func<string, JsonObject, JsonObject> batch = ServerSession("refill.json");
+		batch("InitUser", new JsonObject());
+		Assert.Null(batch("ClaimResourceRefillInboxItem", new JsonObject { ["messageId"] = "msg_refill" })["Data"]["errorCode"]);
+		Assert.Equal(3000, (double)batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"]["e_resource_food"]);
+		Assert.Equal(1, (int)batch("ClaimResourceRefillInboxItem", new JsonObject { ["messageId"] = "msg_refill" })["Data"]["errorCode"]);
+	}
+
+	/// <summary>
+	/// A new account on a server stand-in of its own (its new player from the file under tests/Data): each call sent
+	/// as a batch of one, answered as the client reads it (the call's response, Data and what travels beside it).
+	/// </summary>
+	internal static System.Func<string, JsonObject, JsonObject> ServerSession(string newPlayer)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
+		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", newPlayer)), new Settings { DataDir = dir });
+		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "test-device" }, { "platformId", "android" } }, null);
+		return (method, args) =>
+		{
+			JsonObject top = new JsonObject
+			{
+				["Userid"] = account["platformUserId"].DeepClone(),
+				["AuthHash"] = account["authHash"].DeepClone(),
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = method, ["Args"] = args } } }
+			};
+			JsonObject body = JsonNode.Parse(Protocol.Framed(services.Batch(top, false), top, services.Key))["b"] as JsonObject;
+			return body["CallResponses"][0] as JsonObject;
+		};
 	}
 }
