@@ -176,6 +176,36 @@ namespace GameServer
 			return new JsonObject();
 		}
 
+		/// <summary>
+		/// ExcavateFixtureTransaction: the debris leaves the town, its cost paid and its reward (its template's
+		/// OnComplete GrantResource triggers) given.
+		/// </summary>
+		[Answers("MapService/ExcavateFixture")]
+		private JsonObject ExcavateFixture(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			string template = fixture == null ? "" : Protocol.Text(fixture, "Name");
+			JsonObject excavate = TownTemplates.Component(template, "Excavate");
+			if (excavate == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No debris " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			Dictionary<string, double> amounts = TownTemplates.Consumed(excavate, "ExcavateRequirements", "Excavate");
+			JsonArray triggers = TownTemplates.Component(template, "Trigger")?["OnComplete"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode node in triggers)
+			{
+				if (Protocol.Text(node as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text(node as JsonObject, "ActionKey");
+					amounts[resource] = (amounts.ContainsKey(resource) ? amounts[resource] : 0) - TownTemplates.Number(node as JsonObject, "ActionQuantity");
+				}
+			}
+			Spend(call, amounts);
+			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
+			return new JsonObject();
+		}
+
 		/// <summary>DestroyBuildingTransaction: the fixture leaves the town.</summary>
 		[Answers("MapService/DestroyBuilding")]
 		private JsonObject DestroyBuilding(Call call)

@@ -49,6 +49,15 @@ public class TownServerTests
 		Assert.Equal(45, (double)state["player"]["Wallet"]["e_resource_premium"]);
 		Assert.Equal(5, (double)state["player"]["Counters"]["ArmyMax"]);
 
+		// Debris cleared: gone from the town, its cost paid and its reward given.
+		Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_debris_rock_01", ["entityId"] = "rock", ["tileX"] = 50, ["tileY"] = -4 });
+		Assert.Null(Call(services, account, "MapService/ExcavateFixture", new JsonObject { ["entityId"] = "rock" })["errorCode"]);
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.Null(state["map"]["Fixtures"]["rock"]);
+		Assert.Equal(650, (double)state["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(120, (double)state["player"]["Wallet"]["e_resource_upgradematerials"]);
+		Assert.NotNull(Call(services, account, "MapService/ExcavateFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
+
 		// A building the templates lack is refused.
 		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
 	}
