@@ -206,6 +206,22 @@ namespace GameServer
 			return new JsonObject();
 		}
 
+		/// <summary>BlessFixtureTransaction: the blessing paid for and begun now (BlessComponent.BeginBless).</summary>
+		[Answers("MapService/BlessFixture")]
+		private JsonObject BlessFixture(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			JsonObject bless = fixture == null ? null : TownTemplates.Component(Protocol.Text(fixture, "Name"), "Bless");
+			if (bless == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No blessing for " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			Spend(call, TownTemplates.Consumed(bless, "Requirements", "Bless"));
+			persistent["Blessing"] = new JsonObject { ["BlessBeginTime"] = call.Now / 1000.0 };
+			return new JsonObject();
+		}
+
 		/// <summary>DestroyBuildingTransaction: the fixture leaves the town.</summary>
 		[Answers("MapService/DestroyBuilding")]
 		private JsonObject DestroyBuilding(Call call)

@@ -58,6 +58,13 @@ public class TownServerTests
 		Assert.Equal(120, (double)state["player"]["Wallet"]["e_resource_upgradematerials"]);
 		Assert.NotNull(Call(services, account, "MapService/ExcavateFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
 
+		// A shrine blessed: its charm paid, its blessing begun now.
+		Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_shrine_01", ["entityId"] = "shrine", ["tileX"] = 62, ["tileY"] = 3 });
+		Assert.Null(Call(services, account, "MapService/BlessFixture", new JsonObject { ["entityId"] = "shrine" })["errorCode"]);
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.InRange((double)state["map"]["Fixtures"]["shrine"]["PersistentData"]["Blessing"]["BlessBeginTime"], before, before + 5);
+		Assert.NotNull(Call(services, account, "MapService/BlessFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
+
 		// A building the templates lack is refused.
 		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
 	}
