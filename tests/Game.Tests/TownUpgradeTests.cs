@@ -42,6 +42,19 @@ public class TownUpgradeTests
 		Assert.Contains("PremiumLabel: 45", rushed);
 		Assert.Contains("FlyupText(Clone)/Text: Garrison is now level 2!", rushed);
 		Assert.Equal(15, GameState.Player.GetCounterValue("ArmyMax"));
+
+		// The garrison's info shows the next level's troop slots.
+		Match upgraded = Regex.Match(rushed, @"fixture fixture_garrison \(e_building_armysize_02\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(upgraded.Groups[1].Value), float.Parse(upgraded.Groups[2].Value)));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		host.RunSeconds(1f);
+		string info = host.Show();
+		Assert.Contains("GarrisonInfoPopup(Clone)/Title: Garrison", info);
+		Assert.Contains("GarrisonInfoPopup(Clone)/TroopLabel: Troop slots: 15", info);
+		Assert.True(host.Tap(Hud + "GarrisonInfoPopup(Clone)/CloseButton"));
+		host.RunSeconds(1f);
+		Assert.DoesNotContain("GarrisonInfoPopup", host.Show());
 		host.Quit();
 	}
 }
