@@ -88,4 +88,22 @@ public class TownBuildRuleTests
 		Assert.Contains("You have built all the Garrison you can.", host.Show());
 		host.Quit();
 	}
+
+	[Fact]
+	public void TooLittleGoldForAGarrisonOpensTheGamesOutOfResourcePopup()
+	{
+		GameHost host = TestGame.StartInTown("poor.json");
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/HUD(Clone)/BuildButton"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/BuildPopup(Clone)/Buildings/Grid/Shop_e_building_armysize_00"));
+		host.RunSeconds(1f);
+		string shortfall = host.Show();
+		Assert.Contains("(OutOfResourcePopupBehavior)", shortfall);
+		// The 100 gold missing, and its price in gems.
+		Assert.Contains("OutOfResourcePopup(Clone)/Resource1/Label: 100", shortfall);
+		Assert.Contains("OutOfResourcePopup(Clone)/BuyButton/CostLabel: 2", shortfall);
+		Assert.DoesNotContain("PurchaseMenuRoot", shortfall);
+		Assert.Contains("CoinLabel: 100", shortfall);
+		host.Quit();
+	}
 }
