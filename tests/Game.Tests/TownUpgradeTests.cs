@@ -57,4 +57,39 @@ public class TownUpgradeTests
 		Assert.DoesNotContain("GarrisonInfoPopup", host.Show());
 		host.Quit();
 	}
+
+	[Fact]
+	public void WithTheOnlyBuilderBusyASecondUpgradeOffersToRushTheFirst()
+	{
+		GameHost host = TestGame.StartInTown("upgrade.json");
+		Match garrison = Regex.Match(host.Show(), @"fixture fixture_garrison \(e_building_armysize_01\) at (\d+) (\d+)");
+		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(garrison.Groups[1].Value), float.Parse(garrison.Groups[2].Value)));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "GarrisonUpgradePopup(Clone)/UpgradeButton"));
+		host.RunSeconds(1f);
+
+		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "GuildHallUpgradePopup(Clone)/UpgradeButton"));
+		host.RunSeconds(1f);
+		string busy = host.Show();
+		Assert.Contains("UpsellRushPopup(Clone)/TitleLabel: All builders are busy", busy);
+		Assert.Contains("UpsellRushPopup(Clone)/BodyLabel: Finish the Garrison now to free a builder for the Guild Hall?", busy);
+		Assert.Contains("CoinLabel: 900", busy);
+
+		// Its button rushes the garrison and the guild hall's upgrade starts.
+		Assert.True(host.Tap(Hud + "UpsellRushPopup(Clone)/Button1"));
+		host.RunSeconds(2f);
+		string started = host.Show();
+		Assert.Contains("fixture fixture_garrison (e_building_armysize_02)", started);
+		Assert.Contains("PremiumLabel: 45", started);
+		Assert.Contains("CoinLabel: 600", started);
+		Assert.True(GameState.Map.Fixtures["fixture_guildhall"].Upgrade.IsUpgrading());
+		host.Quit();
+	}
 }
