@@ -1,7 +1,7 @@
 // Stands in for the game's server: the town's calls (MapService): a building placed, its upgrade (or
-// construction) started, completed, rushed or cancelled, a building destroyed. The client reads nothing back; the
-// player's map and wallet are kept as the client left them, so that the next InitUser and other players' views of
-// the town show them.
+// construction) started, completed, rushed or cancelled, debris excavated, a shrine blessed, a building destroyed.
+// The client reads nothing back; the player's map, wallet and counters are kept as the client left them, so that
+// the next InitUser and other players' views of the town show them.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
