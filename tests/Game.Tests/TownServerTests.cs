@@ -65,6 +65,15 @@ public class TownServerTests
 		Assert.InRange((double)state["map"]["Fixtures"]["shrine"]["PersistentData"]["Blessing"]["BlessBeginTime"], before, before + 5);
 		Assert.NotNull(Call(services, account, "MapService/BlessFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
 
+		// A guild hall upgrade cancelled gives half its gold back; a destroyed building leaves the town.
+		Call(services, account, "MapService/StartUpgradeFixture", new JsonObject { ["entityId"] = "fixture_guildhall" });
+		Assert.Null(Call(services, account, "MapService/CancelUpgrade", new JsonObject { ["entityId"] = "fixture_guildhall" })["errorCode"]);
+		Assert.Null(Call(services, account, "MapService/DestroyBuilding", new JsonObject { ["entityId"] = "shrine" })["errorCode"]);
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.Equal(500, (double)state["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(0, TownTemplates.Number(state["map"]["Fixtures"]["fixture_guildhall"]["PersistentData"]["Upgrade"] as JsonObject, "UpgradeCompleteTime"));
+		Assert.Null(state["map"]["Fixtures"]["shrine"]);
+
 		// A building the templates lack is refused.
 		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
 	}
