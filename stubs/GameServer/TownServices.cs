@@ -1,7 +1,7 @@
 // Stands in for the game's server: the town's calls (MapService): a building placed, its upgrade (or
-// construction) started, completed, rushed or cancelled, a building destroyed. The client reads nothing back; the
-// player's map and wallet are kept as the client left them, so that the next InitUser and other players' views of
-// the town show them.
+// construction) started, completed, rushed or cancelled, debris excavated, a shrine blessed, a building destroyed.
+// The client reads nothing back; the player's map, wallet and counters are kept as the client left them, so that
+// the next InitUser and other players' views of the town show them.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -173,6 +173,52 @@ namespace GameServer
 			}
 			Spend(call, refund);
 			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// ExcavateFixtureTransaction: the debris leaves the town, its cost paid and its reward (its template's
+		/// OnComplete GrantResource triggers) given.
+		/// </summary>
+		[Answers("MapService/ExcavateFixture")]
+		private JsonObject ExcavateFixture(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			string template = fixture == null ? "" : Protocol.Text(fixture, "Name");
+			JsonObject excavate = TownTemplates.Component(template, "Excavate");
+			if (excavate == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No debris " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			Dictionary<string, double> amounts = TownTemplates.Consumed(excavate, "ExcavateRequirements", "Excavate");
+			JsonArray triggers = TownTemplates.Component(template, "Trigger")?["OnComplete"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode node in triggers)
+			{
+				if (Protocol.Text(node as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text(node as JsonObject, "ActionKey");
+					amounts[resource] = (amounts.ContainsKey(resource) ? amounts[resource] : 0) - TownTemplates.Number(node as JsonObject, "ActionQuantity");
+				}
+			}
+			Spend(call, amounts);
+			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
+			return new JsonObject();
+		}
+
+		/// <summary>BlessFixtureTransaction: the blessing paid for and begun now (BlessComponent.BeginBless).</summary>
+		[Answers("MapService/BlessFixture")]
+		private JsonObject BlessFixture(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			JsonObject bless = fixture == null ? null : TownTemplates.Component(Protocol.Text(fixture, "Name"), "Bless");
+			if (bless == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No blessing for " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			Spend(call, TownTemplates.Consumed(bless, "Requirements", "Bless"));
+			persistent["Blessing"] = new JsonObject { ["BlessBeginTime"] = call.Now / 1000.0 };
 			return new JsonObject();
 		}
 

@@ -49,6 +49,31 @@ public class TownServerTests
 		Assert.Equal(45, (double)state["player"]["Wallet"]["e_resource_premium"]);
 		Assert.Equal(5, (double)state["player"]["Counters"]["ArmyMax"]);
 
+		// Debris cleared: gone from the town, its cost paid and its reward given.
+		Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_debris_rock_01", ["entityId"] = "rock", ["tileX"] = 50, ["tileY"] = -4 });
+		Assert.Null(Call(services, account, "MapService/ExcavateFixture", new JsonObject { ["entityId"] = "rock" })["errorCode"]);
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.Null(state["map"]["Fixtures"]["rock"]);
+		Assert.Equal(650, (double)state["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(120, (double)state["player"]["Wallet"]["e_resource_upgradematerials"]);
+		Assert.NotNull(Call(services, account, "MapService/ExcavateFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
+
+		// A shrine blessed: its charm paid, its blessing begun now.
+		Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_shrine_01", ["entityId"] = "shrine", ["tileX"] = 62, ["tileY"] = 3 });
+		Assert.Null(Call(services, account, "MapService/BlessFixture", new JsonObject { ["entityId"] = "shrine" })["errorCode"]);
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.InRange((double)state["map"]["Fixtures"]["shrine"]["PersistentData"]["Blessing"]["BlessBeginTime"], before, before + 5);
+		Assert.NotNull(Call(services, account, "MapService/BlessFixture", new JsonObject { ["entityId"] = "garrison" })["errorCode"]);
+
+		// A guild hall upgrade cancelled gives half its gold back; a destroyed building leaves the town.
+		Call(services, account, "MapService/StartUpgradeFixture", new JsonObject { ["entityId"] = "fixture_guildhall" });
+		Assert.Null(Call(services, account, "MapService/CancelUpgrade", new JsonObject { ["entityId"] = "fixture_guildhall" })["errorCode"]);
+		Assert.Null(Call(services, account, "MapService/DestroyBuilding", new JsonObject { ["entityId"] = "shrine" })["errorCode"]);
+		state = Call(services, account, "UserService/InitUser", new JsonObject());
+		Assert.Equal(500, (double)state["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(0, TownTemplates.Number(state["map"]["Fixtures"]["fixture_guildhall"]["PersistentData"]["Upgrade"] as JsonObject, "UpgradeCompleteTime"));
+		Assert.Null(state["map"]["Fixtures"]["shrine"]);
+
 		// A building the templates lack is refused.
 		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
 	}
