@@ -1,5 +1,5 @@
-// Stands in for the game's server: the resource calls (harvesting a producer, buying a refill), computed from the player's
-// wallet, the fixture's state and the game's templates (GameTemplates).
+// Stands in for the game's server: the resource calls (harvesting a producer, buying a refill or a missing amount, the
+// cauldron's brews), computed from the player's wallet, the fixture's state and the game's templates (GameTemplates).
 using System;
 using System.Text.Json.Nodes;
 
@@ -73,6 +73,120 @@ namespace GameServer
 			wallet[resource] = Math.Min(WalletValue(call.Player, resource) + amount, Capacity(call.Player, resource));
 			Console.WriteLine("refill " + entityId + ": " + amount + " " + resource + " for " + cost + " premium");
 			return new JsonObject { ["success"] = true };
+		}
+
+		/// <summary>
+		/// ExchangeCurrencyTransaction (OutOfResourcePopupBehavior: the missing amount of a resource bought with premium):
+		/// targetCurrencyAmount of targetCurrency for its premium price, as the popup charged it.
+		/// </summary>
+		[Answers("UserService/ExchangeCurrency")]
+		private JsonObject ExchangeCurrency(Call call)
+		{
+			string resource = Protocol.Text(call.Args, "targetCurrency");
+			double amount = GameTemplates.Number(call.Args, "targetCurrencyAmount");
+			JsonObject component = GameTemplates.Component(resource, "Resource");
+			if (component == null || amount <= 0)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Nothing to exchange for " + resource, false);
+			}
+			double cost = Math.Ceiling(Math.Abs(GameTemplates.Number(component, "PremiumConversionRate") * amount));
+			double premium = WalletValue(call.Player, "e_resource_premium");
+			if (premium < cost || WalletValue(call.Player, resource) + amount > Capacity(call.Player, resource))
+			{
+				return Error(ERROR_OPERATION_FAILED, amount + " " + resource + " for " + cost + " premium refused", false);
+			}
+			JsonObject wallet = Child(call.Player, "Wallet");
+			wallet["e_resource_premium"] = premium - cost;
+			wallet[resource] = WalletValue(call.Player, resource) + amount;
+			Console.WriteLine("exchange: " + amount + " " + resource + " for " + cost + " premium");
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// CauldronStartTransaction: the recipe ("producing", a template whose Shop names its Purchase costs) is paid
+		/// and brews from now on.
+		/// </summary>
+		[Answers("CauldronService/StartProcessing")]
+		private JsonObject StartProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			string producing = Protocol.Text(call.Args, "producing");
+			JsonObject shop = GameTemplates.Component(producing, "Shop");
+			if (cauldron == null || shop == null || Protocol.Text(cauldron, "CurrentlyProducing") != "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot brew " + producing, false);
+			}
+			JsonArray costs = (shop["ShopRequirements"] as JsonObject)?["Purchase"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode cost in costs)
+			{
+				string resource = Protocol.Text(cost as JsonObject, "CounterName");
+				if (WalletValue(call.Player, resource) < GameTemplates.Number(cost as JsonObject, "Value"))
+				{
+					return Error(ERROR_OPERATION_FAILED, "Too little " + resource + " to brew " + producing, false);
+				}
+			}
+			foreach (JsonNode cost in costs)
+			{
+				string resource = Protocol.Text(cost as JsonObject, "CounterName");
+				Child(call.Player, "Wallet")[resource] = WalletValue(call.Player, resource) - GameTemplates.Number(cost as JsonObject, "Value");
+			}
+			cauldron["CurrentlyProducing"] = producing;
+			cauldron["ProductionStart"] = call.Now / 1000d;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// CauldronClaimTransaction: a finished brew's OnClaim grants go to the wallet (up to each resource's capacity)
+		/// and the cauldron is idle again.
+		/// </summary>
+		[Answers("CauldronService/ClaimProcessing")]
+		private JsonObject ClaimProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			string producing = cauldron != null ? Protocol.Text(cauldron, "CurrentlyProducing") : "";
+			JsonObject shop = producing != "" ? GameTemplates.Component(producing, "Shop") : null;
+			if (shop == null || GameTemplates.Number(cauldron, "ProductionStart") + GameTemplates.Number(shop, "ProcessTime") > call.Now / 1000d + 1)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No finished brew", false);
+			}
+			JsonArray grants = GameTemplates.Component(producing, "Trigger")?["OnClaim"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode grant in grants)
+			{
+				if (Protocol.Text(grant as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text(grant as JsonObject, "ActionKey");
+					double value = WalletValue(call.Player, resource) + GameTemplates.Number(grant as JsonObject, "ActionQuantity");
+					Child(call.Player, "Wallet")[resource] = Math.Min(value, Capacity(call.Player, resource));
+				}
+			}
+			cauldron["CurrentlyProducing"] = null;
+			cauldron["ProductionStart"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>CauldronCancelTransaction: the cauldron is idle again (CauldronInteraction.CancelProduction refunds nothing).</summary>
+		[Answers("CauldronService/CancelProcessing")]
+		private JsonObject CancelProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			if (cauldron == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No cauldron " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			cauldron["CurrentlyProducing"] = null;
+			cauldron["ProductionStart"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>The Cauldron state of the fixture the call names (null when it is no cauldron).</summary>
+		private static JsonObject CauldronData(Call call)
+		{
+			JsonObject fixture = (call.Map["Fixtures"] as JsonObject)?[Protocol.Text(call.Args, "entityId")] as JsonObject;
+			if (fixture == null || GameTemplates.Component(Protocol.Text(fixture, "Name"), "Cauldron") == null)
+			{
+				return null;
+			}
+			return Child(Child(fixture, "PersistentData"), "Cauldron");
 		}
 
 		/// <summary>The player's amount of a wallet resource (its template's InitialValue until the wallet holds it).</summary>

@@ -98,6 +98,64 @@ public class ResourceTests
 		host.Quit();
 	}
 
+	/// <summary>Selects the cauldron and opens its recipes with its Brew button.</summary>
+	static void OpenCauldron(GameHost host)
+	{
+		TouchFixture(host, "fixture_cauldron");
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextCauldron"), host.Show());
+		host.RunSeconds(0.5f);
+	}
+
+	const string Recipes = "UI Roots/UI Root (HUD)/CauldronShopPopup(Clone)/ScrollPanel/";
+
+	[Fact]
+	public void TheCauldronBrewsFoodFromGoldAndATouchCollectsIt()
+	{
+		GameHost host = TestGame.StartInTown("cauldron.json");
+		OpenCauldron(host);
+		Assert.Contains(Recipes + "Cauldron_e_cauldron_food_01/ItemName: Pot of Stew", host.Show());
+		Assert.Contains(Recipes + "Cauldron_e_cauldron_food_01/LineItem1/Text: 500", host.Show());
+
+		// 500 gold pay for the brew, which takes 20 seconds.
+		Assert.True(host.Tap(Recipes + "Cauldron_e_cauldron_food_01"));
+		host.RunSeconds(1f);
+		Assert.Contains(Hud + "CoinLabel: 500", host.Show());
+		Assert.Contains("ChicGuitarPick(Clone)/TimerText:", host.Show());
+
+		// Once brewed, a touch collects its 1,000 food.
+		host.RunSeconds(20f);
+		TouchFixture(host, "fixture_cauldron");
+		host.RunSeconds(0.3f);
+		Assert.Contains("GameboardFlyupText(Clone)/Text: 1000", host.Show());
+		Assert.Equal(1500, GameState.Player.GetResourceValue("e_resource_food"));
+		host.Quit();
+	}
+
+	[Fact]
+	public void TooLittleGoldForABrewIsBoughtWithGemsAndTheBrewStarts()
+	{
+		GameHost host = TestGame.StartInTown("cauldron.json");
+		OpenCauldron(host);
+
+		// The bigger brew costs 1,500 gold: the missing 500 are offered for 10 gems (50 gold a gem).
+		Assert.True(host.Tap(Recipes + "Cauldron_e_cauldron_food_02"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("(OutOfResourcePopupBehavior)", host.Show());
+		Assert.Contains("OutOfResourcePopup(Clone)/HeaderLabel: Not enough Gold", host.Show());
+		Assert.Contains("OutOfResourcePopup(Clone)/Resource1/Label: 500", host.Show());
+		Assert.Contains("OutOfResourcePopup(Clone)/BuyButton/CostLabel: 10", host.Show());
+
+		// Buying them retries the brew: all 1,500 gold go into it.
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/OutOfResourcePopup(Clone)/BuyButton"));
+		host.RunSeconds(1.5f);
+		Assert.DoesNotContain("popup:", host.Show());
+		Assert.Contains(Hud + "CoinLabel: 0", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 40", host.Show());
+		Assert.Equal("e_cauldron_food_02", GameState.Map.Fixtures["fixture_cauldron"].Cauldron.CurrentlyProducing);
+		host.Quit();
+	}
+
 	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
 	class Server
 	{
@@ -122,7 +180,7 @@ public class ResourceTests
 			{
 				["Userid"] = UserId,
 				["AuthHash"] = authHash,
-				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args } } }
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args.DeepClone() } } }
 			};
 			return (JsonObject)Services.Batch(top, false)["CallResponses"][0]["Data"];
 		}
@@ -173,5 +231,29 @@ public class ResourceTests
 		Assert.NotNull(server.Call("ShopService", "VerifyResourceRefillPurchase", new JsonObject { ["entityId"] = "e_resource_coin_refill_full" })["errorCode"]);
 		Assert.Equal(1500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
 		Assert.Equal(40, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+	}
+
+	[Fact]
+	public void TheServerChargesABrewHandsOutAFinishedOneAndRefusesTheRest()
+	{
+		Server server = new Server("cauldron.json");
+		JsonObject cauldron = new JsonObject { ["entityId"] = "fixture_cauldron" };
+
+		// The bigger brew's 1,500 gold are more than the 1,000 held.
+		Assert.NotNull(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_02" })["errorCode"]);
+		Assert.Null(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_01" })["errorCode"]);
+		Assert.Equal(500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+
+		// Not brewed yet: nothing to claim. A cancel empties the cauldron without a refund.
+		Assert.NotNull(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
+		Assert.Null(server.Call("CauldronService", "CancelProcessing", cauldron)["errorCode"]);
+		Assert.Null(server.Fixture("fixture_cauldron")["PersistentData"]["Cauldron"]["CurrentlyProducing"]);
+
+		// A brew started 20 seconds ago is done: its food is claimed.
+		Assert.Null(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_01" })["errorCode"]);
+		server.Fixture("fixture_cauldron")["PersistentData"]["Cauldron"]["ProductionStart"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000d - 21;
+		Assert.Null(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
+		Assert.Equal(1500, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
+		Assert.Equal(0, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
 	}
 }
