@@ -103,6 +103,62 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// CurrencyExchangeTransaction (CurrencyExchangePopupBehaviour): targetCurrencyAmount of targetCurrency bought with
+		/// currencyToPurchaseWith at the price of the game's e_master_currency_exchange_rates table.
+		/// </summary>
+		[Answers("UserService/ExchangeNonPremiumCurrency")]
+		private JsonObject ExchangeNonPremiumCurrency(Call call)
+		{
+			string target = Protocol.Text(call.Args, "targetCurrency");
+			string paying = Protocol.Text(call.Args, "currencyToPurchaseWith");
+			double amount = GameTemplates.Number(call.Args, "targetCurrencyAmount");
+			JsonObject table = (GameTemplates.Component("e_master_currency_exchange_rates", "MasterTuning")?["ExchangeRates"] as JsonObject)?[target] as JsonObject;
+			JsonObject rates = table?[paying] as JsonObject;
+			if (rates == null || amount <= 0)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No exchange of " + paying + " for " + target, false);
+			}
+			double cost = ExchangePrice(rates, amount);
+			if (WalletValue(call.Player, paying) < cost)
+			{
+				return Error(ERROR_OPERATION_FAILED, amount + " " + target + " cost " + cost + " " + paying + ", more than the player has", false);
+			}
+			JsonObject wallet = Child(call.Player, "Wallet");
+			wallet[paying] = WalletValue(call.Player, paying) - cost;
+			wallet[target] = Math.Min(WalletValue(call.Player, target) + amount, Capacity(call.Player, target));
+			Console.WriteLine("exchange: " + amount + " " + target + " for " + cost + " " + paying);
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// The price of an amount in a table of {amount: price} breakpoints, as CurrencyExchangeManager computes it: a
+		/// listed amount its price, below the first the first price, between two the line through them, past the last
+		/// the last ratio (rounded down).
+		/// </summary>
+		public static double ExchangePrice(JsonObject rates, double amount)
+		{
+			double lastAmount = 0, lastPrice = 0;
+			bool first = true;
+			foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> rate in rates)
+			{
+				double at = double.Parse(rate.Key, System.Globalization.CultureInfo.InvariantCulture);
+				double price = GameTemplates.Number(rates, rate.Key);
+				if (at == amount)
+				{
+					return price;
+				}
+				if (at > amount)
+				{
+					return first ? price : Math.Floor((amount - lastAmount) / ((at - lastAmount) / (price - lastPrice)) + lastPrice);
+				}
+				lastAmount = at;
+				lastPrice = price;
+				first = false;
+			}
+			return first ? 0 : Math.Floor(amount / (lastAmount / lastPrice));
+		}
+
+		/// <summary>
 		/// CauldronStartTransaction: the recipe ("producing", a template whose Shop names its Purchase costs) is paid
 		/// and brews from now on.
 		/// </summary>

@@ -156,6 +156,33 @@ public class ResourceTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void TheCurrencyExchangeSellsFoodForGemsAndTooFewGemsEndInTheOutOfPremiumPopup()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		const string Popup = "UI Roots/UI Root (HUD)/CurrencyExchangePopup(Clone)/";
+
+		// The exchange as the developer panel opens it (DeveloperPopup.CurrencyExchange): 100 food for 2 gems.
+		Assert.True(ServiceLocator.UIManager.ExchangeCurrency("e_resource_food", 100, null, null));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Popup + "TitleLabel: Get Food", host.Show());
+		Assert.Contains(Popup + "PurchaseButton/Quantity: 2", host.Show());
+		Assert.True(host.Tap(Popup + "PurchaseButton"));
+		host.RunSeconds(1.5f);
+		Assert.Contains(Hud + "FoodLabel: 600/5000", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 48", host.Show());
+
+		// 2,600 food cost 52 gems, 4 more than are left.
+		Assert.True(ServiceLocator.UIManager.ExchangeCurrency("e_resource_food", 2600, null, null));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Popup + "PurchaseButton/Quantity: 52", host.Show());
+		Assert.True(host.Tap(Popup + "PurchaseButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("OutOfPremiumPopup(Clone)/TitleLabel: Not enough gems", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 48", host.Show());
+		host.Quit();
+	}
+
 	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
 	class Server
 	{
@@ -255,5 +282,23 @@ public class ResourceTests
 		Assert.Null(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
 		Assert.Equal(1500, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
 		Assert.Equal(0, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+	}
+
+	[Fact]
+	public void TheServerPricesAnExchangeByTheGamesTable()
+	{
+		Server server = new Server("town.json");
+		JsonObject rates = new JsonObject { ["100"] = 2, ["1000"] = 20 };
+		// Listed, below the first, between two (rounded down) and past the last amount.
+		Assert.Equal(2, Services.ExchangePrice(rates, 100));
+		Assert.Equal(2, Services.ExchangePrice(rates, 10));
+		Assert.Equal(11, Services.ExchangePrice(rates, 550));
+		Assert.Equal(52, Services.ExchangePrice(rates, 2600));
+
+		Assert.Null(server.Call("UserService", "ExchangeNonPremiumCurrency", new JsonObject { ["targetCurrency"] = "e_resource_food", ["targetCurrencyAmount"] = 100, ["currencyToPurchaseWith"] = "e_resource_premium" })["errorCode"]);
+		Assert.Equal(600, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
+		Assert.Equal(48, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+		Assert.NotNull(server.Call("UserService", "ExchangeNonPremiumCurrency", new JsonObject { ["targetCurrency"] = "e_resource_food", ["targetCurrencyAmount"] = 2600, ["currencyToPurchaseWith"] = "e_resource_premium" })["errorCode"]);
+		Assert.Equal(48, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
 	}
 }
