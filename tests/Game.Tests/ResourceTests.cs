@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -300,5 +301,39 @@ public class ResourceTests
 		Assert.Equal(48, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
 		Assert.NotNull(server.Call("UserService", "ExchangeNonPremiumCurrency", new JsonObject { ["targetCurrency"] = "e_resource_food", ["targetCurrencyAmount"] = 2600, ["currencyToPurchaseWith"] = "e_resource_premium" })["errorCode"]);
 		Assert.Equal(48, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+	}
+}
+
+/// <summary>Energy and battle energy regain a point each regeneration time, as Player.GetResourceValue computes it.</summary>
+public class EnergyRegenTests : GameTest
+{
+	static Player PlayerWith(double energy, double energyTicker, double pvpEnergy, double pvpTicker, double energyRegen = 0)
+	{
+		Dictionary<string, object> wallet = new Dictionary<string, object> { { "e_resource_energy", energy }, { "e_resource_pvp_energy", pvpEnergy }, { "e_resource_energy_regen", energyRegen } };
+		Dictionary<string, object> tickers = new Dictionary<string, object> { { "e_resource_energy", energyTicker }, { "e_resource_pvp_energy", pvpTicker } };
+		return TestGame.LoadPlayer(new Dictionary<string, object> { { "player", new Dictionary<string, object> { { "Wallet", wallet }, { "Tickers", tickers } } } });
+	}
+
+	[Fact]
+	public void EnergyRegainsAPointEachRegenTimeUpToItsCapacity()
+	{
+		double now = ServiceLocator.time.projectedServerTimeInMilliseconds;
+		// 650 s at a point each 300 s: 2 points, and the next one 250 s away (the ticker moves on by 600 s).
+		// Battle energy, a point each 600 s, stops at its capacity of 5 however long it waited.
+		Player player = PlayerWith(3, now - 650000, 4, now - 3600000);
+
+		Assert.Equal(5, player.GetResourceValue("e_resource_energy"));
+		Assert.Equal(now - 50000, player.Tickers["e_resource_energy"], 0);
+		Assert.Equal(5, player.GetResourceValue("e_resource_pvp_energy"));
+	}
+
+	[Fact]
+	public void TheRegenResourceShortensEachPoint()
+	{
+		double now = ServiceLocator.time.projectedServerTimeInMilliseconds;
+		// 100 s off the 300 s: 650 s give 3 points.
+		Player player = PlayerWith(3, now - 650000, 5, now, 100);
+
+		Assert.Equal(6, player.GetResourceValue("e_resource_energy"));
 	}
 }
