@@ -130,6 +130,16 @@ public class ResourceTests
 		host.RunSeconds(0.3f);
 		Assert.Contains("GameboardFlyupText(Clone)/Text: 1000", host.Show());
 		Assert.Equal(1500, GameState.Player.GetResourceValue("e_resource_food"));
+
+		// Its info: the most food a recipe brews for 1,000 gold.
+		for (int i = 0; i < 2 && !host.Show().Contains("ContextInfo"); i++)
+		{
+			TouchFixture(host, "fixture_cauldron");
+			host.RunSeconds(0.5f);
+		}
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains("CauldronInfoPopup(Clone)/Capacity: Food for 1,000 gold: 2,000", host.Show());
 		host.Quit();
 	}
 
