@@ -220,6 +220,38 @@ namespace GameServer
 			return new JsonObject();
 		}
 
+		/// <summary>
+		/// CauldronRushTransaction: the rest of the brew bought with premium, priced by the game's time table
+		/// (e_master_gem_exchange_rates, free within e_master_tuning's FreeTimeSeconds) as the recipe's Rush requirement
+		/// charges it; the brew is then done (CauldronData.RushProduction).
+		/// </summary>
+		[Answers("CauldronService/RushProcessing")]
+		private JsonObject RushProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			string producing = cauldron != null ? Protocol.Text(cauldron, "CurrentlyProducing") : "";
+			JsonObject shop = producing != "" ? GameTemplates.Component(producing, "Shop") : null;
+			if (shop == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Nothing brewing to rush", false);
+			}
+			double remaining = Math.Floor(GameTemplates.Number(cauldron, "ProductionStart") + GameTemplates.Number(shop, "ProcessTime") - call.Now / 1000d);
+			double cost = 0;
+			if (remaining > GameTemplates.Number(GameTemplates.Component("e_master_tuning", "MasterTuning"), "FreeTimeSeconds"))
+			{
+				JsonObject rates = (GameTemplates.Component("e_master_gem_exchange_rates", "MasterTuning")?["ExchangeRates"] as JsonObject)?["e_resource_time_seconds"] as JsonObject;
+				cost = rates != null ? ExchangePrice(rates, remaining) : 0;
+			}
+			double premium = WalletValue(call.Player, "e_resource_premium");
+			if (premium < cost)
+			{
+				return Error(ERROR_OPERATION_FAILED, "The rush costs " + cost + " premium, the player has " + premium, false);
+			}
+			Child(call.Player, "Wallet")["e_resource_premium"] = premium - cost;
+			cauldron["ProductionStart"] = 1;
+			return new JsonObject();
+		}
+
 		/// <summary>CauldronCancelTransaction: the cauldron is idle again (CauldronInteraction.CancelProduction refunds nothing).</summary>
 		[Answers("CauldronService/CancelProcessing")]
 		private JsonObject CancelProcessing(Call call)

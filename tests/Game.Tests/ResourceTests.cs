@@ -293,6 +293,14 @@ public class ResourceTests
 		Assert.Null(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
 		Assert.Equal(1500, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
 		Assert.Equal(0, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+
+		// A brew rushed with its 20 seconds left costs a gem (the time table's first price) and is done at once.
+		server.Player["Wallet"]["e_resource_coin"] = 500;
+		Assert.Null(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_01" })["errorCode"]);
+		Assert.Null(server.Call("CauldronService", "RushProcessing", cauldron)["errorCode"]);
+		Assert.Equal(49, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+		Assert.Null(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
+		Assert.Equal(2500, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
 	}
 
 	[Fact]
