@@ -1,5 +1,5 @@
-// Stands in for the game's server: the resource calls (harvesting a producer, buying a refill), computed from the player's
-// wallet, the fixture's state and the game's templates (GameTemplates).
+// Stands in for the game's server: the resource calls (harvesting a producer, buying a refill or a missing amount, the
+// cauldron's brews), computed from the player's wallet, the fixture's state and the game's templates (GameTemplates).
 using System;
 using System.Text.Json.Nodes;
 
@@ -73,6 +73,208 @@ namespace GameServer
 			wallet[resource] = Math.Min(WalletValue(call.Player, resource) + amount, Capacity(call.Player, resource));
 			Console.WriteLine("refill " + entityId + ": " + amount + " " + resource + " for " + cost + " premium");
 			return new JsonObject { ["success"] = true };
+		}
+
+		/// <summary>
+		/// ExchangeCurrencyTransaction (OutOfResourcePopupBehavior: the missing amount of a resource bought with premium):
+		/// targetCurrencyAmount of targetCurrency for its premium price, as the popup charged it.
+		/// </summary>
+		[Answers("UserService/ExchangeCurrency")]
+		private JsonObject ExchangeCurrency(Call call)
+		{
+			string resource = Protocol.Text(call.Args, "targetCurrency");
+			double amount = GameTemplates.Number(call.Args, "targetCurrencyAmount");
+			JsonObject component = GameTemplates.Component(resource, "Resource");
+			if (component == null || amount <= 0)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Nothing to exchange for " + resource, false);
+			}
+			double cost = Math.Ceiling(Math.Abs(GameTemplates.Number(component, "PremiumConversionRate") * amount));
+			double premium = WalletValue(call.Player, "e_resource_premium");
+			if (premium < cost || WalletValue(call.Player, resource) + amount > Capacity(call.Player, resource))
+			{
+				return Error(ERROR_OPERATION_FAILED, amount + " " + resource + " for " + cost + " premium refused", false);
+			}
+			JsonObject wallet = Child(call.Player, "Wallet");
+			wallet["e_resource_premium"] = premium - cost;
+			wallet[resource] = WalletValue(call.Player, resource) + amount;
+			Console.WriteLine("exchange: " + amount + " " + resource + " for " + cost + " premium");
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// CurrencyExchangeTransaction (CurrencyExchangePopupBehaviour): targetCurrencyAmount of targetCurrency bought with
+		/// currencyToPurchaseWith at the price of the game's e_master_currency_exchange_rates table.
+		/// </summary>
+		[Answers("UserService/ExchangeNonPremiumCurrency")]
+		private JsonObject ExchangeNonPremiumCurrency(Call call)
+		{
+			string target = Protocol.Text(call.Args, "targetCurrency");
+			string paying = Protocol.Text(call.Args, "currencyToPurchaseWith");
+			double amount = GameTemplates.Number(call.Args, "targetCurrencyAmount");
+			JsonObject table = (GameTemplates.Component("e_master_currency_exchange_rates", "MasterTuning")?["ExchangeRates"] as JsonObject)?[target] as JsonObject;
+			JsonObject rates = table?[paying] as JsonObject;
+			if (rates == null || amount <= 0)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No exchange of " + paying + " for " + target, false);
+			}
+			double cost = ExchangePrice(rates, amount);
+			if (WalletValue(call.Player, paying) < cost)
+			{
+				return Error(ERROR_OPERATION_FAILED, amount + " " + target + " cost " + cost + " " + paying + ", more than the player has", false);
+			}
+			JsonObject wallet = Child(call.Player, "Wallet");
+			wallet[paying] = WalletValue(call.Player, paying) - cost;
+			wallet[target] = Math.Min(WalletValue(call.Player, target) + amount, Capacity(call.Player, target));
+			Console.WriteLine("exchange: " + amount + " " + target + " for " + cost + " " + paying);
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// The price of an amount in a table of {amount: price} breakpoints, as CurrencyExchangeManager computes it: a
+		/// listed amount its price, below the first the first price, between two the line through them, past the last
+		/// the last ratio (rounded down).
+		/// </summary>
+		public static double ExchangePrice(JsonObject rates, double amount)
+		{
+			double lastAmount = 0, lastPrice = 0;
+			bool first = true;
+			foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> rate in rates)
+			{
+				double at = double.Parse(rate.Key, System.Globalization.CultureInfo.InvariantCulture);
+				double price = GameTemplates.Number(rates, rate.Key);
+				if (at == amount)
+				{
+					return price;
+				}
+				if (at > amount)
+				{
+					return first ? price : Math.Floor((amount - lastAmount) / ((at - lastAmount) / (price - lastPrice)) + lastPrice);
+				}
+				lastAmount = at;
+				lastPrice = price;
+				first = false;
+			}
+			return first ? 0 : Math.Floor(amount / (lastAmount / lastPrice));
+		}
+
+		/// <summary>
+		/// CauldronStartTransaction: the recipe ("producing", a template whose Shop names its Purchase costs) is paid
+		/// and brews from now on.
+		/// </summary>
+		[Answers("CauldronService/StartProcessing")]
+		private JsonObject StartProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			string producing = Protocol.Text(call.Args, "producing");
+			JsonObject shop = GameTemplates.Component(producing, "Shop");
+			if (cauldron == null || shop == null || Protocol.Text(cauldron, "CurrentlyProducing") != "")
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot brew " + producing, false);
+			}
+			JsonArray costs = (shop["ShopRequirements"] as JsonObject)?["Purchase"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode cost in costs)
+			{
+				string resource = Protocol.Text(cost as JsonObject, "CounterName");
+				if (WalletValue(call.Player, resource) < GameTemplates.Number(cost as JsonObject, "Value"))
+				{
+					return Error(ERROR_OPERATION_FAILED, "Too little " + resource + " to brew " + producing, false);
+				}
+			}
+			foreach (JsonNode cost in costs)
+			{
+				string resource = Protocol.Text(cost as JsonObject, "CounterName");
+				Child(call.Player, "Wallet")[resource] = WalletValue(call.Player, resource) - GameTemplates.Number(cost as JsonObject, "Value");
+			}
+			cauldron["CurrentlyProducing"] = producing;
+			cauldron["ProductionStart"] = call.Now / 1000d;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// CauldronClaimTransaction: a finished brew's OnClaim grants go to the wallet (up to each resource's capacity)
+		/// and the cauldron is idle again.
+		/// </summary>
+		[Answers("CauldronService/ClaimProcessing")]
+		private JsonObject ClaimProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			string producing = cauldron != null ? Protocol.Text(cauldron, "CurrentlyProducing") : "";
+			JsonObject shop = producing != "" ? GameTemplates.Component(producing, "Shop") : null;
+			if (shop == null || GameTemplates.Number(cauldron, "ProductionStart") + GameTemplates.Number(shop, "ProcessTime") > call.Now / 1000d + 1)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No finished brew", false);
+			}
+			JsonArray grants = GameTemplates.Component(producing, "Trigger")?["OnClaim"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode grant in grants)
+			{
+				if (Protocol.Text(grant as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text(grant as JsonObject, "ActionKey");
+					double value = WalletValue(call.Player, resource) + GameTemplates.Number(grant as JsonObject, "ActionQuantity");
+					Child(call.Player, "Wallet")[resource] = Math.Min(value, Capacity(call.Player, resource));
+				}
+			}
+			cauldron["CurrentlyProducing"] = null;
+			cauldron["ProductionStart"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// CauldronRushTransaction: the rest of the brew bought with premium, priced by the game's time table
+		/// (e_master_gem_exchange_rates, free within e_master_tuning's FreeTimeSeconds) as the recipe's Rush requirement
+		/// charges it; the brew is then done (CauldronData.RushProduction).
+		/// </summary>
+		[Answers("CauldronService/RushProcessing")]
+		private JsonObject RushProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			string producing = cauldron != null ? Protocol.Text(cauldron, "CurrentlyProducing") : "";
+			JsonObject shop = producing != "" ? GameTemplates.Component(producing, "Shop") : null;
+			if (shop == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Nothing brewing to rush", false);
+			}
+			double remaining = Math.Floor(GameTemplates.Number(cauldron, "ProductionStart") + GameTemplates.Number(shop, "ProcessTime") - call.Now / 1000d);
+			double cost = 0;
+			if (remaining > GameTemplates.Number(GameTemplates.Component("e_master_tuning", "MasterTuning"), "FreeTimeSeconds"))
+			{
+				JsonObject rates = (GameTemplates.Component("e_master_gem_exchange_rates", "MasterTuning")?["ExchangeRates"] as JsonObject)?["e_resource_time_seconds"] as JsonObject;
+				cost = rates != null ? ExchangePrice(rates, remaining) : 0;
+			}
+			double premium = WalletValue(call.Player, "e_resource_premium");
+			if (premium < cost)
+			{
+				return Error(ERROR_OPERATION_FAILED, "The rush costs " + cost + " premium, the player has " + premium, false);
+			}
+			Child(call.Player, "Wallet")["e_resource_premium"] = premium - cost;
+			cauldron["ProductionStart"] = 1;
+			return new JsonObject();
+		}
+
+		/// <summary>CauldronCancelTransaction: the cauldron is idle again (CauldronInteraction.CancelProduction refunds nothing).</summary>
+		[Answers("CauldronService/CancelProcessing")]
+		private JsonObject CancelProcessing(Call call)
+		{
+			JsonObject cauldron = CauldronData(call);
+			if (cauldron == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No cauldron " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			cauldron["CurrentlyProducing"] = null;
+			cauldron["ProductionStart"] = 0;
+			return new JsonObject();
+		}
+
+		/// <summary>The Cauldron state of the fixture the call names (null when it is no cauldron).</summary>
+		private static JsonObject CauldronData(Call call)
+		{
+			JsonObject fixture = (call.Map["Fixtures"] as JsonObject)?[Protocol.Text(call.Args, "entityId")] as JsonObject;
+			if (fixture == null || GameTemplates.Component(Protocol.Text(fixture, "Name"), "Cauldron") == null)
+			{
+				return null;
+			}
+			return Child(Child(fixture, "PersistentData"), "Cauldron");
 		}
 
 		/// <summary>The player's amount of a wallet resource (its template's InitialValue until the wallet holds it).</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -98,6 +99,101 @@ public class ResourceTests
 		host.Quit();
 	}
 
+	/// <summary>Selects the cauldron and opens its recipes with its Brew button.</summary>
+	static void OpenCauldron(GameHost host)
+	{
+		TouchFixture(host, "fixture_cauldron");
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextCauldron"), host.Show());
+		host.RunSeconds(0.5f);
+	}
+
+	const string Recipes = "UI Roots/UI Root (HUD)/CauldronShopPopup(Clone)/ScrollPanel/";
+
+	[Fact]
+	public void TheCauldronBrewsFoodFromGoldAndATouchCollectsIt()
+	{
+		GameHost host = TestGame.StartInTown("cauldron.json");
+		OpenCauldron(host);
+		Assert.Contains(Recipes + "Cauldron_e_cauldron_food_01/ItemName: Pot of Stew", host.Show());
+		Assert.Contains(Recipes + "Cauldron_e_cauldron_food_01/LineItem1/Text: 500", host.Show());
+
+		// 500 gold pay for the brew, which takes 20 seconds.
+		Assert.True(host.Tap(Recipes + "Cauldron_e_cauldron_food_01"));
+		host.RunSeconds(1f);
+		Assert.Contains(Hud + "CoinLabel: 500", host.Show());
+		Assert.Contains("ChicGuitarPick(Clone)/TimerText:", host.Show());
+
+		// Once brewed, a touch collects its 1,000 food.
+		host.RunSeconds(20f);
+		TouchFixture(host, "fixture_cauldron");
+		host.RunSeconds(0.3f);
+		Assert.Contains("GameboardFlyupText(Clone)/Text: 1000", host.Show());
+		Assert.Equal(1500, GameState.Player.GetResourceValue("e_resource_food"));
+
+		// Its info: the most food a recipe brews for 1,000 gold.
+		for (int i = 0; i < 2 && !host.Show().Contains("ContextInfo"); i++)
+		{
+			TouchFixture(host, "fixture_cauldron");
+			host.RunSeconds(0.5f);
+		}
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains("CauldronInfoPopup(Clone)/Capacity: Food for 1,000 gold: 2,000", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void TooLittleGoldForABrewIsBoughtWithGemsAndTheBrewStarts()
+	{
+		GameHost host = TestGame.StartInTown("cauldron.json");
+		OpenCauldron(host);
+
+		// The bigger brew costs 1,500 gold: the missing 500 are offered for 10 gems (50 gold a gem).
+		Assert.True(host.Tap(Recipes + "Cauldron_e_cauldron_food_02"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("(OutOfResourcePopupBehavior)", host.Show());
+		Assert.Contains("OutOfResourcePopup(Clone)/HeaderLabel: Not enough Gold", host.Show());
+		Assert.Contains("OutOfResourcePopup(Clone)/Resource1/Label: 500", host.Show());
+		Assert.Contains("OutOfResourcePopup(Clone)/BuyButton/CostLabel: 10", host.Show());
+
+		// Buying them retries the brew: all 1,500 gold go into it.
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/OutOfResourcePopup(Clone)/BuyButton"));
+		host.RunSeconds(1.5f);
+		Assert.DoesNotContain("popup:", host.Show());
+		Assert.Contains(Hud + "CoinLabel: 0", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 40", host.Show());
+		Assert.Equal("e_cauldron_food_02", GameState.Map.Fixtures["fixture_cauldron"].Cauldron.CurrentlyProducing);
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheCurrencyExchangeSellsFoodForGemsAndTooFewGemsEndInTheOutOfPremiumPopup()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		const string Popup = "UI Roots/UI Root (HUD)/CurrencyExchangePopup(Clone)/";
+
+		// The exchange as the developer panel opens it (DeveloperPopup.CurrencyExchange): 100 food for 2 gems.
+		Assert.True(ServiceLocator.UIManager.ExchangeCurrency("e_resource_food", 100, null, null));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Popup + "TitleLabel: Get Food", host.Show());
+		Assert.Contains(Popup + "PurchaseButton/Quantity: 2", host.Show());
+		Assert.True(host.Tap(Popup + "PurchaseButton"));
+		host.RunSeconds(1.5f);
+		Assert.Contains(Hud + "FoodLabel: 600/5000", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 48", host.Show());
+
+		// 2,600 food cost 52 gems, 4 more than are left.
+		Assert.True(ServiceLocator.UIManager.ExchangeCurrency("e_resource_food", 2600, null, null));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Popup + "PurchaseButton/Quantity: 52", host.Show());
+		Assert.True(host.Tap(Popup + "PurchaseButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("OutOfPremiumPopup(Clone)/TitleLabel: Not enough gems", host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 48", host.Show());
+		host.Quit();
+	}
+
 	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
 	class Server
 	{
@@ -122,7 +218,7 @@ public class ResourceTests
 			{
 				["Userid"] = UserId,
 				["AuthHash"] = authHash,
-				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args } } }
+				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args.DeepClone() } } }
 			};
 			return (JsonObject)Services.Batch(top, false)["CallResponses"][0]["Data"];
 		}
@@ -173,5 +269,89 @@ public class ResourceTests
 		Assert.NotNull(server.Call("ShopService", "VerifyResourceRefillPurchase", new JsonObject { ["entityId"] = "e_resource_coin_refill_full" })["errorCode"]);
 		Assert.Equal(1500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
 		Assert.Equal(40, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+	}
+
+	[Fact]
+	public void TheServerChargesABrewHandsOutAFinishedOneAndRefusesTheRest()
+	{
+		Server server = new Server("cauldron.json");
+		JsonObject cauldron = new JsonObject { ["entityId"] = "fixture_cauldron" };
+
+		// The bigger brew's 1,500 gold are more than the 1,000 held.
+		Assert.NotNull(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_02" })["errorCode"]);
+		Assert.Null(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_01" })["errorCode"]);
+		Assert.Equal(500, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+
+		// Not brewed yet: nothing to claim. A cancel empties the cauldron without a refund.
+		Assert.NotNull(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
+		Assert.Null(server.Call("CauldronService", "CancelProcessing", cauldron)["errorCode"]);
+		Assert.Null(server.Fixture("fixture_cauldron")["PersistentData"]["Cauldron"]["CurrentlyProducing"]);
+
+		// A brew started 20 seconds ago is done: its food is claimed.
+		Assert.Null(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_01" })["errorCode"]);
+		server.Fixture("fixture_cauldron")["PersistentData"]["Cauldron"]["ProductionStart"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000d - 21;
+		Assert.Null(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
+		Assert.Equal(1500, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
+		Assert.Equal(0, server.Player["Wallet"]["e_resource_coin"].GetValue<double>());
+
+		// A brew rushed with its 20 seconds left costs a gem (the time table's first price) and is done at once.
+		server.Player["Wallet"]["e_resource_coin"] = 500;
+		Assert.Null(server.Call("CauldronService", "StartProcessing", new JsonObject { ["entityId"] = "fixture_cauldron", ["producing"] = "e_cauldron_food_01" })["errorCode"]);
+		Assert.Null(server.Call("CauldronService", "RushProcessing", cauldron)["errorCode"]);
+		Assert.Equal(49, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+		Assert.Null(server.Call("CauldronService", "ClaimProcessing", cauldron)["errorCode"]);
+		Assert.Equal(2500, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
+	}
+
+	[Fact]
+	public void TheServerPricesAnExchangeByTheGamesTable()
+	{
+		Server server = new Server("town.json");
+		JsonObject rates = new JsonObject { ["100"] = 2, ["1000"] = 20 };
+		// Listed, below the first, between two (rounded down) and past the last amount.
+		Assert.Equal(2, Services.ExchangePrice(rates, 100));
+		Assert.Equal(2, Services.ExchangePrice(rates, 10));
+		Assert.Equal(11, Services.ExchangePrice(rates, 550));
+		Assert.Equal(52, Services.ExchangePrice(rates, 2600));
+
+		Assert.Null(server.Call("UserService", "ExchangeNonPremiumCurrency", new JsonObject { ["targetCurrency"] = "e_resource_food", ["targetCurrencyAmount"] = 100, ["currencyToPurchaseWith"] = "e_resource_premium" })["errorCode"]);
+		Assert.Equal(600, server.Player["Wallet"]["e_resource_food"].GetValue<double>());
+		Assert.Equal(48, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+		Assert.NotNull(server.Call("UserService", "ExchangeNonPremiumCurrency", new JsonObject { ["targetCurrency"] = "e_resource_food", ["targetCurrencyAmount"] = 2600, ["currencyToPurchaseWith"] = "e_resource_premium" })["errorCode"]);
+		Assert.Equal(48, server.Player["Wallet"]["e_resource_premium"].GetValue<double>());
+	}
+}
+
+/// <summary>Energy and battle energy regain a point each regeneration time, as Player.GetResourceValue computes it.</summary>
+public class EnergyRegenTests : GameTest
+{
+	static Player PlayerWith(double energy, double energyTicker, double pvpEnergy, double pvpTicker, double energyRegen = 0)
+	{
+		Dictionary<string, object> wallet = new Dictionary<string, object> { { "e_resource_energy", energy }, { "e_resource_pvp_energy", pvpEnergy }, { "e_resource_energy_regen", energyRegen } };
+		Dictionary<string, object> tickers = new Dictionary<string, object> { { "e_resource_energy", energyTicker }, { "e_resource_pvp_energy", pvpTicker } };
+		return TestGame.LoadPlayer(new Dictionary<string, object> { { "player", new Dictionary<string, object> { { "Wallet", wallet }, { "Tickers", tickers } } } });
+	}
+
+	[Fact]
+	public void EnergyRegainsAPointEachRegenTimeUpToItsCapacity()
+	{
+		double now = ServiceLocator.time.projectedServerTimeInMilliseconds;
+		// 650 s at a point each 300 s: 2 points, and the next one 250 s away (the ticker moves on by 600 s).
+		// Battle energy, a point each 600 s, stops at its capacity of 5 however long it waited.
+		Player player = PlayerWith(3, now - 650000, 4, now - 3600000);
+
+		Assert.Equal(5, player.GetResourceValue("e_resource_energy"));
+		Assert.Equal(now - 50000, player.Tickers["e_resource_energy"], 0);
+		Assert.Equal(5, player.GetResourceValue("e_resource_pvp_energy"));
+	}
+
+	[Fact]
+	public void TheRegenResourceShortensEachPoint()
+	{
+		double now = ServiceLocator.time.projectedServerTimeInMilliseconds;
+		// 100 s off the 300 s: 650 s give 3 points.
+		Player player = PlayerWith(3, now - 650000, 5, now, 100);
+
+		Assert.Equal(6, player.GetResourceValue("e_resource_energy"));
 	}
 }
