@@ -123,4 +123,25 @@ public class SettingsTests
 		Dictionary<string, object> body = Json.Deserialize(GameServer.Protocol.Serialize(services.Batch(top, false))) as Dictionary<string, object>;
 		return ((body["CallResponses"] as List<object>)[0] as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
 	}
+
+	[Fact]
+	public void TheMessageOfTheDayFromTheTemplatesOpensFromTheSubmenuAndItsButtonOpensTheShop()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		// The submenu counts the unseen message (e_motd_welcome).
+		Assert.Contains("Submenu/MOTDLabel: 1", host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/MOTDRoot"));
+		host.RunSeconds(0.5f);
+		string screen = host.Show();
+		Assert.Contains("MOTDPopup(Clone)/Header: Welcome, Commander!", screen);
+		Assert.Contains("MOTDPopup(Clone)/ActionButton/ButtonText: Visit the Shop", screen);
+		Assert.Equal(0, GameState.NumberOfUnseenMOTDs);
+
+		Assert.True(host.Tap(Root + "MOTDPopup(Clone)/ActionButton"));
+		host.RunSeconds(0.5f);
+		screen = host.Show();
+		Assert.DoesNotContain("(MOTDPopup)", screen);
+		Assert.Contains("(ShopPopup)", screen);
+		host.Quit();
+	}
 }
