@@ -144,4 +144,34 @@ public class SettingsTests
 		Assert.Contains("(ShopPopup)", screen);
 		host.Quit();
 	}
+
+	[Fact]
+	public void WithTheServerDownTheGamePanicsAndItsButtonRestartsIntoTheTownOnceTheServerIsBack()
+	{
+		string dir = Dir();
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+
+		PlayerPreferences.m_MusicLevel = null;
+		PlayerPreferences.m_SoundLevel = null;
+		EngineHost.Reset();
+		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		host.Start("http://127.0.0.1:" + port + "/");
+		Assert.True(host.RunUntil(() => host.Show().Contains("popup: RootScreen/PanicPopup"), 30f), host.Show());
+		Assert.Contains("PanicPopup/Button1/ButtonLabel: Try Again", host.Show());
+
+		// The server comes back on the same address; the panic popup's button restarts the game.
+		System.Threading.Thread server = new System.Threading.Thread(() => GameServer.Program.Main(new[] { "--port", port.ToString(), "--data", Path.Combine(dir, "server"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "town.json") }));
+		server.IsBackground = true;
+		server.Start();
+		System.Threading.Thread.Sleep(2000);
+		Assert.True(host.Tap("RootScreen/PanicPopup/Button1"));
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		string screen = host.Show();
+		Assert.DoesNotContain("PanicPopup", screen);
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", screen);
+		host.Quit();
+	}
 }
