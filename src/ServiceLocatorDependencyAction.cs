@@ -62,7 +62,7 @@ public class ServiceLocatorDependencyAction : IDependencyAction
         if (isDevClient == "TRUE")
         {
             GameLog.warn("ServiceLocatorDependencyAction: got dev device, setting up staging not prod.");
-            GameConstants.BASE_SERVER_URL = "https://api-staging.game.example/";
+            GameConstants.BASE_SERVER_URL = GameConstants.BASE_SERVER_URL_OVERRIDE ?? "https://api-staging.game.example/";
             GameConstants.IS_STAGE_DEVICE = true;
             GameEnvironment.ENVIRONMENT = "staging";
             GameConstants.ENABLE_DEV_PANEL = true;
