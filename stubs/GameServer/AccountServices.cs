@@ -1,4 +1,4 @@
-// Stands in for the game's server: the account's own calls (screen name, rate-the-app reward).
+// Stands in for the game's server: the account's own calls (screen name, the developer panel's reset).
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -21,6 +21,21 @@ namespace GameServer
 			call.Account["ScreenName"] = screenName;
 			call.Player["ScreenName"] = screenName;
 			return new JsonObject { ["screenName"] = screenName };
+		}
+	
+		/// <summary>
+		/// AdminForgetDeviceTransaction (the developer panel's reset account): the server forgets the device, so the
+		/// client's next start makes a new account from the new player's state. The old account is kept.
+		/// </summary>
+		[Answers("AdminService/ForgetDevice")]
+		private JsonObject ForgetDevice(Call call)
+		{
+			string deviceId = Protocol.Text(call.Args, "deviceId");
+			if (!m_Store.ForgetDevice(call.Account, deviceId))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Device " + deviceId + " is not bound to this account", false);
+			}
+			return new JsonObject();
 		}
 	}
 }

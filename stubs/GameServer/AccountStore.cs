@@ -19,5 +19,20 @@ namespace GameServer
 			}
 			return null;
 		}
+	
+		/// <summary>
+		/// The device is no longer bound to the account: its next createAccount makes a new account. False when the
+		/// device is bound to another account (or none).
+		/// </summary>
+		public bool ForgetDevice(JsonObject account, string deviceId)
+		{
+			string key = Protocol.Text(account, "PlatformId") + ":" + deviceId;
+			if (Protocol.Text(Section("Devices"), key) != Protocol.Text(account, "PlatformUserId"))
+			{
+				return false;
+			}
+			Section("Devices").Remove(key);
+			return true;
+		}
 	}
 }

@@ -174,4 +174,69 @@ public class SettingsTests
 		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", screen);
 		host.Quit();
 	}
+
+	const string Dev = Root + "DeveloperPopup(Clone)/ScrollContainer/Grid/";
+
+	/// <summary>
+	/// A device the server marked as staging earlier (the DEV_DEVICE preference TransactionManager keeps when a batch
+	/// answer says Stage): it stays on the game's server setting, the developer panel lists the options of a
+	/// non-dev environment, and they run against the server stand-in.
+	/// </summary>
+	[Fact]
+	public void OnAStagingDeviceTheDeveloperPanelListsTheProdOptionsAndItsResetForgetsTheDevice()
+	{
+		string dir = Dir();
+		string url = Server(dir);
+		EngineHost.Reset();
+		PlayerPrefs.SetString("DEV_DEVICE", "TRUE");
+		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		try
+		{
+			host.Start(url);
+			Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.Show().Contains("Continue on Staging?"), 30f), host.Show());
+			Assert.Equal(url, GameConstants.BASE_SERVER_URL);
+			Assert.Equal("staging", GameEnvironment.ENVIRONMENT);
+			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button2"));
+			// Then the town's push prompt, as at any start.
+			Assert.True(host.RunUntil(() => host.ClickAlert("Cancel"), 10f), host.Show());
+
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			string screen = host.Show();
+			foreach (string option in new[] { "RestartApp", "SaveAccount", "AssumeIdentity", "ResetAccount", "LTO", "TimeTracker", "ClearCache" })
+			{
+				Assert.Contains("Grid/Dev_" + option + "/NameLabel", screen);
+			}
+			// Listed only in the editor or the dev environment.
+			Assert.DoesNotContain("Dev_DemiGod", screen);
+			Assert.DoesNotContain("Dev_GrantResources", screen);
+
+			Assert.True(host.Tap(Dev + "Dev_TimeTracker"));
+			host.RunSeconds(0.5f);
+			// The timings TimeTracker measured, longest first: the start's among them.
+			Assert.Matches(@"LoadTimesPopup\(Clone\)/TimesLabel: .*Total\.Init: [\d,]+ ms", host.Show());
+			Assert.True(host.Tap(Root + "LoadTimesPopup(Clone)/CloseButton"));
+			host.RunSeconds(0.5f);
+
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_ResetAccount"));
+			host.RunSeconds(0.5f);
+			Assert.Contains("DefaultPopup(Clone)/TitleLabel: Reset Account?", host.Show());
+			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button1"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("DefaultNoXPopup(Clone)/TitleLabel: Reset Complete!"), 10f), host.Show());
+			host.Quit();
+
+			// The server forgot the device: it gets a new account from the start.
+			System.Text.Json.Nodes.JsonObject state = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "server", "state.json")));
+			Assert.Single((System.Text.Json.Nodes.JsonObject)state["Accounts"]);
+			Assert.Empty((System.Text.Json.Nodes.JsonObject)state["Devices"]);
+		}
+		finally
+		{
+			GameConstants.IS_STAGE_DEVICE = false;
+			GameConstants.ENABLE_DEV_PANEL = false;
+			GameEnvironment.ENVIRONMENT = "prod";
+		}
+	}
 }
