@@ -1,4 +1,5 @@
-// Stands in for the game's server: the account's own calls (screen name, the developer panel's reset).
+// Stands in for the game's server: the account's own calls (screen name, the developer panel's reset, save account and
+// assume identity).
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -36,6 +37,43 @@ namespace GameServer
 				return Error(ERROR_OPERATION_FAILED, "Device " + deviceId + " is not bound to this account", false);
 			}
 			return new JsonObject();
+		}
+	
+		/// <summary>
+		/// AdminSaveBlobTransaction (the developer panel's save account): this player's state is kept under the screen
+		/// name given; "successful" is what the popup reads.
+		/// </summary>
+		[Answers("AdminService/SaveBlob")]
+		private JsonObject SaveBlob(Call call)
+		{
+			return SaveBlob(call, false);
+		}
+
+		[Answers("AdminService/SavePVPBlob")]
+		private JsonObject SavePvpBlob(Call call)
+		{
+			return SaveBlob(call, true);
+		}
+
+		private JsonObject SaveBlob(Call call, bool pvp)
+		{
+			m_Store.SaveBlob(Protocol.Text(call.Args, "screenName").Trim(), new JsonObject { ["player"] = call.Player.DeepClone(), ["map"] = call.Map.DeepClone() }, pvp);
+			return new JsonObject { ["successful"] = true };
+		}
+
+		/// <summary>
+		/// AdminAssumeIdentityTransaction (the developer panel's assume identity): the credentials of the account with
+		/// that screen name, which the client logs in as; none (not found) when no account has it.
+		/// </summary>
+		[Answers("AdminService/AssumeIdentity")]
+		private JsonObject AssumeIdentity(Call call)
+		{
+			JsonObject account = m_Store.FindAccountByScreenName(Protocol.Text(call.Args, "screenName").Trim());
+			if (account == null)
+			{
+				return new JsonObject();
+			}
+			return new JsonObject { ["playerId"] = Protocol.Text(account, "PlatformUserId"), ["authHash"] = Protocol.Text(account, "AuthHash") };
 		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stands in for the game's server: the accounts looked up by their screen names.
+// Stands in for the game's server: the accounts looked up by their screen names, devices forgotten, the player
+// states the developer panel saves under a name ("Blobs": {name: {"player", "map"}}).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -33,6 +34,14 @@ namespace GameServer
 			}
 			Section("Devices").Remove(key);
 			return true;
+		}
+	
+		/// <summary>A copy of the player state kept under the name (a blob of that name is replaced).</summary>
+		public void SaveBlob(string name, JsonObject state, bool pvp)
+		{
+			JsonObject blob = (JsonObject)state.DeepClone();
+			blob["Pvp"] = pvp;
+			Section("Blobs")[name] = blob;
 		}
 	}
 }

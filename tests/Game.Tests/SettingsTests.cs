@@ -60,6 +60,10 @@ public class SettingsTests
 		Assert.Equal(0f, MasterAudio.PlaylistMasterVolume);
 		Assert.True(host.Tap(Settings + "CloseButton"));
 		host.RunSeconds(0.5f);
+		// The submenu's help button: the support popup.
+		Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("SupportPopup(Clone)/EmailButton/Label: E-mail Support", host.Show());
 		host.Quit();
 
 		// Kept in the preferences the next start reads (saved as the game quits).
@@ -218,6 +222,26 @@ public class SettingsTests
 			Assert.True(host.Tap(Root + "LoadTimesPopup(Clone)/CloseButton"));
 			host.RunSeconds(0.5f);
 
+			// Save account: this state kept by the server under the name typed; assume identity of a name no account
+			// has: the game's message.
+			const string Find = Root + "PVPFindOpponentPopup(Clone)/";
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_SaveAccount"));
+			host.RunSeconds(1f);
+			Assert.True(host.Type(Find + "NameButton/NameField My Town"));
+			Assert.True(host.Tap(Find + "ConfirmButton"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Saved blob as My Town"), 5f), host.Show());
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_AssumeIdentity"));
+			host.RunSeconds(1f);
+			Assert.True(host.Type(Find + "NameButton/NameField Nobody Here"));
+			Assert.True(host.Tap(Find + "ConfirmButton"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Couldn't find a user with screen name Nobody Here"), 5f), host.Show());
+			Assert.True(host.Tap(Find + "CloseButton"));
+			host.RunSeconds(0.5f);
+
 			Assert.True(host.Tap(Hud + "DevSettingsButton"));
 			host.RunSeconds(1f);
 			Assert.True(host.Tap(Dev + "Dev_ResetAccount"));
@@ -230,6 +254,7 @@ public class SettingsTests
 			// The server forgot the device: it gets a new account from the start.
 			System.Text.Json.Nodes.JsonObject state = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "server", "state.json")));
 			Assert.Single((System.Text.Json.Nodes.JsonObject)state["Accounts"]);
+			Assert.NotNull(state["Blobs"]["My Town"]["map"]["Fixtures"]["fixture_guildhall"]);
 			Assert.Empty((System.Text.Json.Nodes.JsonObject)state["Devices"]);
 		}
 		finally
