@@ -60,6 +60,10 @@ public class SettingsTests
 		Assert.Equal(0f, MasterAudio.PlaylistMasterVolume);
 		Assert.True(host.Tap(Settings + "CloseButton"));
 		host.RunSeconds(0.5f);
+		// The submenu's help button: the support popup.
+		Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("SupportPopup(Clone)/EmailButton/Label: E-mail Support", host.Show());
 		host.Quit();
 
 		// Kept in the preferences the next start reads (saved as the game quits).
@@ -122,5 +126,142 @@ public class SettingsTests
 		};
 		Dictionary<string, object> body = Json.Deserialize(GameServer.Protocol.Serialize(services.Batch(top, false))) as Dictionary<string, object>;
 		return ((body["CallResponses"] as List<object>)[0] as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
+	}
+
+	[Fact]
+	public void TheMessageOfTheDayFromTheTemplatesOpensFromTheSubmenuAndItsButtonOpensTheShop()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		// The submenu counts the unseen message (e_motd_welcome).
+		Assert.Contains("Submenu/MOTDLabel: 1", host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/MOTDRoot"));
+		host.RunSeconds(0.5f);
+		string screen = host.Show();
+		Assert.Contains("MOTDPopup(Clone)/Header: Welcome, Commander!", screen);
+		Assert.Contains("MOTDPopup(Clone)/ActionButton/ButtonText: Visit the Shop", screen);
+		Assert.Equal(0, GameState.NumberOfUnseenMOTDs);
+
+		Assert.True(host.Tap(Root + "MOTDPopup(Clone)/ActionButton"));
+		host.RunSeconds(0.5f);
+		screen = host.Show();
+		Assert.DoesNotContain("(MOTDPopup)", screen);
+		Assert.Contains("(ShopPopup)", screen);
+		host.Quit();
+	}
+
+	[Fact]
+	public void WithTheServerDownTheGamePanicsAndItsButtonRestartsIntoTheTownOnceTheServerIsBack()
+	{
+		string dir = Dir();
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+
+		PlayerPreferences.m_MusicLevel = null;
+		PlayerPreferences.m_SoundLevel = null;
+		EngineHost.Reset();
+		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		host.Start("http://127.0.0.1:" + port + "/");
+		Assert.True(host.RunUntil(() => host.Show().Contains("popup: RootScreen/PanicPopup"), 30f), host.Show());
+		Assert.Contains("PanicPopup/Button1/ButtonLabel: Try Again", host.Show());
+
+		// The server comes back on the same address; the panic popup's button restarts the game.
+		System.Threading.Thread server = new System.Threading.Thread(() => GameServer.Program.Main(new[] { "--port", port.ToString(), "--data", Path.Combine(dir, "server"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "town.json") }));
+		server.IsBackground = true;
+		server.Start();
+		System.Threading.Thread.Sleep(2000);
+		Assert.True(host.Tap("RootScreen/PanicPopup/Button1"));
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		string screen = host.Show();
+		Assert.DoesNotContain("PanicPopup", screen);
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", screen);
+		host.Quit();
+	}
+
+	const string Dev = Root + "DeveloperPopup(Clone)/ScrollContainer/Grid/";
+
+	/// <summary>
+	/// A device the server marked as staging earlier (the DEV_DEVICE preference TransactionManager keeps when a batch
+	/// answer says Stage): it stays on the game's server setting, the developer panel lists the options of a
+	/// non-dev environment, and they run against the server stand-in.
+	/// </summary>
+	[Fact]
+	public void OnAStagingDeviceTheDeveloperPanelListsTheProdOptionsAndItsResetForgetsTheDevice()
+	{
+		string dir = Dir();
+		string url = Server(dir);
+		EngineHost.Reset();
+		PlayerPrefs.SetString("DEV_DEVICE", "TRUE");
+		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		try
+		{
+			host.Start(url);
+			Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.Show().Contains("Continue on Staging?"), 30f), host.Show());
+			Assert.Equal(url, GameConstants.BASE_SERVER_URL);
+			Assert.Equal("staging", GameEnvironment.ENVIRONMENT);
+			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button2"));
+			// Then the town's push prompt, as at any start.
+			Assert.True(host.RunUntil(() => host.ClickAlert("Cancel"), 10f), host.Show());
+
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			string screen = host.Show();
+			foreach (string option in new[] { "RestartApp", "SaveAccount", "AssumeIdentity", "ResetAccount", "LTO", "TimeTracker", "ClearCache" })
+			{
+				Assert.Contains("Grid/Dev_" + option + "/NameLabel", screen);
+			}
+			// Listed only in the editor or the dev environment.
+			Assert.DoesNotContain("Dev_DemiGod", screen);
+			Assert.DoesNotContain("Dev_GrantResources", screen);
+
+			Assert.True(host.Tap(Dev + "Dev_TimeTracker"));
+			host.RunSeconds(0.5f);
+			// The timings TimeTracker measured, longest first: the start's among them.
+			Assert.Matches(@"LoadTimesPopup\(Clone\)/TimesLabel: .*Total\.Init: [\d,]+ ms", host.Show());
+			Assert.True(host.Tap(Root + "LoadTimesPopup(Clone)/CloseButton"));
+			host.RunSeconds(0.5f);
+
+			// Save account: this state kept by the server under the name typed; assume identity of a name no account
+			// has: the game's message.
+			const string Find = Root + "PVPFindOpponentPopup(Clone)/";
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_SaveAccount"));
+			host.RunSeconds(1f);
+			Assert.True(host.Type(Find + "NameButton/NameField My Town"));
+			Assert.True(host.Tap(Find + "ConfirmButton"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Saved blob as My Town"), 5f), host.Show());
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_AssumeIdentity"));
+			host.RunSeconds(1f);
+			Assert.True(host.Type(Find + "NameButton/NameField Nobody Here"));
+			Assert.True(host.Tap(Find + "ConfirmButton"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Couldn't find a user with screen name Nobody Here"), 5f), host.Show());
+			Assert.True(host.Tap(Find + "CloseButton"));
+			host.RunSeconds(0.5f);
+
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_ResetAccount"));
+			host.RunSeconds(0.5f);
+			Assert.Contains("DefaultPopup(Clone)/TitleLabel: Reset Account?", host.Show());
+			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button1"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("DefaultNoXPopup(Clone)/TitleLabel: Reset Complete!"), 10f), host.Show());
+			host.Quit();
+
+			// The server forgot the device: it gets a new account from the start.
+			System.Text.Json.Nodes.JsonObject state = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "server", "state.json")));
+			Assert.Single((System.Text.Json.Nodes.JsonObject)state["Accounts"]);
+			Assert.NotNull(state["Blobs"]["My Town"]["map"]["Fixtures"]["fixture_guildhall"]);
+			Assert.Empty((System.Text.Json.Nodes.JsonObject)state["Devices"]);
+		}
+		finally
+		{
+			GameConstants.IS_STAGE_DEVICE = false;
+			GameConstants.ENABLE_DEV_PANEL = false;
+			GameEnvironment.ENVIRONMENT = "prod";
+		}
 	}
 }
