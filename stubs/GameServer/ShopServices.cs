@@ -75,15 +75,7 @@ namespace GameServer
 			}
 			JsonObject wallet = Child(call.Player, "Wallet");
 			JsonObject tickers = Child(call.Player, "Tickers");
-			JsonObject daily = Child(call.Player, "DailyCounters");
-			// The day's counts start again each UTC day; counts of no known day belong to the day they are first used
-			// on, as the client takes them.
-			long today = call.Now / 86400000;
-			if (call.Player["DailyCountersDay"] != null && (long)Templates.Number(call.Player["DailyCountersDay"]) != today)
-			{
-				daily.Clear();
-			}
-			call.Player["DailyCountersDay"] = today;
+			JsonObject daily = DailyCounters(call);
 
 			double max = resource["MaxQuantity"] != null ? Templates.Number(resource["MaxQuantity"]) : int.MaxValue;
 			double duration = Templates.Number(resource["RegenDurationSecondsBase"]) * 1000;
@@ -110,6 +102,22 @@ namespace GameServer
 			GrantLoot(entityId, wallet, results, resultsRaw);
 			Console.WriteLine("ShopService/VerifyFreeItem: " + entityId + " grants " + results.ToJsonString());
 			return new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw };
+		}
+
+		/// <summary>
+		/// The player's DailyCounters, which start again each UTC day; counts of no known day belong to the day they
+		/// are first used on, as the client takes them.
+		/// </summary>
+		private static JsonObject DailyCounters(Call call)
+		{
+			JsonObject daily = Child(call.Player, "DailyCounters");
+			long today = call.Now / 86400000;
+			if (call.Player["DailyCountersDay"] != null && (long)Templates.Number(call.Player["DailyCountersDay"]) != today)
+			{
+				daily.Clear();
+			}
+			call.Player["DailyCountersDay"] = today;
+			return daily;
 		}
 
 		/// <summary>The player state's object under that key, made when it has none.</summary>
