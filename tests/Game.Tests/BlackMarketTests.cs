@@ -28,19 +28,16 @@ public class BlackMarketTests
 		Assert.Contains(Market + "RefreshButton/Cost: 10", shown);
 
 		Assert.True(host.Tap(Card + "BuyButton"));
-		host.RunSeconds(0.5f);
-		Assert.Contains(Card + "Sold/Label: Sold", host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Card + "Sold/Label: Sold"), 5f), host.Show());
 		Assert.True(host.Tap(Card + "BuyButton"));
 		host.RunSeconds(0.2f);
 		Assert.Contains("FlyupText(Clone)/Text: You already bought this offer", host.Show());
 
 		string gems = Regex.Match(host.Show(), Regex.Escape(Market) + @"Resources/Gems: (\d+)").Groups[1].Value;
 		Assert.True(host.Tap(Market + "RefreshButton"));
-		host.RunSeconds(2f);
-		shown = host.Show();
-		Assert.Contains(Market + "Resources/Gems: " + (int.Parse(gems) - 10), shown);
-		Assert.DoesNotContain("Sold/Label", shown);
-		Assert.Equal(4, Regex.Matches(shown, Regex.Escape(Card + "BuyButton/Label: Buy")).Count);
+		// The new offers come once the server answers and the waiting screen closes.
+		Assert.True(host.RunUntil(() => Regex.Matches(host.Show(), Regex.Escape(Card + "BuyButton/Label: Buy")).Count == 4 && !host.Show().Contains("Sold/Label"), 10f), host.Show());
+		Assert.Contains(Market + "Resources/Gems: " + (int.Parse(gems) - 10), host.Show());
 		host.Quit();
 	}
 
