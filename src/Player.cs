@@ -390,6 +390,12 @@ public class Player : MonoBehaviour
 		{
 			EnsureDefenseHeroes(GameState.PlayerMap);
 		}
+
+		// The limited-time offer of the session is picked from the offer history just loaded.
+		if (ServiceLocator.LtoManager != null)
+		{
+			ServiceLocator.LtoManager.Initialize();
+		}
 	}
 
 	public void LogState()

@@ -70,5 +70,26 @@ namespace GameServer
 			Console.WriteLine("IapService/VerifyAndroidPurchase: " + pack + " granted for receipt " + signature);
 			return new JsonObject { ["success"] = true };
 		}
+
+		/// <summary>
+		/// RecordLTOViewTransaction (LtoManager.RecordLTOOffered): the offer first shown now, kept in LtoOfferHistory in
+		/// seconds as the client keeps it (its TimeSinceInitialOfferRequirement counts from there), and LastLTOOffered.
+		/// </summary>
+		[Answers("IapService/RecordLTOViewed")]
+		private JsonObject RecordLTOViewed(Call call)
+		{
+			string offer = Protocol.Text(call.Args, "entityTemplateId");
+			if (Templates.Component(offer, "LimitedTimeOffer") == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No limited-time offer " + offer, false);
+			}
+			JsonObject history = Child(call.Player, "LtoOfferHistory");
+			if (history[offer] == null)
+			{
+				history[offer] = call.Now / 1000;
+			}
+			call.Player["LastLTOOffered"] = offer;
+			return new JsonObject();
+		}
 	}
 }

@@ -78,6 +78,7 @@ public class BlackMarketTests
 		Assert.Equal(1, (int)refreshed["refreshCount"]);
 		Assert.Equal(4, ((JsonArray)refreshed["refreshResult"]).Count);
 		Assert.Equal(gems - 10, Templates.Number(player["Wallet"]["e_resource_premium"]));
-		Assert.True((bool)Call(services, account, "BuyBlackMarketItem", new JsonObject { ["itemIndex"] = 0 })["success"]);
+		Assert.Equal(1, (int)player["BlackMarketOffers"]["RefreshCount"]);
+		Assert.Equal(refreshed["refreshResult"].ToJsonString(), Call(services, account, "GetOffers")["offersResult"].ToJsonString());
 	}
 }
