@@ -65,6 +65,25 @@ namespace GameServer
 					string resource = Protocol.Text((JsonObject)action, "ActionKey");
 					wallet[resource] = Templates.Number(wallet[resource]) + Templates.Number(action["ActionQuantity"]);
 				}
+				else if (Protocol.Text(action as JsonObject, "ActionType") == "GrantSubscription")
+				{
+					// Started now, its first claim made at the start as the client counts it.
+					string subscription = Protocol.Text((JsonObject)action, "ActionKey");
+					JsonArray subscriptions = call.Player["Subscriptions"] as JsonArray;
+					if (subscriptions == null)
+					{
+						call.Player["Subscriptions"] = subscriptions = new JsonArray();
+					}
+					subscriptions.Add(new JsonObject
+					{
+						["SubscriptionId"] = signature,
+						["EntityTemplateId"] = subscription,
+						["StartTime"] = call.Now / 1000,
+						["LastClaimTime"] = call.Now / 1000,
+						["NumClaims"] = 1
+					});
+					ClaimSubscription(subscription, wallet);
+				}
 			}
 			history.Add(new JsonObject { ["TransactionId"] = signature, ["Sku"] = sku, ["verified"] = true, ["Date"] = call.Now / 1000 });
 			Console.WriteLine("IapService/VerifyAndroidPurchase: " + pack + " granted for receipt " + signature);
@@ -90,6 +109,59 @@ namespace GameServer
 			}
 			call.Player["LastLTOOffered"] = offer;
 			return new JsonObject();
+		}
+
+		/// <summary>
+		/// CheckSubscriptionsTransaction (SubscriptionShopItemEntry, once an interval has passed): each of the player's
+		/// Subscriptions claims every Interval that has passed since its last claim before it ends (its Duration from
+		/// StartTime), and one that has ended is dropped, as the client drops it.
+		/// </summary>
+		[Answers("UserService/CheckSubscriptions")]
+		private JsonObject CheckSubscriptions(Call call)
+		{
+			JsonArray subscriptions = call.Player["Subscriptions"] as JsonArray ?? new JsonArray();
+			JsonObject wallet = Child(call.Player, "Wallet");
+			double now = call.Now / 1000d;
+			for (int i = subscriptions.Count - 1; i >= 0; i--)
+			{
+				JsonObject sub = subscriptions[i] as JsonObject;
+				JsonObject template = Templates.Component(Protocol.Text(sub, "EntityTemplateId"), "Subscription");
+				if (template == null)
+				{
+					continue;
+				}
+				double end = Templates.Number(sub["StartTime"]) + Templates.Number(template["Duration"]);
+				double interval = Templates.Number(template["Interval"]);
+				double last = Templates.Number(sub["LastClaimTime"]);
+				while (interval > 0 && last + interval <= now && last + interval < end)
+				{
+					last += interval;
+					sub["NumClaims"] = Templates.Number(sub["NumClaims"]) + 1;
+					ClaimSubscription(Protocol.Text(sub, "EntityTemplateId"), wallet);
+				}
+				sub["LastClaimTime"] = last;
+				if (now > end)
+				{
+					subscriptions.RemoveAt(i);
+				}
+			}
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// A claim of the subscription: its Trigger's OnClaim SendResource actions, which the client tells are sent to
+		/// the inbox; the batch answer carries no inbox messages, so they are kept in the wallet the next login reads.
+		/// </summary>
+		private static void ClaimSubscription(string subscription, JsonObject wallet)
+		{
+			foreach (JsonNode action in Templates.Component(subscription, "Trigger")?["OnClaim"] as JsonArray ?? new JsonArray())
+			{
+				if (Protocol.Text(action as JsonObject, "ActionType") == "SendResource")
+				{
+					string resource = Protocol.Text((JsonObject)action, "ActionKey");
+					wallet[resource] = Templates.Number(wallet[resource]) + Templates.Number(action["ActionQuantity"]);
+				}
+			}
 		}
 	}
 }
