@@ -1753,7 +1753,7 @@ public class Player : MonoBehaviour
 		get
 		{
 			double remaining = ShieldEndTime - PlayerNowTime;
-			return remaining > 0 ? (int)Math.Ceiling(remaining) : 0;
+			return remaining > 0 ? (int)Math.Ceiling(remaining / 1000d) : 0;
 		}
 	}
 
