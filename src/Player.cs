@@ -390,6 +390,12 @@ public class Player : MonoBehaviour
 		{
 			EnsureDefenseHeroes(GameState.PlayerMap);
 		}
+
+		// The limited-time offer of the session is picked from the offer history just loaded.
+		if (ServiceLocator.LtoManager != null)
+		{
+			ServiceLocator.LtoManager.Initialize();
+		}
 	}
 
 	public void LogState()
@@ -1747,7 +1753,7 @@ public class Player : MonoBehaviour
 		get
 		{
 			double remaining = ShieldEndTime - PlayerNowTime;
-			return remaining > 0 ? (int)Math.Ceiling(remaining) : 0;
+			return remaining > 0 ? (int)Math.Ceiling(remaining / 1000d) : 0;
 		}
 	}
 
