@@ -175,15 +175,23 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No building " + buildingId, false);
 			}
-			if (building["Recruitment"] is JsonObject recruitment)
+			string residentId = Protocol.Text(call.Args, "residentId");
+			JsonObject recruitment = building["Recruitment"] as JsonObject;
+			JsonObject resident = recruitment != null ? recruitment["HeroResult"] as JsonObject : TakeResident(building, residentId);
+			if (resident == null || Protocol.Text(resident, "InstanceId") != residentId)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No recruit " + residentId + " in " + buildingId, false);
+			}
+			if (recruitment != null)
 			{
 				building["Recruitment"] = EmptyRecruitment(recruitment);
 				AddCounter(call, "RecruitFinished", 1);
 			}
-			else if (TakeResident(building, Protocol.Text(call.Args, "residentId")) != null)
+			else
 			{
 				AddCounter(call, "ProcessingFinished", 1);
 			}
+			GrantOnSell(call, Protocol.Text(resident, "Name"));
 			return new JsonObject();
 		}
 
@@ -280,6 +288,50 @@ namespace GameServer
 			Node(call.Player, "Heroes")[Protocol.Text(hero, "InstanceId")] = hero;
 			AddCounter(call, "ProcessingFinished", 1);
 			AddCounter(call, "StoredHero", 1);
+			return new JsonObject();
+		}
+
+		/// <summary>What the hero template's OnSell trigger grants (GrantResource actions), added to the player's wallet.</summary>
+		private static void GrantOnSell(Call call, string heroTemplate)
+		{
+			JsonArray actions = (Store.Template(heroTemplate)?["Components"] as JsonObject)?["Trigger"]?["OnSell"] as JsonArray;
+			JsonObject wallet = Node(call.Player, "Wallet");
+			foreach (JsonNode action in actions ?? new JsonArray())
+			{
+				if (Protocol.Text(action as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text(action as JsonObject, "ActionKey");
+					wallet[resource] = Number(wallet[resource]) + Number(action["ActionQuantity"]);
+				}
+			}
+		}
+
+		/// <summary>RenameHeroTransaction: the player's hero gets the name.</summary>
+		[Answers("HeroService/RenameHero")]
+		private JsonObject RenameHero(Call call)
+		{
+			JsonObject hero = PlayerHero(call, Protocol.Text(call.Args, "heroId"));
+			string name = Protocol.Text(call.Args, "customName").Trim();
+			if (hero == null || name.Length < 2)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot rename " + Protocol.Text(call.Args, "heroId") + " to '" + name + "'", false);
+			}
+			Node(Node(hero, "PersistentData"), "Statistics")["CustomName"] = name;
+			return new JsonObject();
+		}
+
+		/// <summary>SellHeroTransaction: the hero leaves the player's heroes, for what its template's OnSell grants.</summary>
+		[Answers("HeroService/SellHero")]
+		private JsonObject SellHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject hero = PlayerHero(call, heroId);
+			if (hero == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No hero " + heroId, false);
+			}
+			((JsonObject)call.Player["Heroes"]).Remove(heroId);
+			GrantOnSell(call, Protocol.Text(hero, "Name"));
 			return new JsonObject();
 		}
 	}

@@ -59,4 +59,35 @@ public class HeroTests
 		Assert.Contains("HUD(Clone)/PopulationLabel: 3/5", placed);
 		host.Quit();
 	}
+
+	[Fact]
+	public void YourHeroesListsTheHeroesWhoseDetailsRenameOneAndSellAnother()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
+		string list = host.Show();
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male/NameLabel: Aldo Brand", list);
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
+
+		string details = Hud + "HeroDetailsPopup(Clone)/";
+		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Aldo Brand - Fighter", host.Show());
+		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/StatsPanel/Stat3: 14", host.Show());
+		Tap(host, details + "CenterContainer/RenameButton");
+		Assert.True(host.Type(details + "CenterContainer/RenameField Merlo Quill"), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Merlo Quill - Fighter", host.Show());
+		Assert.Contains("FlyupText(Clone)/Text: Your hero's name was changed.", host.Show());
+
+		Tap(host, details + "RightArrow", 1f);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Milo Vane - Magician", host.Show());
+		Tap(host, details + "CenterContainer/SellButton", 1f);
+		Assert.Contains("DefaultPopup(Clone)/BodyLabel: Sell the Magician for 100 Gold?", host.Show());
+		Tap(host, Hud + "DefaultPopup(Clone)/Button1", 2f);
+		string sold = host.Show();
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,100", sold);
+		Assert.Contains("HUD(Clone)/PopulationLabel: 1/5", sold);
+		Assert.DoesNotContain("e_hero_magician_male", sold);
+		host.Quit();
+	}
 }
