@@ -334,5 +334,35 @@ namespace GameServer
 			GrantOnSell(call, Protocol.Text(hero, "Name"));
 			return new JsonObject();
 		}
+
+		/// <summary>
+		/// EvolveHeroTransaction: the hero's next star (EvolveLevel + 1), paid with what its level's Evolve requirements
+		/// consume (ConsumeResourceRequirement) from the wallet, as the client paid it.
+		/// </summary>
+		[Answers("HeroService/EvolveHero")]
+		private JsonObject EvolveHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "id");
+			JsonObject hero = PlayerHero(call, heroId);
+			JsonObject stats = hero == null ? null : Node(Node(hero, "PersistentData"), "Statistics");
+			int level = stats == null ? 0 : (int)Number(stats["EvolveLevel"], 1);
+			JsonObject levels = Store.TemplateComponent(Protocol.Text(hero, "Name"), "Statistics")?["AttributeEvolveLevels"] as JsonObject;
+			JsonArray evolve = (levels?[level.ToString()] as JsonObject)?["Requirements"]?["Evolve"] as JsonArray;
+			if (evolve == null || levels[(level + 1).ToString()] == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot evolve past " + level, false);
+			}
+			JsonObject wallet = Node(call.Player, "Wallet");
+			foreach (JsonNode requirement in evolve)
+			{
+				if (Protocol.Text(requirement as JsonObject, "Type") == "ConsumeResourceRequirement")
+				{
+					string resource = Protocol.Text(requirement as JsonObject, "CounterName");
+					wallet[resource] = Number(wallet[resource]) - Number(requirement["Value"]);
+				}
+			}
+			stats["EvolveLevel"] = level + 1;
+			return new JsonObject();
+		}
 	}
 }

@@ -90,4 +90,62 @@ public class HeroTests
 		Assert.DoesNotContain("e_hero_magician_male", sold);
 		host.Quit();
 	}
+
+	/// <summary>The HUD's Heroes button and the first hero's details (the fighter).</summary>
+	static void OpenFighterDetails(GameHost host)
+	{
+		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
+		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
+	}
+
+	[Fact]
+	public void EvolvingAHeroPaysItsCoinsAndShowsTheNewStatGrowth()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		OpenFighterDetails(host);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/EvolveProgressLabel: 1000/500", host.Show());
+		Tap(host, Hud + "HeroDetailsPopup(Clone)/CenterContainer/EvolveButton", 4f);
+		string evolved = host.Show();
+		Assert.Contains("EvolveSuccessPopup(Clone)/TitleLabel: Hero Evolved!", evolved);
+		Assert.Contains("EvolveSuccessPopup(Clone)/StatsRoot/Strength1: 3.00", evolved);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/EvolveProgressLabel: Max", evolved);
+		Tap(host, Hud + "EvolveSuccessPopup(Clone)/CloseButton", 1f);
+		Assert.Contains("HUD(Clone)/CoinLabel: 500", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AFullPopulationKeepsTheOathTakerOutAndTooFewCoinsKeepATraitFromRising()
+	{
+		GameHost host = TestGame.StartInTown("heroes_full.json");
+		host.Touch(FixturePoint(host, "fixture_oathstone"));
+		host.RunSeconds(3f);
+		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 2f);
+		string full = host.Show();
+		Assert.Contains("ProcessingPopup(Clone)/PopulationRoot/PopulationText: 3/2", full);
+		Assert.Contains("ProcessingPopup(Clone)/PopulationRoot/PopulationMaxText: Your town has no room for more heroes.", full);
+		Assert.False(host.Tap(Hud + "ProcessingPopup(Clone)/ProcessButton") && host.Show().Contains("PopulationLabel: 3/2"), host.Show());
+		Tap(host, Hud + "ProcessingPopup(Clone)/CloseButton", 1f);
+
+		OpenFighterDetails(host);
+		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/ProgressLabel: 150", host.Show());
+		Tap(host, Hud + "HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/UpgradeButton", 1f);
+		Assert.Contains("FlyupText(Clone)/Text: Not enough Gold!", host.Show());
+		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/LevelLabel: Level 1", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AnEmptyNameIsRefusedWithTheGamesMessage()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		OpenFighterDetails(host);
+		string details = Hud + "HeroDetailsPopup(Clone)/CenterContainer/";
+		Tap(host, details + "RenameButton");
+		Assert.True(host.Type(details + "RenameField  "), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains("FlyupText(Clone)/Text: Please enter a name of at least 2 letters.", host.Show());
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Aldo Brand - Fighter", host.Show());
+		host.Quit();
+	}
 }
