@@ -20,9 +20,11 @@ public class HospitalManager : BaseUpdateable
 	{
 	}
 
+	// Every frame, so a healed hero leaves the bed before an open HospitalPopup's slot sees its time run out
+	// (the popup takes any bed it does not show for a hero of its list).
 	public override int FrameFrequency
 	{
-		get { return 30; }
+		get { return 0; }
 	}
 
 	public override string Name

@@ -199,6 +199,8 @@ public class HospitalPopup : PopupBehavior
 
     public void OnSidebarItemClicked(string heroEntityId, HospitalSidebarItem sidebarItem)
 	{
+		selectedHeroEntityId = heroEntityId;
+		selectedSidebarItem = sidebarItem;
 	}
 		
 	protected void updateCountLabels()

@@ -148,4 +148,28 @@ public class HeroTests
 		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Aldo Brand - Fighter", host.Show());
 		host.Quit();
 	}
+
+	[Fact]
+	public void AWoundedHeroAdmittedToAHospitalBedHealsWithTimeAndIsDischarged()
+	{
+		GameHost host = TestGame.StartInTown("heroes_hospital.json");
+		host.Touch(FixturePoint(host, "fixture_hospital"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextHospital", 2f);
+		string hospital = Hud + "HospitalPopup(Clone)/";
+		Assert.Contains("HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/CharacterName: Milo Vane", host.Show());
+		Assert.Contains("HospitalPopup(Clone)/InjuredLabel: 1", host.Show());
+
+		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 0f);
+		Tap(host, hospital + "Slot1", 0.5f);
+		string admitted = host.Show();
+		Assert.Contains("HospitalPopup(Clone)/Slot1/HealingHeroItemLeft(Clone)/NameLabel: Milo Vane", admitted);
+		Assert.Contains("HospitalPopup(Clone)/HealingLabel: 1", admitted);
+
+		host.RunSeconds(3.5f);
+		string healed = host.Show();
+		Assert.DoesNotContain("HealingHeroItemLeft", healed);
+		Assert.Contains("HospitalPopup(Clone)/AllHealthyLabel: All your heroes are healthy.", healed);
+		host.Quit();
+	}
 }
