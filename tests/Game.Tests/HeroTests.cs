@@ -172,4 +172,24 @@ public class HeroTests
 		Assert.Contains("HospitalPopup(Clone)/AllHealthyLabel: All your heroes are healthy.", healed);
 		host.Quit();
 	}
+
+	[Fact]
+	public void ARushedRecruitIsReadyAtOnceAndSellingItGivesItsCoins()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		SendTwoHeroes(host);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextRecruitment", 1f);
+		Assert.Contains("RushPopup(Clone)/TitleLabel: Finish Recruiting", host.Show());
+		Tap(host, Hud + "RushPopup(Clone)/Button1", 3f);
+		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", host.Show());
+
+		Tap(host, Hud + "RecruitSuccessPopup(Clone)/SellRoot/SellButton", 1f);
+		Assert.Matches(@"DefaultPopup\(Clone\)/BodyLabel: Sell the (Fighter|Magician) for 100 Gold\?", host.Show());
+		Tap(host, Hud + "DefaultPopup(Clone)/Button1", 2f);
+		string sold = host.Show();
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,100", sold);
+		Assert.Contains("HUD(Clone)/PopulationLabel: 2/5", sold);
+		Assert.DoesNotContain("RecruitSuccessPopup", sold);
+		host.Quit();
+	}
 }
