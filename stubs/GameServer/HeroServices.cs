@@ -129,11 +129,19 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No recruit for " + Protocol.Text(hero0, "Name") + " and " + Protocol.Text(hero1, "Name"), false);
 			}
+			// A new hero starts at level 1 with its first trait (the template's equipment level 0), as the client's
+			// EntityPersistentData.Initialize makes one.
+			JsonObject traits = new JsonObject();
+			string firstTrait = Protocol.Text(Store.TemplateComponent(recruit, "Statistics")?["Equipment"]?["0"] as JsonObject, "TraitUnlock");
+			if (firstTrait != "")
+			{
+				traits[firstTrait] = 1;
+			}
 			JsonObject heroResult = new JsonObject
 			{
 				["Name"] = recruit,
 				["InstanceId"] = "hero_" + Guid.NewGuid().ToString("N").Substring(0, 12),
-				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1 } }
+				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1, ["Traits"] = traits } }
 			};
 			portal["Recruitment"] = new JsonObject
 			{
