@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The heroes' jobs as a player does them, from a town with a portal, an oathstone and two heroes (heroes.json).</summary>
+/// <summary>The heroes' jobs as a player does them, from a town with a portal, an inn (where recruits swear the oath) and two heroes (heroes.json).</summary>
 public class HeroTests
 {
 	const string Hud = "UI Roots/UI Root (HUD)/";
@@ -49,7 +49,7 @@ public class HeroTests
 		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", claim);
 		Tap(host, Hud + "RecruitSuccessPopup(Clone)/ProcessButton", 4f);
 
-		host.Touch(FixturePoint(host, "fixture_oathstone"));
+		host.Touch(FixturePoint(host, "fixture_inn"));
 		host.RunSeconds(3f);
 		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 3f);
 		Assert.True(host.Type(Hud + "ProcessingPopup(Clone)/NameField Zed Arrow"), host.Show());
@@ -118,7 +118,7 @@ public class HeroTests
 	public void AFullPopulationKeepsTheOathTakerOutAndTooFewCoinsKeepATraitFromRising()
 	{
 		GameHost host = TestGame.StartInTown("heroes_full.json");
-		host.Touch(FixturePoint(host, "fixture_oathstone"));
+		host.Touch(FixturePoint(host, "fixture_inn"));
 		host.RunSeconds(3f);
 		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 2f);
 		string full = host.Show();
@@ -190,6 +190,24 @@ public class HeroTests
 		Assert.Contains("HUD(Clone)/CoinLabel: 1,100", sold);
 		Assert.Contains("HUD(Clone)/PopulationLabel: 2/5", sold);
 		Assert.DoesNotContain("RecruitSuccessPopup", sold);
+		host.Quit();
+	}
+
+	[Fact]
+	public void ThePortalAndTheInnInfoButtonsTellWhatTheyDo()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		host.Touch(FixturePoint(host, "fixture_recruitment"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextInfo", 1f);
+		Assert.Contains("RecruitInfoPopup(Clone)/Capacity: Hero tiers unlocked: 2", host.Show());
+		Tap(host, Hud + "RecruitInfoPopup(Clone)/CloseButton", 1f);
+
+		host.Touch(FixturePoint(host, "fixture_inn"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextInfo", 1f);
+		Assert.Contains("InnInfoPopup(Clone)/Title: Inn", host.Show());
+		Assert.Contains("InnInfoPopup(Clone)/Capacity: Recruits at a time: 1", host.Show());
 		host.Quit();
 	}
 }
