@@ -72,6 +72,46 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The gems a rush of that many seconds costs (PremiumCurrencyManager.GetGemCostForResource for
+		/// e_resource_time_seconds): free up to the master tuning's FreeTimeSeconds, else the exchange table of
+		/// e_master_gem_exchange_rates (an exact key, the first key's gems below it, floored interpolation between
+		/// keys, the last key's rate above them).
+		/// </summary>
+		internal static int GemsForSeconds(int seconds)
+		{
+			if (seconds <= 0 || seconds <= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeTimeSeconds"]))
+			{
+				return 0;
+			}
+			JsonObject table = (Store.TemplateComponent("e_master_gem_exchange_rates", "MasterTuning")?["ExchangeRates"] as JsonObject)?["e_resource_time_seconds"] as JsonObject;
+			double prevKey = 0, prevGems = 0;
+			int count = 0;
+			foreach (KeyValuePair<string, JsonNode> pair in table ?? new JsonObject())
+			{
+				double key = double.Parse(pair.Key, CultureInfo.InvariantCulture);
+				double gems = Number(pair.Value);
+				if (key == seconds)
+				{
+					return (int)gems;
+				}
+				if (key > seconds)
+				{
+					return count == 0 ? (int)gems : (int)Math.Floor((seconds - prevKey) / ((key - prevKey) / (gems - prevGems)) + prevGems);
+				}
+				prevKey = key;
+				prevGems = gems;
+				count++;
+			}
+			return count > 0 ? (int)Math.Floor(seconds / (prevKey / prevGems)) : 0;
+		}
+
+		private static void PayGems(Call call, int gems)
+		{
+			JsonObject wallet = Node(call.Player, "Wallet");
+			wallet["e_resource_premium"] = Number(wallet["e_resource_premium"]) - gems;
+		}
+
+		/// <summary>
 		/// The recruit of two heroes, as the portal's outcome table shows it (RecruitmentTableComponent): the table of
 		/// the pair's sexes (e_recruitment_mm/ff/mf), the heroes whose labels the pair holds between them, one drawn
 		/// by the table's weights.
@@ -168,6 +208,14 @@ namespace GameServer
 			if (recruitment == null || Protocol.Text(recruitment["HeroResult"] as JsonObject, "Name") == "")
 			{
 				return Error(ERROR_OPERATION_FAILED, "No recruit in " + entityId, false);
+			}
+			// Paid once the free rushes (the master tuning's FreeHeroRushes) are used up, for the time still left.
+			JsonObject hero = recruitment["HeroResult"] as JsonObject;
+			double end = Number(recruitment["RecruitmentStartTime"]) + Number(Store.TemplateComponent(Protocol.Text(hero, "Name"), "Statistics")?["RecruitmentTime"]);
+			double finished = Number((call.Player["Counters"] as JsonObject)?["RecruitFinished"]);
+			if (finished >= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeHeroRushes"]))
+			{
+				PayGems(call, GemsForSeconds((int)(end - call.Now / 1000.0)));
 			}
 			recruitment["RecruitmentStartTime"] = 1;
 			return new JsonObject();

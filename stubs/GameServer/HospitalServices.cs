@@ -1,5 +1,6 @@
 // Stands in for the game's server: the hospital's calls (HospitalService): wounded heroes admitted to a bed,
 // discharged with what is left of their injury, their priority, and rushed, kept in the player's state.
+using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
@@ -25,6 +26,34 @@ namespace GameServer
 			stats["InjuryTime"] = 0;
 			stats["InjuryDuration"] = 0;
 			stats["InjuryPriority"] = 0;
+		}
+
+		/// <summary>Every hospital's beds.</summary>
+		private static List<JsonObject> AllBeds(Call call)
+		{
+			List<JsonObject> all = new List<JsonObject>();
+			foreach (KeyValuePair<string, JsonNode> fixture in call.Map["Fixtures"] as JsonObject ?? new JsonObject())
+			{
+				if (((fixture.Value?["PersistentData"] as JsonObject)?["Hospital"] as JsonObject)?["HospitalBeds"] is JsonObject beds)
+				{
+					all.Add(beds);
+				}
+			}
+			return all;
+		}
+
+		/// <summary>The seconds the hero still needs to heal: what is left in its bed, else the whole injury.</summary>
+		private static int HealSecondsLeft(Call call, JsonObject hero, string heroId)
+		{
+			double duration = Number(HeroStats(hero)["InjuryDuration"]);
+			foreach (JsonObject beds in AllBeds(call))
+			{
+				if (beds[heroId] != null)
+				{
+					return (int)Math.Ceiling(duration - (call.Now / 1000.0 - Number(beds[heroId])));
+				}
+			}
+			return (int)Math.Ceiling(duration);
 		}
 
 		/// <summary>HospitalAdmitTransaction: the wounded hero takes a bed of the hospital from now (seconds).</summary>
@@ -57,7 +86,7 @@ namespace GameServer
 			beds.Remove(heroId);
 			if (left > 0)
 			{
-				HeroStats(hero)["InjuryDuration"] = System.Math.Ceiling(left);
+				HeroStats(hero)["InjuryDuration"] = Math.Ceiling(left);
 			}
 			else
 			{
@@ -89,7 +118,11 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No hero " + heroId, false);
 			}
-			Beds(call, Protocol.Text(call.Args, "hospitalId"))?.Remove(heroId);
+			PayGems(call, GemsForSeconds(HealSecondsLeft(call, hero, heroId)));
+			foreach (JsonObject beds in AllBeds(call))
+			{
+				beds.Remove(heroId);
+			}
 			HealHero(hero);
 			return new JsonObject();
 		}
@@ -98,20 +131,17 @@ namespace GameServer
 		[Answers("HospitalService/RushAllHeroes")]
 		private JsonObject RushAllHeroes(Call call)
 		{
-			foreach (KeyValuePair<string, JsonNode> fixture in call.Map["Fixtures"] as JsonObject ?? new JsonObject())
-			{
-				JsonObject hospital = (fixture.Value?["PersistentData"] as JsonObject)?["Hospital"] as JsonObject;
-				if (hospital != null)
-				{
-					hospital["HospitalBeds"] = new JsonObject();
-				}
-			}
 			foreach (KeyValuePair<string, JsonNode> hero in call.Player["Heroes"] as JsonObject ?? new JsonObject())
 			{
 				if (hero.Value is JsonObject heroObject && Number(HeroStats(heroObject)["InjuryDuration"]) > 0)
 				{
+					PayGems(call, GemsForSeconds(HealSecondsLeft(call, heroObject, hero.Key)));
 					HealHero(heroObject);
 				}
+			}
+			foreach (JsonObject beds in AllBeds(call))
+			{
+				beds.Clear();
 			}
 			return new JsonObject();
 		}

@@ -210,4 +210,20 @@ public class HeroTests
 		Assert.Contains("InnInfoPopup(Clone)/Capacity: Recruits at a time: 1", host.Show());
 		host.Quit();
 	}
+
+	[Fact]
+	public void AWoundedHeroRushedFromTheHospitalListHealsForGems()
+	{
+		GameHost host = TestGame.StartInTown("heroes_hospital.json");
+		host.Touch(FixturePoint(host, "fixture_hospital"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextHospital", 2f);
+		Tap(host, Hud + "HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/RushButton", 1f);
+		Assert.Contains("RushPopup(Clone)/TitleLabel: Heal Now", host.Show());
+		Tap(host, Hud + "RushPopup(Clone)/Button1", 1f);
+		string healed = host.Show();
+		Assert.Contains("HUD(Clone)/PremiumLabel: 49", healed);
+		Assert.DoesNotContain("InjuredSidebarItem", healed);
+		host.Quit();
+	}
 }
