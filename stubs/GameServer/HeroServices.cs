@@ -72,6 +72,46 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The gems a rush of that many seconds costs (PremiumCurrencyManager.GetGemCostForResource for
+		/// e_resource_time_seconds): free up to the master tuning's FreeTimeSeconds, else the exchange table of
+		/// e_master_gem_exchange_rates (an exact key, the first key's gems below it, floored interpolation between
+		/// keys, the last key's rate above them).
+		/// </summary>
+		internal static int GemsForSeconds(int seconds)
+		{
+			if (seconds <= 0 || seconds <= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeTimeSeconds"]))
+			{
+				return 0;
+			}
+			JsonObject table = (Store.TemplateComponent("e_master_gem_exchange_rates", "MasterTuning")?["ExchangeRates"] as JsonObject)?["e_resource_time_seconds"] as JsonObject;
+			double prevKey = 0, prevGems = 0;
+			int count = 0;
+			foreach (KeyValuePair<string, JsonNode> pair in table ?? new JsonObject())
+			{
+				double key = double.Parse(pair.Key, CultureInfo.InvariantCulture);
+				double gems = Number(pair.Value);
+				if (key == seconds)
+				{
+					return (int)gems;
+				}
+				if (key > seconds)
+				{
+					return count == 0 ? (int)gems : (int)Math.Floor((seconds - prevKey) / ((key - prevKey) / (gems - prevGems)) + prevGems);
+				}
+				prevKey = key;
+				prevGems = gems;
+				count++;
+			}
+			return count > 0 ? (int)Math.Floor(seconds / (prevKey / prevGems)) : 0;
+		}
+
+		private static void PayGems(Call call, int gems)
+		{
+			JsonObject wallet = Node(call.Player, "Wallet");
+			wallet["e_resource_premium"] = Number(wallet["e_resource_premium"]) - gems;
+		}
+
+		/// <summary>
 		/// The recruit of two heroes, as the portal's outcome table shows it (RecruitmentTableComponent): the table of
 		/// the pair's sexes (e_recruitment_mm/ff/mf), the heroes whose labels the pair holds between them, one drawn
 		/// by the table's weights.
@@ -129,11 +169,19 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No recruit for " + Protocol.Text(hero0, "Name") + " and " + Protocol.Text(hero1, "Name"), false);
 			}
+			// A new hero starts at level 1 with its first trait (the template's equipment level 0), as the client's
+			// EntityPersistentData.Initialize makes one.
+			JsonObject traits = new JsonObject();
+			string firstTrait = Protocol.Text(Store.TemplateComponent(recruit, "Statistics")?["Equipment"]?["0"] as JsonObject, "TraitUnlock");
+			if (firstTrait != "")
+			{
+				traits[firstTrait] = 1;
+			}
 			JsonObject heroResult = new JsonObject
 			{
 				["Name"] = recruit,
 				["InstanceId"] = "hero_" + Guid.NewGuid().ToString("N").Substring(0, 12),
-				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1 } }
+				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1, ["Traits"] = traits } }
 			};
 			portal["Recruitment"] = new JsonObject
 			{
@@ -161,6 +209,14 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No recruit in " + entityId, false);
 			}
+			// Paid once the free rushes (the master tuning's FreeHeroRushes) are used up, for the time still left.
+			JsonObject hero = recruitment["HeroResult"] as JsonObject;
+			double end = Number(recruitment["RecruitmentStartTime"]) + Number(Store.TemplateComponent(Protocol.Text(hero, "Name"), "Statistics")?["RecruitmentTime"]);
+			double finished = Number((call.Player["Counters"] as JsonObject)?["RecruitFinished"]);
+			if (finished >= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeHeroRushes"]))
+			{
+				PayGems(call, GemsForSeconds((int)(end - call.Now / 1000.0)));
+			}
 			recruitment["RecruitmentStartTime"] = 1;
 			return new JsonObject();
 		}
@@ -175,15 +231,23 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No building " + buildingId, false);
 			}
-			if (building["Recruitment"] is JsonObject recruitment)
+			string residentId = Protocol.Text(call.Args, "residentId");
+			JsonObject recruitment = building["Recruitment"] as JsonObject;
+			JsonObject resident = recruitment != null ? recruitment["HeroResult"] as JsonObject : TakeResident(building, residentId);
+			if (resident == null || Protocol.Text(resident, "InstanceId") != residentId)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No recruit " + residentId + " in " + buildingId, false);
+			}
+			if (recruitment != null)
 			{
 				building["Recruitment"] = EmptyRecruitment(recruitment);
 				AddCounter(call, "RecruitFinished", 1);
 			}
-			else if (TakeResident(building, Protocol.Text(call.Args, "residentId")) != null)
+			else
 			{
 				AddCounter(call, "ProcessingFinished", 1);
 			}
+			GrantOnSell(call, Protocol.Text(resident, "Name"));
 			return new JsonObject();
 		}
 
@@ -280,6 +344,80 @@ namespace GameServer
 			Node(call.Player, "Heroes")[Protocol.Text(hero, "InstanceId")] = hero;
 			AddCounter(call, "ProcessingFinished", 1);
 			AddCounter(call, "StoredHero", 1);
+			return new JsonObject();
+		}
+
+		/// <summary>What the hero template's OnSell trigger grants (GrantResource actions), added to the player's wallet.</summary>
+		private static void GrantOnSell(Call call, string heroTemplate)
+		{
+			JsonArray actions = (Store.Template(heroTemplate)?["Components"] as JsonObject)?["Trigger"]?["OnSell"] as JsonArray;
+			JsonObject wallet = Node(call.Player, "Wallet");
+			foreach (JsonNode action in actions ?? new JsonArray())
+			{
+				if (Protocol.Text(action as JsonObject, "ActionType") == "GrantResource")
+				{
+					string resource = Protocol.Text(action as JsonObject, "ActionKey");
+					wallet[resource] = Number(wallet[resource]) + Number(action["ActionQuantity"]);
+				}
+			}
+		}
+
+		/// <summary>RenameHeroTransaction: the player's hero gets the name.</summary>
+		[Answers("HeroService/RenameHero")]
+		private JsonObject RenameHero(Call call)
+		{
+			JsonObject hero = PlayerHero(call, Protocol.Text(call.Args, "heroId"));
+			string name = Protocol.Text(call.Args, "customName").Trim();
+			if (hero == null || name.Length < 2)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot rename " + Protocol.Text(call.Args, "heroId") + " to '" + name + "'", false);
+			}
+			Node(Node(hero, "PersistentData"), "Statistics")["CustomName"] = name;
+			return new JsonObject();
+		}
+
+		/// <summary>SellHeroTransaction: the hero leaves the player's heroes, for what its template's OnSell grants.</summary>
+		[Answers("HeroService/SellHero")]
+		private JsonObject SellHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject hero = PlayerHero(call, heroId);
+			if (hero == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No hero " + heroId, false);
+			}
+			((JsonObject)call.Player["Heroes"]).Remove(heroId);
+			GrantOnSell(call, Protocol.Text(hero, "Name"));
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// EvolveHeroTransaction: the hero's next star (EvolveLevel + 1), paid with what its level's Evolve requirements
+		/// consume (ConsumeResourceRequirement) from the wallet, as the client paid it.
+		/// </summary>
+		[Answers("HeroService/EvolveHero")]
+		private JsonObject EvolveHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "id");
+			JsonObject hero = PlayerHero(call, heroId);
+			JsonObject stats = hero == null ? null : Node(Node(hero, "PersistentData"), "Statistics");
+			int level = stats == null ? 0 : (int)Number(stats["EvolveLevel"], 1);
+			JsonObject levels = Store.TemplateComponent(Protocol.Text(hero, "Name"), "Statistics")?["AttributeEvolveLevels"] as JsonObject;
+			JsonArray evolve = (levels?[level.ToString()] as JsonObject)?["Requirements"]?["Evolve"] as JsonArray;
+			if (evolve == null || levels[(level + 1).ToString()] == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot evolve past " + level, false);
+			}
+			JsonObject wallet = Node(call.Player, "Wallet");
+			foreach (JsonNode requirement in evolve)
+			{
+				if (Protocol.Text(requirement as JsonObject, "Type") == "ConsumeResourceRequirement")
+				{
+					string resource = Protocol.Text(requirement as JsonObject, "CounterName");
+					wallet[resource] = Number(wallet[resource]) - Number(requirement["Value"]);
+				}
+			}
+			stats["EvolveLevel"] = level + 1;
 			return new JsonObject();
 		}
 	}

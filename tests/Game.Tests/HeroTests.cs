@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The heroes' jobs as a player does them, from a town with a portal, an oathstone and two heroes (heroes.json).</summary>
+/// <summary>The heroes' jobs as a player does them, from a town with a portal, an inn (where recruits swear the oath) and two heroes (heroes.json).</summary>
 public class HeroTests
 {
 	const string Hud = "UI Roots/UI Root (HUD)/";
@@ -49,7 +49,7 @@ public class HeroTests
 		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", claim);
 		Tap(host, Hud + "RecruitSuccessPopup(Clone)/ProcessButton", 4f);
 
-		host.Touch(FixturePoint(host, "fixture_oathstone"));
+		host.Touch(FixturePoint(host, "fixture_inn"));
 		host.RunSeconds(3f);
 		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 3f);
 		Assert.True(host.Type(Hud + "ProcessingPopup(Clone)/NameField Zed Arrow"), host.Show());
@@ -57,6 +57,173 @@ public class HeroTests
 		string placed = host.Show();
 		Assert.Matches(@"FlyupText\(Clone\)/Text: The (Fighter|Magician) joined your town!", placed);
 		Assert.Contains("HUD(Clone)/PopulationLabel: 3/5", placed);
+		host.Quit();
+	}
+
+	[Fact]
+	public void YourHeroesListsTheHeroesWhoseDetailsRenameOneAndSellAnother()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
+		string list = host.Show();
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male/NameLabel: Aldo Brand", list);
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
+
+		string details = Hud + "HeroDetailsPopup(Clone)/";
+		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Aldo Brand - Fighter", host.Show());
+		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/StatsPanel/Stat3: 14", host.Show());
+		Tap(host, details + "CenterContainer/RenameButton");
+		Assert.True(host.Type(details + "CenterContainer/RenameField Merlo Quill"), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Merlo Quill - Fighter", host.Show());
+		Assert.Contains("FlyupText(Clone)/Text: Your hero's name was changed.", host.Show());
+
+		Tap(host, details + "RightArrow", 1f);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Milo Vane - Magician", host.Show());
+		Tap(host, details + "CenterContainer/SellButton", 1f);
+		Assert.Contains("DefaultPopup(Clone)/BodyLabel: Sell the Magician for 100 Gold?", host.Show());
+		Tap(host, Hud + "DefaultPopup(Clone)/Button1", 2f);
+		string sold = host.Show();
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,100", sold);
+		Assert.Contains("HUD(Clone)/PopulationLabel: 1/5", sold);
+		Assert.DoesNotContain("e_hero_magician_male", sold);
+		host.Quit();
+	}
+
+	/// <summary>The HUD's Heroes button and the first hero's details (the fighter).</summary>
+	static void OpenFighterDetails(GameHost host)
+	{
+		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
+		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
+	}
+
+	[Fact]
+	public void EvolvingAHeroPaysItsCoinsAndShowsTheNewStatGrowth()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		OpenFighterDetails(host);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/EvolveProgressLabel: 1000/500", host.Show());
+		Tap(host, Hud + "HeroDetailsPopup(Clone)/CenterContainer/EvolveButton", 4f);
+		string evolved = host.Show();
+		Assert.Contains("EvolveSuccessPopup(Clone)/TitleLabel: Hero Evolved!", evolved);
+		Assert.Contains("EvolveSuccessPopup(Clone)/StatsRoot/Strength1: 3.00", evolved);
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/EvolveProgressLabel: Max", evolved);
+		Tap(host, Hud + "EvolveSuccessPopup(Clone)/CloseButton", 1f);
+		Assert.Contains("HUD(Clone)/CoinLabel: 500", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AFullPopulationKeepsTheOathTakerOutAndTooFewCoinsKeepATraitFromRising()
+	{
+		GameHost host = TestGame.StartInTown("heroes_full.json");
+		host.Touch(FixturePoint(host, "fixture_inn"));
+		host.RunSeconds(3f);
+		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 2f);
+		string full = host.Show();
+		Assert.Contains("ProcessingPopup(Clone)/PopulationRoot/PopulationText: 3/2", full);
+		Assert.Contains("ProcessingPopup(Clone)/PopulationRoot/PopulationMaxText: Your town has no room for more heroes.", full);
+		Assert.False(host.Tap(Hud + "ProcessingPopup(Clone)/ProcessButton") && host.Show().Contains("PopulationLabel: 3/2"), host.Show());
+		Tap(host, Hud + "ProcessingPopup(Clone)/CloseButton", 1f);
+
+		OpenFighterDetails(host);
+		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/ProgressLabel: 150", host.Show());
+		Tap(host, Hud + "HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/UpgradeButton", 1f);
+		Assert.Contains("FlyupText(Clone)/Text: Not enough Gold!", host.Show());
+		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/LevelLabel: Level 1", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AnEmptyNameIsRefusedWithTheGamesMessage()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		OpenFighterDetails(host);
+		string details = Hud + "HeroDetailsPopup(Clone)/CenterContainer/";
+		Tap(host, details + "RenameButton");
+		Assert.True(host.Type(details + "RenameField  "), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains("FlyupText(Clone)/Text: Please enter a name of at least 2 letters.", host.Show());
+		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Aldo Brand - Fighter", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AWoundedHeroAdmittedToAHospitalBedHealsWithTimeAndIsDischarged()
+	{
+		GameHost host = TestGame.StartInTown("heroes_hospital.json");
+		host.Touch(FixturePoint(host, "fixture_hospital"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextHospital", 2f);
+		string hospital = Hud + "HospitalPopup(Clone)/";
+		Assert.Contains("HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/CharacterName: Milo Vane", host.Show());
+		Assert.Contains("HospitalPopup(Clone)/InjuredLabel: 1", host.Show());
+
+		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 0f);
+		Tap(host, hospital + "Slot1", 0.5f);
+		string admitted = host.Show();
+		Assert.Contains("HospitalPopup(Clone)/Slot1/HealingHeroItemLeft(Clone)/NameLabel: Milo Vane", admitted);
+		Assert.Contains("HospitalPopup(Clone)/HealingLabel: 1", admitted);
+
+		host.RunSeconds(3.5f);
+		string healed = host.Show();
+		Assert.DoesNotContain("HealingHeroItemLeft", healed);
+		Assert.Contains("HospitalPopup(Clone)/AllHealthyLabel: All your heroes are healthy.", healed);
+		host.Quit();
+	}
+
+	[Fact]
+	public void ARushedRecruitIsReadyAtOnceAndSellingItGivesItsCoins()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		SendTwoHeroes(host);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextRecruitment", 1f);
+		Assert.Contains("RushPopup(Clone)/TitleLabel: Finish Recruiting", host.Show());
+		Tap(host, Hud + "RushPopup(Clone)/Button1", 3f);
+		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", host.Show());
+
+		Tap(host, Hud + "RecruitSuccessPopup(Clone)/SellRoot/SellButton", 1f);
+		Assert.Matches(@"DefaultPopup\(Clone\)/BodyLabel: Sell the (Fighter|Magician) for 100 Gold\?", host.Show());
+		Tap(host, Hud + "DefaultPopup(Clone)/Button1", 2f);
+		string sold = host.Show();
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,100", sold);
+		Assert.Contains("HUD(Clone)/PopulationLabel: 2/5", sold);
+		Assert.DoesNotContain("RecruitSuccessPopup", sold);
+		host.Quit();
+	}
+
+	[Fact]
+	public void ThePortalAndTheInnInfoButtonsTellWhatTheyDo()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		host.Touch(FixturePoint(host, "fixture_recruitment"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextInfo", 1f);
+		Assert.Contains("RecruitInfoPopup(Clone)/Capacity: Hero tiers unlocked: 2", host.Show());
+		Tap(host, Hud + "RecruitInfoPopup(Clone)/CloseButton", 1f);
+
+		host.Touch(FixturePoint(host, "fixture_inn"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextInfo", 1f);
+		Assert.Contains("InnInfoPopup(Clone)/Title: Inn", host.Show());
+		Assert.Contains("InnInfoPopup(Clone)/Capacity: Recruits at a time: 1", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AWoundedHeroRushedFromTheHospitalListHealsForGems()
+	{
+		GameHost host = TestGame.StartInTown("heroes_hospital.json");
+		host.Touch(FixturePoint(host, "fixture_hospital"));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextHospital", 2f);
+		Tap(host, Hud + "HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/RushButton", 1f);
+		Assert.Contains("RushPopup(Clone)/TitleLabel: Heal Now", host.Show());
+		Tap(host, Hud + "RushPopup(Clone)/Button1", 1f);
+		string healed = host.Show();
+		Assert.Contains("HUD(Clone)/PremiumLabel: 49", healed);
+		Assert.DoesNotContain("InjuredSidebarItem", healed);
 		host.Quit();
 	}
 }
