@@ -48,6 +48,10 @@ public class GameHost
 		// The asset manifest and the asset bundles come from the server stand-in's static files.
 		SetGameConstant("BASE_STATIC_URL", serverUrl + "static/");
 
+		// What the preloader scene does for the screen before the root scene loads (PreloaderScreen.Start):
+		// the game's screen sizes follow the device's.
+		System.Type.GetType("ScreenSetup, Assembly-CSharp").GetMethod("Execute").Invoke(null, null);
+
 		EngineHost.SceneBuilder = RootScene.Build;
 		Application.LoadLevel(RootScene.Name);
 		EngineHost.RunFrame(0f);

@@ -173,7 +173,7 @@ public class GuildTests
 		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
 		host.RunSeconds(1f);
 		Assert.True(host.Tap(Naming + "NameButton"), host.Show());
-		Assert.True(host.Type(Naming + "NameField " + name));
+		Assert.True(host.Type(Naming + "NameButton/NameField " + name));
 		Assert.True(host.Tap(Naming + "ConfirmButton"));
 		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 10f), host.Show());
 	}

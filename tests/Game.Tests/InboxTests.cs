@@ -67,7 +67,7 @@ public class InboxTests
 		Assert.True(host.Tap(Mailbox + "ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
 		host.RunSeconds(0.5f);
 		string shown = host.Show();
-		Assert.Contains("FlyupText(Clone)/Text: Your gold storage is full!", shown);
+		Assert.Contains("FlyupText(Clone)/Text: Your vaults are full!", shown);
 		Assert.Contains(Mailbox + "ScrollRoot/Grid/002/DescriptionLabel: You received 250 Gold!", shown);
 		Assert.Contains(Hud + "CoinLabel: 5,000", shown);
 		host.Quit();

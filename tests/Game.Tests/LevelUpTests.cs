@@ -25,8 +25,11 @@ public class LevelUpTests
 		host.RunSeconds(1f);
 
 		// The level-up shows when the town shows next (back from a battle or a visit): its auto-popups.
+		// The town's limited-time offer pops first; the level-up is queued behind it.
 		((MapScene)GameHost.FindDerived("MapScene")[0]).ProcessAutoPopups();
 		host.RunSeconds(0.2f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/LTOPopup(Clone)/CloseButton"));
+		host.RunSeconds(0.5f);
 		string shown = host.Show();
 		Assert.Contains("(InfluenceLevelUpPopup)", shown);
 		Assert.Contains("InfluenceLevelUp(Clone)/Level: 2", shown);

@@ -32,7 +32,7 @@ public class SubscriptionTests
 			GoogleIAB.TestPurchasesSucceed = false;
 		}
 		Assert.Contains(Entry + "NextTimer: Next gems in ", host.Show());
-		Assert.Contains("FlyupText(Clone)/Text: 20 Gems sent to your inbox", host.Show());
+		Assert.Contains("FlyupText(Clone)/Text: 20 Gems was sent to your mailbox.", host.Show());
 
 		// While it runs its buy button is locked: a tap starts no purchase.
 		GoogleIAB.TestPurchasesSucceed = true;
