@@ -10,24 +10,10 @@ namespace GameServer
 {
 	public static class GameTemplates
 	{
-		private static readonly Dictionary<string, JsonObject> s_Templates = new Dictionary<string, JsonObject>();
-
-		public static string Folder = Path.Combine(AppContext.BaseDirectory, "Templates");
-
 		/// <summary>The template of that name (null when there is none).</summary>
 		public static JsonObject Find(string name)
 		{
-			lock (s_Templates)
-			{
-				JsonObject template;
-				if (!s_Templates.TryGetValue(name, out template))
-				{
-					string path = Path.Combine(Folder, name + ".json");
-					template = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) as JsonObject : null;
-					s_Templates[name] = template;
-				}
-				return template;
-			}
+			return Templates.Get(name);
 		}
 
 		/// <summary>The named component of the template, or of the template it inherits from (null when neither has it).</summary>

@@ -12,50 +12,10 @@ namespace GameServer
 {
 	public static class TownTemplates
 	{
-		private static Dictionary<string, JsonObject> s_Templates;
-
-		private static Dictionary<string, JsonObject> All
-		{
-			get
-			{
-				if (s_Templates == null)
-				{
-					Dictionary<string, JsonObject> templates = new Dictionary<string, JsonObject>();
-					foreach (string dir in new[] { Path.Combine(AppContext.BaseDirectory, "Templates"), Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "Templates") })
-					{
-						if (!Directory.Exists(dir))
-						{
-							continue;
-						}
-						foreach (string file in Directory.GetFiles(dir, "*.json"))
-						{
-							JsonObject template = JsonNode.Parse(File.ReadAllText(file), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }) as JsonObject;
-							if (template != null)
-							{
-								templates[Protocol.Text(template, "Name")] = template;
-							}
-						}
-						break;
-					}
-					s_Templates = templates;
-				}
-				return s_Templates;
-			}
-		}
-
 		/// <summary>The template's component of that name, its own or the nearest one it inherits; null when none.</summary>
 		public static JsonObject Component(string templateName, string component)
 		{
-			JsonObject template;
-			for (string name = templateName; name != "" && All.TryGetValue(name, out template); name = Protocol.Text(template, "Inherits"))
-			{
-				JsonObject found = (template["Components"] as JsonObject)?[component] as JsonObject;
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
+			return GameTemplates.Component(templateName, component);
 		}
 
 		public static double Number(JsonObject obj, string name)

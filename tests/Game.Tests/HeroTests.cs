@@ -130,7 +130,8 @@ public class HeroTests
 		OpenFighterDetails(host);
 		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/ProgressLabel: 150", host.Show());
 		Tap(host, Hud + "HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/UpgradeButton", 1f);
-		Assert.Contains("FlyupText(Clone)/Text: Not enough Gold!", host.Show());
+		// The game's message for the missing gold: its out-of-resource popup, offering the rest for gems.
+		Assert.Contains("OutOfResourcePopup(Clone)/HeaderLabel: Not enough Gold!", host.Show());
 		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/TraitsPanel/Item1/LevelLabel: Level 1", host.Show());
 		host.Quit();
 	}
