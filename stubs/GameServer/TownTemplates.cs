@@ -20,8 +20,7 @@ namespace GameServer
 
 		public static double Number(JsonObject obj, string name)
 		{
-			JsonNode node = obj?[name];
-			return node == null ? 0 : double.Parse(node.ToJsonString().Trim('"'), CultureInfo.InvariantCulture);
+			return GameTemplates.Number(obj, name);
 		}
 
 		/// <summary>
