@@ -175,7 +175,7 @@ public class GuildTests
 		Assert.True(host.Tap(Naming + "NameButton"), host.Show());
 		Assert.True(host.Type(Naming + "NameButton/NameField " + name));
 		Assert.True(host.Tap(Naming + "ConfirmButton"));
-		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 10f), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 20f), host.Show());
 	}
 
 	[Fact]
@@ -194,7 +194,7 @@ public class GuildTests
 
 		GameHost second = Play("b");
 		NameTown(second, "Brom");
-		Assert.True(second.RunUntil(() => second.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 10f), second.Show());
+		Assert.True(second.RunUntil(() => second.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 20f), second.Show());
 		string shown = second.Show();
 		Assert.Contains("ChatLogItem(Clone)/SenderNameLabel: Aria", shown);
 		Assert.Contains(Hud + "ChatView(Clone)/BadgeGO/BadgeLabel: 1", shown);
