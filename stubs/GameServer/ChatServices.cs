@@ -58,7 +58,7 @@ namespace GameServer
 					["HeraldColorChoice"] = guild != null ? Protocol.Text(guild, "HeraldColorChoice") : "None",
 					["HeraldForegoundColorChoice"] = guild != null ? Protocol.Text(guild, "HeraldForegoundColorChoice") : "None",
 					["Role"] = membership != null ? Protocol.Text(membership, "Role") : "None",
-					["Trophies"] = GameTemplates.Number(call.Player["Wallet"] as JsonObject, "e_resource_pvp_trophy").ToString(System.Globalization.CultureInfo.InvariantCulture)
+					["Trophies"] = Number(call.Player["Wallet"] as JsonObject, "e_resource_pvp_trophy").ToString(System.Globalization.CultureInfo.InvariantCulture)
 				}
 			};
 			JsonArray log = m_Store.ChatChannel(channel);
@@ -86,9 +86,9 @@ namespace GameServer
 				{
 					continue;
 				}
-				double since = GameTemplates.Number(channels, channel.Key);
+				double since = Number(channels, channel.Key);
 				JsonArray messages = new JsonArray();
-				foreach (JsonObject message in m_Store.ChatChannel(channel.Key).OfType<JsonObject>().Where(m => GameTemplates.Number(m, "SentOn") > since))
+				foreach (JsonObject message in m_Store.ChatChannel(channel.Key).OfType<JsonObject>().Where(m => Number(m, "SentOn") > since))
 				{
 					messages.Add(message.DeepClone());
 				}

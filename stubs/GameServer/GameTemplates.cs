@@ -34,12 +34,10 @@ namespace GameServer
 			return null;
 		}
 
-		/// <summary>The number under the name (a JSON number, or a string holding one); otherwise when there is none.</summary>
 		public static double Number(JsonObject obj, string name, double otherwise = 0)
 		{
 			JsonNode node = obj?[name];
-			double value;
-			return node != null && double.TryParse(node.ToJsonString().Trim('"'), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : otherwise;
+			return node != null ? double.Parse(node.ToJsonString(), CultureInfo.InvariantCulture) : otherwise;
 		}
 	}
 }

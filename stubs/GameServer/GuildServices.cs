@@ -41,6 +41,13 @@ namespace GameServer
 			return list.OfType<JsonObject>().FirstOrDefault(m => Protocol.Text(m, "PlayerId") == playerId);
 		}
 
+		private static double Number(JsonObject obj, string name)
+		{
+			string text = Protocol.Text(obj, name);
+			double value;
+			return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
+		}
+
 		/// <summary>A roster entry (GuildMember.loadFromServerObject) for the player, as the server knows them now.</summary>
 		private JsonObject MemberEntry(string playerId, string role, long now)
 		{
@@ -53,7 +60,7 @@ namespace GameServer
 				["PlayerScreenName"] = Protocol.Text(account, "ScreenName"),
 				["JoinedOn"] = now,
 				["LastSeen"] = account?["LastSeen"]?.DeepClone() ?? now,
-				["TrophyCount"] = GameTemplates.Number(player?["Wallet"] as JsonObject, "e_resource_pvp_trophy")
+				["TrophyCount"] = Number(player?["Wallet"] as JsonObject, "e_resource_pvp_trophy")
 			};
 		}
 
@@ -86,7 +93,7 @@ namespace GameServer
 
 		private static int Capacity(JsonObject guild)
 		{
-			return (int)GameTemplates.Number(guild["Wallet"] as JsonObject, "e_resource_guild_capacity");
+			return (int)Number(guild["Wallet"] as JsonObject, "e_resource_guild_capacity");
 		}
 
 		/// <summary>A guild as listings show it (GuildDigest.loadFromServerData).</summary>
@@ -102,7 +109,7 @@ namespace GameServer
 			digest["MaxCapacity"] = Capacity(guild);
 			digest["NumberOfMembers"] = roster.Count;
 			digest["LeaderName"] = Protocol.Text(leader, "PlayerScreenName");
-			digest["TotalTrophies"] = roster.OfType<JsonObject>().Sum(m => GameTemplates.Number(m, "TrophyCount"));
+			digest["TotalTrophies"] = roster.OfType<JsonObject>().Sum(m => Number(m, "TrophyCount"));
 			return digest;
 		}
 
@@ -138,7 +145,7 @@ namespace GameServer
 				["HeraldShapeChoice"] = Protocol.Text(call.Args, "heraldShape"),
 				["HeraldColorChoice"] = Protocol.Text(call.Args, "heraldColor"),
 				["HeraldForegoundColorChoice"] = Protocol.Text(call.Args, "heraldForegroundColor"),
-				["MinTrophies"] = GameTemplates.Number(call.Args, "minTrophies"),
+				["MinTrophies"] = Number(call.Args, "minTrophies"),
 				["Level"] = 1,
 				["ChatChannel"] = "guild-" + id,
 				["CreatedOn"] = call.Now,
@@ -261,7 +268,7 @@ namespace GameServer
 			}
 			else if (member != null && Protocol.Text(member, "Role") == "MASTER")
 			{
-				JsonObject heir = roster.OfType<JsonObject>().OrderBy(m => GameTemplates.Number(m, "JoinedOn")).First();
+				JsonObject heir = roster.OfType<JsonObject>().OrderBy(m => Number(m, "JoinedOn")).First();
 				heir["Role"] = "MASTER";
 				SetMembership(Protocol.Text(heir, "PlayerId"), guild, "MASTER");
 			}

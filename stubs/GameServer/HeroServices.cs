@@ -11,11 +11,20 @@ namespace GameServer
 	{
 		private static readonly Random s_HeroRandom = new Random();
 
+		private static JsonObject Node(JsonObject parent, string name)
+		{
+			if (!(parent[name] is JsonObject))
+			{
+				parent[name] = new JsonObject();
+			}
+			return (JsonObject)parent[name];
+		}
+
 		/// <summary>The fixture's PersistentData, null when the map has no such fixture.</summary>
 		private static JsonObject FixtureData(Call call, string entityId)
 		{
 			JsonObject fixture = entityId == null ? null : (call.Map["Fixtures"] as JsonObject)?[entityId] as JsonObject;
-			return fixture == null ? null : Child(fixture, "PersistentData");
+			return fixture == null ? null : Node(fixture, "PersistentData");
 		}
 
 		private static JsonObject PlayerHero(Call call, string heroId)
@@ -30,7 +39,7 @@ namespace GameServer
 
 		private static void AddCounter(Call call, string name, double amount)
 		{
-			JsonObject counters = Child(call.Player, "Counters");
+			JsonObject counters = Node(call.Player, "Counters");
 			counters[name] = Number(counters[name]) + amount;
 		}
 
@@ -98,7 +107,7 @@ namespace GameServer
 
 		private static void PayGems(Call call, int gems)
 		{
-			JsonObject wallet = Child(call.Player, "Wallet");
+			JsonObject wallet = Node(call.Player, "Wallet");
 			wallet["e_resource_premium"] = Number(wallet["e_resource_premium"]) - gems;
 		}
 
@@ -276,7 +285,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No recruit " + Protocol.Text(call.Args, "residentId") + " to process", false);
 			}
-			JsonObject processing = Child(dest, "Processing");
+			JsonObject processing = Node(dest, "Processing");
 			if (!(processing["Residents"] is JsonArray))
 			{
 				processing["Residents"] = new JsonArray();
@@ -317,7 +326,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "Cannot name " + residentId, false);
 			}
-			Child(Child(hero, "PersistentData"), "Statistics")["CustomName"] = name;
+			Node(Node(hero, "PersistentData"), "Statistics")["CustomName"] = name;
 			return new JsonObject();
 		}
 
@@ -331,8 +340,8 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No resident " + Protocol.Text(call.Args, "residentId"), false);
 			}
-			Child(Child(hero, "PersistentData"), "Statistics")["StorageTimestamp"] = call.Now / 1000;
-			Child(call.Player, "Heroes")[Protocol.Text(hero, "InstanceId")] = hero;
+			Node(Node(hero, "PersistentData"), "Statistics")["StorageTimestamp"] = call.Now / 1000;
+			Node(call.Player, "Heroes")[Protocol.Text(hero, "InstanceId")] = hero;
 			AddCounter(call, "ProcessingFinished", 1);
 			AddCounter(call, "StoredHero", 1);
 			return new JsonObject();
@@ -342,7 +351,7 @@ namespace GameServer
 		private static void GrantOnSell(Call call, string heroTemplate)
 		{
 			JsonArray actions = (Store.Template(heroTemplate)?["Components"] as JsonObject)?["Trigger"]?["OnSell"] as JsonArray;
-			JsonObject wallet = Child(call.Player, "Wallet");
+			JsonObject wallet = Node(call.Player, "Wallet");
 			foreach (JsonNode action in actions ?? new JsonArray())
 			{
 				if (Protocol.Text(action as JsonObject, "ActionType") == "GrantResource")
@@ -363,7 +372,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "Cannot rename " + Protocol.Text(call.Args, "heroId") + " to '" + name + "'", false);
 			}
-			Child(Child(hero, "PersistentData"), "Statistics")["CustomName"] = name;
+			Node(Node(hero, "PersistentData"), "Statistics")["CustomName"] = name;
 			return new JsonObject();
 		}
 
@@ -391,7 +400,7 @@ namespace GameServer
 		{
 			string heroId = Protocol.Text(call.Args, "id");
 			JsonObject hero = PlayerHero(call, heroId);
-			JsonObject stats = hero == null ? null : Child(Child(hero, "PersistentData"), "Statistics");
+			JsonObject stats = hero == null ? null : Node(Node(hero, "PersistentData"), "Statistics");
 			int level = stats == null ? 0 : (int)Number(stats["EvolveLevel"], 1);
 			JsonObject levels = Store.TemplateComponent(Protocol.Text(hero, "Name"), "Statistics")?["AttributeEvolveLevels"] as JsonObject;
 			JsonArray evolve = (levels?[level.ToString()] as JsonObject)?["Requirements"]?["Evolve"] as JsonArray;
@@ -399,7 +408,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot evolve past " + level, false);
 			}
-			JsonObject wallet = Child(call.Player, "Wallet");
+			JsonObject wallet = Node(call.Player, "Wallet");
 			foreach (JsonNode requirement in evolve)
 			{
 				if (Protocol.Text(requirement as JsonObject, "Type") == "ConsumeResourceRequirement")

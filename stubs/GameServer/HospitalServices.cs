@@ -10,13 +10,13 @@ namespace GameServer
 	{
 		private static JsonObject HeroStats(JsonObject hero)
 		{
-			return Child(Child(hero, "PersistentData"), "Statistics");
+			return Node(Node(hero, "PersistentData"), "Statistics");
 		}
 
 		private static JsonObject Beds(Call call, string hospitalId)
 		{
 			JsonObject hospital = FixtureData(call, hospitalId);
-			return hospital == null ? null : Child(Child(hospital, "Hospital"), "HospitalBeds");
+			return hospital == null ? null : Node(Node(hospital, "Hospital"), "HospitalBeds");
 		}
 
 		private static void HealHero(JsonObject hero)

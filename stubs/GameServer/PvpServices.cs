@@ -24,12 +24,12 @@ namespace GameServer
 			foreach (KeyValuePair<string, JsonObject> entry in m_Store.PlayerStates())
 			{
 				JsonObject player = entry.Value["player"] as JsonObject;
-				if (player != null && GameTemplates.Number(player["Counters"] as JsonObject, "registered_for_pvp") > 0)
+				if (player != null && PvpFigure(player["Counters"], "registered_for_pvp") > 0)
 				{
 					ranked.Add(PvpSocial(entry.Key, player));
 				}
 			}
-			ranked.Sort((a, b) => GameTemplates.Number(b, "Trophies").CompareTo(GameTemplates.Number(a, "Trophies")));
+			ranked.Sort((a, b) => PvpFigure(b, "Trophies").CompareTo(PvpFigure(a, "Trophies")));
 
 			string self = Protocol.Text(call.Account, "PlatformUserId");
 			int selfRank = ranked.FindIndex(s => Protocol.Text(s, "PlayerId") == self);
@@ -49,17 +49,25 @@ namespace GameServer
 		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>
 		private static JsonObject PvpSocial(string userId, JsonObject player)
 		{
-			JsonObject counters = player["Counters"] as JsonObject;
+			JsonNode counters = player["Counters"];
 			return new JsonObject
 			{
 				["PlayerId"] = userId,
 				["ScreenName"] = Protocol.Text(player, "ScreenName"),
-				["Trophies"] = GameTemplates.Number(player["Wallet"] as JsonObject, "e_resource_pvp_trophy"),
-				["PVPAttackWins"] = GameTemplates.Number(counters, "PVPAttackWins"),
-				["PVPDefenseWins"] = GameTemplates.Number(counters, "PVPDefenseWins"),
-				["LastLoginDate"] = GameTemplates.Number(player, "LastLoginDate"),
-				["LastLogoutDate"] = GameTemplates.Number(player, "LastLogoutDate")
+				["Trophies"] = PvpFigure(player["Wallet"], "e_resource_pvp_trophy"),
+				["PVPAttackWins"] = PvpFigure(counters, "PVPAttackWins"),
+				["PVPDefenseWins"] = PvpFigure(counters, "PVPDefenseWins"),
+				["LastLoginDate"] = PvpFigure(player, "LastLoginDate"),
+				["LastLogoutDate"] = PvpFigure(player, "LastLogoutDate")
 			};
+		}
+
+		/// <summary>The number under the name in a JSON object, 0 when there is none.</summary>
+		private static double PvpFigure(JsonNode obj, string name)
+		{
+			JsonNode value = (obj as JsonObject)?[name];
+			double number;
+			return value != null && double.TryParse(value.ToJsonString(), NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : 0;
 		}
 	}
 }

@@ -20,7 +20,8 @@ namespace GameServer
 
 		public static double Number(JsonObject obj, string name)
 		{
-			return GameTemplates.Number(obj, name);
+			JsonNode node = obj?[name];
+			return node == null ? 0 : double.Parse(node.ToJsonString().Trim('"'), CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
