@@ -375,7 +375,7 @@ public class TransactionManager : BaseUpdateable
 				ServiceLocator.persistence.saveAll();
 				
 				var oldUrl = GameConstants.BASE_SERVER_URL;
-				var newUrl = GameConstants.BASE_SERVER_URL_OVERRIDE ?? "https://api-staging.game.example/";
+				var newUrl = GameConstants.BASE_SERVER_URL_OVERRIDE ?? "https://api-staging.game-server.example/";
 				if ( newUrl != oldUrl )
 				{
 					GameLog.warn( "TransactionManager: changed to staging huh?");
