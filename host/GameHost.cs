@@ -102,7 +102,35 @@ public class GameHost
 	/// <summary>The tap NGUI's UICamera sends to the object at the hierarchy path; false when no active object is there.</summary>
 	public bool Tap(string path)
 	{
-		return UICamera.Click(GameObject.Find(path));
+		return UICamera.Click(FindPath(path));
+	}
+
+	/// <summary>
+	/// The active object at the hierarchy path. A part "Name#N" is the N-th active child of that name (as `show` prints
+	/// the second and later of same-named siblings).
+	/// </summary>
+	public static GameObject FindPath(string path)
+	{
+		string[] parts = path.Split('/');
+		int first = Array.FindIndex(parts, p => p.Contains('#'));
+		if (first < 0)
+			return GameObject.Find(path);
+		GameObject parent = first > 0 ? GameObject.Find(string.Join("/", parts, 0, first)) : null;
+		for (int i = first; i < parts.Length && parent != null; i++)
+		{
+			int hash = parts[i].LastIndexOf('#');
+			string name = hash < 0 ? parts[i] : parts[i].Substring(0, hash);
+			int index = hash < 0 ? 1 : int.Parse(parts[i].Substring(hash + 1));
+			GameObject next = null;
+			foreach (Transform child in parent.transform)
+				if (child.name == name && child.gameObject.activeInHierarchy && --index == 0)
+				{
+					next = child.gameObject;
+					break;
+				}
+			parent = next;
+		}
+		return parent;
 	}
 
 	/// <summary>A finger that lands at the screen point (pixels, origin bottom left) and lifts a frame later.</summary>
@@ -134,7 +162,7 @@ public class GameHost
 	{
 		for (int space = pathAndText.IndexOf(' '); space > 0; space = pathAndText.IndexOf(' ', space + 1))
 		{
-			GameObject go = GameObject.Find(pathAndText.Substring(0, space));
+			GameObject go = FindPath(pathAndText.Substring(0, space));
 			UIInput input = go != null ? go.GetComponent<UIInput>() : null;
 			if (input == null)
 				continue;
@@ -240,10 +268,25 @@ public class GameHost
 
 	public static string PathOf(Transform t)
 	{
-		string path = t.name;
+		string path = NameOf(t);
 		for (Transform p = t.parent; p != null; p = p.parent)
-			path = p.name + "/" + path;
+			path = NameOf(p) + "/" + path;
 		return path;
+	}
+
+	/// <summary>The object's name, with "#N" when it is the N-th (N &gt; 1) active child of that name.</summary>
+	private static string NameOf(Transform t)
+	{
+		int index = 1;
+		if (t.parent != null)
+			foreach (Transform sibling in t.parent)
+			{
+				if (sibling == t)
+					break;
+				if (sibling.name == t.name && sibling.gameObject.activeInHierarchy)
+					index++;
+			}
+		return index > 1 ? t.name + "#" + index : t.name;
 	}
 
 	/// <summary>Sets one of the game's GameConstants settings.</summary>
