@@ -97,6 +97,27 @@ namespace GameServer
 			return new JsonObject { ["chatMessages"] = answer };
 		}
 
+		/// <summary>
+		/// What InitUser hands a named player for chat (ChatConfiguration.loadFromServerData, PubChatManager.HandleRawMessages):
+		/// the channels they are in (the public one, and their guild's as "Alliance"), whether the moderators banned them
+		/// from the public channels (the account's ChatBanned), and the messages each channel keeps.
+		/// </summary>
+		private void ChatAtLogin(JsonObject answer, JsonObject account, JsonObject guild)
+		{
+			JsonArray channels = new JsonArray { new JsonObject { ["ChannelId"] = "global", ["ChannelName"] = "Global" } };
+			if (guild != null)
+			{
+				channels.Add(new JsonObject { ["ChannelId"] = Protocol.Text(guild, "ChatChannel"), ["ChannelName"] = "Alliance" });
+			}
+			JsonObject messages = new JsonObject();
+			foreach (JsonObject channel in channels.OfType<JsonObject>())
+			{
+				messages[Protocol.Text(channel, "ChannelId")] = m_Store.ChatChannel(Protocol.Text(channel, "ChannelId")).DeepClone();
+			}
+			answer["chatConfig"] = new JsonObject { ["Enabled"] = true, ["Banned"] = account["ChatBanned"]?.DeepClone() ?? false, ["Channels"] = channels };
+			answer["chatMessages"] = messages;
+		}
+
 		/// <summary>ReportUserTransaction: the report on that player is kept (who reported them and when) for the moderators.</summary>
 		[Answers("UserService/ReportUser")]
 		private JsonObject ReportUser(Call call)

@@ -277,7 +277,7 @@ namespace GameServer
 
 			JsonObject mapOut = (JsonObject)map.DeepClone();
 			mapOut["Sync"] = now / 1000;
-			return new JsonObject
+			JsonObject answer = new JsonObject
 			{
 				["player"] = player.DeepClone(),
 				["map"] = mapOut,
@@ -286,6 +286,16 @@ namespace GameServer
 				["currentMonth"] = today.Month,
 				["currentYear"] = today.Year
 			};
+			JsonObject guild = m_Store.FindGuild(Protocol.Text(player["GuildMembership"] as JsonObject, "GuildId"));
+			if (guild != null)
+			{
+				answer["guild"] = guild.DeepClone();
+			}
+			if (screenName != "")
+			{
+				ChatAtLogin(answer, account, guild);
+			}
+			return answer;
 		}
 
 		/// <summary>

@@ -105,6 +105,12 @@ public class GuildTests
 		Assert.Contains("GuildPlayerDetailsInterior(Clone)/RoleGO/PlayerRole: Leader", details);
 		Assert.DoesNotContain("KickOutButtonGO", details);
 		second.Quit();
+
+		// The member's next start loads the alliance: the guild hall opens on it.
+		GameHost again = Play("b");
+		OpenGuildPopup(again);
+		Assert.Contains(Manage + "MembersLabel: Members: 2/20", again.Show());
+		again.Quit();
 	}
 
 	[Fact]
@@ -159,6 +165,13 @@ public class GuildTests
 
 	const string Chat = Hud + "ChatView(Clone)/Container/";
 
+	/// <summary>What the server stand-in keeps, as it last saved it.</summary>
+	string ServerState()
+	{
+		string path = Path.Combine(m_Dir, "server", "state.json");
+		return File.Exists(path) ? File.ReadAllText(path) : "";
+	}
+
 	/// <summary>
 	/// The player names the town, as the guild hall's first upgrade asks (the naming popup), which joins chat; the
 	/// guild hall's upgrade popup that opens with it is left as it is.
@@ -178,7 +191,7 @@ public class GuildTests
 		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 20f), host.Show());
 	}
 
-	[Fact(Skip = "Passes alone but fails in some full runs (order or timing); to be found in the next session")]
+	[Fact]
 	public void AMessageOnePlayerSendsShowsInTheOtherPlayersChat()
 	{
 		GameHost first = Play("a");
@@ -189,7 +202,7 @@ public class GuildTests
 		Assert.True(first.Type(Chat + "MessageInput Hello from Aria"));
 		// The player's own message shows at once; the server has it once the batch is sent.
 		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Hello from Aria", first.Show());
-		first.RunSeconds(10f);
+		Assert.True(first.RunUntil(() => ServerState().Contains("Hello from Aria"), 30f));
 		first.Quit();
 
 		GameHost second = Play("b");
@@ -199,5 +212,10 @@ public class GuildTests
 		Assert.Contains("ChatLogItem(Clone)/SenderNameLabel: Aria", shown);
 		Assert.Contains(Hud + "ChatView(Clone)/BadgeGO/BadgeLabel: 1", shown);
 		second.Quit();
+
+		// The next start brings the channel's messages back with the chat.
+		GameHost again = Play("a");
+		Assert.True(again.RunUntil(() => again.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 10f), again.Show());
+		again.Quit();
 	}
 }
