@@ -6,7 +6,8 @@
 # The server keeps its accounts in $GAME_SERVER_DATA (default: a GameServer folder in the temp folder) and the
 # game its PlayerPrefs in $GAME_CLIENT_DATA (default: the engine stand-in's persistent folder), so a second
 # start logs the same account back in. $GAME_NEW_PLAYER names the file of a new player's starting state (default:
-# the server stand-in's newplayer.json), so a run can begin in a town of its own.
+# the server stand-in's newplayer.json), so a run can begin in a town of its own. $GAME_STAGE marks that account (user
+# id or screen name, * for all) as a staging account (the server's --stage).
 set -euo pipefail
 root="$(cd "$(dirname "$0")/.." && pwd)"
 out="${TMPDIR:-/tmp}/game-run-build"
@@ -21,6 +22,7 @@ while ! port_free "$port"; do port=$(( 20000 + RANDOM % 20000 )); done
 server_args=(--port "$port")
 [ -n "${GAME_SERVER_DATA:-}" ] && server_args+=(--data "$GAME_SERVER_DATA")
 [ -n "${GAME_NEW_PLAYER:-}" ] && server_args+=(--newplayer "$(realpath "$GAME_NEW_PLAYER")")
+[ -n "${GAME_STAGE:-}" ] && server_args+=(--stage "$GAME_STAGE")
 dotnet "$out/server/GameServer.dll" "${server_args[@]}" >&2 &
 server=$!
 trap 'kill "$server" 2>/dev/null || true' EXIT

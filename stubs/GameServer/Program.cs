@@ -10,7 +10,7 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
 	/// <summary>
-	/// The command line: --port N, --data DIR, --key SECRET, --newplayer FILE.
+	/// The command line: --port N, --data DIR, --key SECRET, --newplayer FILE, --stage ACCOUNT.
 	/// </summary>
 	public class Settings
 	{
@@ -22,6 +22,8 @@ namespace GameServer
 		public string ManifestVersion = "dev";
 		// The starting state of each new player (a town of its own for a run or a test).
 		public string NewPlayer = Path.Combine(AppContext.BaseDirectory, "newplayer.json");
+		// The account the batch answers mark as a staging account (its user id or screen name; * for every account).
+		public string Stage = "";
 
 		public static Settings Parse(string[] args)
 		{
@@ -34,6 +36,7 @@ namespace GameServer
 					case "--data": s.DataDir = args[i + 1]; break;
 					case "--key": s.Key = args[i + 1]; break;
 					case "--newplayer": s.NewPlayer = args[i + 1]; break;
+					case "--stage": s.Stage = args[i + 1]; break;
 					default: throw new ArgumentException("Unknown option " + args[i]);
 				}
 			}
@@ -53,7 +56,7 @@ namespace GameServer
 			catch (Exception e)
 			{
 				Console.Error.WriteLine(e.Message);
-				Console.Error.WriteLine("usage: GameServer [--port 62337] [--data DIR] [--key SECRET] [--newplayer FILE]");
+				Console.Error.WriteLine("usage: GameServer [--port 62337] [--data DIR] [--key SECRET] [--newplayer FILE] [--stage ACCOUNT]");
 				return 2;
 			}
 

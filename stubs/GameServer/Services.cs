@@ -227,7 +227,13 @@ namespace GameServer
 				m_Store.Save();
 			}
 			Console.WriteLine((readOnly ? "readonlybatch " : "batch ") + top["BatchId"]?.ToJsonString() + " from " + userId + ": " + calls.Count + " call(s)");
-			return new JsonObject { ["Time"] = now, ["Banned"] = 0, ["CallResponses"] = responses };
+			// An account the operator suspended (its "Banned" set in the data folder's state.json) is told so at each batch.
+			JsonObject answer = new JsonObject { ["Time"] = now, ["Banned"] = authorized ? account["Banned"]?.DeepClone() ?? 0 : 0, ["CallResponses"] = responses };
+			if (authorized && (m_Settings.Stage == "*" || m_Settings.Stage == userId || (m_Settings.Stage != "" && m_Settings.Stage == Protocol.Text(account, "ScreenName"))))
+			{
+				answer["Stage"] = true;
+			}
+			return answer;
 		}
 
 		private JsonObject Call(JsonObject account, JsonObject state, string service, string method, JsonObject args, long now)

@@ -179,18 +179,50 @@ public class SettingsTests
 		host.Quit();
 	}
 
+	[Fact]
+	public void AnAccountTheServerSuspendedEndsInTheGamesBanMessage()
+	{
+		string dir = Dir();
+		TestGame.StartGame(Server(dir), Path.Combine(dir, "client")).Quit();
+		// The operator suspends the account in the server's data and starts the server again on it.
+		string path = Path.Combine(dir, "server", "state.json");
+		System.Text.Json.Nodes.JsonObject state = (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path));
+		foreach (KeyValuePair<string, System.Text.Json.Nodes.JsonNode> account in (System.Text.Json.Nodes.JsonObject)state["Accounts"])
+			account.Value["Banned"] = 1;
+		File.WriteAllText(path, state.ToJsonString());
+		string url = Server(dir);
+
+		EngineHost.Reset();
+		GameState.Authentication = new Authentication();
+		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
+		try
+		{
+			host.Start(url);
+			Assert.True(host.RunUntil(() => host.Show().Contains("PanicPopup/TitleLabel: Account Suspended"), 30f), host.Show());
+			host.Quit();
+		}
+		finally
+		{
+			GameConstants.PANIC_COUNTER = 0;
+		}
+	}
+
 	const string Dev = Root + "DeveloperPopup(Clone)/ScrollContainer/Grid/";
 
 	/// <summary>
-	/// A device the server marked as staging earlier (the DEV_DEVICE preference TransactionManager keeps when a batch
-	/// answer says Stage): it stays on the game's server setting, the developer panel lists the options of a
+	/// A device the server marks as staging (its --stage option: the DEV_DEVICE preference TransactionManager keeps when a
+	/// batch answer says Stage): at its next start it stays on the game's server setting, the developer panel lists the options of a
 	/// non-dev environment, and they run against the server stand-in.
 	/// </summary>
 	[Fact]
 	public void OnAStagingDeviceTheDeveloperPanelListsTheProdOptionsAndItsResetForgetsTheDevice()
 	{
 		string dir = Dir();
-		string url = Server(dir);
+		string url = Server(dir, "--stage", "*");
+		// The server's staging mark reaches the device with the first batch.
+		TestGame.StartGame(url, Path.Combine(dir, "client")).Quit();
+		Assert.Contains("DEV_DEVICE\tTRUE", File.ReadAllText(Path.Combine(dir, "client", "PlayerPrefs.txt")));
+		// The next start, with the preference the device saved (a reset engine starts with none in memory).
 		EngineHost.Reset();
 		PlayerPrefs.SetString("DEV_DEVICE", "TRUE");
 		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
