@@ -106,8 +106,8 @@ public class GameHost
 	}
 
 	/// <summary>
-	/// The active object at the hierarchy path. A part "Name#N" is the N-th active child of that name (as `show` prints
-	/// the second and later of same-named siblings).
+	/// The active object at the hierarchy path. A part "Name#N" is the N-th active child of that name (in the order
+	/// `show` lists same-named siblings).
 	/// </summary>
 	public static GameObject FindPath(string path)
 	{
@@ -268,25 +268,10 @@ public class GameHost
 
 	public static string PathOf(Transform t)
 	{
-		string path = NameOf(t);
+		string path = t.name;
 		for (Transform p = t.parent; p != null; p = p.parent)
-			path = NameOf(p) + "/" + path;
+			path = p.name + "/" + path;
 		return path;
-	}
-
-	/// <summary>The object's name, with "#N" when it is the N-th (N &gt; 1) active child of that name.</summary>
-	private static string NameOf(Transform t)
-	{
-		int index = 1;
-		if (t.parent != null)
-			foreach (Transform sibling in t.parent)
-			{
-				if (sibling == t)
-					break;
-				if (sibling.name == t.name && sibling.gameObject.activeInHierarchy)
-					index++;
-			}
-		return index > 1 ? t.name + "#" + index : t.name;
 	}
 
 	/// <summary>Sets one of the game's GameConstants settings.</summary>

@@ -40,7 +40,7 @@ namespace GameServer
 			claimed.Add(id);
 			(string resource, int quantity) = AchievementRewards[id];
 			AddMessage(call, null, "ResourceGrant", new JsonObject { ["Resource"] = resource, ["Quantity"] = quantity }, null, false);
-			return WithMessages(call, new JsonObject());
+			return new JsonObject();
 		}
 	}
 }

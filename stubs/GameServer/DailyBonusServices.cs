@@ -65,7 +65,7 @@ namespace GameServer
 			{
 				AddMessage(call, null, "ResourceGrant", new JsonObject { ["Resource"] = key, ["Quantity"] = quantity }, null, false);
 			}
-			return WithMessages(call, new JsonObject());
+			return new JsonObject();
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stands in for the game's server: the player's inbox. Its messages are kept in the player's state ("inbox", each
-// as InboxItem.LoadFromServerData reads it) and handed to the client beside a call's answer ("NewMessages") once a
+// as InboxItem.LoadFromServerData reads it) and handed to the client beside the next answer ("NewMessages") once a
 // session, since the InitUser answer hands out none; claims and cancels take them out and grant what they hold.
 using System;
 using System.Globalization;
@@ -160,7 +160,7 @@ namespace GameServer
 					}
 					break;
 			}
-			return WithMessages(call, new JsonObject());
+			return new JsonObject();
 		}
 
 		/// <summary>CancelInboxItemTransaction(messageId): the message is dropped, its grant not taken.</summary>
@@ -171,7 +171,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No inbox message " + Protocol.Text(call.Args, "messageId"), false);
 			}
-			return WithMessages(call, new JsonObject());
+			return new JsonObject();
 		}
 
 		/// <summary>
@@ -205,7 +205,7 @@ namespace GameServer
 				double gained = Math.Max(Math.Min(value + Math.Floor(capacity * refill.fraction), capacity), value);
 				AddToWallet(call.Player, refill.resource, gained - value);
 			}
-			return WithMessages(call, new JsonObject());
+			return new JsonObject();
 		}
 	}
 }

@@ -258,7 +258,10 @@ namespace GameServer
 					Func<Call, JsonObject> answer;
 					if (m_Answers.TryGetValue(service + "/" + method, out answer))
 					{
-						return answer(new Call { Account = account, Player = player, Map = map, Args = args, Now = now });
+						// The player's kept inbox messages the client has not had yet travel with the first answer after them.
+						Call call = new Call { Account = account, Player = player, Map = map, Args = args, Now = now };
+						JsonObject data = answer(call);
+						return data["errorCode"] == null ? WithMessages(call, data) : data;
 					}
 					Console.WriteLine("Unhandled call " + service + "/" + method + ": answered with an empty result");
 					return new JsonObject();
