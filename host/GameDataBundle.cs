@@ -42,6 +42,8 @@ public class GameDataBundle
 		go.name = name;
 		go.SetActive(false);
 		go.hideFlags = HideFlags.HideInHierarchy;
+		// An asset outlives the scenes: a restart's scene load keeps it.
+		Object.DontDestroyOnLoad(go);
 		return go;
 	}
 }

@@ -254,6 +254,15 @@ public class SettingsTests
 			Assert.True(host.Tap(Root + "LoadTimesPopup(Clone)/CloseButton"));
 			host.RunSeconds(0.5f);
 
+			// The panel's restart: the game starts again into the town, with the staging question as at any start.
+			Assert.True(host.Tap(Hud + "DevSettingsButton"));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Dev + "Dev_RestartApp"));
+			Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.Show().Contains("Continue on Staging?"), 30f), host.Show());
+			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button2"));
+			host.RunUntil(() => host.ClickAlert("Cancel"), 3f);
+			Assert.Contains("HUD(Clone)/CoinLabel: 1,000", host.Show());
+
 			// Save account: this state kept by the server under the name typed; assume identity of a name no account
 			// has: the game's message.
 			const string Find = Root + "PVPFindOpponentPopup(Clone)/";
