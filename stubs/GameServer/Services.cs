@@ -269,6 +269,7 @@ namespace GameServer
 			double lastLogin = player["LastLoginDate"] != null ? double.Parse(player["LastLoginDate"].ToJsonString(), CultureInfo.InvariantCulture) : 0;
 			bool newDau = lastLogin <= 0 || DateTimeOffset.FromUnixTimeMilliseconds((long)lastLogin).UtcDateTime.Date != today;
 			player["LastLoginDate"] = now;
+			CompleteDueUpgrades(account, player, map, now);
 			string screenName = Protocol.Text(account, "ScreenName");
 			if (screenName != "")
 			{

@@ -1,7 +1,7 @@
 // Stands in for the game's server: the town's calls (MapService): a building placed, its upgrade (or
 // construction) started, completed, rushed or cancelled, debris excavated, a shrine blessed, a building destroyed.
 // The client reads nothing back; the player's map, wallet and counters are kept as the client left them, so that
-// the next InitUser and other players' views of the town show them.
+// the next InitUser and other players' views of the town show them; an upgrade whose time passed completes at login.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -150,6 +150,22 @@ namespace GameServer
 			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;
 			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
 			return new JsonObject();
+		}
+
+		/// <summary>
+		/// At login (InitUser): each upgrade or construction whose time has passed while the player was away completes
+		/// as CompleteUpgradeFixture completes it, since the client completes only the upgrades it sees run out.
+		/// </summary>
+		private void CompleteDueUpgrades(JsonObject account, JsonObject player, JsonObject map, long now)
+		{
+			foreach (KeyValuePair<string, JsonNode> fixture in new List<KeyValuePair<string, JsonNode>>(map["Fixtures"] as JsonObject ?? new JsonObject()))
+			{
+				double complete = TownTemplates.Number(fixture.Value?["PersistentData"]?["Upgrade"] as JsonObject, "UpgradeCompleteTime");
+				if (complete > 0 && complete <= now / 1000.0)
+				{
+					CompleteUpgradeFixture(new Call { Account = account, Player = player, Map = map, Args = new JsonObject { ["entityId"] = fixture.Key }, Now = now });
+				}
+			}
 		}
 
 		/// <summary>CancelUpgradeTransaction: the upgrade stops, half its coin and materials cost back (UpgradeComponent.CancelUpgrade).</summary>

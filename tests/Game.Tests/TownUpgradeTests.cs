@@ -7,6 +7,27 @@ public class TownUpgradeTests
 {
 	const string Hud = "UI Roots/UI Root (HUD)/";
 
+	/// <summary>The town of upgrade.json with the garrison's upgrade started from its context buttons (100 gold).</summary>
+	static GameHost GarrisonUpgrading()
+	{
+		GameHost host = TestGame.StartInTown("upgrade.json");
+		StartUpgrade(host, "fixture_garrison", "GarrisonUpgradePopup");
+		return host;
+	}
+
+	/// <summary>The fixture touched, its upgrade button and its upgrade popup's button tapped.</summary>
+	static void StartUpgrade(GameHost host, string fixture, string popup)
+	{
+		Match point = Regex.Match(host.Show(), "fixture " + fixture + @" \(\w+\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(point.Groups[1].Value), float.Parse(point.Groups[2].Value)));
+		host.RunSeconds(1f);
+		foreach (string button in new[] { "ContextMenuRoot(Clone)/ContextUpgrade", popup + "(Clone)/UpgradeButton" })
+		{
+			Assert.True(host.Tap(Hud + button), host.Show());
+			host.RunSeconds(1f);
+		}
+	}
+
 	[Fact]
 	public void AGarrisonsUpgradeIsPaidCountsDownAndIsRushedToTheNextLevel()
 	{
@@ -61,22 +82,8 @@ public class TownUpgradeTests
 	[Fact]
 	public void WithTheOnlyBuilderBusyASecondUpgradeOffersToRushTheFirst()
 	{
-		GameHost host = TestGame.StartInTown("upgrade.json");
-		Match garrison = Regex.Match(host.Show(), @"fixture fixture_garrison \(e_building_armysize_01\) at (\d+) (\d+)");
-		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
-		host.Touch(new Vector2(float.Parse(garrison.Groups[1].Value), float.Parse(garrison.Groups[2].Value)));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Hud + "GarrisonUpgradePopup(Clone)/UpgradeButton"));
-		host.RunSeconds(1f);
-
-		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Hud + "GuildHallUpgradePopup(Clone)/UpgradeButton"));
-		host.RunSeconds(1f);
+		GameHost host = GarrisonUpgrading();
+		StartUpgrade(host, "fixture_guildhall", "GuildHallUpgradePopup");
 		string busy = host.Show();
 		Assert.Contains("UpsellRushPopup(Clone)/TitleLabel: All builders are busy", busy);
 		Assert.Contains("UpsellRushPopup(Clone)/BodyLabel: Finish the Garrison now to free a builder for the Guild Hall?", busy);
@@ -90,6 +97,36 @@ public class TownUpgradeTests
 		Assert.Contains("PremiumLabel: 45", started);
 		Assert.Contains("CoinLabel: 600", started);
 		Assert.True(GameState.Map.Fixtures["fixture_guildhall"].Upgrade.IsUpgrading());
+		host.Quit();
+	}
+
+	[Fact]
+	public void ACancelledUpgradeGivesHalfItsGoldBack()
+	{
+		GameHost host = GarrisonUpgrading();
+		// The upgrade's second button (both are named after the upgrade interaction) is its cancel.
+		Assert.Contains("ContextUpgrade#2/Text: Cancel", host.Show());
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade#2"));
+		host.RunSeconds(1f);
+		string prompt = host.Show();
+		Assert.Contains("DefaultPopup(Clone)/TitleLabel: Cancel Upgrade", prompt);
+		Assert.Contains("DefaultPopup(Clone)/SellAmountRoot/SellAmountLabel: 50", prompt);
+		Assert.True(host.Tap(Hud + "DefaultPopup(Clone)/Button1"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("CoinLabel: 950"), 5f), host.Show());
+		Assert.False(GameState.Map.Fixtures["fixture_garrison"].Upgrade.IsUpgrading());
+		Assert.Contains("BuildersLabel: 1/1", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AnUpgradeThatRanOutWhileAwayIsCompleteAtLogin()
+	{
+		GameHost host = TestGame.StartInTown("away.json");
+		string town = host.Show();
+		Assert.Contains("fixture fixture_garrison (e_building_armysize_02)", town);
+		Assert.Contains("BuildersLabel: 1/1", town);
+		Assert.Equal(2, GameState.Map.Fixtures["fixture_garrison"].Upgrade.UpgradeLevel);
+		Assert.Equal(15, GameState.Player.GetCounterValue("ArmyMax"));
 		host.Quit();
 	}
 }
