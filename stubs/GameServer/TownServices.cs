@@ -207,8 +207,15 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No debris " + Protocol.Text(call.Args, "entityId"), false);
 			}
-			Dictionary<string, double> amounts = TownTemplates.Consumed(excavate, "ExcavateRequirements", "Excavate");
-			JsonArray triggers = TownTemplates.Component(template, "Trigger")?["OnComplete"] as JsonArray ?? new JsonArray();
+			Spend(call, LessGrants(TownTemplates.Consumed(excavate, "ExcavateRequirements", "Excavate"), template, "OnComplete"));
+			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
+			return new JsonObject();
+		}
+
+		/// <summary>The amounts less what the template's triggers of that kind grant (GrantResource), to Spend.</summary>
+		private static Dictionary<string, double> LessGrants(Dictionary<string, double> amounts, string template, string kind)
+		{
+			JsonArray triggers = TownTemplates.Component(template, "Trigger")?[kind] as JsonArray ?? new JsonArray();
 			foreach (JsonNode node in triggers)
 			{
 				if (Protocol.Text(node as JsonObject, "ActionType") == "GrantResource")
@@ -217,9 +224,7 @@ namespace GameServer
 					amounts[resource] = (amounts.ContainsKey(resource) ? amounts[resource] : 0) - TownTemplates.Number(node as JsonObject, "ActionQuantity");
 				}
 			}
-			Spend(call, amounts);
-			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
-			return new JsonObject();
+			return amounts;
 		}
 
 		/// <summary>BlessFixtureTransaction: the blessing paid for and begun now (BlessComponent.BeginBless).</summary>
@@ -238,16 +243,22 @@ namespace GameServer
 			return new JsonObject();
 		}
 
-		/// <summary>DestroyBuildingTransaction: the fixture leaves the town.</summary>
+		/// <summary>
+		/// DestroyBuildingTransaction (a statue converted): the fixture leaves the town, and its template's OnDestroy
+		/// triggers grant their refund and change their counters, as the client ran them (StatueCreatedPopup).
+		/// </summary>
 		[Answers("MapService/DestroyBuilding")]
 		private JsonObject DestroyBuilding(Call call)
 		{
-			JsonObject fixtures = call.Map["Fixtures"] as JsonObject;
-			string entityId = Protocol.Text(call.Args, "entityId");
-			if (fixtures == null || !fixtures.Remove(entityId))
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			if (fixture == null)
 			{
-				return Error(ERROR_OPERATION_FAILED, "No fixture " + entityId, false);
+				return Error(ERROR_OPERATION_FAILED, "No fixture " + Protocol.Text(call.Args, "entityId"), false);
 			}
+			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
+			Spend(call, LessGrants(new Dictionary<string, double>(), Protocol.Text(fixture, "Name"), "OnDestroy"));
+			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnDestroy");
 			return new JsonObject();
 		}
 	}

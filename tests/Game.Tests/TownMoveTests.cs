@@ -1,8 +1,13 @@
+using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A selected building dragged across the board: to a free tile it moves, onto another building it is refused.</summary>
+/// <summary>
+/// A selected building dragged across the board: to a free tile it moves, onto another building it is refused; a
+/// statue converted leaves the town for its refund.
+/// </summary>
 public class TownMoveTests
 {
 	static Vector2 GarrisonPoint(GameHost host)
@@ -45,6 +50,33 @@ public class TownMoveTests
 
 		Assert.Equal(from, GarrisonPoint(host));
 		Assert.Equal(60, GameState.Map.Fixtures["fixture_garrison"].Fixture.XPos);
+		host.Quit();
+	}
+
+	[Fact]
+	public void AStatueConvertedLeavesTheTownForItsRefund()
+	{
+		const string Hud = "UI Roots/UI Root (HUD)/";
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "statue.json");
+		GameHost host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		Match statue = Regex.Match(host.Show(), @"fixture fixture_statue \(e_building_statue_01_tier1_attack_str\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(statue.Groups[1].Value), float.Parse(statue.Groups[2].Value)));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextGlobalBuffBuilding"), host.Show());
+		host.RunSeconds(1f);
+		string popup = host.Show();
+		Assert.Contains("StatueCreatedPopup(Clone)/CreatedDescriptionLabel: +10% Strength", popup);
+		Assert.Contains("StatueCreatedPopup(Clone)/CreatedRefundTextLabel: 250", popup);
+		Assert.True(host.Tap(Hud + "StatueCreatedPopup(Clone)/CreatedConvertRootGO/ConvertButton"));
+		Assert.True(host.RunUntil(() => !host.Show().Contains("fixture_statue") && host.Show().Contains("CoinLabel: 1,250"), 5f), host.Show());
+		host.RunSeconds(3f);
+		host.Quit();
+
+		// The next login reads the town without it and the wallet with the refund.
+		host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		Assert.DoesNotContain("fixture_statue", host.Show());
+		Assert.Contains("CoinLabel: 1,250", host.Show());
 		host.Quit();
 	}
 }
