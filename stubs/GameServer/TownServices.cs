@@ -29,6 +29,18 @@ namespace GameServer
 			return fixture;
 		}
 
+		/// <summary>
+		/// A producer's harvest starts counting now, as the client starts it (EntityPersistentData.Initialize) for a
+		/// fixture placed, or upgraded from a construction level, whose template has a Harvest and no state yet.
+		/// </summary>
+		private static void StartHarvest(Call call, JsonObject persistent, string template)
+		{
+			if (persistent["Harvest"] == null && TownTemplates.Component(template, "Harvest") != null)
+			{
+				persistent["Harvest"] = new JsonObject { ["LastHarvestTime"] = call.Now / 1000.0 };
+			}
+		}
+
 		/// <summary>The wallet less (or, negative, plus) each amount.</summary>
 		private static void Spend(Call call, Dictionary<string, double> amounts, double factor = 1)
 		{
@@ -105,6 +117,7 @@ namespace GameServer
 					["Upgrade"] = new JsonObject { ["UpgradeLevel"] = 0 }
 				}
 			};
+			StartHarvest(call, fixtures[entityId]["PersistentData"] as JsonObject, template);
 			Spend(call, TownTemplates.Consumed(shop, "ShopRequirements", "Purchase"));
 			ApplyCounterTriggers(call, template, "OnPlace");
 			return new JsonObject();
@@ -147,6 +160,7 @@ namespace GameServer
 			}
 			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnUpgradeComplete");
 			fixture["Name"] = next;
+			StartHarvest(call, persistent, next);
 			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;
 			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
 			return new JsonObject();

@@ -48,6 +48,31 @@ public class ResourceTests
 	}
 
 	[Fact]
+	public void AFarmBuiltCountsItsHarvestFromItsCompletionAcrossALogin()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "building.json");
+		GameHost host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		GameHost.SetGameConstant("SCREEN_WIDTH", Screen.width);
+		GameHost.SetGameConstant("SCREEN_HEIGHT", Screen.height);
+		Assert.True(host.Tap(Hud + "BuildButton"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/BuildPopup(Clone)/Buildings/Grid/Shop_e_building_foodproducer_00"), host.Show());
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (Gameboard)/PurchaseMenuRoot(Clone)/ContextCheckButton(Clone)"), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains("(e_building_foodproducer_01)"), 10f), host.Show());
+		string farm = Regex.Match(host.Show(), @"fixture (\S+) \(e_building_foodproducer_01\)").Groups[1].Value;
+		double started = GameState.Map.Fixtures[farm].Harvest.LastHarvestTime;
+		host.RunSeconds(3f);
+		host.Quit();
+
+		// The next login reads the time the farm started growing, not the login's.
+		host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		Assert.InRange(GameState.Map.Fixtures[farm].Harvest.LastHarvestTime, started - 1, started + 1);
+		host.Quit();
+	}
+
+	[Fact]
 	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
 	{
 		GameHost host = TestGame.StartInTown("storage.json");
