@@ -101,6 +101,28 @@ public class TownUpgradeTests
 	}
 
 	[Fact]
+	public void TooLittleGoldWithEveryBuilderBusyIsBoughtWithARushOfTheBusyBuilding()
+	{
+		GameHost host = TestGame.StartInTown("upsell.json");
+		StartUpgrade(host, "fixture_garrison", "GarrisonUpgradePopup");
+		StartUpgrade(host, "fixture_guildhall", "GuildHallUpgradePopup");
+		string upsell = host.Show();
+		Assert.Contains("UpsellOORPopup(Clone)/BodyLabel: You need more Gold and a free builder. Buy the Gold and finish the Garrison now?", upsell);
+		Assert.Contains("UpsellOORPopup(Clone)/Resource1/Label: 50", upsell);
+		Assert.Contains("UpsellOORPopup(Clone)/BuyButton/CostLabel: 6", upsell);
+
+		// Its button rushes the garrison, buys the gold and starts the guild hall's upgrade.
+		Assert.True(host.Tap(Hud + "UpsellOORPopup(Clone)/BuyButton"));
+		host.RunSeconds(2f);
+		string started = host.Show();
+		Assert.Contains("fixture fixture_garrison (e_building_armysize_02)", started);
+		Assert.Contains("PremiumLabel: 44", started);
+		Assert.Contains("CoinLabel: 0", started);
+		Assert.True(GameState.Map.Fixtures["fixture_guildhall"].Upgrade.IsUpgrading());
+		host.Quit();
+	}
+
+	[Fact]
 	public void ACancelledUpgradeGivesHalfItsGoldBack()
 	{
 		GameHost host = GarrisonUpgrading();
