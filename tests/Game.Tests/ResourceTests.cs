@@ -73,6 +73,43 @@ public class ResourceTests
 	}
 
 	[Fact]
+	public void AGoldMinesInfoAndUpgradeShowItsRateAndCapacityAndItsNextLevelTakesEffect()
+	{
+		const string Root = "UI Roots/UI Root (HUD)/";
+		GameHost host = TestGame.StartInTown("harvest.json");
+		// Collected up to the gold cap, then full: the third touch selects it.
+		for (int i = 0; i < 3; i++)
+		{
+			TouchFixture(host, "fixture_coinmine");
+			host.RunSeconds(1f);
+		}
+		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		host.RunSeconds(1f);
+		string info = host.Show();
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: Gold an hour: 7,200", info);
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: Gold Mine capacity: 1,000", info);
+		Assert.True(host.Tap(Root + "MaterialsGenInfoPopup(Clone)/CloseButton"));
+		host.RunSeconds(1f);
+
+		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"), host.Show());
+		host.RunSeconds(1f);
+		string upgrade = host.Show();
+		Assert.Contains("GoldMineUpgradePopup(Clone)/RateLabel: Gold an hour: 7,200 + 3,600", upgrade);
+		Assert.Contains("GoldMineUpgradePopup(Clone)/Capacity: Gold Mine capacity: 1,000 + 500", upgrade);
+		Assert.Contains("GoldMineUpgradePopup(Clone)/ReqLabel1: 200", upgrade);
+		Assert.True(host.Tap(Root + "GoldMineUpgradePopup(Clone)/UpgradeButton"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Root + "RushPopup(Clone)/Button1"));
+		host.RunSeconds(1f);
+		Assert.Contains("fixture fixture_coinmine (e_building_coinmine_02)", host.Show());
+		Assert.Contains(Hud + "CoinLabel: 4,800", host.Show());
+		Assert.Equal(3, ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Map.Fixtures["fixture_coinmine"].EntityTemplateId).GetComponent<HarvestComponent>().HarvestRate);
+		host.Quit();
+	}
+
+	[Fact]
 	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
 	{
 		GameHost host = TestGame.StartInTown("storage.json");
