@@ -180,7 +180,7 @@ namespace GameServer
 			JsonObject heroResult = new JsonObject
 			{
 				["Name"] = recruit,
-				["InstanceId"] = "hero_" + Guid.NewGuid().ToString("N").Substring(0, 12),
+				["InstanceId"] = Guid.NewGuid().ToString(),
 				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1, ["Traits"] = traits } }
 			};
 			portal["Recruitment"] = new JsonObject
@@ -418,6 +418,46 @@ namespace GameServer
 				}
 			}
 			stats["EvolveLevel"] = level + 1;
+			return new JsonObject();
+		}
+
+		/// <summary>The XP at which the hero level starts (e_level_hero's LevelCurve), -1 for a level past the curve.</summary>
+		private static int HeroLevelXP(int level)
+		{
+			foreach (JsonNode point in Store.TemplateComponent("e_level_hero", "LevelCurve")?["CurveData"] as JsonArray ?? new JsonArray())
+			{
+				if ((int)Number(point["Level"]) == level)
+				{
+					return (int)Number(point["XP"]);
+				}
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// AddHeroXPTransaction (TrainingPopup.OnTrainClicked): the hero gains the XP between its level's start and the
+		/// next one's, paid with as many materials, as the client did.
+		/// </summary>
+		[Answers("HeroService/AddHeroXP")]
+		private JsonObject AddHeroXP(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject hero = PlayerHero(call, heroId);
+			JsonObject stats = hero == null ? null : Node(Node(hero, "PersistentData"), "Statistics");
+			JsonObject wallet = Node(call.Player, "Wallet");
+			double xp = Number(stats?["XP"]);
+			int level = 0;
+			while (HeroLevelXP(level + 1) >= 0 && xp >= HeroLevelXP(level + 1))
+			{
+				level++;
+			}
+			int needed = HeroLevelXP(level + 1) - HeroLevelXP(level);
+			if (stats == null || HeroLevelXP(level + 1) < 0 || Number(wallet["e_resource_upgradematerials"]) < needed)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot train past level " + level, false);
+			}
+			stats["XP"] = xp + needed;
+			wallet["e_resource_upgradematerials"] = Number(wallet["e_resource_upgradematerials"]) - needed;
 			return new JsonObject();
 		}
 	}

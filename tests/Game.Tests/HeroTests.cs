@@ -21,12 +21,28 @@ public class HeroTests
 		host.RunSeconds(wait);
 	}
 
+	/// <summary>What one show prints holds each of the texts.</summary>
+	static void Shows(GameHost host, params string[] texts)
+	{
+		string show = host.Show();
+		foreach (string text in texts)
+		{
+			Assert.Contains(text, show);
+		}
+	}
+
+	/// <summary>The fixture touched and its context menu's button tapped.</summary>
+	static void ContextButton(GameHost host, string fixture, string button, float wait = 1f)
+	{
+		host.Touch(FixturePoint(host, fixture));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/" + button, wait);
+	}
+
 	/// <summary>The portal's Recruit button, the two heroes picked in its popup and sent.</summary>
 	static void SendTwoHeroes(GameHost host)
 	{
-		host.Touch(FixturePoint(host, "fixture_recruitment"));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextRecruitment", 1f);
+		ContextButton(host, "fixture_recruitment", "ContextRecruitment");
 		string popup = Hud + "BuildingRecruitPopup(Clone)/";
 		Tap(host, popup + "HeroSelect/Scroll/Grid/QuestHero_e_hero_fighter_male", 0f);
 		Tap(host, popup + "HeroSelect/Scroll/Grid/QuestHero_e_hero_magician_male", 1f);
@@ -67,7 +83,7 @@ public class HeroTests
 		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
 		string list = host.Show();
 		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male/NameLabel: Aldo Brand", list);
-		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object#2/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
 
 		string details = Hud + "HeroDetailsPopup(Clone)/";
 		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
@@ -154,9 +170,7 @@ public class HeroTests
 	public void AWoundedHeroAdmittedToAHospitalBedHealsWithTimeAndIsDischarged()
 	{
 		GameHost host = TestGame.StartInTown("heroes_hospital.json");
-		host.Touch(FixturePoint(host, "fixture_hospital"));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextHospital", 2f);
+		ContextButton(host, "fixture_hospital", "ContextHospital", 2f);
 		string hospital = Hud + "HospitalPopup(Clone)/";
 		Assert.Contains("HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/CharacterName: Milo Vane", host.Show());
 		Assert.Contains("HospitalPopup(Clone)/InjuredLabel: 1", host.Show());
@@ -198,15 +212,11 @@ public class HeroTests
 	public void ThePortalAndTheInnInfoButtonsTellWhatTheyDo()
 	{
 		GameHost host = TestGame.StartInTown("heroes.json");
-		host.Touch(FixturePoint(host, "fixture_recruitment"));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextInfo", 1f);
+		ContextButton(host, "fixture_recruitment", "ContextInfo");
 		Assert.Contains("RecruitInfoPopup(Clone)/Capacity: Hero tiers unlocked: 2", host.Show());
 		Tap(host, Hud + "RecruitInfoPopup(Clone)/CloseButton", 1f);
 
-		host.Touch(FixturePoint(host, "fixture_inn"));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextInfo", 1f);
+		ContextButton(host, "fixture_inn", "ContextInfo");
 		Assert.Contains("InnInfoPopup(Clone)/Title: Inn", host.Show());
 		Assert.Contains("InnInfoPopup(Clone)/Capacity: Recruits at a time: 1", host.Show());
 		host.Quit();
@@ -216,15 +226,30 @@ public class HeroTests
 	public void AWoundedHeroRushedFromTheHospitalListHealsForGems()
 	{
 		GameHost host = TestGame.StartInTown("heroes_hospital.json");
-		host.Touch(FixturePoint(host, "fixture_hospital"));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextHospital", 2f);
+		ContextButton(host, "fixture_hospital", "ContextHospital", 2f);
 		Tap(host, Hud + "HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/RushButton", 1f);
 		Assert.Contains("RushPopup(Clone)/TitleLabel: Heal Now", host.Show());
 		Tap(host, Hud + "RushPopup(Clone)/Button1", 1f);
 		string healed = host.Show();
 		Assert.Contains("HUD(Clone)/PremiumLabel: 49", healed);
 		Assert.DoesNotContain("InjuredSidebarItem", healed);
+		host.Quit();
+	}
+
+	[Fact]
+	public void TrainingInTheHouseOfStrengthRaisesTheFighterALevelForMaterialsUntilTheyRunOut()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		ContextButton(host, "fixture_house_str", "ContextTraining");
+		string popup = Hud + "TrainingPopup(Clone)/";
+		Shows(host, "TrainingPopup(Clone)/HeroNameLabel: Aldo Brand", "TrainingPopup(Clone)/TrainCostLabel: 100");
+		Tap(host, popup + "TrainButtonGO", 1.5f);
+		Shows(host, "TrainingPopup(Clone)/CurrentLevelLabel: Level 2", "TrainingPopup(Clone)/CombatValueLabel: Strength 16", "TrainingPopup(Clone)/ArchonValueLabel: 0");
+
+		Tap(host, popup + "TrainButtonGO", 0.5f);
+		Shows(host, "FlyupText(Clone)/Text: Not enough Stone!");
+		Tap(host, popup + "CloseButton", 1f);
+		Shows(host, "HUD(Clone)/MaterialLabel: 0");
 		host.Quit();
 	}
 }
