@@ -75,11 +75,11 @@ namespace GameServer
 		/// The gems a rush of that many seconds costs (PremiumCurrencyManager.GetGemCostForResource for
 		/// e_resource_time_seconds): free up to the master tuning's FreeTimeSeconds, else the exchange table of
 		/// e_master_gem_exchange_rates (an exact key, the first key's gems below it, floored interpolation between
-		/// keys, the last key's rate above them).
+		/// keys, the last key's rate above them); preventFree (a war college's rush) skips the free time.
 		/// </summary>
-		internal static int GemsForSeconds(int seconds)
+		internal static int GemsForSeconds(int seconds, bool preventFree = false)
 		{
-			if (seconds <= 0 || seconds <= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeTimeSeconds"]))
+			if (seconds <= 0 || (!preventFree && seconds <= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeTimeSeconds"])))
 			{
 				return 0;
 			}

@@ -252,4 +252,19 @@ public class HeroTests
 		Shows(host, "HUD(Clone)/MaterialLabel: 0");
 		host.Quit();
 	}
+
+	[Fact]
+	public void TheWarCollegeTrainsAWolfForMaterialsAndStoresItWhenItsTimeIsUp()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		ContextButton(host, "fixture_warcollege", "ContextPvpCrafting");
+		string popup = Hud + "WarCollegePopupNew(Clone)/";
+		Shows(host, "WarCollegePopupNew(Clone)/TitleLabel: Troops 0/3", "LabCreatureItem(Clone)/EnabledTitle: Wolf", "LabCreatureItem(Clone)/EnabledCost: 40");
+		Tap(host, popup + "Scroll/Grid/LabCreatureItem(Clone)", 0.5f);
+		Shows(host, "Troop0/TroopTrainItemNew(Clone)/TimeLeftText: ");
+		Assert.True(host.RunUntil(() => host.Show().Contains("TitleLabel: Troops 1/3"), 6f), host.Show());
+		Tap(host, popup + "CloseButton");
+		Shows(host, "HUD(Clone)/MaterialLabel: 60");
+		host.Quit();
+	}
 }
