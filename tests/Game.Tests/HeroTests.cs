@@ -267,4 +267,15 @@ public class HeroTests
 		Shows(host, "HUD(Clone)/MaterialLabel: 60");
 		host.Quit();
 	}
+
+	[Fact]
+	public void ATroopsInfoButtonDescribesItsAbilityStatsAndTrainingTime()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		ContextButton(host, "fixture_warcollege", "ContextPvpCrafting");
+		Tap(host, Hud + "WarCollegePopupNew(Clone)/Scroll/Grid/LabCreatureItem(Clone)/InfoButton");
+		Shows(host, "TroopDescriptionPanel(Clone)/TroopNameLabel: Wolf", "TroopDescriptionPanel(Clone)/AbilityNameLabel: Bite",
+			"TroopDescriptionPanel(Clone)/Stat1Label: Health: 120", "TroopDescriptionPanel(Clone)/TrainTimeLabel: Training time: 5s");
+		host.Quit();
+	}
 }
