@@ -460,5 +460,29 @@ namespace GameServer
 			wallet["e_resource_upgradematerials"] = Number(wallet["e_resource_upgradematerials"]) - needed;
 			return new JsonObject();
 		}
+
+		/// <summary>
+		/// StoreInitialHeroTransaction (Map.UpgradePersistentData): the first hero moves into the building its upgrade made
+		/// a home for it, stored now.
+		/// </summary>
+		[Answers("HeroService/StoreInitialHero")]
+		private JsonObject StoreInitialHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject building = FixtureData(call, Protocol.Text(call.Args, "destBuildingId"));
+			JsonObject hero = PlayerHero(call, heroId);
+			if (building == null || hero == null || heroId != Protocol.Text(call.Player, "InitialHero"))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot store " + heroId + " in " + Protocol.Text(call.Args, "destBuildingId"), false);
+			}
+			JsonObject storage = Node(building, "Storage");
+			if (!(storage["Residents"] is JsonArray))
+			{
+				storage["Residents"] = new JsonArray();
+			}
+			((JsonArray)storage["Residents"]).Add(heroId);
+			Node(Node(hero, "PersistentData"), "Statistics")["StorageTimestamp"] = call.Now / 1000;
+			return new JsonObject();
+		}
 	}
 }

@@ -278,4 +278,16 @@ public class HeroTests
 			"TroopDescriptionPanel(Clone)/Stat1Label: Health: 120", "TroopDescriptionPanel(Clone)/TrainTimeLabel: Training time: 5s");
 		host.Quit();
 	}
+
+	[Fact]
+	public void UpgradingTheHouseOfStrengthGivesTheFirstFighterAHomeThere()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		ContextButton(host, "fixture_house_str", "ContextUpgrade");
+		Shows(host, "QuartersUpgradePopup(Clone)/Capacity: Trains up to level 3 +2");
+		Tap(host, Hud + "QuartersUpgradePopup(Clone)/UpgradeButton", 0f);
+		Assert.True(host.RunUntil(() => host.Show().Contains("(e_building_house_str_train_02)"), 5f), host.Show());
+		Assert.Contains(GameState.Player.InitialHero, GameState.Map.Fixtures["fixture_house_str"].Storage.Residents);
+		host.Quit();
+	}
 }
