@@ -290,4 +290,15 @@ public class HeroTests
 		Assert.Contains(GameState.Player.InitialHero, GameState.Map.Fixtures["fixture_house_str"].Storage.Residents);
 		host.Quit();
 	}
+
+	[Fact]
+	public void AClassNotYetRecruitedIsPreviewedFromYourHeroes()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
+		Tap(host, Hud + "YourHeroesPopup(Clone)/NotOwnedScroll/Grid/New Game Object/e_hero_rogue_male", 1f);
+		Shows(host, "HeroPreviewPopup(Clone)/Title: Rogue", "HeroPreviewPopup(Clone)/BattleTraitTitle: Backstab",
+			"HeroPreviewPopup(Clone)/RecruitInfo: Finish quests to recruit a Rogue.");
+		host.Quit();
+	}
 }
