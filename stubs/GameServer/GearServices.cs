@@ -1,0 +1,185 @@
+// Stands in for the game's server: gear and enchantment calls (crafting an item from its recipe, equipping it on a
+// hero, promoting the hero whose gear is complete, enchanting a slot and the material refunded), computed from the
+// item, hero and master tuning templates and kept in the player's wallet, inventory and heroes.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Services
+	{
+		private static readonly Random s_GearRandom = new Random();
+
+		/// <summary>The inventory entry of an item (Resource Storage "inventory"), null for a wallet resource.</summary>
+		private static JsonObject InventoryEntry(Call call, string resource)
+		{
+			if (Protocol.Text(Templates.Component(resource, "Resource"), "Storage") != "inventory")
+			{
+				return null;
+			}
+			if (!(call.Player["Inventory"] is JsonArray))
+			{
+				call.Player["Inventory"] = new JsonArray();
+			}
+			JsonArray inventory = (JsonArray)call.Player["Inventory"];
+			foreach (JsonNode entry in inventory)
+			{
+				if (Protocol.Text(entry as JsonObject, "Name") == resource)
+				{
+					return Node(Node((JsonObject)entry, "PersistentData"), "Resource");
+				}
+			}
+			JsonObject added = new JsonObject { ["InstanceId"] = Guid.NewGuid().ToString("N"), ["Name"] = resource };
+			inventory.Add(added);
+			return Node(Node(added, "PersistentData"), "Resource");
+		}
+
+		/// <summary>How much of a resource the player holds, an item in the inventory, anything else in the wallet.</summary>
+		private static double Held(Call call, string resource)
+		{
+			JsonObject item = InventoryEntry(call, resource);
+			return item != null ? Number(item["quantity"]) : Number(Node(call.Player, "Wallet")[resource]);
+		}
+
+		private static void Grant(Call call, string resource, double amount)
+		{
+			JsonObject item = InventoryEntry(call, resource);
+			JsonObject holder = item ?? Node(call.Player, "Wallet");
+			string key = item != null ? "quantity" : resource;
+			holder[key] = Number(holder[key]) + amount;
+		}
+
+		/// <summary>What a requirement set consumes (its ConsumeResourceRequirements), by resource.</summary>
+		private static Dictionary<string, double> Consumes(string entity, string component, string set)
+		{
+			Dictionary<string, double> costs = new Dictionary<string, double>();
+			JsonArray requirements = Templates.Component(entity, component)?["Requirements"]?[set] as JsonArray;
+			foreach (JsonNode requirement in requirements ?? new JsonArray())
+			{
+				if (Protocol.Text(requirement as JsonObject, "Type") == "ConsumeResourceRequirement")
+				{
+					costs[Protocol.Text(requirement as JsonObject, "CounterName")] = Number(requirement["Value"]);
+				}
+			}
+			return costs;
+		}
+
+		/// <summary>Takes the costs when the player holds all of them; false (nothing taken) when something is short.</summary>
+		private static bool Pay(Call call, Dictionary<string, double> costs)
+		{
+			foreach (KeyValuePair<string, double> cost in costs)
+			{
+				if (Held(call, cost.Key) < cost.Value)
+				{
+					return false;
+				}
+			}
+			foreach (KeyValuePair<string, double> cost in costs)
+			{
+				Grant(call, cost.Key, -cost.Value);
+			}
+			return true;
+		}
+
+		private static JsonObject HeroStats(Call call, string heroId)
+		{
+			JsonObject hero = PlayerHero(call, heroId);
+			return hero == null ? null : Node(Node(hero, "PersistentData"), "Statistics");
+		}
+
+		private static JsonArray Slots(JsonObject stats, string name, JsonNode empty)
+		{
+			JsonArray slots = stats[name] as JsonArray ?? new JsonArray();
+			while (slots.Count < 6)
+			{
+				slots.Add(empty.DeepClone());
+			}
+			stats[name] = slots;
+			return slots;
+		}
+
+		/// <summary>CraftResourceTransaction: the item's Recipe is paid and one of the item is added.</summary>
+		[Answers("UserService/CraftResource")]
+		private JsonObject CraftResource(Call call)
+		{
+			string item = Protocol.Text(call.Args, "resource");
+			Dictionary<string, double> recipe = Consumes(item, "Item", "Recipe");
+			if (recipe.Count == 0 || !Pay(call, recipe))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot craft " + item, false);
+			}
+			Grant(call, item, 1);
+			return new JsonObject();
+		}
+
+		/// <summary>GearEquipTransaction: one of the player's item goes into the hero's slot, its Equip costs paid.</summary>
+		[Answers("HeroService/EquipGear")]
+		private JsonObject EquipGear(Call call)
+		{
+			string gear = Protocol.Text(call.Args, "gear");
+			int slot = (int)Number(call.Args["slot"]);
+			JsonObject stats = HeroStats(call, Protocol.Text(call.Args, "id"));
+			Dictionary<string, double> costs = Consumes(gear, "Item", "Equip");
+			costs[gear] = (costs.ContainsKey(gear) ? costs[gear] : 0) + 1;
+			if (stats == null || slot < 0 || slot >= 6 || !Pay(call, costs))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot equip " + gear + " in slot " + slot, false);
+			}
+			Slots(stats, "CurrentEquipment", "")[slot] = gear;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// GearPromoteTransaction: a hero wearing all of its next equipment level's collection is promoted: the gear's
+		/// stats stay as the hero's bonuses, the level's trait is unlocked and the slots are emptied.
+		/// </summary>
+		[Answers("HeroService/PromoteHero")]
+		private JsonObject PromoteHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "id");
+			JsonObject stats = HeroStats(call, heroId);
+			int level = stats == null ? 0 : (int)Number(stats["EquipmentLevel"]);
+			JsonObject next = Templates.Component(Protocol.Text(PlayerHero(call, heroId), "Name"), "Statistics")?["Equipment"]?[(level + 1).ToString()] as JsonObject;
+			JsonArray wanted = Templates.Component(Protocol.Text(next, "EquipmentCollection"), "Collection")?["Equipment"] as JsonArray;
+			List<string> worn = new List<string>();
+			foreach (JsonNode gear in stats == null ? new JsonArray() : Slots(stats, "CurrentEquipment", ""))
+			{
+				if (gear.GetValue<string>() != "")
+				{
+					worn.Add(gear.GetValue<string>());
+				}
+			}
+			foreach (JsonNode gear in wanted ?? new JsonArray())
+			{
+				if (!worn.Remove(gear.GetValue<string>()))
+				{
+					return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " lacks gear for level " + (level + 1), false);
+				}
+			}
+			if (wanted == null || worn.Count > 0)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot be promoted past " + level, false);
+			}
+			foreach (JsonNode gear in wanted)
+			{
+				foreach (KeyValuePair<string, JsonNode> stat in Templates.Component(gear.GetValue<string>(), "Item"))
+				{
+					if (stat.Key != "Requirements" && stat.Key != "EnchantmentMaterial")
+					{
+						string bonus = (stat.Key == "MaxHitPoints" ? "HitPoints" : stat.Key) + "Bonus";
+						stats[bonus] = Number(stats[bonus]) + Number(stat.Value);
+					}
+				}
+			}
+			stats["EquipmentLevel"] = level + 1;
+			string trait = Protocol.Text(next, "TraitUnlock");
+			if (trait != "")
+			{
+				Node(stats, "Traits")[trait] = 1;
+			}
+			stats["CurrentEquipment"] = new JsonArray("", "", "", "", "", "");
+			return new JsonObject();
+		}
+	}
+}
