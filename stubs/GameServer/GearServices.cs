@@ -181,5 +181,45 @@ namespace GameServer
 			stats["CurrentEquipment"] = new JsonArray("", "", "", "", "", "");
 			return new JsonObject();
 		}
+
+		/// <summary>The master tuning's EnchantmentLevelElements entry of the level, null past the last.</summary>
+		private static JsonObject EnchantmentLevel(int level)
+		{
+			foreach (JsonNode element in Templates.Component("e_master_tuning", "MasterTuning")?["EnchantmentLevelElements"] as JsonArray ?? new JsonArray())
+			{
+				if ((int)Number(element["Level"]) == level)
+				{
+					return (JsonObject)element;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// RefundEnchantmentMaterialTransaction (a promotion): the material every level reached on the hero's slots
+		/// cost, times the master tuning's EnchantmentMaterialPromotionGrantRate, is given back and the levels reset.
+		/// </summary>
+		[Answers("EnchantmentService/RefundEnchantmentMaterial")]
+		private JsonObject RefundEnchantmentMaterial(Call call)
+		{
+			JsonObject stats = HeroStats(call, Protocol.Text(call.Args, "heroID"));
+			if (stats == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No hero " + Protocol.Text(call.Args, "heroID"), false);
+			}
+			double rate = Number(Templates.Component("e_master_tuning", "MasterTuning")["EnchantmentMaterialPromotionGrantRate"]);
+			JsonArray levels = Slots(stats, "EnchantmentLevels", 0);
+			double refund = 0;
+			for (int slot = 0; slot < levels.Count; slot++)
+			{
+				for (int level = 1; level <= (int)Number(levels[slot]); level++)
+				{
+					refund += Number(EnchantmentLevel(level)?["EnchantmentMaterialCost"]) * rate;
+				}
+				levels[slot] = 0;
+			}
+			Grant(call, "e_resource_enchantment_material", refund);
+			return new JsonObject();
+		}
 	}
 }

@@ -18,19 +18,19 @@ public class GearTests
 		return screen;
 	}
 
-	/// <summary>The fighter's details and the panel of his first gear slot (the helm).</summary>
-	static void OpenHelm(GameHost host, params string[] expected)
+	/// <summary>The hero's details from the HUD's list (the magician, stronger in his hood, is listed first).</summary>
+	static void OpenDetails(GameHost host, string row)
 	{
 		Step(host, "HUD(Clone)/HeroesButton", 2f);
-		Step(host, "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
-		Step(host, "HeroDetailsPopup(Clone)/RightContainer/Gear0/Button", 1f, expected);
+		Step(host, "YourHeroesPopup(Clone)/Scroll/Grid/" + row, 2f);
 	}
 
 	[Fact]
 	public void TheHelmCraftedFromItsRecipeIsEquippedOnTheFighterAndRaisesHisStrength()
 	{
 		GameHost host = TestGame.StartInTown("gear.json");
-		OpenHelm(host, "GearStatsPanel(Clone)/StockLabel: In stock: 0");
+		OpenDetails(host, "New Game Object#2/e_hero_fighter_male");
+		Step(host, "HeroDetailsPopup(Clone)/RightContainer/Gear0/Button", 1f, "GearStatsPanel(Clone)/StockLabel: In stock: 0");
 		Step(host, "GearStatsPanel(Clone)/EquipButton", 1f,
 			"GearRecipePanel(Clone)/CraftCostLabel: Cost: 200 gold", "GearRecipePanel(Clone)/CraftSlots/Slot0/CountLabel: 3/2");
 		string crafted = Step(host, "GearRecipePanel(Clone)/Button", 3f,
@@ -39,6 +39,16 @@ public class GearTests
 		string equipped = Step(host, "GearStatsPanel(Clone)/EquipButton", 3f,
 			"HeroDetailsPopup(Clone)/SideBar/StatsPanel/Stat3: 16", "HeroDetailsPopup(Clone)/CenterContainer/PowerLabel: Power 26");
 		Assert.DoesNotContain("(GearStatsPanel)", equipped);
+		host.Quit();
+	}
+
+	[Fact]
+	public void PromotingTheMagicianInHisHoodKeepsItsIntellectAndRefundsHalfOfItsEnchantment()
+	{
+		GameHost host = TestGame.StartInTown("gear.json");
+		OpenDetails(host, "New Game Object/e_hero_magician_male");
+		Step(host, "HeroDetailsPopup(Clone)/RightContainer/PromoteButton", 5f, "PromoteSuccessPopup(Clone)/TitleLabel: Hero Promoted!",
+			"StatsRoot/Power0: 24", "StatsRoot/Power1: 26", "RefundedEnchantmentMaterialRoot/Label: 5 enchantment shards were refunded.");
 		host.Quit();
 	}
 }
