@@ -221,5 +221,60 @@ namespace GameServer
 			Grant(call, "e_resource_enchantment_material", refund);
 			return new JsonObject();
 		}
+
+		/// <summary>What an enchantment modifier (catalyst or shield) adds to the attribute (its buffs' Amount), 0 for none.</summary>
+		private static double ModifierBuff(string modifier, string attribute)
+		{
+			double amount = 0;
+			foreach (KeyValuePair<string, JsonNode> context in Templates.Component(modifier, "EnchantmentModifier")?["Effects"] as JsonObject ?? new JsonObject())
+			{
+				foreach (JsonNode buff in context.Value as JsonArray ?? new JsonArray())
+				{
+					amount += Protocol.Text(buff as JsonObject, "TargetAttribute") == attribute ? Number(buff["Amount"]) : 0;
+				}
+			}
+			return amount;
+		}
+
+		/// <summary>
+		/// EnchantGearTransaction: the next level of the hero's slot is paid with enchantment material (as much as the
+		/// level costs of what the player holds, the rest from the gear given up, each worth its EnchantmentMaterial
+		/// Amount) and the catalyst and shield; it succeeds with the level's SuccessChance plus the catalyst's, else
+		/// breaks (a level down) with its BreakChance plus the shield's, else leaves the gear as it was.
+		/// </summary>
+		[Answers("EnchantmentService/EnchantGear")]
+		private JsonObject EnchantGear(Call call)
+		{
+			JsonObject stats = HeroStats(call, Protocol.Text(call.Args, "heroID"));
+			int slot = (int)Number(call.Args["gearSlot"]);
+			JsonArray levels = stats == null || slot < 0 || slot >= 6 ? null : Slots(stats, "EnchantmentLevels", 0);
+			JsonObject next = levels == null ? null : EnchantmentLevel((int)Number(levels[slot]) + 1);
+			string catalyst = Protocol.Text(call.Args, "catalystEtID");
+			string shield = Protocol.Text(call.Args, "protectionEtID");
+			Dictionary<string, double> costs = new Dictionary<string, double>();
+			double material = 0;
+			foreach (KeyValuePair<string, JsonNode> given in call.Args["selectedGearToConsume"] as JsonObject ?? new JsonObject())
+			{
+				costs[given.Key] = Number(given.Value);
+				material += Number(Templates.Component(given.Key, "Item")?["EnchantmentMaterial"]?["Amount"]) * (int)Number(given.Value);
+			}
+			double cost = Number(next?["EnchantmentMaterialCost"]);
+			costs["e_resource_enchantment_material"] = Math.Min(Held(call, "e_resource_enchantment_material"), cost);
+			foreach (string modifier in new[] { catalyst, shield })
+			{
+				if (modifier != "")
+				{
+					costs[modifier] = 1;
+				}
+			}
+			if (next == null || costs["e_resource_enchantment_material"] + material < cost || !Pay(call, costs))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot enchant slot " + slot + " of " + Protocol.Text(call.Args, "heroID"), false);
+			}
+			bool enchanted = s_GearRandom.NextDouble() < Number(next["SuccessChance"]) + ModifierBuff(catalyst, "SuccessChance");
+			bool broken = !enchanted && s_GearRandom.NextDouble() < Number(next["BreakChance"]) + ModifierBuff(shield, "BreakChance");
+			levels[slot] = Math.Max(0, (int)Number(levels[slot]) + (enchanted ? 1 : broken ? -1 : 0));
+			return new JsonObject { ["enchanted"] = enchanted, ["broken"] = broken };
+		}
 	}
 }
