@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// Startup step that reads the tuning tables (injury times, storage capacities, opponent costs)
 /// from the master tuning template into GameTuningManager, and the growth curves (account and
 /// hero levels) into GrowthCurveManager, and the premium and currency exchange rates into
-/// PremiumCurrencyManager and CurrencyExchangeManager.
+/// PremiumCurrencyManager and CurrencyExchangeManager, and the quests' success curve into QuestManager.
 /// </summary>
 public class GameTuningDependencyAction : IDependencyAction
 {
@@ -38,6 +38,7 @@ public class GameTuningDependencyAction : IDependencyAction
 		ServiceLocator.PremiumCurrencyManager = new PremiumCurrencyManager();
 		ServiceLocator.CurrencyExchange = new CurrencyExchangeManager();
 		ServiceLocator.CurrencyExchange.Init();
+		ServiceLocator.QuestManager.Init();
 		Executor.onActionComplete( this );
 	}
 }

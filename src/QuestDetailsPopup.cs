@@ -1790,6 +1790,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
 
                     //update the global quest check
                     UpdateCompleteButton();
+                    UpdateStartButton();
 
                 }
                 else

@@ -1,0 +1,45 @@
+using Xunit;
+
+/// <summary>The quests from the HUD, from a town with two heroes and 10 energy (quest.json).</summary>
+public class QuestTests
+{
+	const string Hud = "UI Roots/UI Root (HUD)/";
+	const string Details = Hud + "QuestDetailsNew(Clone)/";
+
+	static void Tap(GameHost host, string path, float wait = 1f)
+	{
+		Assert.True(host.Tap(path), path + "\n" + host.Show());
+		host.RunSeconds(wait);
+	}
+
+	static GameHost OpenQuests()
+	{
+		GameHost host = TestGame.StartInTown("quest.json");
+		Tap(host, Hud + "HUD(Clone)/QuestButton", 2f);
+		Assert.Contains(Details + "TitleLabel: Wolves at the Mill", host.Show());
+		return host;
+	}
+
+	[Fact]
+	public void AQuestStartedWithAHeroAndEnergyEndsInItsRewards()
+	{
+		GameHost host = OpenQuests();
+		Assert.Contains(Details + "Tasks/Task1/Passive/Label: Spend 5 Energy", host.Show());
+		Tap(host, Details + "Tasks/Task0/TaskButton");
+		Tap(host, Hud + "QuestHeroSelectPopup(Clone)/Scroll/Grid/QuestHero_e_hero_fighter_male");
+		Tap(host, Details + "Tasks/Task1/Passive/SpendButton");
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_energy"));
+		Assert.Contains(Details + "Tasks/Task0/TaskButton/Label: Aldo Brand", host.Show());
+		Tap(host, Details + "StartRoot/StartButton", 2f);
+		Assert.DoesNotContain("(QuestDetailsPopup)", host.Show());
+		Assert.True(ServiceLocator.QuestManager.IsQuestInProgress("e_quest_wolves"));
+
+		host.RunSeconds(10f);
+		Tap(host, Hud + "HUD(Clone)/QuestButton", 2f);
+		Tap(host, Details + "CompleteButton", 2f);
+		Assert.Contains(Hud + "QuestRewardsPopup(Clone)/SuccessLabel: Success!", host.Show());
+		Tap(host, Hud + "QuestRewardsPopup(Clone)/DoneButton");
+		Assert.Contains(Hud + "HUD(Clone)/CoinLabel: 1,200", host.Show());
+		host.Quit();
+	}
+}
