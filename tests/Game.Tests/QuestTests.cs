@@ -42,4 +42,22 @@ public class QuestTests
 		Assert.Contains(Hud + "HUD(Clone)/CoinLabel: 1,200", host.Show());
 		host.Quit();
 	}
+
+	[Fact]
+	public void AQuestWithoutItsHeroDoesNotStartAndTooLittleEnergyIsRefused()
+	{
+		GameHost host = OpenQuests();
+		GameState.Player.GrantResource("e_resource_energy", -8);
+		Tap(host, Details + "Tasks/Task1/Passive/SpendButton");
+		Assert.Contains("FlyupText(Clone)/Text: Not enough Energy", host.Show());
+		Assert.Equal(2, GameState.Player.GetResourceValue("e_resource_energy"));
+
+		GameState.Player.GrantResource("e_resource_energy", 8);
+		Tap(host, Details + "Tasks/Task1/Passive/SpendButton");
+		host.Tap(Details + "StartRoot/StartButton");
+		host.RunSeconds(1f);
+		Assert.Contains("(QuestDetailsPopup)", host.Show());
+		Assert.False(ServiceLocator.QuestManager.IsQuestInProgress("e_quest_wolves"));
+		host.Quit();
+	}
 }
