@@ -16,6 +16,7 @@ public class QuestTests
 	{
 		GameHost host = TestGame.StartInTown("quest.json");
 		Tap(host, Hud + "HUD(Clone)/QuestButton", 2f);
+		Tap(host, Details + "Sidebar/Scroll/Grid/quest_item_e_quest_wolves");
 		Assert.Contains(Details + "TitleLabel: Wolves at the Mill", host.Show());
 		return host;
 	}
