@@ -58,6 +58,15 @@ public class InitUserTransaction : BaseTransaction {
 		// since they all write to or read from it.
 		GameState.Player = playerObj.AddComponent<Player>();
 		GameState.Player.loadFromServerData(ResultsRaw.GetSubtree("player"), true);
+		// The line-ups the player last chose (RecordPreferred*Configuration), kept by the server, without reporting them back.
+		Dictionary<string, object> attack = ResultsRaw.GetSubtree("player").GetSubtree("PreferredAttack");
+		Dictionary<string, object> defense = ResultsRaw.GetSubtree("player").GetSubtree("PreferredDefense");
+		if (attack != null) {
+			ServiceLocator.PvpManager.SetPreferredAttackConfiguration(attack.GetStrings("leaders"), attack.GetStrings("troops"), false);
+		}
+		if (defense != null) {
+			ServiceLocator.PvpManager.SetPreferredDefenseConfiguration(defense.GetStrings("leaders"), defense.GetStrings("troops"), false);
+		}
 
 		// The same new map becomes both the current map and the player's own map.
 		GameState.Map = GameState.PlayerMap = new Map();

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -44,6 +45,68 @@ namespace GameServer
 				neighbors.Add(ranked[i].DeepClone());
 			}
 			return new JsonObject { ["lbTop"] = top, ["lbNeighbors"] = neighbors, ["topNeighborRank"] = first };
+		}
+
+		/// <summary>
+		/// StartDefendingTransaction: the heroes posted at the player's master defense building, leaders first, as
+		/// the next InitUser (DefenseLeaders, DefenseTroops, the building's Defensive HeroIds) and an attacker's
+		/// matchmaking read them.
+		/// </summary>
+		[Answers("PvpService/StartDefendingRevised")]
+		private JsonObject StartDefending(Call call)
+		{
+			JsonObject fixture = (call.Map["Fixtures"] as JsonObject)?[Protocol.Text(call.Args, "buildingId")] as JsonObject;
+			JsonObject defensive = fixture == null ? null : GameTemplates.Component(Protocol.Text(fixture, "Name"), "Defensive");
+			JsonArray leaders = call.Args["leaderIds"] as JsonArray ?? new JsonArray();
+			JsonArray troops = call.Args["troopIds"] as JsonArray ?? new JsonArray();
+			if (defensive == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No defense building " + Protocol.Text(call.Args, "buildingId"), false);
+			}
+			if (leaders.Count > PvpFigure(defensive, "LeaderCount") || troops.Count > PvpFigure(defensive, "DefenderCount"))
+			{
+				return Error(ERROR_OPERATION_FAILED, "More defenders than the building holds", false);
+			}
+			JsonArray all = new JsonArray();
+			foreach (JsonNode id in leaders.Concat(troops))
+			{
+				if (PlayerHero(call, id?.GetValue<string>()) == null)
+				{
+					return Error(ERROR_OPERATION_FAILED, "No hero " + id, false);
+				}
+				all.Add(id.DeepClone());
+			}
+			call.Player["DefenseLeaders"] = leaders.DeepClone();
+			call.Player["DefenseTroops"] = troops.DeepClone();
+			call.Player["DefensePower"] = PvpFigure(call.Args, "defensePower");
+			Node(Node(fixture, "PersistentData"), "Defensive")["HeroIds"] = all;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// RecordPreferredAttackConfiguration, RecordPreferredDefenseConfiguration: the line-up the player chose last,
+		/// handed back at the next InitUser ("PreferredAttack", "PreferredDefense": leaders, troops).
+		/// </summary>
+		[Answers("UserService/RecordPreferredAttackConfiguration")]
+		private JsonObject RecordPreferredAttack(Call call)
+		{
+			return RecordPreferred(call, "PreferredAttack");
+		}
+
+		[Answers("UserService/RecordPreferredDefenseConfiguration")]
+		private JsonObject RecordPreferredDefense(Call call)
+		{
+			return RecordPreferred(call, "PreferredDefense");
+		}
+
+		private static JsonObject RecordPreferred(Call call, string name)
+		{
+			call.Player[name] = new JsonObject
+			{
+				["leaders"] = call.Args["leaders"]?.DeepClone() ?? new JsonArray(),
+				["troops"] = call.Args["troops"]?.DeepClone() ?? new JsonArray()
+			};
+			return new JsonObject();
 		}
 
 		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>

@@ -1,11 +1,56 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
-/// <summary>PvP as players reach it: the leaderboard of the players one server keeps.</summary>
+/// <summary>PvP as players reach it: defenders, attacks and the leaderboard of the players one server keeps.</summary>
 public class PvpTests
 {
+	const string Hud = "UI Roots/UI Root (HUD)/";
+
+	static void Tap(GameHost host, string path, float wait = 0.5f)
+	{
+		Assert.True(host.Tap(path), path + "\n" + host.Show());
+		host.RunSeconds(wait);
+	}
+
+	/// <summary>The gatehouse's Defend button: its ConfigureDefensePopup.</summary>
+	static string OpenDefense(GameHost host)
+	{
+		Match gate = Regex.Match(host.Show(), @"fixture fixture_gatehouse \([^)]*\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(gate.Groups[1].Value), float.Parse(gate.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextDefensive", 1f);
+		return Hud + "ConfigureDefensePopup(Clone)/";
+	}
+
+	[Fact]
+	public void TheDefendersAPlayerSetsAtTheGatehouseStayForTheNextSession()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = TestGame.RunServer(Path.Combine(dir, "server"), "pvp-ada.json");
+		GameHost host = TestGame.StartGame(server, Path.Combine(dir, "ada"));
+		// The town posts its heroes by id at first: the magician leads.
+		string popup = OpenDefense(host);
+		Assert.Contains("Leaders/Grid/ada_magician_leader/", host.Show());
+		// Both taken out, then the rogue picked first (the leader), the magician second (the troop).
+		Tap(host, popup + "Leaders/Grid/ada_magician_leader", 0f);
+		Tap(host, popup + "Troops/Grid/ada_rogue_troop", 0.2f);
+		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_rogue_female", 0f);
+		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_magician_male", 0f);
+		Tap(host, popup + "SelectOpponentButton", 1f);
+		Assert.Contains("FlyupText(Clone)/Text: Defense saved!", host.Show());
+		host.Quit();
+
+		host = TestGame.StartGame(server, Path.Combine(dir, "ada"));
+		OpenDefense(host);
+		string again = host.Show();
+		host.Quit();
+		Assert.Contains("Leaders/Grid/ada_rogue_leader/BannerLabel: Level 1 Rogue", again);
+		Assert.Contains("Troops/Grid/ada_magician_troop/BannerLabel: Level 1 Magician", again);
+	}
+
 	[Fact]
 	public void TheLeaderboardRanksThePlayersOfTheServerByTrophies()
 	{
