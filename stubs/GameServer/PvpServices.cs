@@ -13,6 +13,8 @@ namespace GameServer
 		private const int LEADERBOARD_TOP = 50;
 		private const int LEADERBOARD_NEIGHBORS = 5;
 
+		private static readonly Random s_PvpRandom = new Random();
+
 		/// <summary>
 		/// ROGetPvpLeaderboardTransaction: the players registered for PvP ranked by trophies (most first): the top
 		/// ("lbTop"), and the player's neighbours ("lbNeighbors") from the zero-based rank "topNeighborRank" on,
@@ -107,6 +109,97 @@ namespace GameServer
 				["troops"] = call.Args["troops"]?.DeepClone() ?? new JsonArray()
 			};
 			return new JsonObject();
+		}
+
+		/// <summary>
+		/// MatchmakingInspectTransaction, PvpManager.HandleOpponentData: another player registered for PvP, unshielded,
+		/// with defenders posted (the one asked for, for a revenge; else the nearest in trophies, not the last one when
+		/// there is another): their town, defending heroes, the coin and materials an attacker may take (what their
+		/// ResourceProtection leaves), the trophies at stake. The search costs the coins of the master tuning's
+		/// FindOpponentCosts at the attacker's guild hall level, as the client charges them. "inspectMessage" when
+		/// there is no one to fight.
+		/// </summary>
+		[Answers("PvpService/InspectOpponent", "PvpService/InspectSingleOpponent")]
+		private JsonObject InspectOpponent(Call call)
+		{
+			string self = Protocol.Text(call.Account, "PlatformUserId");
+			string wanted = Protocol.Text(call.Args, "opponentId");
+			string last = Protocol.Text(call.Player["PvpMatch"] as JsonObject, "opponentId");
+			double trophies = PvpFigure(call.Player["Wallet"], "e_resource_pvp_trophy");
+			string opponentId = null;
+			JsonObject opponent = null, opponentMap = null;
+			double bestGap = double.MaxValue;
+			foreach (KeyValuePair<string, JsonObject> entry in m_Store.PlayerStates())
+			{
+				JsonObject player = entry.Value["player"] as JsonObject;
+				bool defended = player != null && ((player["DefenseLeaders"] as JsonArray)?.Count ?? 0) + ((player["DefenseTroops"] as JsonArray)?.Count ?? 0) > 0;
+				if (entry.Key == self || !defended || (wanted != "" && entry.Key != wanted)
+					|| PvpFigure(player["Counters"], "registered_for_pvp") <= 0 || PvpFigure(player, "ShieldEndTime") > call.Now)
+				{
+					continue;
+				}
+				double gap = Math.Abs(PvpFigure(player["Wallet"], "e_resource_pvp_trophy") - trophies) + (entry.Key == last && wanted == "" ? 1e9 : 0);
+				if (gap < bestGap)
+				{
+					bestGap = gap;
+					opponentId = entry.Key;
+					opponent = player;
+					opponentMap = entry.Value["map"] as JsonObject;
+				}
+			}
+			int seed = s_PvpRandom.Next();
+			if (opponent == null)
+			{
+				return new JsonObject { ["inspectMessage"] = "No opponent to fight", ["randSeed"] = seed };
+			}
+
+			JsonObject fixtures = (opponentMap?["Fixtures"] as JsonObject ?? new JsonObject()).DeepClone().AsObject();
+			double protectedCoins = 0, protectedMaterials = 0;
+			foreach (KeyValuePair<string, JsonNode> fixture in fixtures)
+			{
+				JsonObject protection = GameTemplates.Component(Protocol.Text(fixture.Value as JsonObject, "Name"), "ResourceProtection");
+				protectedCoins = Math.Max(protectedCoins, PvpFigure(protection, "CoinProtected"));
+				protectedMaterials = Math.Max(protectedMaterials, PvpFigure(protection, "MaterialsProtected"));
+			}
+			JsonObject heroes = new JsonObject();
+			foreach (JsonNode id in ((JsonArray)opponent["DefenseLeaders"] ?? new JsonArray()).Concat((JsonArray)opponent["DefenseTroops"] ?? new JsonArray()))
+			{
+				heroes[id.GetValue<string>()] = (opponent["Heroes"] as JsonObject)?[id.GetValue<string>()]?.DeepClone();
+			}
+			double theirTrophies = PvpFigure(opponent["Wallet"], "e_resource_pvp_trophy");
+			int win = (int)Math.Clamp(20 + (theirTrophies - trophies) / 10, 5, 40);
+			int lose = (int)Math.Clamp(20 - (theirTrophies - trophies) / 10, 5, 40);
+			JsonObject loot = new JsonObject
+			{
+				["e_resource_coin"] = Math.Floor(PvpFigure(opponent["Wallet"], "e_resource_coin") * (1 - protectedCoins)),
+				["e_resource_upgradematerials"] = Math.Floor(PvpFigure(opponent["Wallet"], "e_resource_upgradematerials") * (1 - protectedMaterials))
+			};
+
+			JsonArray costs = GameTemplates.Component("e_master_tuning", "MasterTuning")?["FindOpponentCosts"] as JsonArray;
+			int level = (int)PvpFigure(call.Player["Counters"], "GuildhallLevel");
+			if (costs != null && level >= 1 && level <= costs.Count)
+			{
+				Spend(call, new Dictionary<string, double> { ["e_resource_coin"] = Templates.Number(costs[level - 1]) });
+			}
+			call.Player["PvpMatch"] = new JsonObject
+			{
+				["opponentId"] = opponentId, ["winTrophy"] = win, ["loseTrophy"] = lose, ["loot"] = loot.DeepClone(), ["randSeed"] = seed
+			};
+			return new JsonObject
+			{
+				["opponentId"] = opponentId,
+				["opponentScreenName"] = Protocol.Text(opponent, "ScreenName"),
+				["opponentHeroes"] = heroes,
+				["opponentFixtures"] = fixtures,
+				["opponentResources"] = loot,
+				["counters"] = opponent["Counters"]?.DeepClone() ?? new JsonObject(),
+				["opponentLastLogin"] = PvpFigure(opponent, "LastLoginDate"),
+				["opponentLastLogout"] = PvpFigure(opponent, "LastLogoutDate"),
+				["opponentTrophyCount"] = theirTrophies,
+				["winTrophy"] = win,
+				["loseTrophy"] = lose,
+				["randSeed"] = seed
+			};
 		}
 
 		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>

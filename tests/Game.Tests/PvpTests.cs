@@ -51,6 +51,51 @@ public class PvpTests
 		Assert.Contains("Troops/Grid/ada_magician_troop/BannerLabel: Level 1 Magician", again);
 	}
 
+	/// <summary>The HUD's Battle button: the attack popup with the player's two heroes picked, its Find Opponent tapped.</summary>
+	static void FindOpponent(GameHost host)
+	{
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		string popup = Hud + "PVPChooseArmyPopupNew(Clone)/";
+		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_rogue_female", 0f);
+		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_magician_male", 0f);
+		Assert.Contains("CTABlueLabel: Ready to fight!", host.Show());
+		Tap(host, popup + "SelectOpponentButton", 0f);
+	}
+
+	[Fact]
+	public void AnAttackFindsAnotherPlayersDefendedTownAndPaysForTheSearch()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = Path.Combine(dir, "server");
+		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
+		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-ada.json"), Path.Combine(dir, "ada"));
+		FindOpponent(host);
+		// The fight's scene opens on Brom's town, his defenders and what is at stake (the fight itself is the combat scene's).
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
+		PvpManager pvp = ServiceLocator.PvpManager;
+		Assert.Equal("Brom", pvp.OpponentPlayer.ScreenName);
+		Assert.Equal(new[] { "brom_fighter" }, pvp.OpponentPlayer.DefenseLeaders);
+		Assert.Equal(new[] { "brom_magician" }, pvp.OpponentPlayer.DefenseTroops);
+		Assert.True(pvp.OpponentMap.Fixtures.ContainsKey("fixture_gatehouse"));
+		// Brom's 1000 coins less the guild hall's tenth; 300 trophies against 120 put 38 up for a win, 5 for a loss.
+		Assert.Equal(900, pvp.TotalDefenderCoins);
+		Assert.Equal(38, pvp.TrophiesOnWin);
+		Assert.Equal(-5, pvp.TrophiesOnLose);
+		Assert.Equal(990, GameState.Player.GetResourceValue("e_resource_coin"));
+		host.Quit();
+	}
+
+	[Fact]
+	public void WithNoOtherDefendedTownTheSearchEndsInTheGamesMessageAndCostsNothing()
+	{
+		GameHost host = TestGame.StartInTown("pvp-ada.json");
+		FindOpponent(host);
+		Assert.True(host.RunUntil(() => host.Show().Contains("No Opponents"), 10f), host.Show());
+		Assert.Equal("MapScene", host.ActiveSceneName());
+		Assert.Contains("HUD(Clone)/CoinLabel: 1,000", host.Show());
+		host.Quit();
+	}
+
 	[Fact]
 	public void TheLeaderboardRanksThePlayersOfTheServerByTrophies()
 	{
