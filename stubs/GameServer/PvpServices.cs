@@ -13,6 +13,9 @@ namespace GameServer
 		private const int LEADERBOARD_TOP = 50;
 		private const int LEADERBOARD_NEIGHBORS = 5;
 
+		// How long a beaten defender is shielded from further attacks.
+		private const int DEFEAT_SHIELD_SECONDS = 4 * 3600;
+
 		private static readonly Random s_PvpRandom = new Random();
 
 		/// <summary>
@@ -200,6 +203,135 @@ namespace GameServer
 				["loseTrophy"] = lose,
 				["randSeed"] = seed
 			};
+		}
+
+		/// <summary>
+		/// StartCombatTransaction: the fight against the opponent matchmaking handed out begins. Its food is paid (the
+		/// master tuning's OpponentFoodCosts at the garrison level, as the client pays it) and its replay is kept: the
+		/// attacker's heroes sent (leaders as the attack popup last recorded them), town and counters, the defender's
+		/// town and defending heroes, the seed.
+		/// </summary>
+		[Answers("PvpService/StartCombat")]
+		private JsonObject StartCombat(Call call)
+		{
+			JsonObject match = call.Player["PvpMatch"] as JsonObject;
+			JsonObject defender = match == null ? null : m_Store.PlayerState(Protocol.Text(match, "opponentId"));
+			if (defender == null || Protocol.Text(match, "opponentId") != Protocol.Text(call.Args, "opponentId") || match["replayId"] != null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No opponent found for this fight", false);
+			}
+			JsonArray foodCosts = GameTemplates.Component("e_master_tuning", "MasterTuning")?["OpponentFoodCosts"] as JsonArray;
+			int garrison = (int)PvpFigure(call.Player["Counters"], "GarrisonLevel");
+			if (foodCosts != null && garrison < foodCosts.Count)
+			{
+				Spend(call, new Dictionary<string, double> { ["e_resource_food"] = Templates.Number(foodCosts[garrison]) });
+			}
+
+			JsonArray preferred = (call.Player["PreferredAttack"] as JsonObject)?["leaders"] as JsonArray ?? new JsonArray();
+			JsonObject heroes = new JsonObject();
+			JsonArray leaders = new JsonArray(), troops = new JsonArray();
+			foreach (JsonNode id in call.Args["heroIds"] as JsonArray ?? new JsonArray())
+			{
+				heroes[id.GetValue<string>()] = PlayerHero(call, id.GetValue<string>())?.DeepClone();
+				(preferred.Any(l => l?.GetValue<string>() == id.GetValue<string>()) ? leaders : troops).Add(id.DeepClone());
+			}
+			JsonObject defenderPlayer = (JsonObject)defender["player"];
+			JsonObject defenseHeroes = new JsonObject();
+			foreach (JsonNode id in ((JsonArray)defenderPlayer["DefenseLeaders"] ?? new JsonArray()).Concat((JsonArray)defenderPlayer["DefenseTroops"] ?? new JsonArray()))
+			{
+				defenseHeroes[id.GetValue<string>()] = (defenderPlayer["Heroes"] as JsonObject)?[id.GetValue<string>()]?.DeepClone();
+			}
+			string replayId = Guid.NewGuid().ToString("N");
+			m_Store.Replays()[replayId] = new JsonObject
+			{
+				["OffenseHeroes"] = heroes,
+				["OffenseCounters"] = call.Player["Counters"]?.DeepClone() ?? new JsonObject(),
+				["OffenseFixtures"] = call.Map["Fixtures"]?.DeepClone() ?? new JsonObject(),
+				["OffenseLeaders"] = leaders,
+				["OffenseTroops"] = troops,
+				["OffenseUnits"] = new JsonObject(),
+				["DefenseFixtures"] = defender["map"]?["Fixtures"]?.DeepClone() ?? new JsonObject(),
+				["DefenseHeroes"] = defenseHeroes,
+				["RandomSeed"] = match["randSeed"]?.DeepClone(),
+				["Timestamp"] = call.Now / 1000
+			};
+			match["replayId"] = replayId;
+			match["power"] = PvpFigure(call.Args, "power");
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// FinishCombatTransaction: the fight's end as the client played it. The trophies at stake and, for a win, the
+		/// loot move between the two players (neither below zero); both players' win and loss counters go up; the
+		/// defender's DefenseHistory gets the battle (BattleLogPopup) and, beaten, a shield; the replay keeps the
+		/// attacker's ability, targeting and forfeit times.
+		/// </summary>
+		[Answers("PvpService/FinishCombat")]
+		private JsonObject FinishCombat(Call call)
+		{
+			JsonObject match = call.Player["PvpMatch"] as JsonObject;
+			JsonObject defender = match == null ? null : m_Store.PlayerState(Protocol.Text(match, "opponentId"));
+			JsonObject replay = match == null ? null : m_Store.Replays()[Protocol.Text(match, "replayId")] as JsonObject;
+			if (defender == null || replay == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No fight to finish", false);
+			}
+			call.Player.Remove("PvpMatch");
+			replay["OffenseAbilityTimes"] = call.Args["abilityTimes"]?.DeepClone() ?? new JsonObject();
+			replay["OffenseTargetingTimes"] = call.Args["targetingTimes"]?.DeepClone() ?? new JsonObject();
+			replay["ForfeitTime"] = call.Args["forfeitTime"]?.DeepClone() ?? -1;
+
+			bool won = call.Args["victory"]?.GetValue<bool>() == true;
+			JsonObject defenderPlayer = (JsonObject)defender["player"];
+			JsonObject attackerWallet = Node(call.Player, "Wallet"), defenderWallet = Node(defenderPlayer, "Wallet");
+			double attackerTrophies = PvpFigure(attackerWallet, "e_resource_pvp_trophy"), defenderTrophies = PvpFigure(defenderWallet, "e_resource_pvp_trophy");
+			double trophies = won ? Math.Min(PvpFigure(match, "winTrophy"), defenderTrophies) : Math.Min(PvpFigure(match, "loseTrophy"), attackerTrophies);
+			attackerWallet["e_resource_pvp_trophy"] = attackerTrophies + (won ? trophies : -trophies);
+			defenderWallet["e_resource_pvp_trophy"] = defenderTrophies + (won ? -trophies : trophies);
+			JsonObject stolen = new JsonObject();
+			foreach (string resource in new[] { "e_resource_coin", "e_resource_upgradematerials" })
+			{
+				double amount = won ? Math.Min(PvpFigure(match["loot"], resource), PvpFigure(defenderWallet, resource)) : 0;
+				attackerWallet[resource] = PvpFigure(attackerWallet, resource) + amount;
+				defenderWallet[resource] = PvpFigure(defenderWallet, resource) - amount;
+				stolen[resource] = amount;
+			}
+			AddCounter(call, won ? "PVPAttackWins" : "PVPAttackLoss", 1);
+			JsonObject defenderCounters = Node(defenderPlayer, "Counters");
+			string defenseCounter = won ? "PVPDefenseLoss" : "PVPDefenseWins";
+			defenderCounters[defenseCounter] = PvpFigure(defenderCounters, defenseCounter) + 1;
+			if (won)
+			{
+				defenderPlayer["ShieldEndTime"] = Math.Max(PvpFigure(defenderPlayer, "ShieldEndTime"), call.Now) + DEFEAT_SHIELD_SECONDS * 1000.0;
+			}
+			if (!(defenderPlayer["DefenseHistory"] is JsonArray))
+			{
+				defenderPlayer["DefenseHistory"] = new JsonArray();
+			}
+			((JsonArray)defenderPlayer["DefenseHistory"]).Add(new JsonObject
+			{
+				["AttackerId"] = Protocol.Text(call.Account, "PlatformUserId"),
+				["AttackerName"] = Protocol.Text(call.Player, "ScreenName"),
+				["DefenderName"] = Protocol.Text(defenderPlayer, "ScreenName"),
+				["AttackerTrophyDelta"] = won ? trophies : -trophies,
+				["DefenderTrophyDelta"] = won ? -trophies : trophies,
+				["VictoryStars"] = won ? 1 : 0,
+				["TotalCoins"] = stolen["e_resource_coin"]?.DeepClone(),
+				["TotalMaterials"] = stolen["e_resource_upgradematerials"]?.DeepClone(),
+				["BattleTimestamp"] = call.Now / 1000,
+				["LastPower"] = PvpFigure(match, "power"),
+				["WasDefended"] = ((defenderPlayer["DefenseLeaders"] as JsonArray)?.Count ?? 0) > 0,
+				["ReplayId"] = Protocol.Text(match, "replayId")
+			});
+			return new JsonObject();
+		}
+
+		/// <summary>GetReplayTransaction: the kept replay ("replayBlob"), or "replayError" (the unknown user code) when there is none.</summary>
+		[Answers("PvpService/GetReplay")]
+		private JsonObject GetReplay(Call call)
+		{
+			JsonNode replay = m_Store.Replays()[Protocol.Text(call.Args, "replayId")];
+			return replay == null ? new JsonObject { ["replayError"] = ERROR_INVALID_USER_ID } : new JsonObject { ["replayBlob"] = replay.DeepClone() };
 		}
 
 		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>

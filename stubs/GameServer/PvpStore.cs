@@ -6,6 +6,12 @@ namespace GameServer
 {
 	public partial class Store
 	{
+		/// <summary>The PvP fights' replays by replay id, as GetReplay hands them out.</summary>
+		public JsonObject Replays()
+		{
+			return Section("Replays");
+		}
+
 		/// <summary>Each player's state ({"player", "map"}) by user id.</summary>
 		public IEnumerable<KeyValuePair<string, JsonObject>> PlayerStates()
 		{

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -56,19 +58,26 @@ public class PvpTests
 	{
 		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		string popup = Hud + "PVPChooseArmyPopupNew(Clone)/";
-		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_rogue_female", 0f);
-		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_magician_male", 0f);
+		foreach (string hero in new[] { "rogue_female", "magician_male" })
+		{
+			Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_" + hero, 0f);
+		}
 		Assert.Contains("CTABlueLabel: Ready to fight!", host.Show());
 		Tap(host, popup + "SelectOpponentButton", 0f);
+	}
+
+	/// <summary>Brom plays first (his town and defenders kept by the server), then Ada, a new player of the same server.</summary>
+	static GameHost AdaAfterBrom(string dir)
+	{
+		string server = Path.Combine(dir, "server");
+		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
+		return TestGame.StartGame(TestGame.RunServer(server, "pvp-ada.json"), Path.Combine(dir, "ada"));
 	}
 
 	[Fact]
 	public void AnAttackFindsAnotherPlayersDefendedTownAndPaysForTheSearch()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-		string server = Path.Combine(dir, "server");
-		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
-		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-ada.json"), Path.Combine(dir, "ada"));
+		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
 		FindOpponent(host);
 		// The fight's scene opens on Brom's town, his defenders and what is at stake (the fight itself is the combat scene's).
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
@@ -97,13 +106,47 @@ public class PvpTests
 	}
 
 	[Fact]
-	public void TheLeaderboardRanksThePlayersOfTheServerByTrophies()
+	public void ABeatenDefenderFindsTheAttackInTheGatehouseLogWithItsReplayAndIsShielded()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
 		string server = Path.Combine(dir, "server");
-		// Brom plays first; Ada, a new player of the same server, opens the leaderboard from her HUD.
 		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
-		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-ada.json"), Path.Combine(dir, "ada"));
+		// Ada beats Brom: her client's calls from the search to the fight's end, as the server gets them.
+		Services ada = new Services(new Store(server, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")), new Settings { DataDir = server });
+		JsonObject account = ada.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "ada-device" }, { "platformId", "android" } }, null);
+		string brom = (string)TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true })["opponentId"];
+		TownServerTests.Call(ada, account, "UserService/RecordPreferredAttackConfiguration", new JsonObject { ["leaders"] = new JsonArray("ada_rogue"), ["troops"] = new JsonArray("ada_magician") });
+		Assert.Null(TownServerTests.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
+		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
+		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
+
+		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
+		// 900 of his 1000 coins and 38 trophies lost; a shield up against the next attacks.
+		string town = host.Show();
+		Assert.Contains("HUD(Clone)/CoinLabel: 100", town);
+		Assert.Contains("HUD(Clone)/PvpLeaderboardLabel: 262", town);
+		Assert.Matches("ShieldTimeRemainingLabel: (3h 59m|4h)", town);
+		// The new battle's log pops up at login.
+		string row = Hud + "GatehouseLogPopup(Clone)/ScrollPanel/DefenseDefeatItem(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(row), 5f), town);
+		string log = host.Show();
+		Assert.Contains(row + "NameLabel: Ada", log);
+		Assert.Contains(row + "TrophyLabel: -38", log);
+		Assert.Contains(row + "CoinLabel: -900", log);
+		// The replay: Ada's army against his town, in the fight's scene.
+		Tap(host, row + "ReplayButton", 0f);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
+		Assert.True(ServiceLocator.PvpManager.IsReplay);
+		Assert.Equal("Ada", GameState.ReplayPlayer.ScreenName);
+		Assert.Equal(new[] { "ada_rogue" }, ServiceLocator.PvpManager.LeaderIds);
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheLeaderboardRanksThePlayersOfTheServerByTrophies()
+	{
+		// Ada opens the leaderboard from her HUD.
+		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
 
 		Assert.True(host.Tap("UI Roots/UI Root (HUD)/HUD(Clone)/PvpLeaderboardButton"));
 		Assert.True(host.RunUntil(() => host.Show().Contains("TrophyLabel"), 5f), host.Show());
