@@ -274,5 +274,181 @@ namespace GameServer
 			}
 			return new JsonObject();
 		}
+
+		/// <summary>The caller's role in their guild (MASTER, OFFICER, MEMBER), or "" without one.</summary>
+		private string MyRole(Call call, JsonObject guild)
+		{
+			return guild == null ? "" : Protocol.Text(Member(Roster(guild), Protocol.Text(call.Account, "PlatformUserId")), "Role");
+		}
+
+		/// <summary>
+		/// ApproveGuildInviteTransaction: a leader or officer takes a player's request into the roster ("OK"); a request
+		/// already taken answers "AlreadyAccepted"; a full guild, a player who joined another guild meanwhile or a request
+		/// no longer there answer Full, AlreadyInGuild, NotFound (the client shows guild_approved_invite_failed_RESULT).
+		/// </summary>
+		[Answers("GuildService/ApproveGuildInvite")]
+		private JsonObject ApproveGuildInvite(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			string playerId = Protocol.Text(call.Args, "playerId");
+			if (guild == null || MyRole(call, guild) == "MEMBER")
+			{
+				return new JsonObject { ["result"] = "NotAllowed" };
+			}
+			JsonObject request = Member(PendingInvites(guild), playerId);
+			if (request == null)
+			{
+				return new JsonObject { ["result"] = Member(Roster(guild), playerId) != null ? "AlreadyAccepted" : "NotFound" };
+			}
+			if (Roster(guild).Count >= Capacity(guild))
+			{
+				return new JsonObject { ["result"] = "Full" };
+			}
+			DropRequest(guild, request);
+			JsonObject requester = m_Store.PlayerState(playerId)?["player"] as JsonObject;
+			if (requester == null || m_Store.FindGuild(Protocol.Text(requester["GuildMembership"] as JsonObject, "GuildId")) != null)
+			{
+				return new JsonObject { ["result"] = "AlreadyInGuild" };
+			}
+			Roster(guild).Add(MemberEntry(playerId, "MEMBER", call.Now));
+			SetMembership(playerId, guild, "MEMBER");
+			return new JsonObject { ["result"] = "OK" };
+		}
+
+		/// <summary>DeclineGuildInviteTransaction: a leader or officer drops a player's request.</summary>
+		[Answers("GuildService/DeclineGuildInvite")]
+		private JsonObject DeclineGuildInvite(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			if (guild == null || MyRole(call, guild) == "MEMBER")
+			{
+				return new JsonObject { ["result"] = "NotAllowed" };
+			}
+			JsonObject request = Member(PendingInvites(guild), Protocol.Text(call.Args, "playerId"));
+			DropRequest(guild, request);
+			return new JsonObject { ["result"] = request != null ? "OK" : "NotFound" };
+		}
+
+		/// <summary>
+		/// PromoteGuildMemberTransaction: a leader or officer makes a member an officer ("OK"); the leader hands an
+		/// officer the lead and becomes an officer ("ABDICATED"). Anything else is "NotAllowed".
+		/// </summary>
+		[Answers("GuildService/PromoteMember")]
+		private JsonObject PromoteMember(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			string myRole = MyRole(call, guild);
+			JsonObject member = Target(call, guild);
+			string role = Protocol.Text(member, "Role");
+			if (role == "MEMBER" && (myRole == "MASTER" || myRole == "OFFICER"))
+			{
+				SetRole(guild, member, "OFFICER");
+				return new JsonObject { ["result"] = "OK" };
+			}
+			if (role == "OFFICER" && myRole == "MASTER")
+			{
+				SetRole(guild, Member(Roster(guild), Protocol.Text(call.Account, "PlatformUserId")), "OFFICER");
+				SetRole(guild, member, "MASTER");
+				return new JsonObject { ["result"] = "ABDICATED" };
+			}
+			return new JsonObject { ["result"] = "NotAllowed" };
+		}
+
+		/// <summary>DemoteGuildMemberTransaction: the leader makes an officer a member again ("OK"), else "NotAllowed".</summary>
+		[Answers("GuildService/DemoteMember")]
+		private JsonObject DemoteMember(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			JsonObject member = Target(call, guild);
+			if (Protocol.Text(member, "Role") != "OFFICER" || MyRole(call, guild) != "MASTER")
+			{
+				return new JsonObject { ["result"] = "NotAllowed" };
+			}
+			SetRole(guild, member, "MEMBER");
+			return new JsonObject { ["result"] = "OK" };
+		}
+
+		/// <summary>
+		/// KickGuildMemberTransaction: a leader or officer puts a member out, and the leader an officer too ("OK"), else
+		/// "NotAllowed".
+		/// </summary>
+		[Answers("GuildService/KickMember")]
+		private JsonObject KickMember(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			JsonObject member = Target(call, guild);
+			string role = Protocol.Text(member, "Role");
+			string myRole = MyRole(call, guild);
+			if (!(role == "MEMBER" && myRole == "OFFICER") && !((role == "MEMBER" || role == "OFFICER") && myRole == "MASTER"))
+			{
+				return new JsonObject { ["result"] = "NotAllowed" };
+			}
+			Roster(guild).Remove(member);
+			SetMembership(Protocol.Text(member, "PlayerId"), null, null);
+			return new JsonObject { ["result"] = "OK" };
+		}
+
+		/// <summary>The request leaves the guild's list and the requester's sent requests (Player.GuildInviteSent).</summary>
+		private void DropRequest(JsonObject guild, JsonObject request)
+		{
+			if (request == null)
+			{
+				return;
+			}
+			PendingInvites(guild).Remove(request);
+			JsonArray sent = (m_Store.PlayerState(Protocol.Text(request, "PlayerId"))?["player"] as JsonObject)?["GuildInviteSent"] as JsonArray;
+			JsonNode mark = sent?.FirstOrDefault(g => g?.ToString() == Protocol.Text(guild, "Id"));
+			sent?.Remove(mark);
+		}
+
+		/// <summary>The roster entry of the player the call names (its playerId), or null.</summary>
+		private static JsonObject Target(Call call, JsonObject guild)
+		{
+			return guild == null ? null : Member(Roster(guild), Protocol.Text(call.Args, "playerId"));
+		}
+
+		private void SetRole(JsonObject guild, JsonObject member, string role)
+		{
+			member["Role"] = role;
+			SetMembership(Protocol.Text(member, "PlayerId"), guild, role);
+		}
+
+		/// <summary>
+		/// EditGuildTransaction: a leader or officer changes the guild's description, join policy, sigil and required
+		/// honor ("OK"; the name stays), else "NotAllowed".
+		/// </summary>
+		[Answers("GuildService/EditGuild")]
+		private JsonObject EditGuild(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			if (guild == null || MyRole(call, guild) == "MEMBER")
+			{
+				return new JsonObject { ["result"] = "NotAllowed" };
+			}
+			guild["Description"] = Protocol.Text(call.Args, "description");
+			guild["JoinPolicy"] = Protocol.Text(call.Args, "joinPolicy");
+			guild["HeraldShapeChoice"] = Protocol.Text(call.Args, "heraldShape");
+			guild["HeraldColorChoice"] = Protocol.Text(call.Args, "heraldColor");
+			guild["HeraldForegoundColorChoice"] = Protocol.Text(call.Args, "heraldForegroundColor");
+			guild["MinTrophies"] = Number(call.Args, "minTrophies");
+			foreach (JsonObject member in Roster(guild).OfType<JsonObject>())
+			{
+				SetMembership(Protocol.Text(member, "PlayerId"), guild, Protocol.Text(member, "Role"));
+			}
+			return new JsonObject { ["result"] = "OK" };
+		}
+
+		/// <summary>EditGuildMOTDTransaction: a leader or officer sets the guild's message of the day.</summary>
+		[Answers("GuildService/EditGuildMOTD")]
+		private JsonObject EditGuildMOTD(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			if (guild == null || MyRole(call, guild) == "MEMBER")
+			{
+				return Error(ERROR_OPERATION_FAILED, "Only a leader or officer sets the message", false);
+			}
+			guild["MOTD"] = Protocol.Text(call.Args, "newMOTD");
+			return new JsonObject();
+		}
 	}
 }

@@ -218,4 +218,63 @@ public class GuildTests
 		Assert.True(again.RunUntil(() => again.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 10f), again.Show());
 		again.Quit();
 	}
+
+	/// <summary>
+	/// A player named at the guild hall (NameTown), as alliance news goes to the alliance's chat, the hall's upgrade
+	/// then started as its arrow asks.
+	/// </summary>
+	GameHost Named(string player, string name)
+	{
+		GameHost host = Play(player);
+		NameTown(host, name);
+		Assert.True(host.Tap(Hud + "GuildHallUpgradePopup(Clone)/UpgradeButton"));
+		host.RunSeconds(1f);
+		return host;
+	}
+
+	/// <summary>The HUD's alliance button opens the guild popup.</summary>
+	static void OpenAlliance(GameHost host)
+	{
+		Assert.True(host.Tap(Hud + "HUD(Clone)/Submenu/AllianceButton"), host.Show());
+		host.RunSeconds(1f);
+	}
+
+	/// <summary>The player founds the alliance from the HUD's alliance button, invite only or open.</summary>
+	static void Found(GameHost host, string name, bool inviteOnly)
+	{
+		OpenAlliance(host);
+		Assert.True(host.Tap(Popup + "Tab2ButtonContainer"));
+		host.RunSeconds(0.5f);
+		if (inviteOnly)
+		{
+			Assert.True(host.Tap(Create + "AllianceTypeRight"));
+		}
+		Assert.True(host.Type(Create + "AllianceName " + name));
+		Assert.True(host.Tap(Create + "CreateFooterGO/CreateButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Manage + "GuildLabel: " + name), 10f), host.Show());
+	}
+
+	/// <summary>The timed confirmation's button once its countdown has ended.</summary>
+	static void Confirm(GameHost host, string button)
+	{
+		const string Timed = Hud + "TimedDefaultPopup(Clone)/OkButton";
+		Assert.True(host.RunUntil(() => host.Show().Contains(Timed + "/OkLabel: " + button), 12f), host.Show());
+		Assert.True(host.Tap(Timed));
+	}
+
+	[Fact]
+	public void TheLastMemberLeavingDisbandsTheAlliance()
+	{
+		GameHost host = Named("a", "Aria");
+		Found(host, "Iron Wolves", false);
+		Assert.True(host.Tap(Manage + "LeaveButton"));
+		Confirm(host, "delete");
+		Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: You left Iron Wolves."), 5f), host.Show());
+		Assert.True(host.RunUntil(() => !host.Show().Contains("popup: "), 5f), host.Show());
+		Assert.True(host.RunUntil(() => !ServerState().Contains("\"Name\": \"Iron Wolves\""), 10f));
+
+		OpenAlliance(host);
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", host.Show());
+		host.Quit();
+	}
 }
