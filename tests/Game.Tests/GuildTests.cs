@@ -277,4 +277,67 @@ public class GuildTests
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", host.Show());
 		host.Quit();
 	}
+
+	/// <summary>The path of the roster row that shows that name (rows are same-named siblings: Name#N).</summary>
+	static string RowOf(GameHost host, string name)
+	{
+		Match row = Regex.Match(host.Show(), Regex.Escape(Manage) + @"ScrollRoot/Grid/(GuildPlayerListItem\(Clone\)(#\d+)?)/NameLabel: " + name + "\n");
+		Assert.True(row.Success, host.Show());
+		return Manage + "ScrollRoot/Grid/" + row.Groups[1].Value;
+	}
+
+	[Fact]
+	public void TheLeaderApprovesARequestThenPromotesDemotesAndKicksTheMember()
+	{
+		GameHost first = Named("a", "Aria");
+		Found(first, "Iron Wolves", true);
+		first.Quit();
+
+		GameHost second = Named("b", "Brom");
+		OpenAlliance(second);
+		Assert.True(second.Type(Search + "SearchBox Iron"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/GuildNameLabel: Iron Wolves"), 10f), second.Show());
+		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
+		second.RunSeconds(1f);
+		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		Assert.True(second.RunUntil(() => second.Show().Contains("Your request to join Iron Wolves was sent."), 10f), second.Show());
+		second.Quit();
+
+		// The leader's next start brings the request: the requests tab, its row, the approval.
+		const string Requests = Popup + "Tab2Container/Contents/GuildRequestsInterior(Clone)/ScrollRoot/Grid/GuildPlayerRequestItem(Clone)/";
+		GameHost leader = Play("a");
+		OpenAlliance(leader);
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests (1)", leader.Show());
+		Assert.True(leader.Tap(Popup + "Tab2ButtonContainer"));
+		leader.RunSeconds(0.5f);
+		Assert.Contains(Requests + "NameLabel: Brom", leader.Show());
+		Assert.True(leader.Tap(Requests + "YesButton"));
+		Assert.True(leader.RunUntil(() => leader.Show().Contains("FlyupText(Clone)/Text: Brom joined the alliance."), 10f), leader.Show());
+		Assert.DoesNotContain(Requests, leader.Show());
+
+		// Brom on the roster: promoted to officer, demoted again, then put out.
+		const string Details = Hud + "GuildPlayerDetailsInterior(Clone)/";
+		Assert.True(leader.Tap(Popup + "Tab1ButtonContainer"));
+		Assert.True(leader.RunUntil(() => leader.Show().Contains("GuildPlayerListItem(Clone)#2/NameLabel: "), 5f), leader.Show());
+		Assert.Contains(Manage + "MembersLabel: Members: 2/20", leader.Show());
+		Assert.True(leader.Tap(RowOf(leader, "Brom")));
+		leader.RunSeconds(0.5f);
+		Assert.True(leader.Tap(Details + "PromoteButtonGO"));
+		Confirm(leader, "promote");
+		Assert.True(leader.RunUntil(() => leader.Show().Contains(Details + "RoleGO/PlayerRole: Officer"), 10f), leader.Show());
+		Assert.True(leader.Tap(Details + "DemoteButtonGO"));
+		Confirm(leader, "demote");
+		Assert.True(leader.RunUntil(() => leader.Show().Contains(Details + "RoleGO/PlayerRole: Member"), 10f), leader.Show());
+		Assert.True(leader.Tap(Details + "KickOutButtonGO"));
+		Confirm(leader, "kick");
+		Assert.True(leader.RunUntil(() => leader.Show().Contains("FlyupText(Clone)/Text: Brom was put out of the alliance."), 10f), leader.Show());
+		Assert.True(leader.RunUntil(() => leader.Show().Contains(Manage + "MembersLabel: Members: 1/20"), 5f), leader.Show());
+		leader.Quit();
+
+		// Brom's next start finds him without an alliance.
+		GameHost again = Play("b");
+		OpenAlliance(again);
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", again.Show());
+		again.Quit();
+	}
 }
