@@ -87,13 +87,14 @@ namespace GameServer
 
 		/// <summary>
 		/// liveContent?platform=..&amp;clientVersion=..&amp;manifestVersion=.. (LiveContentDependencyAction): the seasons of
-		/// time-limited content the server runs, {seasonId: {StartTime, EndTime, type, contents}}. This stand-in runs
-		/// no seasons, so the answer is empty and the game keeps its built-in content.
+		/// time-limited content the server runs, {seasonId: {StartTime, EndTime, type, contents}}: those of its data
+		/// folder's livecontent.json not yet ended (LiveContentServices.cs); none without it.
 		/// </summary>
 		public JsonObject LiveContent(string platform, string clientVersion, string manifestVersion)
 		{
-			Console.WriteLine("liveContent: platform " + platform + ", client " + clientVersion + ", manifest " + manifestVersion + ": no seasons");
-			return new JsonObject();
+			JsonObject seasons = RunningSeasons(NowMs / 1000);
+			Console.WriteLine("liveContent: platform " + platform + ", client " + clientVersion + ", manifest " + manifestVersion + ": " + seasons.Count + " season(s)");
+			return seasons;
 		}
 
 		/// <summary>

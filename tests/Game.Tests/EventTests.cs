@@ -1,0 +1,45 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The seasons the server runs (livecontent.json in its data folder): the trading post's event market.</summary>
+public class EventTests
+{
+	const string H = "UI Roots/UI Root (HUD)/";
+	const string Market = H + "BlackMarketEventPopup(Clone)/";
+	const string Card = Market + "Items/Grid/BlackMarketEventItem(Clone)/";
+
+	/// <summary>The game against a server running the seasons of livecontent.json, its new players from the file.</summary>
+	static GameHost StartWithSeasons(string newPlayer)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Path.Combine(dir, "server"));
+		File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Data", "livecontent.json"), Path.Combine(dir, "server", "livecontent.json"));
+		return TestGame.StartGame(TestGame.RunServer(Path.Combine(dir, "server"), newPlayer), Path.Combine(dir, "client"));
+	}
+
+	[Fact]
+	public void TheTradingPostsEventMarketSellsForTheEventsResourceUpToEachOffersLimit()
+	{
+		GameHost host = StartWithSeasons("blackmarket.json");
+		Match post = Regex.Match(host.Show(), @"fixture fixture_blackmarket \(e_building_blackmarket_00\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(post.Groups[1].Value), float.Parse(post.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(H + "ContextMenuRoot(Clone)/ContextBlackMarket#2"), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Market + "EventResources/Resource1/Amount: 30"), 5f), host.Show());
+		host.RunSeconds(0.2f);
+		string shown = host.Show();
+		Assert.Contains(Card + "LimitLabel: Bought 0 of 1", shown);
+		Assert.Contains(Market + "EventInfoLabel: These offers leave in ", shown);
+
+		Assert.True(host.Tap(Card + "BuyButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Card + "Sold/Label: Sold"), 5f), host.Show());
+		Assert.Contains(Card + "LimitLabel: Bought 1 of 1", host.Show());
+		Assert.Contains(Market + "EventResources/Resource1/Amount: 20", host.Show());
+		Assert.True(host.Tap(Card + "BuyButton"));
+		host.RunSeconds(0.2f);
+		Assert.Contains("/Text: You bought all you can of this offer", host.Show());
+		host.Quit();
+	}
+}
