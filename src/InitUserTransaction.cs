@@ -90,6 +90,10 @@ public class InitUserTransaction : BaseTransaction {
 		
 		// Login hooks run only after the player, map, guild and chat are all set up.
 		GameState.Player.OnLogin();
+		// The managers waiting for the player's state (events, PvP) take it up.
+		if (GameState.OnStateLoaded != null) {
+			GameState.OnStateLoaded();
+		}
 		ServiceLocator.MOTDManager.CheckForNewMOTDs();
 		base.onComplete();
 	}

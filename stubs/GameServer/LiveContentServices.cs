@@ -1,5 +1,5 @@
-// Stands in for the game's server: the seasons of time-limited content it runs (liveContent) and the calls of the
-// black market events they bring (BlackMarketEventService). The seasons are kept in the server's data folder, in
+// Stands in for the game's server: the seasons of time-limited content it runs (liveContent), the scores of the
+// events they bring (EventService) and the calls of their black market events (BlackMarketEventService). The seasons are kept in the server's data folder, in
 // livecontent.json: {seasonId: {StartTime, EndTime (server seconds), type, contents: {name: entity template}}};
 // without that file the server runs no seasons.
 using System.IO;
@@ -39,6 +39,96 @@ namespace GameServer
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// The running events (season contents with an Event component) as EventManager keys them: the event's name and
+		/// its season's StartTime (GetEventPlayerKey), with the Event component.
+		/// </summary>
+		private System.Collections.Generic.List<(string Key, JsonObject Event)> RunningEvents(long nowSeconds)
+		{
+			System.Collections.Generic.List<(string, JsonObject)> events = new System.Collections.Generic.List<(string, JsonObject)>();
+			foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> season in RunningSeasons(nowSeconds))
+			{
+				foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> entity in season.Value["contents"] as JsonObject ?? new JsonObject())
+				{
+					if (entity.Value?["Components"]?["Event"] is JsonObject component && nowSeconds >= Templates.Number(season.Value["StartTime"]))
+					{
+						events.Add((entity.Key + (long)Templates.Number(season.Value["StartTime"]), component));
+					}
+				}
+			}
+			return events;
+		}
+
+		/// <summary>
+		/// What EventManager.Track scores on the client, kept for the leaderboards: a change of resource by delta from
+		/// source, scored in each running event whose action matches it (an empty Key or Source matches any), into the
+		/// player's EventWallet under "eventKey_resource".
+		/// </summary>
+		internal void TrackEvents(Call call, string resource, double delta, string source)
+		{
+			foreach ((string key, JsonObject component) in RunningEvents(call.Now / 1000))
+			{
+				foreach (JsonNode action in component["Actions"] as JsonArray ?? new JsonArray())
+				{
+					string actionKey = Protocol.Text(action as JsonObject, "Key"), actionSource = Protocol.Text(action as JsonObject, "Source"), type = Protocol.Text(action as JsonObject, "Type");
+					if ((actionKey != "" || actionSource != "") && (actionKey == "" || actionKey == resource) && (actionSource == "" || actionSource == source)
+						&& ((type == "Increment" && delta > 0) || (type == "Decrement" && delta < 0) || type == "Delta"))
+					{
+						JsonObject wallet = Child(call.Player, "EventWallet");
+						string name = key + "_" + Protocol.Text(component, "Resource");
+						double multiplier = action["Multiplier"] != null ? Templates.Number(action["Multiplier"]) : 1;
+						wallet[name] = System.Math.Max(0, System.Math.Floor(Templates.Number(wallet[name]) + delta * multiplier));
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// ROGetEventLeaderboardTransaction: for each running event, the players this server keeps ranked by their score
+		/// in it (most first): the top ("lbTop"), the player's neighbours ("lbNeighbors") from the zero-based rank
+		/// "topNeighborRank" on, and how many scored ("lbPopulation"), each player as PlayerSocial reads it with
+		/// EventScores.
+		/// </summary>
+		[Answers("EventService/GetLeaderboardEntries")]
+		private JsonObject GetEventLeaderboardEntries(Call call)
+		{
+			JsonObject top = new JsonObject(), neighbors = new JsonObject(), ranks = new JsonObject(), populations = new JsonObject();
+			string self = Protocol.Text(call.Account, "PlatformUserId");
+			foreach ((string key, JsonObject component) in RunningEvents(call.Now / 1000))
+			{
+				string name = key + "_" + Protocol.Text(component, "Resource");
+				System.Collections.Generic.List<(double Score, JsonObject Social)> ranked = new System.Collections.Generic.List<(double, JsonObject)>();
+				foreach (System.Collections.Generic.KeyValuePair<string, JsonObject> entry in m_Store.PlayerStates())
+				{
+					JsonObject player = entry.Value["player"] as JsonObject;
+					double score = Templates.Number(player?["EventWallet"]?[name]);
+					if (score > 0)
+					{
+						JsonObject social = PvpSocial(entry.Key, player);
+						social["EventScores"] = new JsonObject { [key] = score };
+						ranked.Add((score, social));
+					}
+				}
+				ranked.Sort((a, b) => b.Score.CompareTo(a.Score));
+				int selfRank = ranked.FindIndex(r => Protocol.Text(r.Social, "PlayerId") == self);
+				int first = System.Math.Max(0, selfRank - LEADERBOARD_NEIGHBORS);
+				JsonArray topList = new JsonArray(), neighborList = new JsonArray();
+				for (int i = 0; i < ranked.Count && i < LEADERBOARD_TOP; i++)
+				{
+					topList.Add(ranked[i].Social.DeepClone());
+				}
+				for (int i = first; selfRank >= 0 && i < ranked.Count && i <= selfRank + LEADERBOARD_NEIGHBORS; i++)
+				{
+					neighborList.Add(ranked[i].Social.DeepClone());
+				}
+				top[key] = topList;
+				neighbors[key] = neighborList;
+				ranks[key] = first;
+				populations[key] = ranked.Count;
+			}
+			return new JsonObject { ["lbTop"] = top, ["lbNeighbors"] = neighbors, ["topNeighborRank"] = ranks, ["lbPopulation"] = populations };
 		}
 
 		/// <summary>

@@ -40,6 +40,7 @@ namespace GameServer
 			{
 				Child(call.Player, "Wallet")[resource] = WalletValue(call.Player, resource) + value;
 				data["LastHarvestTime"] = newLast;
+				TrackEvents(call, resource, value, "Harvest");
 			}
 			Console.WriteLine("harvest " + entityId + ": " + value + " " + resource);
 			return new JsonObject();

@@ -3,7 +3,10 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The seasons the server runs (livecontent.json in its data folder): the trading post's event market.</summary>
+/// <summary>
+/// The seasons the server runs (livecontent.json in its data folder): an event on the HUD scored by play and ranked
+/// by the server, the trading post's event market.
+/// </summary>
 public class EventTests
 {
 	const string H = "UI Roots/UI Root (HUD)/";
@@ -17,6 +20,24 @@ public class EventTests
 		Directory.CreateDirectory(Path.Combine(dir, "server"));
 		File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Data", "livecontent.json"), Path.Combine(dir, "server", "livecontent.json"));
 		return TestGame.StartGame(TestGame.RunServer(Path.Combine(dir, "server"), newPlayer), Path.Combine(dir, "client"));
+	}
+
+	[Fact]
+	public void TheHudsEventIsScoredByHarvestingAndRankedByTheServer()
+	{
+		GameHost host = StartWithSeasons("festival.json");
+		const string Icon = H + "HUD(Clone)/EventsRoot/EventHUDIcon(Clone)/";
+		Assert.Matches(Regex.Escape(Icon) + @"TimeLabel: \d+d \d+h", host.Show());
+		host.Touch(new Vector2(675, 317));
+		Assert.True(host.RunUntil(() => host.Show().Contains("FoodLabel: 1,000/5000"), 5f), host.Show());
+		Assert.True(host.Tap(Icon.TrimEnd('/')));
+		const string Popup = H + "EventsPopup(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(Popup + "Scroll/Grid/EventLeaderboardItem(Clone)/ResourceLabel: 500"), 5f), host.Show());
+		string shown = host.Show();
+		Assert.Contains(Popup + "TitleLabel: Harvest Festival", shown);
+		Assert.Contains(Popup + "Scroll/Grid/EventLeaderboardItem(Clone)/PlayerName: Ada", shown);
+		Assert.Contains(Popup + "Scroll/Grid/EventLeaderboardItem(Clone)/PlayerRank: 1", shown);
+		host.Quit();
 	}
 
 	[Fact]
