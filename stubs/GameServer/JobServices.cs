@@ -10,19 +10,6 @@ namespace GameServer
 {
 	public partial class Services
 	{
-		/// <summary>The player's JobHistory ({job: tries today}), emptied when a new UTC day starts.</summary>
-		private static JsonObject JobHistory(Call call)
-		{
-			JsonObject history = Child(call.Player, "JobHistory");
-			long today = call.Now / 86400000;
-			if (call.Player["JobHistoryDay"] != null && (long)Templates.Number(call.Player["JobHistoryDay"]) != today)
-			{
-				history.Clear();
-			}
-			call.Player["JobHistoryDay"] = today;
-			return history;
-		}
-
 		/// <summary>
 		/// StartJobTransaction(eId, etID): the job run at the forge eId when a try is left today and the forge holds its
 		/// MaterialCost of energy (JobManager.StartJob): the energy taken, the try counted, one of its loot table's
@@ -39,7 +26,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No job " + jobId + " at " + Protocol.Text(call.Args, "eId"), false);
 			}
-			JsonObject history = JobHistory(call);
+			JsonObject history = TodaysChild(call, "JobHistory");
 			if (Templates.Number(history[jobId]) >= Templates.Number(job["DailyCap"]))
 			{
 				return Error(ERROR_OPERATION_FAILED, "No tries of " + jobId + " left today", false);
@@ -89,7 +76,7 @@ namespace GameServer
 				return Error(ERROR_OPERATION_FAILED, "Not enough gems to reset the job's tries", false);
 			}
 			AddToWallet(call.Player, "e_resource_premium", -cost);
-			JobHistory(call).Remove(Protocol.Text(call.Args, "etID"));
+			TodaysChild(call, "JobHistory").Remove(Protocol.Text(call.Args, "etID"));
 			return new JsonObject();
 		}
 	}

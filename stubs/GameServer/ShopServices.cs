@@ -110,13 +110,19 @@ namespace GameServer
 		/// </summary>
 		private static JsonObject DailyCounters(Call call)
 		{
-			JsonObject daily = Child(call.Player, "DailyCounters");
+			return TodaysChild(call, "DailyCounters");
+		}
+
+		/// <summary>The player's counts under name, emptied when a new UTC day starts (the day kept under name + "Day").</summary>
+		internal static JsonObject TodaysChild(Call call, string name)
+		{
+			JsonObject daily = Child(call.Player, name);
 			long today = call.Now / 86400000;
-			if (call.Player["DailyCountersDay"] != null && (long)Templates.Number(call.Player["DailyCountersDay"]) != today)
+			if (call.Player[name + "Day"] != null && (long)Templates.Number(call.Player[name + "Day"]) != today)
 			{
 				daily.Clear();
 			}
-			call.Player["DailyCountersDay"] = today;
+			call.Player[name + "Day"] = today;
 			return daily;
 		}
 
