@@ -73,7 +73,7 @@ public class GearTests
 
 		Step(host, popup + "InventoryPanel/Inventory/Grid/New Game Object/EnchantGearScrollViewItem(Clone)", 1f,
 			popup + "EnchantmentMaterialNeededLabel: 20/20", "EnchantGearScrollViewItem(Clone)/ItemQuantityLabel: x2");
-		Step(host, popup + "CatalystModifierRoot/CatalystPlus", 1f, "EnchantmentModifierItem(Clone)#2/Title: Catalyst");
+		Step(host, popup + "CatalystModifierRoot/CatalystPlus", 1f, "EnchantmentModifierItem(Clone)/Title: Catalyst");
 		Step(host, "EnchantmentModifierPopup(Clone)/Scroll/Grid/EnchantmentModifierItem(Clone)#2", 1f, popup + "SuccessChanceLabel: Success chance: 100%");
 		Step(host, popup + "EnchantGearButtonRoot/EnchantButton", 3f,
 			"FlyupText(Clone)/Text: Gear enchanted!", popup + "EnchantmentMaterialNeededLabel: This gear is fully enchanted.", popup + "EnchantmentMaterialOwnedLabel: 0");

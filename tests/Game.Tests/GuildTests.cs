@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -281,9 +283,10 @@ public class GuildTests
 	/// <summary>The path of the roster row that shows that name (rows are same-named siblings: Name#N).</summary>
 	static string RowOf(GameHost host, string name)
 	{
-		Match row = Regex.Match(host.Show(), Regex.Escape(Manage) + @"ScrollRoot/Grid/(GuildPlayerListItem\(Clone\)(#\d+)?)/NameLabel: " + name + "\n");
-		Assert.True(row.Success, host.Show());
-		return Manage + "ScrollRoot/Grid/" + row.Groups[1].Value;
+		// The rows in the order show lists them, which the path's #N counts.
+		List<string> names = Regex.Matches(host.Show(), Regex.Escape(Manage) + @"ScrollRoot/Grid/GuildPlayerListItem\(Clone\)/NameLabel: (.*)\n").Select(m => m.Groups[1].Value).ToList();
+		Assert.Contains(name, names);
+		return Manage + "ScrollRoot/Grid/GuildPlayerListItem(Clone)#" + (names.IndexOf(name) + 1);
 	}
 
 	[Fact]
@@ -318,7 +321,7 @@ public class GuildTests
 		// Brom on the roster: promoted to officer, demoted again, then put out.
 		const string Details = Hud + "GuildPlayerDetailsInterior(Clone)/";
 		Assert.True(leader.Tap(Popup + "Tab1ButtonContainer"));
-		Assert.True(leader.RunUntil(() => leader.Show().Contains("GuildPlayerListItem(Clone)#2/NameLabel: "), 5f), leader.Show());
+		Assert.True(leader.RunUntil(() => Regex.Matches(leader.Show(), Regex.Escape("GuildPlayerListItem(Clone)/NameLabel: ")).Count == 2, 5f), leader.Show());
 		Assert.Contains(Manage + "MembersLabel: Members: 2/20", leader.Show());
 		Assert.True(leader.Tap(RowOf(leader, "Brom")));
 		leader.RunSeconds(0.5f);

@@ -83,7 +83,7 @@ public class HeroTests
 		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
 		string list = host.Show();
 		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male/NameLabel: Aldo Brand", list);
-		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object#2/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
 
 		string details = Hud + "HeroDetailsPopup(Clone)/";
 		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);

@@ -127,7 +127,7 @@ public class TownUpgradeTests
 	{
 		GameHost host = GarrisonUpgrading();
 		// The upgrade's second button (both are named after the upgrade interaction) is its cancel.
-		Assert.Contains("ContextUpgrade#2/Text: Cancel", host.Show());
+		Assert.Contains("ContextUpgrade/Text: Cancel", host.Show());
 		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade#2"));
 		host.RunSeconds(1f);
 		string prompt = host.Show();
