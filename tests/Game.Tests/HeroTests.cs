@@ -301,4 +301,19 @@ public class HeroTests
 			"HeroPreviewPopup(Clone)/RecruitInfo: Finish quests to recruit a Rogue.");
 		host.Quit();
 	}
+
+	[Fact]
+	public void TheFirstRecruitIsFreeItsPopupCountsDownAndThePortalHandsTheRecruitOver()
+	{
+		GameHost host = TestGame.StartInTown("heroes_first.json");
+		SendTwoHeroes(host);
+		Shows(host, "FirstRecruitFreePopup(Clone)/DescriptionText: Your first recruit arrives free of charge.");
+		Assert.True(host.RunUntil(() => !host.Show().Contains("FirstRecruitFreePopup"), 5f), host.Show());
+		host.RunSeconds(1f);
+		host.Touch(FixturePoint(host, "fixture_recruitment"));
+		host.RunSeconds(3f);
+		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", host.Show());
+		Shows(host, "HUD(Clone)/PremiumLabel: 50");
+		host.Quit();
+	}
 }
