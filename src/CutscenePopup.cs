@@ -29,6 +29,15 @@ public class CutscenePopup : PopupBehavior
 		if (!ShowPage(1))
 		{
 			GameLog.warn("Cutscene " + cutsceneId + " has no pages");
+		}
+	}
+
+	public override void OnOpen()
+	{
+		base.OnOpen();
+		// A cutscene without pages ends once open: closed while it opens, it would stay on screen.
+		if (PageIndex == 0)
+		{
 			Finish();
 		}
 	}

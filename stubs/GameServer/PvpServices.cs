@@ -120,9 +120,10 @@ namespace GameServer
 		/// there is another): their town, defending heroes, the coin and materials an attacker may take (what their
 		/// ResourceProtection leaves), the trophies at stake. The search costs the coins of the master tuning's
 		/// FindOpponentCosts at the attacker's guild hall level, as the client charges them. "inspectMessage" when
-		/// there is no one to fight.
+		/// there is no one to fight. The PvP tutorial's first search (FakeInspectOpponent, before used_fake_pvp) is
+		/// answered the same way.
 		/// </summary>
-		[Answers("PvpService/InspectOpponent", "PvpService/InspectSingleOpponent")]
+		[Answers("PvpService/InspectOpponent", "PvpService/InspectSingleOpponent", "PvpService/FakeInspectOpponent")]
 		private JsonObject InspectOpponent(Call call)
 		{
 			string self = Protocol.Text(call.Account, "PlatformUserId");
@@ -211,7 +212,7 @@ namespace GameServer
 		/// attacker's heroes sent (leaders as the attack popup last recorded them), town and counters, the defender's
 		/// town and defending heroes, the seed.
 		/// </summary>
-		[Answers("PvpService/StartCombat")]
+		[Answers("PvpService/StartCombat", "PvpService/StartFakeCombat")]
 		private JsonObject StartCombat(Call call)
 		{
 			JsonObject match = call.Player["PvpMatch"] as JsonObject;
@@ -264,9 +265,10 @@ namespace GameServer
 		/// FinishCombatTransaction: the fight's end as the client played it. The trophies at stake and, for a win, the
 		/// loot move between the two players (neither below zero); both players' win and loss counters go up; the
 		/// defender's DefenseHistory gets the battle (BattleLogPopup) and, beaten, a shield; the replay keeps the
-		/// attacker's ability, targeting and forfeit times.
+		/// attacker's ability, targeting and forfeit times. The first fight (FinishFakeCombat) counts used_fake_pvp, as
+		/// the client does.
 		/// </summary>
-		[Answers("PvpService/FinishCombat")]
+		[Answers("PvpService/FinishCombat", "PvpService/FinishFakeCombat")]
 		private JsonObject FinishCombat(Call call)
 		{
 			JsonObject match = call.Player["PvpMatch"] as JsonObject;
@@ -297,6 +299,10 @@ namespace GameServer
 				stolen[resource] = amount;
 			}
 			AddCounter(call, won ? "PVPAttackWins" : "PVPAttackLoss", 1);
+			if (PvpFigure(call.Player["Counters"], "used_fake_pvp") < 1)
+			{
+				AddCounter(call, "used_fake_pvp", 1);
+			}
 			JsonObject defenderCounters = Node(defenderPlayer, "Counters");
 			string defenseCounter = won ? "PVPDefenseLoss" : "PVPDefenseWins";
 			defenderCounters[defenseCounter] = PvpFigure(defenderCounters, defenseCounter) + 1;

@@ -53,10 +53,9 @@ public class PvpTests
 		Assert.Contains("Troops/Grid/ada_magician_troop/BannerLabel: Level 1 Magician", again);
 	}
 
-	/// <summary>The HUD's Battle button: the attack popup with the player's two heroes picked, its Find Opponent tapped.</summary>
+	/// <summary>The attack popup (the HUD's Battle button) with the player's two heroes picked, its Find Opponent tapped.</summary>
 	static void FindOpponent(GameHost host)
 	{
-		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		string popup = Hud + "PVPChooseArmyPopupNew(Clone)/";
 		foreach (string hero in new[] { "rogue_female", "magician_male" })
 		{
@@ -78,6 +77,7 @@ public class PvpTests
 	public void AnAttackFindsAnotherPlayersDefendedTownAndPaysForTheSearch()
 	{
 		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		FindOpponent(host);
 		// The fight's scene opens on Brom's town, his defenders and what is at stake (the fight itself is the combat scene's).
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
@@ -98,6 +98,7 @@ public class PvpTests
 	public void WithNoOtherDefendedTownTheSearchEndsInTheGamesMessageAndCostsNothing()
 	{
 		GameHost host = TestGame.StartInTown("pvp-ada.json");
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		FindOpponent(host);
 		Assert.True(host.RunUntil(() => host.Show().Contains("No Opponents"), 10f), host.Show());
 		Assert.Equal("MapScene", host.ActiveSceneName());
@@ -139,6 +140,29 @@ public class PvpTests
 		Assert.True(ServiceLocator.PvpManager.IsReplay);
 		Assert.Equal("Ada", GameState.ReplayPlayer.ScreenName);
 		Assert.Equal(new[] { "ada_rogue" }, ServiceLocator.PvpManager.LeaderIds);
+		host.Quit();
+	}
+
+	[Fact]
+	public void ThePvpTutorialRegistersThePlayerAndLeadsToTheFirstSearch()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = Path.Combine(dir, "server");
+		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
+		// Cato, past the first-time flow, has not opened PvP: the tutorial points at the Battle button.
+		EngineHost.Reset();
+		GameState.Authentication = new Authentication();
+		GameHost host = new GameHost(null, Path.Combine(dir, "cato"));
+		host.Start(TestGame.RunServer(server, "pvp-tutorial.json"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("HintTooltip/Text: Other towns await your heroes: tap Battle."), 30f), host.Show());
+		Assert.True(GameState.Player.HasRegisteredForPVP);
+
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		Assert.Contains("HintTooltip/Text: Send all your heroes: pick them, then tap Find Opponent.", host.Show());
+		FindOpponent(host);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
+		Assert.Equal("Brom", ServiceLocator.PvpManager.OpponentPlayer.ScreenName);
+		Assert.Equal(1, GameState.Player.GetCounterValue("e_uxscript_PVP_tutorial_complete_completions"));
 		host.Quit();
 	}
 
