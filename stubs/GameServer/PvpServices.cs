@@ -258,6 +258,8 @@ namespace GameServer
 			};
 			match["replayId"] = replayId;
 			match["power"] = PvpFigure(call.Args, "power");
+			// Attacking drops the attacker's own shield (the attack popup warns of it).
+			call.Player["ShieldEndTime"] = 0;
 			return new JsonObject();
 		}
 

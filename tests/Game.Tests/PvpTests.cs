@@ -120,6 +120,8 @@ public class PvpTests
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
+		// Brom's shield keeps him out of the next search.
+		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = false })["inspectMessage"]);
 
 		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
 		// 900 of his 1000 coins and 38 trophies lost; a shield up against the next attacks.
