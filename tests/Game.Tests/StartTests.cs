@@ -63,7 +63,7 @@ public class StartTests
 		// What createEntityByName makes of a template: a clone, keeping what Unity serializes.
 		GameObject triggers = (GameObject)UnityEngine.Object.Instantiate(bundle.Asset(GameDataBundle.BundleName, "e_map_start_triggers"));
 		TriggerData[] onStart = triggers.GetComponent<TriggerComponent>().GetTriggersByKey("OnStart");
-		Assert.Equal(4, onStart.Length);
+		Assert.Equal(6, onStart.Length);
 		Assert.Equal("EnableAllInteractions", onStart[0].ActionType);
 		// The first-time flow's scripts, each started by its counters (requirements kept through the clone).
 		Assert.Equal("StartScriptedUX", onStart[1].ActionType);
