@@ -17,13 +17,19 @@ public class PvpTests
 		host.RunSeconds(wait);
 	}
 
+	/// <summary>The fixture touched where show puts it, and the button of its context menu tapped.</summary>
+	static void TapFixtureButton(GameHost host, string fixture, string button)
+	{
+		Match at = Regex.Match(host.Show(), "fixture " + fixture + @" \([^)]*\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(at.Groups[1].Value), float.Parse(at.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/" + button, 1f);
+	}
+
 	/// <summary>The gatehouse's Defend button: its ConfigureDefensePopup.</summary>
 	static string OpenDefense(GameHost host)
 	{
-		Match gate = Regex.Match(host.Show(), @"fixture fixture_gatehouse \([^)]*\) at (\d+) (\d+)");
-		host.Touch(new Vector2(float.Parse(gate.Groups[1].Value), float.Parse(gate.Groups[2].Value)));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextDefensive", 1f);
+		TapFixtureButton(host, "fixture_gatehouse", "ContextDefensive");
 		return Hud + "ConfigureDefensePopup(Clone)/";
 	}
 
@@ -166,6 +172,17 @@ public class PvpTests
 		Assert.Equal("Brom", ServiceLocator.PvpManager.OpponentPlayer.ScreenName);
 		Assert.Equal(1, GameState.Player.GetCounterValue("e_uxscript_PVP_tutorial_complete_completions"));
 		host.Quit();
+	}
+
+	[Fact]
+	public void AStatuesInfoTellsTheBoostItGivesTheAttackingHeroes()
+	{
+		GameHost host = TestGame.StartInTown("pvp-brom.json");
+		TapFixtureButton(host, "fixture_statue", "ContextInfo");
+		string info = host.Show();
+		host.Quit();
+		Assert.Contains("StatueInfoPopup(Clone)/Title: Statue of Valor", info);
+		Assert.Contains("StatueInfoPopup(Clone)/Capacity: +10% Strength for your attacking heroes", info);
 	}
 
 	[Fact]
