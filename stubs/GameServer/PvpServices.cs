@@ -83,7 +83,6 @@ namespace GameServer
 			}
 			call.Player["DefenseLeaders"] = leaders.DeepClone();
 			call.Player["DefenseTroops"] = troops.DeepClone();
-			call.Player["DefensePower"] = PvpFigure(call.Args, "defensePower");
 			Node(Node(fixture, "PersistentData"), "Defensive")["HeroIds"] = all;
 			return new JsonObject();
 		}
