@@ -341,6 +341,22 @@ namespace GameServer
 			return replay == null ? new JsonObject { ["replayError"] = ERROR_INVALID_USER_ID } : new JsonObject { ["replayBlob"] = replay.DeepClone() };
 		}
 
+		/// <summary>
+		/// ROTryGetPvpOpponentInfoTransaction (revenge from the defense log): whether the attacker can be fought back
+		/// ("opponentAvailable"), else the "reason" the game words: "Shield" while they are shielded.
+		/// </summary>
+		[Answers("PvpService/TryGetOpponent")]
+		private JsonObject TryGetOpponent(Call call)
+		{
+			JsonObject attacker = m_Store.PlayerState(Protocol.Text(call.Args, "opponentId"))?["player"] as JsonObject;
+			if (attacker == null)
+			{
+				return new JsonObject { ["opponentAvailable"] = false, ["reason"] = "Unknown" };
+			}
+			bool shielded = PvpFigure(attacker, "ShieldEndTime") > call.Now;
+			return shielded ? new JsonObject { ["opponentAvailable"] = false, ["reason"] = "Shield" } : new JsonObject { ["opponentAvailable"] = true };
+		}
+
 		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>
 		private static JsonObject PvpSocial(string userId, JsonObject player)
 		{

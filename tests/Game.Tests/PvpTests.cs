@@ -128,6 +128,7 @@ public class PvpTests
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
 		// Brom's shield keeps him out of the next search.
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = false })["inspectMessage"]);
+		Assert.Equal("Shield", (string)TownServerTests.Call(ada, account, "PvpService/TryGetOpponent", new JsonObject { ["opponentId"] = brom })["reason"]);
 
 		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
 		// 900 of his 1000 coins and 38 trophies lost; a shield up against the next attacks.
