@@ -182,7 +182,7 @@ public class PvpTests
 		TapFixtureButton(host, "fixture_statue", "ContextInfo");
 		string info = host.Show();
 		host.Quit();
-		Assert.Contains("StatueInfoPopup(Clone)/Title: Statue of Valor", info);
+		Assert.Contains("StatueInfoPopup(Clone)/Title: Statue of Strength", info);
 		Assert.Contains("StatueInfoPopup(Clone)/Capacity: +10% Strength for your attacking heroes", info);
 	}
 
