@@ -17,13 +17,19 @@ public class PvpTests
 		host.RunSeconds(wait);
 	}
 
+	/// <summary>The fixture touched where show puts it, and the button of its context menu tapped.</summary>
+	static void TapFixtureButton(GameHost host, string fixture, string button)
+	{
+		Match at = Regex.Match(host.Show(), "fixture " + fixture + @" \([^)]*\) at (\d+) (\d+)");
+		host.Touch(new Vector2(float.Parse(at.Groups[1].Value), float.Parse(at.Groups[2].Value)));
+		host.RunSeconds(0.5f);
+		Tap(host, Hud + "ContextMenuRoot(Clone)/" + button, 1f);
+	}
+
 	/// <summary>The gatehouse's Defend button: its ConfigureDefensePopup.</summary>
 	static string OpenDefense(GameHost host)
 	{
-		Match gate = Regex.Match(host.Show(), @"fixture fixture_gatehouse \([^)]*\) at (\d+) (\d+)");
-		host.Touch(new Vector2(float.Parse(gate.Groups[1].Value), float.Parse(gate.Groups[2].Value)));
-		host.RunSeconds(0.5f);
-		Tap(host, Hud + "ContextMenuRoot(Clone)/ContextDefensive", 1f);
+		TapFixtureButton(host, "fixture_gatehouse", "ContextDefensive");
 		return Hud + "ConfigureDefensePopup(Clone)/";
 	}
 
@@ -53,10 +59,9 @@ public class PvpTests
 		Assert.Contains("Troops/Grid/ada_magician_troop/BannerLabel: Level 1 Magician", again);
 	}
 
-	/// <summary>The HUD's Battle button: the attack popup with the player's two heroes picked, its Find Opponent tapped.</summary>
+	/// <summary>The attack popup (the HUD's Battle button) with the player's two heroes picked, its Find Opponent tapped.</summary>
 	static void FindOpponent(GameHost host)
 	{
-		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		string popup = Hud + "PVPChooseArmyPopupNew(Clone)/";
 		foreach (string hero in new[] { "rogue_female", "magician_male" })
 		{
@@ -78,6 +83,7 @@ public class PvpTests
 	public void AnAttackFindsAnotherPlayersDefendedTownAndPaysForTheSearch()
 	{
 		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		FindOpponent(host);
 		// The fight's scene opens on Brom's town, his defenders and what is at stake (the fight itself is the combat scene's).
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
@@ -98,6 +104,7 @@ public class PvpTests
 	public void WithNoOtherDefendedTownTheSearchEndsInTheGamesMessageAndCostsNothing()
 	{
 		GameHost host = TestGame.StartInTown("pvp-ada.json");
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
 		FindOpponent(host);
 		Assert.True(host.RunUntil(() => host.Show().Contains("No Opponents"), 10f), host.Show());
 		Assert.Equal("MapScene", host.ActiveSceneName());
@@ -119,6 +126,9 @@ public class PvpTests
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
+		// Brom's shield keeps him out of the next search.
+		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = false })["inspectMessage"]);
+		Assert.Equal("Shield", (string)TownServerTests.Call(ada, account, "PvpService/TryGetOpponent", new JsonObject { ["opponentId"] = brom })["reason"]);
 
 		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
 		// 900 of his 1000 coins and 38 trophies lost; a shield up against the next attacks.
@@ -140,6 +150,40 @@ public class PvpTests
 		Assert.Equal("Ada", GameState.ReplayPlayer.ScreenName);
 		Assert.Equal(new[] { "ada_rogue" }, ServiceLocator.PvpManager.LeaderIds);
 		host.Quit();
+	}
+
+	[Fact]
+	public void ThePvpTutorialRegistersThePlayerAndLeadsToTheFirstSearch()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = Path.Combine(dir, "server");
+		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
+		// Cato, past the first-time flow, has not opened PvP: the tutorial points at the Battle button.
+		EngineHost.Reset();
+		GameState.Authentication = new Authentication();
+		GameHost host = new GameHost(null, Path.Combine(dir, "cato"));
+		host.Start(TestGame.RunServer(server, "pvp-tutorial.json"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("HintTooltip/Text: Other towns await your heroes: tap Battle."), 30f), host.Show());
+		Assert.True(GameState.Player.HasRegisteredForPVP);
+
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		Assert.Contains("HintTooltip/Text: Send all your heroes: pick them, then tap Find Opponent.", host.Show());
+		FindOpponent(host);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
+		Assert.Equal("Brom", ServiceLocator.PvpManager.OpponentPlayer.ScreenName);
+		Assert.Equal(1, GameState.Player.GetCounterValue("e_uxscript_PVP_tutorial_complete_completions"));
+		host.Quit();
+	}
+
+	[Fact]
+	public void AStatuesInfoTellsTheBoostItGivesTheAttackingHeroes()
+	{
+		GameHost host = TestGame.StartInTown("pvp-brom.json");
+		TapFixtureButton(host, "fixture_statue", "ContextInfo");
+		string info = host.Show();
+		host.Quit();
+		Assert.Contains("StatueInfoPopup(Clone)/Title: Statue of Strength", info);
+		Assert.Contains("StatueInfoPopup(Clone)/Capacity: +10% Strength for your attacking heroes", info);
 	}
 
 	[Fact]
