@@ -87,19 +87,21 @@ public class TutorialTests
 		host.RunSeconds(1f);
 		string town = host.Show();
 		Assert.True(GameState.Player.HasCompletedFTUE);
-		Assert.DoesNotContain("HintTooltip", town);
+		// The PvP tutorial comes next, in the full HUD.
+		Assert.Contains("HintTooltip/Text: Other towns await your heroes: tap Battle.", town);
 		foreach (string button in new[] { "ShopButton/Label: Shop", "BuildButton/Label: Build", "QuestButton/Label: Quests", "PvpButton/Label: Battle", "HeroesButton/Label: Heroes" })
 			Assert.Contains(Hud + button, town);
 		host.Quit();
 
 		// The same player again: the server kept the flow's counters and the hero, so the town shows at once.
-		host = StartTown(url, clientDir, true);
+		// (The push prompt waits for the PvP tutorial too.)
+		host = StartTown(url, clientDir, false);
 		host.RunSeconds(2f);
 		string again = host.Show();
 		host.Quit();
 		Assert.True(GameState.Player.HasCompletedFTUE);
 		Assert.Equal("Althea", GameState.Player.Heroes[GameState.Player.InitialHero].Stats.CustomName);
-		Assert.DoesNotContain("HintTooltip", again);
+		Assert.Contains("HintTooltip/Text: Other towns await your heroes: tap Battle.", again);
 		Assert.DoesNotContain("popup:", again);
 		Assert.Contains(Hud + "ShopButton/Label: Shop", again);
 		Assert.Contains(Hud + "BuildButton/Label: Build", again);
