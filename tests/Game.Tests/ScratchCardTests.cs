@@ -1,0 +1,32 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>The day's scratch card the server deals to a town with a level 3 guild hall: its chests opened with keys.</summary>
+public class ScratchCardTests
+{
+	const string H = "UI Roots/UI Root (HUD)/";
+	const string Card = H + "ScratchPopup(Clone)/";
+
+	[Fact]
+	public void TheDaysCardIsDealtAndAChestOpenedWithAKeyGrantsItsPrizeUntilTheKeysRunOut()
+	{
+		GameHost host = TestGame.StartInTown("scratch.json");
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "HUD(Clone)/ScratchTimeLabel: Ready!"), 5f), host.Show());
+		Assert.True(host.Tap(H + "HUD(Clone)/ScratchRoot"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ScratchInfoPopup(Clone)/TitleLabel: Treasure Card"), 5f), host.Show());
+		Assert.True(host.RunUntil(() => !host.Tap(H + "ScratchInfoPopup(Clone)/CloseButton") && !host.Show().Contains("(ScratchCardInfoPopup)"), 5f), host.Show());
+		Assert.Contains(Card + "TriesLabel: 3 tries left", host.Show());
+
+		Assert.True(host.Tap(Card + "Prizes/ScratchEntry(Clone)"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ShopResultsPopup(Clone)/Items/Slot0/Quantity: "), 10f), host.Show());
+		string shown = host.Show();
+		Assert.Matches(Regex.Escape(Card + "Prizes/ScratchEntry(Clone)/QuantityLabel: x") + "(100|200|5)\n", shown);
+		Assert.Contains(Card + "TriesLabel: 2 tries left", shown);
+		Assert.Contains(Card + "Keys/Label: x0", shown);
+		Assert.True(host.RunUntil(() => !host.Tap(H + "ShopResultsPopup(Clone)/CloseButton") && !host.Show().Contains("(ShopResultsPopup)"), 5f), host.Show());
+
+		Assert.True(host.Tap(Card + "Prizes/ScratchEntry(Clone)#2"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("/Text: Not enough Keys!"), 5f), host.Show());
+		host.Quit();
+	}
+}
