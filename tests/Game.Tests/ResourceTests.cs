@@ -195,7 +195,7 @@ public class ResourceTests
 	}
 
 	/// <summary>The server stand-in with a new account whose state is the file under tests/Data; calls answered as a batch.</summary>
-	class Server
+	internal class Server
 	{
 		public readonly Services Services;
 		public readonly Store Store;
