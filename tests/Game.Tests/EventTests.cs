@@ -25,7 +25,7 @@ public class EventTests
 	}
 
 	[Fact]
-	public void TheHudsEventIsScoredByHarvestingAndRankedByTheServer()
+	public void TheHudsEventIsScoredByHarvestingRankedByTheServerAndShowsItsPrizes()
 	{
 		GameHost host = StartWithSeasons("festival.json");
 		const string Icon = H + "HUD(Clone)/EventsRoot/EventHUDIcon(Clone)/";
@@ -39,6 +39,14 @@ public class EventTests
 		Assert.Contains(Popup + "TitleLabel: Harvest Festival", shown);
 		Assert.Contains(Popup + "Scroll/Grid/EventLeaderboardItem(Clone)/PlayerName: Ada", shown);
 		Assert.Contains(Popup + "Scroll/Grid/EventLeaderboardItem(Clone)/PlayerRank: 1", shown);
+
+		// The prizes by rank, the player's own marked.
+		Assert.True(host.Tap(Popup + "PrizesButton"));
+		const string Prizes = H + "EventPrizesPopup(Clone)/Grid/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(Prizes + "1/YouBanner/Label: You"), 5f), host.Show());
+		Assert.Contains(Prizes + "1/Items/Item0/Label: Gems <50", host.Show());
+		Assert.Contains(Prizes + "2/HeaderLabel: 2 - 10", host.Show());
+		Assert.DoesNotContain(Prizes + "2/YouBanner", host.Show());
 		host.Quit();
 	}
 
