@@ -16,7 +16,10 @@ public class ScratchCardTests
 		Assert.True(host.RunUntil(() => host.Show().Contains(H + "HUD(Clone)/ScratchTimeLabel: Ready!"), 5f), host.Show());
 		Assert.True(host.Tap(H + "HUD(Clone)/ScratchRoot"));
 		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ScratchInfoPopup(Clone)/TitleLabel: Treasure Card"), 5f), host.Show());
-		Assert.True(host.RunUntil(() => !host.Tap(H + "ScratchInfoPopup(Clone)/CloseButton") && !host.Show().Contains("(ScratchCardInfoPopup)"), 5f), host.Show());
+		// Its rules, from the card's info.
+		Assert.True(host.Tap(H + "ScratchInfoPopup(Clone)/RulesButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ScratchRulesPopup(Clone)/BodyLabel: Each day brings"), 5f), host.Show());
+		Assert.True(host.RunUntil(() => !host.Tap(H + "ScratchRulesPopup(Clone)/CloseButton") && !host.Show().Contains("(ScratchRulesPopup)"), 5f), host.Show());
 		Assert.Contains(Card + "TriesLabel: 3 tries left", host.Show());
 
 		Assert.True(host.Tap(Card + "Prizes/ScratchEntry(Clone)"));
