@@ -30,6 +30,13 @@ public class EventTests
 		GameHost host = StartWithSeasons("festival.json");
 		const string Icon = H + "HUD(Clone)/EventsRoot/EventHUDIcon(Clone)/";
 		Assert.Matches(Regex.Escape(Icon) + @"TimeLabel: \d+d \d+h", host.Show());
+
+		// The festival's shrine tells what it does.
+		host.Touch(new Vector2(840, 341));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(H + "ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "EventStateInfoPopup(Clone)/Description: The harvest festival's shrine: every farm's food counts toward the festival."), 5f), host.Show());
+		Assert.True(host.RunUntil(() => !host.Tap(H + "EventStateInfoPopup(Clone)/CloseButton") && !host.Show().Contains("(EventStateInfoPopup)"), 5f), host.Show());
 		host.Touch(new Vector2(675, 317));
 		Assert.True(host.RunUntil(() => host.Show().Contains("FoodLabel: 1,000/5000"), 5f), host.Show());
 		Assert.True(host.Tap(Icon.TrimEnd('/')));
