@@ -75,11 +75,11 @@ namespace GameServer
 		/// The gems a rush of that many seconds costs (PremiumCurrencyManager.GetGemCostForResource for
 		/// e_resource_time_seconds): free up to the master tuning's FreeTimeSeconds, else the exchange table of
 		/// e_master_gem_exchange_rates (an exact key, the first key's gems below it, floored interpolation between
-		/// keys, the last key's rate above them).
+		/// keys, the last key's rate above them); preventFree (a war college's rush) skips the free time.
 		/// </summary>
-		internal static int GemsForSeconds(int seconds)
+		internal static int GemsForSeconds(int seconds, bool preventFree = false)
 		{
-			if (seconds <= 0 || seconds <= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeTimeSeconds"]))
+			if (seconds <= 0 || (!preventFree && seconds <= Number(Store.TemplateComponent("e_master_tuning", "MasterTuning")?["FreeTimeSeconds"])))
 			{
 				return 0;
 			}
@@ -180,7 +180,7 @@ namespace GameServer
 			JsonObject heroResult = new JsonObject
 			{
 				["Name"] = recruit,
-				["InstanceId"] = "hero_" + Guid.NewGuid().ToString("N").Substring(0, 12),
+				["InstanceId"] = Guid.NewGuid().ToString(),
 				["PersistentData"] = new JsonObject { ["Statistics"] = new JsonObject { ["XP"] = 0, ["EvolveLevel"] = 1, ["HairType"] = 1, ["Traits"] = traits } }
 			};
 			portal["Recruitment"] = new JsonObject
@@ -418,6 +418,70 @@ namespace GameServer
 				}
 			}
 			stats["EvolveLevel"] = level + 1;
+			return new JsonObject();
+		}
+
+		/// <summary>The XP at which the hero level starts (e_level_hero's LevelCurve), -1 for a level past the curve.</summary>
+		private static int HeroLevelXP(int level)
+		{
+			foreach (JsonNode point in Store.TemplateComponent("e_level_hero", "LevelCurve")?["CurveData"] as JsonArray ?? new JsonArray())
+			{
+				if ((int)Number(point["Level"]) == level)
+				{
+					return (int)Number(point["XP"]);
+				}
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// AddHeroXPTransaction (TrainingPopup.OnTrainClicked): the hero gains the XP between its level's start and the
+		/// next one's, paid with as many materials, as the client did.
+		/// </summary>
+		[Answers("HeroService/AddHeroXP")]
+		private JsonObject AddHeroXP(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject hero = PlayerHero(call, heroId);
+			JsonObject stats = hero == null ? null : Node(Node(hero, "PersistentData"), "Statistics");
+			JsonObject wallet = Node(call.Player, "Wallet");
+			double xp = Number(stats?["XP"]);
+			int level = 0;
+			while (HeroLevelXP(level + 1) >= 0 && xp >= HeroLevelXP(level + 1))
+			{
+				level++;
+			}
+			int needed = HeroLevelXP(level + 1) - HeroLevelXP(level);
+			if (stats == null || HeroLevelXP(level + 1) < 0 || Number(wallet["e_resource_upgradematerials"]) < needed)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot train past level " + level, false);
+			}
+			stats["XP"] = xp + needed;
+			wallet["e_resource_upgradematerials"] = Number(wallet["e_resource_upgradematerials"]) - needed;
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// StoreInitialHeroTransaction (Map.UpgradePersistentData): the first hero moves into the building its upgrade made
+		/// a home for it, stored now.
+		/// </summary>
+		[Answers("HeroService/StoreInitialHero")]
+		private JsonObject StoreInitialHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject building = FixtureData(call, Protocol.Text(call.Args, "destBuildingId"));
+			JsonObject hero = PlayerHero(call, heroId);
+			if (building == null || hero == null || heroId != Protocol.Text(call.Player, "InitialHero"))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Cannot store " + heroId + " in " + Protocol.Text(call.Args, "destBuildingId"), false);
+			}
+			JsonObject storage = Node(building, "Storage");
+			if (!(storage["Residents"] is JsonArray))
+			{
+				storage["Residents"] = new JsonArray();
+			}
+			((JsonArray)storage["Residents"]).Add(heroId);
+			Node(Node(hero, "PersistentData"), "Statistics")["StorageTimestamp"] = call.Now / 1000;
 			return new JsonObject();
 		}
 	}
