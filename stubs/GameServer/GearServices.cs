@@ -50,21 +50,6 @@ namespace GameServer
 			holder[key] = Number(holder[key]) + amount;
 		}
 
-		/// <summary>What a requirement set consumes (its ConsumeResourceRequirements), by resource.</summary>
-		private static Dictionary<string, double> Consumes(string entity, string component, string set)
-		{
-			Dictionary<string, double> costs = new Dictionary<string, double>();
-			JsonArray requirements = Templates.Component(entity, component)?["Requirements"]?[set] as JsonArray;
-			foreach (JsonNode requirement in requirements ?? new JsonArray())
-			{
-				if (Protocol.Text(requirement as JsonObject, "Type") == "ConsumeResourceRequirement")
-				{
-					costs[Protocol.Text(requirement as JsonObject, "CounterName")] = Number(requirement["Value"]);
-				}
-			}
-			return costs;
-		}
-
 		/// <summary>Takes the costs when the player holds all of them; false (nothing taken) when something is short.</summary>
 		private static bool Pay(Call call, Dictionary<string, double> costs)
 		{
@@ -104,7 +89,7 @@ namespace GameServer
 		private JsonObject CraftResource(Call call)
 		{
 			string item = Protocol.Text(call.Args, "resource");
-			Dictionary<string, double> recipe = Consumes(item, "Item", "Recipe");
+			Dictionary<string, double> recipe = TownTemplates.Consumed(Templates.Component(item, "Item"), "Requirements", "Recipe");
 			if (recipe.Count == 0 || !Pay(call, recipe))
 			{
 				return Error(ERROR_OPERATION_FAILED, "Cannot craft " + item, false);
@@ -120,7 +105,7 @@ namespace GameServer
 			string gear = Protocol.Text(call.Args, "gear");
 			int slot = (int)Number(call.Args["slot"]);
 			JsonObject stats = HeroStats(call, Protocol.Text(call.Args, "id"));
-			Dictionary<string, double> costs = Consumes(gear, "Item", "Equip");
+			Dictionary<string, double> costs = TownTemplates.Consumed(Templates.Component(gear, "Item"), "Requirements", "Equip");
 			costs[gear] = (costs.ContainsKey(gear) ? costs[gear] : 0) + 1;
 			if (stats == null || slot < 0 || slot >= 6 || !Pay(call, costs))
 			{

@@ -54,18 +54,23 @@ public class GearTests
 		host.Quit();
 	}
 
+	/// <summary>Touches the building until its menu shows the button (a hero walking past may take the touch), then taps it.</summary>
+	static void OpenBuilding(GameHost host, Vector2 point, string button, float wait, params string[] expected)
+	{
+		Assert.True(host.RunUntil(() =>
+		{
+			host.Touch(point);
+			host.RunSeconds(0.5f);
+			return host.Show().Contains("ContextMenuRoot(Clone)/" + button);
+		}, 10f), host.Show());
+		Step(host, "ContextMenuRoot(Clone)/" + button, wait, expected);
+	}
+
 	[Fact]
 	public void TheMagiciansHoodIsEnchantedWithAnIngotGivenUpForTheMissingShardsAndACatalyst()
 	{
 		GameHost host = TestGame.StartInTown("gear.json");
-		// A hero walking past the enchanter may take the touch: touched again until the enchanter's menu shows.
-		Assert.True(host.RunUntil(() =>
-		{
-			host.Touch(new Vector2(1007, 438));
-			host.RunSeconds(0.5f);
-			return host.Show().Contains("ContextMenuRoot(Clone)/ContextEnchantment");
-		}, 10f), host.Show());
-		Step(host, "ContextMenuRoot(Clone)/ContextEnchantment", 2f, "EnchantmentPopup(Clone)/HeroNameLabel: Milo Vane");
+		OpenBuilding(host, new Vector2(1007, 438), "ContextEnchantment", 2f, "EnchantmentPopup(Clone)/HeroNameLabel: Milo Vane");
 		const string popup = "EnchantGearPopup(Clone)/";
 		Step(host, "EnchantmentPopup(Clone)/CenterContainer/Gear0/Button", 2f,
 			popup + "EnchantmentMaterialNeededLabel: 15/20", popup + "SuccessChanceLabel: Success chance: 50%");
@@ -77,6 +82,23 @@ public class GearTests
 		Step(host, "EnchantmentModifierPopup(Clone)/Scroll/Grid/EnchantmentModifierItem(Clone)#2", 1f, popup + "SuccessChanceLabel: Success chance: 100%");
 		Step(host, popup + "EnchantGearButtonRoot/EnchantButton", 3f,
 			"FlyupText(Clone)/Text: Gear enchanted!", popup + "EnchantmentMaterialNeededLabel: This gear is fully enchanted.", popup + "EnchantmentMaterialOwnedLabel: 0");
+		host.Quit();
+	}
+
+	[Fact]
+	public void ResearchInTheLabPaysItsStoneAndRaisesTheGolemsLevelWhenItsTimeHasRun()
+	{
+		GameHost host = TestGame.StartInTown("gear.json");
+		Vector2 lab = new Vector2(1131, 74);
+		const string popup = "LabPopup(Clone)/";
+		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledStateGO/EnabledLevel: Level 1");
+		Step(host, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01", 1f, popup + "CreatureDetailsGO/StrengthLabel: Strength: 10",
+			popup + "CreatureDetailsGO/NextStrengthLabel: +4", popup + "CreatureDetailsGO/UpgradeRootGO/Cost1Label: 50");
+		string started = Step(host, popup + "CreatureDetailsGO/UpgradeRootGO/UpgradeButton", 2f, "HUD(Clone)/MaterialLabel: 50");
+		Assert.DoesNotContain("(PVPResearchPopup)", started);
+
+		host.RunSeconds(4f);
+		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledStateGO/EnabledLevel: Level 2");
 		host.Quit();
 	}
 }
