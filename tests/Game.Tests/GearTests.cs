@@ -86,7 +86,7 @@ public class GearTests
 	}
 
 	[Fact]
-	public void ResearchInTheLabPaysItsStoneAndRaisesTheGolemsLevelWhenItsTimeHasRun()
+	public void ResearchInTheLabPaysItsStoneAndRaisesTheGolemsLevelWhenItsTimeHasRunThenTheLabIsUpgraded()
 	{
 		GameHost host = TestGame.StartInTown("gear.json");
 		Vector2 lab = new Vector2(1131, 74);
@@ -99,6 +99,11 @@ public class GearTests
 
 		host.RunSeconds(4f);
 		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledStateGO/EnabledLevel: Level 2");
+		Step(host, popup + "CloseButton", 1f);
+
+		OpenBuilding(host, lab, "ContextUpgrade", 2f, "LabUpgradePopup(Clone)/Title: Upgrade to Level 2",
+			"LabUpgradePopup(Clone)/AttackUnitUpgradeLabel: Research levels", "LabUpgradePopup(Clone)/ReqLabel1: 300");
+		Step(host, "LabUpgradePopup(Clone)/UpgradeButton", 1f, "HUD(Clone)/CoinLabel: 700", "ContextMenuRoot(Clone)/ContextUpgrade/Text: Rush");
 		host.Quit();
 	}
 }
