@@ -27,10 +27,24 @@ public class GearTests
 		Step(host, "YourHeroesPopup(Clone)/Scroll/Grid/" + row, 2f);
 	}
 
+	/// <summary>Touches the building until its menu shows the button (a hero walking past may take the touch), then taps it.</summary>
+	static void OpenBuilding(GameHost host, Vector2 point, string button, float wait, params string[] expected)
+	{
+		Assert.True(host.RunUntil(() =>
+		{
+			host.Touch(point);
+			host.RunSeconds(0.5f);
+			return host.Show().Contains("ContextMenuRoot(Clone)/" + button);
+		}, 10f), host.Show());
+		Step(host, "ContextMenuRoot(Clone)/" + button, wait, expected);
+	}
+
 	[Fact]
-	public void TheHelmCraftedFromItsRecipeIsEquippedOnTheFighterAndRaisesHisStrength()
+	public void TheForgeTellsItsEnergyAndTheHelmCraftedFromItsRecipeIsEquippedOnTheFighterAndRaisesHisStrength()
 	{
 		GameHost host = TestGame.StartInTown("gear.json");
+		OpenBuilding(host, new Vector2(301, 74), "ContextInfo", 2f, "ForgeInfoPopup(Clone)/RateLabel: Energy: 36 an hour", "ForgeInfoPopup(Clone)/Capacity: Holds 10 energy");
+		Step(host, "ForgeInfoPopup(Clone)/CloseButton", 1f);
 		OpenDetails(host, "New Game Object#2/e_hero_fighter_male");
 		Step(host, "HeroDetailsPopup(Clone)/RightContainer/Gear0/Button", 1f, "GearStatsPanel(Clone)/StockLabel: In stock: 0");
 		Step(host, "GearStatsPanel(Clone)/EquipButton", 1f,
@@ -54,23 +68,14 @@ public class GearTests
 		host.Quit();
 	}
 
-	/// <summary>Touches the building until its menu shows the button (a hero walking past may take the touch), then taps it.</summary>
-	static void OpenBuilding(GameHost host, Vector2 point, string button, float wait, params string[] expected)
-	{
-		Assert.True(host.RunUntil(() =>
-		{
-			host.Touch(point);
-			host.RunSeconds(0.5f);
-			return host.Show().Contains("ContextMenuRoot(Clone)/" + button);
-		}, 10f), host.Show());
-		Step(host, "ContextMenuRoot(Clone)/" + button, wait, expected);
-	}
-
 	[Fact]
-	public void TheMagiciansHoodIsEnchantedWithAnIngotGivenUpForTheMissingShardsAndACatalyst()
+	public void TheEnchanterTellsItsMaxLevelAndTheMagiciansHoodIsEnchantedWithAnIngotGivenUpForTheMissingShardsAndACatalyst()
 	{
 		GameHost host = TestGame.StartInTown("gear.json");
-		OpenBuilding(host, new Vector2(1007, 438), "ContextEnchantment", 2f, "EnchantmentPopup(Clone)/HeroNameLabel: Milo Vane");
+		Vector2 enchanter = new Vector2(1007, 438);
+		OpenBuilding(host, enchanter, "ContextInfo", 2f, "EnchantmentInfoPopup(Clone)/Capacity: Max enchantment level: 2");
+		Step(host, "EnchantmentInfoPopup(Clone)/CloseButton", 1f);
+		OpenBuilding(host, enchanter, "ContextEnchantment", 2f, "EnchantmentPopup(Clone)/HeroNameLabel: Milo Vane");
 		const string popup = "EnchantGearPopup(Clone)/";
 		Step(host, "EnchantmentPopup(Clone)/CenterContainer/Gear0/Button", 2f,
 			popup + "EnchantmentMaterialNeededLabel: 15/20", popup + "SuccessChanceLabel: Success chance: 50%");
