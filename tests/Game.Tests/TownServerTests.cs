@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>The server stand-in keeps the town the building calls state, as the next InitUser reads it back.</summary>
 public class TownServerTests
 {
-	static JsonObject Call(Services services, JsonObject account, string method, JsonObject args)
+	internal static JsonObject Call(Services services, JsonObject account, string method, JsonObject args)
 	{
 		JsonObject top = new JsonObject
 		{
