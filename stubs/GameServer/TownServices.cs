@@ -1,7 +1,7 @@
 // Stands in for the game's server: the town's calls (MapService): a building placed, its upgrade (or
 // construction) started, completed, rushed or cancelled, debris excavated, a shrine blessed, a building destroyed.
 // The client reads nothing back; the player's map, wallet and counters are kept as the client left them, so that
-// the next InitUser and other players' views of the town show them.
+// the next InitUser and other players' views of the town show them; an upgrade whose time passed completes at login.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -27,6 +27,18 @@ namespace GameServer
 				}
 			}
 			return fixture;
+		}
+
+		/// <summary>
+		/// A producer's harvest starts counting now, as the client starts it (EntityPersistentData.Initialize) for a
+		/// fixture placed, or upgraded from a construction level, whose template has a Harvest and no state yet.
+		/// </summary>
+		private static void StartHarvest(Call call, JsonObject persistent, string template)
+		{
+			if (persistent["Harvest"] == null && TownTemplates.Component(template, "Harvest") != null)
+			{
+				persistent["Harvest"] = new JsonObject { ["LastHarvestTime"] = call.Now / 1000.0 };
+			}
 		}
 
 		/// <summary>The wallet less (or, negative, plus) each amount.</summary>
@@ -105,6 +117,7 @@ namespace GameServer
 					["Upgrade"] = new JsonObject { ["UpgradeLevel"] = 0 }
 				}
 			};
+			StartHarvest(call, fixtures[entityId]["PersistentData"] as JsonObject, template);
 			Spend(call, TownTemplates.Consumed(shop, "ShopRequirements", "Purchase"));
 			ApplyCounterTriggers(call, template, "OnPlace");
 			return new JsonObject();
@@ -147,9 +160,26 @@ namespace GameServer
 			}
 			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnUpgradeComplete");
 			fixture["Name"] = next;
+			StartHarvest(call, persistent, next);
 			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;
 			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
 			return new JsonObject();
+		}
+
+		/// <summary>
+		/// At login (InitUser): each upgrade or construction whose time has passed while the player was away completes
+		/// as CompleteUpgradeFixture completes it, since the client completes only the upgrades it sees run out.
+		/// </summary>
+		private void CompleteDueUpgrades(JsonObject account, JsonObject player, JsonObject map, long now)
+		{
+			foreach (KeyValuePair<string, JsonNode> fixture in new List<KeyValuePair<string, JsonNode>>(map["Fixtures"] as JsonObject ?? new JsonObject()))
+			{
+				double complete = TownTemplates.Number(fixture.Value?["PersistentData"]?["Upgrade"] as JsonObject, "UpgradeCompleteTime");
+				if (complete > 0 && complete <= now / 1000.0)
+				{
+					CompleteUpgradeFixture(new Call { Account = account, Player = player, Map = map, Args = new JsonObject { ["entityId"] = fixture.Key }, Now = now });
+				}
+			}
 		}
 
 		/// <summary>CancelUpgradeTransaction: the upgrade stops, half its coin and materials cost back (UpgradeComponent.CancelUpgrade).</summary>
@@ -191,8 +221,15 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No debris " + Protocol.Text(call.Args, "entityId"), false);
 			}
-			Dictionary<string, double> amounts = TownTemplates.Consumed(excavate, "ExcavateRequirements", "Excavate");
-			JsonArray triggers = TownTemplates.Component(template, "Trigger")?["OnComplete"] as JsonArray ?? new JsonArray();
+			Spend(call, LessGrants(TownTemplates.Consumed(excavate, "ExcavateRequirements", "Excavate"), template, "OnComplete"));
+			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
+			return new JsonObject();
+		}
+
+		/// <summary>The amounts less what the template's triggers of that kind grant (GrantResource), to Spend.</summary>
+		private static Dictionary<string, double> LessGrants(Dictionary<string, double> amounts, string template, string kind)
+		{
+			JsonArray triggers = TownTemplates.Component(template, "Trigger")?[kind] as JsonArray ?? new JsonArray();
 			foreach (JsonNode node in triggers)
 			{
 				if (Protocol.Text(node as JsonObject, "ActionType") == "GrantResource")
@@ -201,9 +238,7 @@ namespace GameServer
 					amounts[resource] = (amounts.ContainsKey(resource) ? amounts[resource] : 0) - TownTemplates.Number(node as JsonObject, "ActionQuantity");
 				}
 			}
-			Spend(call, amounts);
-			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
-			return new JsonObject();
+			return amounts;
 		}
 
 		/// <summary>BlessFixtureTransaction: the blessing paid for and begun now (BlessComponent.BeginBless).</summary>
@@ -222,16 +257,22 @@ namespace GameServer
 			return new JsonObject();
 		}
 
-		/// <summary>DestroyBuildingTransaction: the fixture leaves the town.</summary>
+		/// <summary>
+		/// DestroyBuildingTransaction (a statue converted): the fixture leaves the town, and its template's OnDestroy
+		/// triggers grant their refund and change their counters, as the client ran them (StatueCreatedPopup).
+		/// </summary>
 		[Answers("MapService/DestroyBuilding")]
 		private JsonObject DestroyBuilding(Call call)
 		{
-			JsonObject fixtures = call.Map["Fixtures"] as JsonObject;
-			string entityId = Protocol.Text(call.Args, "entityId");
-			if (fixtures == null || !fixtures.Remove(entityId))
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			if (fixture == null)
 			{
-				return Error(ERROR_OPERATION_FAILED, "No fixture " + entityId, false);
+				return Error(ERROR_OPERATION_FAILED, "No fixture " + Protocol.Text(call.Args, "entityId"), false);
 			}
+			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
+			Spend(call, LessGrants(new Dictionary<string, double>(), Protocol.Text(fixture, "Name"), "OnDestroy"));
+			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnDestroy");
 			return new JsonObject();
 		}
 	}

@@ -83,7 +83,7 @@ public class GearTests
 
 		Step(host, popup + "InventoryPanel/Inventory/Grid/New Game Object/EnchantGearScrollViewItem(Clone)", 1f,
 			popup + "EnchantmentMaterialNeededLabel: 20/20", "EnchantGearScrollViewItem(Clone)/ItemQuantityLabel: x2");
-		Step(host, popup + "CatalystModifierRoot/CatalystPlus", 1f, "EnchantmentModifierItem(Clone)#2/Title: Catalyst");
+		Step(host, popup + "CatalystModifierRoot/CatalystPlus", 1f, "EnchantmentModifierItem(Clone)/Title: Catalyst");
 		Step(host, "EnchantmentModifierPopup(Clone)/Scroll/Grid/EnchantmentModifierItem(Clone)#2", 1f, popup + "SuccessChanceLabel: Success chance: 100%");
 		Step(host, popup + "EnchantGearButtonRoot/EnchantButton", 3f,
 			"FlyupText(Clone)/Text: Gear enchanted!", popup + "EnchantmentMaterialNeededLabel: This gear is fully enchanted.", popup + "EnchantmentMaterialOwnedLabel: 0");
@@ -96,14 +96,14 @@ public class GearTests
 		GameHost host = TestGame.StartInTown("gear.json");
 		Vector2 lab = new Vector2(1131, 74);
 		const string popup = "LabPopup(Clone)/";
-		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledStateGO/EnabledLevel: Level 1");
-		Step(host, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01", 1f, popup + "CreatureDetailsGO/StrengthLabel: Strength: 10",
+		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledLevel: Level 1");
+		Step(host, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01", 1f, popup + "CreatureDetailsGO/StrengthLabel: Strength 10",
 			popup + "CreatureDetailsGO/NextStrengthLabel: +4", popup + "CreatureDetailsGO/UpgradeRootGO/Cost1Label: 50");
 		string started = Step(host, popup + "CreatureDetailsGO/UpgradeRootGO/UpgradeButton", 2f, "HUD(Clone)/MaterialLabel: 50");
 		Assert.DoesNotContain("(PVPResearchPopup)", started);
 
 		host.RunSeconds(4f);
-		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledStateGO/EnabledLevel: Level 2");
+		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledLevel: Level 2");
 		Step(host, popup + "CloseButton", 1f);
 
 		OpenBuilding(host, lab, "ContextUpgrade", 2f, "LabUpgradePopup(Clone)/Title: Upgrade to Level 2",
