@@ -9,8 +9,6 @@ namespace GameServer
 {
 	public partial class Services
 	{
-		private static readonly Random s_GearRandom = new Random();
-
 		/// <summary>The inventory entry of an item (Resource Storage "inventory"), null for a wallet resource.</summary>
 		private static JsonObject InventoryEntry(Call call, string resource)
 		{
@@ -256,8 +254,8 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "Cannot enchant slot " + slot + " of " + Protocol.Text(call.Args, "heroID"), false);
 			}
-			bool enchanted = s_GearRandom.NextDouble() < Number(next["SuccessChance"]) + ModifierBuff(catalyst, "SuccessChance");
-			bool broken = !enchanted && s_GearRandom.NextDouble() < Number(next["BreakChance"]) + ModifierBuff(shield, "BreakChance");
+			bool enchanted = Random.Shared.NextDouble() < Number(next["SuccessChance"]) + ModifierBuff(catalyst, "SuccessChance");
+			bool broken = !enchanted && Random.Shared.NextDouble() < Number(next["BreakChance"]) + ModifierBuff(shield, "BreakChance");
 			levels[slot] = Math.Max(0, (int)Number(levels[slot]) + (enchanted ? 1 : broken ? -1 : 0));
 			return new JsonObject { ["enchanted"] = enchanted, ["broken"] = broken };
 		}
