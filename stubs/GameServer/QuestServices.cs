@@ -34,11 +34,22 @@ namespace GameServer
 			return GameTemplates.Component(questTemplate, "Quest")?["QuestTasks"]?[task] as JsonObject;
 		}
 
-		/// <summary>QuestInitTransaction: the quest taken on, not started.</summary>
+		/// <summary>QuestInitTransaction: the quest taken on, not started; a quest without duration (its tasks done in town or in
+		/// a fight) succeeds once they are.</summary>
 		[Answers("QuestService/InitQuest")]
 		private JsonObject InitQuest(Call call)
 		{
-			return PlayerQuest(call) == null ? Error(ERROR_OPERATION_FAILED, "No quest " + Protocol.Text(call.Args, "entityTemplateId"), false) : new JsonObject();
+			JsonObject quest = PlayerQuest(call);
+			if (quest == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No quest " + Protocol.Text(call.Args, "entityTemplateId"), false);
+			}
+			if (Number(GameTemplates.Component(Protocol.Text(quest, "Name"), "Quest")["QuestDuration"]) > 0)
+			{
+				return new JsonObject();
+			}
+			Node(Node(quest, "PersistentData"), "Quest")["SuccessLevel"] = "Success";
+			return new JsonObject { ["successLevel"] = "Success" };
 		}
 
 		/// <summary>QuestProgressTransaction: the task met; a resource task's amount is paid from the wallet.</summary>

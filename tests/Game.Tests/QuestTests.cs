@@ -12,19 +12,19 @@ public class QuestTests
 		host.RunSeconds(wait);
 	}
 
-	static GameHost OpenQuests()
+	static GameHost OpenQuest(string quest)
 	{
 		GameHost host = TestGame.StartInTown("quest.json");
 		Tap(host, Hud + "HUD(Clone)/QuestButton", 2f);
-		Tap(host, Details + "Sidebar/Scroll/Grid/quest_item_e_quest_wolves");
-		Assert.Contains(Details + "TitleLabel: Wolves at the Mill", host.Show());
+		Tap(host, Details + "Sidebar/Scroll/Grid/quest_item_" + quest);
 		return host;
 	}
 
 	[Fact]
 	public void AQuestStartedWithAHeroAndEnergyEndsInItsRewards()
 	{
-		GameHost host = OpenQuests();
+		GameHost host = OpenQuest("e_quest_wolves");
+		Assert.Contains(Details + "TitleLabel: Wolves at the Mill", host.Show());
 		Assert.Contains(Details + "Tasks/Task1/Passive/Label: Spend 5 Energy", host.Show());
 		Tap(host, Details + "Tasks/Task0/TaskButton");
 		Tap(host, Hud + "QuestHeroSelectPopup(Clone)/Scroll/Grid/QuestHero_e_hero_fighter_male");
@@ -47,7 +47,7 @@ public class QuestTests
 	[Fact]
 	public void AQuestWithoutItsHeroDoesNotStartAndTooLittleEnergyIsRefused()
 	{
-		GameHost host = OpenQuests();
+		GameHost host = OpenQuest("e_quest_wolves");
 		GameState.Player.GrantResource("e_resource_energy", -8);
 		Tap(host, Details + "Tasks/Task1/Passive/SpendButton");
 		Assert.Contains("FlyupText(Clone)/Text: Not enough Energy", host.Show());
@@ -59,6 +59,29 @@ public class QuestTests
 		host.RunSeconds(1f);
 		Assert.Contains("(QuestDetailsPopup)", host.Show());
 		Assert.False(ServiceLocator.QuestManager.IsQuestInProgress("e_quest_wolves"));
+		host.Quit();
+	}
+
+	[Fact]
+	public void AQuestFightAgainstTheComputerWonWithItsEnergyPaidCompletesTheQuest()
+	{
+		GameHost host = OpenQuest("e_quest_bandits");
+		Assert.Contains(Details + "Tasks/Task0/Passive/SpendButton/Label: Fight", host.Show());
+		Tap(host, Details + "Tasks/Task0/Passive/SpendButton", 2f);
+		Assert.Equal(7, GameState.Player.GetResourceValue("e_resource_energy"));
+		Assert.True(host.RunUntil(() => host.Tap(Hud + "PVPVictoryPopupNew(Clone)/DoneButton"), 90f), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "HUD(Clone)/CoinLabel: 1,100"), 10f), host.Show());
+
+		// Back in town the starter offer shows, and the quest's details, left open through the fight, show again.
+		host.RunSeconds(2f);
+		while (host.Tap(Hud + "LTOPopup(Clone)/CloseButton") || host.Tap(Details + "CloseButton"))
+		{
+			host.RunSeconds(1f);
+		}
+		Tap(host, Hud + "HUD(Clone)/QuestButton", 2f);
+		Tap(host, Details + "CompleteButton", 2f);
+		Tap(host, Hud + "QuestRewardsPopup(Clone)/DoneButton");
+		Assert.Contains(Hud + "HUD(Clone)/PremiumLabel: 55", host.Show());
 		host.Quit();
 	}
 }
