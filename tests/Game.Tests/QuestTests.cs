@@ -63,7 +63,7 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void AQuestFightAgainstTheComputerWonWithItsEnergyPaidCompletesTheQuest()
+	public void ARepeatableQuestsFightAgainstTheComputerWonWithItsEnergyPaidCompletesTheQuestUntilItsCooldown()
 	{
 		GameHost host = OpenQuest("e_quest_bandits");
 		Assert.Contains(Details + "Tasks/Task0/Passive/SpendButton/Label: Fight", host.Show());
@@ -82,6 +82,9 @@ public class QuestTests
 		Tap(host, Details + "CompleteButton", 2f);
 		Tap(host, Hud + "QuestRewardsPopup(Clone)/DoneButton");
 		Assert.Contains(Hud + "HUD(Clone)/PremiumLabel: 55", host.Show());
+		// A repeatable quest comes back once its collection's cooldown has passed.
+		Assert.True(ServiceLocator.QuestManager.IsQuestOnCoolDown("e_quest_bandits"));
+		Assert.DoesNotContain("e_quest_bandits", ServiceLocator.QuestManager.GetAvailableQuests());
 		host.Quit();
 	}
 }
