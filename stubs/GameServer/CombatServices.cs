@@ -1,12 +1,14 @@
 // Stands in for the game's server: a fight against the computer (PvpService's PvE calls): its entry paid from the
 // combat template's Start cost, and its end, a victory counting toward the player's quests that ask for that fight.
+using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
 namespace GameServer
 {
 	public partial class Services
 	{
-		/// <summary>StartPVECombatTransaction: the combat's Start cost (CombatComponent.GetRequiredResource) paid.</summary>
+		/// <summary>StartPVECombatTransaction: the combat's Start cost (CombatComponent.GetRequiredResource) paid, as the client
+		/// took it (PvpManager.StartCombat).</summary>
 		[Answers("PvpService/StartPVECombat")]
 		private JsonObject StartPveCombat(Call call)
 		{
@@ -17,14 +19,9 @@ namespace GameServer
 			}
 			foreach (JsonNode cost in (combat["Requirements"] as JsonObject)?["Start"] as JsonArray ?? new JsonArray())
 			{
-				string resource = Protocol.Text(cost as JsonObject, "CounterName");
 				if (Protocol.Text(cost as JsonObject, "Type") == "ConsumeResourceRequirement" && Number(cost["Value"]) > 0)
 				{
-					if (WalletValue(call.Player, resource) < Number(cost["Value"]))
-					{
-						return Error(ERROR_OPERATION_FAILED, "Not enough " + resource, false);
-					}
-					Node(call.Player, "Wallet")[resource] = WalletValue(call.Player, resource) - Number(cost["Value"]);
+					Spend(call, new Dictionary<string, double> { [Protocol.Text(cost as JsonObject, "CounterName")] = Number(cost["Value"]) });
 					break;
 				}
 			}
