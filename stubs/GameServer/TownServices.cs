@@ -88,7 +88,10 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>MapPlaceFixtureTransaction: a new fixture of the template at the tile, its purchase paid.</summary>
+		/// <summary>
+		/// MapPlaceFixtureTransaction: a new fixture of the template at the tile, its purchase paid, its OnPlace triggers
+		/// run as the client ran them.
+		/// </summary>
 		[Answers("MapService/PlaceFixture")]
 		private JsonObject PlaceFixture(Call call)
 		{
@@ -118,7 +121,7 @@ namespace GameServer
 				}
 			};
 			StartHarvest(call, fixtures[entityId]["PersistentData"] as JsonObject, template);
-			Spend(call, TownTemplates.Consumed(shop, "ShopRequirements", "Purchase"));
+			Spend(call, LessGrants(TownTemplates.Consumed(shop, "ShopRequirements", "Purchase"), template, "OnPlace"));
 			ApplyCounterTriggers(call, template, "OnPlace");
 			return new JsonObject();
 		}
@@ -141,7 +144,8 @@ namespace GameServer
 
 		/// <summary>
 		/// UpgradeFixtureCompleteTransaction and UpgradeFixtureRushTransaction: the fixture becomes its upgrade's
-		/// template, a level up; a rush pays its premium cost.
+		/// template, a level up, its OnUpgradeComplete triggers run as the client ran them (a vault's capacity, say);
+		/// a rush pays its premium cost.
 		/// </summary>
 		[Answers("MapService/CompleteUpgradeFixture", "MapService/RushUpgradeFixture")]
 		private JsonObject CompleteUpgradeFixture(Call call)
@@ -159,6 +163,7 @@ namespace GameServer
 				Spend(call, TownTemplates.Consumed(upgrade, "UpgradeRequirements", "Rush"));
 			}
 			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnUpgradeComplete");
+			Spend(call, LessGrants(new Dictionary<string, double>(), Protocol.Text(fixture, "Name"), "OnUpgradeComplete"));
 			fixture["Name"] = next;
 			StartHarvest(call, persistent, next);
 			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;

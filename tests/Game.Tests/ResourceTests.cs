@@ -72,10 +72,30 @@ public class ResourceTests
 		host.Quit();
 	}
 
+	/// <summary>
+	/// The selected building's info popup (shown, closed), then its upgrade popup (shown), its upgrade started and
+	/// rushed: what show printed with each popup.
+	/// </summary>
+	static string[] InfoUpgradeAndRush(GameHost host, string info, string upgrade)
+	{
+		const string Root = "UI Roots/UI Root (HUD)/";
+		string[] shown = new string[2];
+		string[] taps = { "ContextMenuRoot(Clone)/ContextInfo", info + "(Clone)/CloseButton", "ContextMenuRoot(Clone)/ContextUpgrade", upgrade + "(Clone)/UpgradeButton", "ContextMenuRoot(Clone)/ContextUpgrade", "RushPopup(Clone)/Button1" };
+		for (int i = 0; i < taps.Length; i++)
+		{
+			Assert.True(host.Tap(Root + taps[i]), host.Show());
+			host.RunSeconds(1f);
+			if (i == 0 || i == 2)
+			{
+				shown[i / 2] = host.Show();
+			}
+		}
+		return shown;
+	}
+
 	[Fact]
 	public void AGoldMinesInfoAndUpgradeShowItsRateAndCapacityAndItsNextLevelTakesEffect()
 	{
-		const string Root = "UI Roots/UI Root (HUD)/";
 		GameHost host = TestGame.StartInTown("harvest.json");
 		// Collected up to the gold cap, then full: the third touch selects it.
 		for (int i = 0; i < 3; i++)
@@ -83,29 +103,30 @@ public class ResourceTests
 			TouchFixture(host, "fixture_coinmine");
 			host.RunSeconds(1f);
 		}
-		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextInfo"), host.Show());
-		host.RunSeconds(1f);
-		string info = host.Show();
-		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: Gold an hour: 7,200", info);
-		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: Gold Mine capacity: 1,000", info);
-		Assert.True(host.Tap(Root + "MaterialsGenInfoPopup(Clone)/CloseButton"));
-		host.RunSeconds(1f);
-
-		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"), host.Show());
-		host.RunSeconds(1f);
-		string upgrade = host.Show();
-		Assert.Contains("GoldMineUpgradePopup(Clone)/RateLabel: Gold an hour: 7,200 + 3,600", upgrade);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/Capacity: Gold Mine capacity: 1,000 + 500", upgrade);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/ReqLabel1: 200", upgrade);
-		Assert.True(host.Tap(Root + "GoldMineUpgradePopup(Clone)/UpgradeButton"));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Root + "RushPopup(Clone)/Button1"));
-		host.RunSeconds(1f);
+		string[] shown = InfoUpgradeAndRush(host, "MaterialsGenInfoPopup", "GoldMineUpgradePopup");
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: Gold an hour: 7,200", shown[0]);
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: Gold Mine capacity: 1,000", shown[0]);
+		Assert.Contains("GoldMineUpgradePopup(Clone)/RateLabel: Gold an hour: 7,200 + 3,600", shown[1]);
+		Assert.Contains("GoldMineUpgradePopup(Clone)/Capacity: Gold Mine capacity: 1,000 + 500", shown[1]);
+		Assert.Contains("GoldMineUpgradePopup(Clone)/ReqLabel1: 200", shown[1]);
 		Assert.Contains("fixture fixture_coinmine (e_building_coinmine_02)", host.Show());
 		Assert.Contains(Hud + "CoinLabel: 4,800", host.Show());
 		Assert.Equal(3, ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Map.Fixtures["fixture_coinmine"].EntityTemplateId).GetComponent<HarvestComponent>().HarvestRate);
+		host.Quit();
+	}
+
+	[Fact]
+	public void AGoldVaultsInfoAndUpgradeShowItsCapacityAndItsNextLevelRaisesTheCap()
+	{
+		GameHost host = TestGame.StartInTown("storage.json");
+		TouchFixture(host, "fixture_coinvault");
+		host.RunSeconds(1f);
+		string[] shown = InfoUpgradeAndRush(host, "CoinVaultInfoPopup", "CoinVaultUpgradePopup");
+		Assert.Contains("CoinVaultInfoPopup(Clone)/Capacity: Gold capacity: 5,000", shown[0]);
+		Assert.Contains("CoinVaultUpgradePopup(Clone)/Capacity: Gold capacity: 5,000 + 5,000", shown[1]);
+		Assert.Contains("CoinVaultUpgradePopup(Clone)/ReqLabel1: 500", shown[1]);
+		Assert.Contains("fixture fixture_coinvault (e_building_coinvault_02)", host.Show());
+		Assert.Contains(Hud + "CoinCapLabel: Max: 15,000", host.Show());
 		host.Quit();
 	}
 

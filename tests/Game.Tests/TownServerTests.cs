@@ -74,6 +74,12 @@ public class TownServerTests
 		Assert.Equal(0, TownTemplates.Number(state["map"]["Fixtures"]["fixture_guildhall"]["PersistentData"]["Upgrade"] as JsonObject, "UpgradeCompleteTime"));
 		Assert.Null(state["map"]["Fixtures"]["shrine"]);
 
+		// A vault placed and upgraded: each raises the gold capacity by its trigger's grant.
+		Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_coinvault_01", ["entityId"] = "vault", ["tileX"] = 62, ["tileY"] = 3 });
+		Call(services, account, "MapService/StartUpgradeFixture", new JsonObject { ["entityId"] = "vault" });
+		Call(services, account, "MapService/RushUpgradeFixture", new JsonObject { ["entityId"] = "vault", ["instant"] = false });
+		Assert.Equal(10000, (double)Call(services, account, "UserService/InitUser", new JsonObject())["player"]["Wallet"]["e_resource_coin_capacity"]);
+
 		// A building the templates lack is refused.
 		Assert.NotNull(Call(services, account, "MapService/PlaceFixture", new JsonObject { ["entityTemplateId"] = "e_building_none", ["entityId"] = "x", ["tileX"] = 1, ["tileY"] = 1 })["errorCode"]);
 	}
