@@ -166,6 +166,12 @@ namespace GameServer
 			Spend(call, LessGrants(new Dictionary<string, double>(), Protocol.Text(fixture, "Name"), "OnUpgradeComplete"));
 			fixture["Name"] = next;
 			StartHarvest(call, persistent, next);
+			if (persistent["Cauldron"] is JsonObject cauldron)
+			{
+				// Map.UpgradePersistentData: the upgraded cauldron is idle.
+				cauldron["CurrentlyProducing"] = "";
+				cauldron["ProductionStart"] = 0;
+			}
 			persistent["Upgrade"]["UpgradeLevel"] = TownTemplates.Number(persistent["Upgrade"] as JsonObject, "UpgradeLevel") + 1;
 			persistent["Upgrade"]["UpgradeCompleteTime"] = 0;
 			return new JsonObject();

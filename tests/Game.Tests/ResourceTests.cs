@@ -131,6 +131,21 @@ public class ResourceTests
 	}
 
 	[Fact]
+	public void ACauldronsUpgradeShowsItsBestRateAndItsNextLevelBrewsMore()
+	{
+		GameHost host = TestGame.StartInTown("cauldron.json");
+		TouchFixture(host, "fixture_cauldron");
+		host.RunSeconds(1f);
+		string[] shown = InfoUpgradeAndRush(host, "CauldronInfoPopup", "CauldronUpgradePopup");
+		Assert.Contains("CauldronUpgradePopup(Clone)/Capacity: Food for 1,000 gold: 2,000 + 500", shown[1]);
+		Assert.Contains("fixture fixture_cauldron (e_building_cauldron_02)", host.Show());
+		Assert.Contains(Hud + "CoinLabel: 700", host.Show());
+		OpenCauldron(host);
+		Assert.Contains(Recipes + "Cauldron_e_cauldron_food_03/ItemName: Harvest Feast", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
 	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
 	{
 		GameHost host = TestGame.StartInTown("storage.json");
