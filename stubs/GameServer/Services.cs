@@ -87,13 +87,14 @@ namespace GameServer
 
 		/// <summary>
 		/// liveContent?platform=..&amp;clientVersion=..&amp;manifestVersion=.. (LiveContentDependencyAction): the seasons of
-		/// time-limited content the server runs, {seasonId: {StartTime, EndTime, type, contents}}. This stand-in runs
-		/// no seasons, so the answer is empty and the game keeps its built-in content.
+		/// time-limited content the server runs, {seasonId: {StartTime, EndTime, type, contents}}: those of its data
+		/// folder's livecontent.json not yet ended (LiveContentServices.cs); none without it.
 		/// </summary>
 		public JsonObject LiveContent(string platform, string clientVersion, string manifestVersion)
 		{
-			Console.WriteLine("liveContent: platform " + platform + ", client " + clientVersion + ", manifest " + manifestVersion + ": no seasons");
-			return new JsonObject();
+			JsonObject seasons = RunningSeasons(NowMs / 1000);
+			Console.WriteLine("liveContent: platform " + platform + ", client " + clientVersion + ", manifest " + manifestVersion + ": " + seasons.Count + " season(s)");
+			return seasons;
 		}
 
 		/// <summary>
@@ -227,7 +228,13 @@ namespace GameServer
 				m_Store.Save();
 			}
 			Console.WriteLine((readOnly ? "readonlybatch " : "batch ") + top["BatchId"]?.ToJsonString() + " from " + userId + ": " + calls.Count + " call(s)");
-			return new JsonObject { ["Time"] = now, ["Banned"] = 0, ["CallResponses"] = responses };
+			// An account the operator suspended (its "Banned" set in the data folder's state.json) is told so at each batch.
+			JsonObject answer = new JsonObject { ["Time"] = now, ["Banned"] = authorized ? account["Banned"]?.DeepClone() ?? 0 : 0, ["CallResponses"] = responses };
+			if (authorized && (m_Settings.Stage == "*" || m_Settings.Stage == userId || (m_Settings.Stage != "" && m_Settings.Stage == Protocol.Text(account, "ScreenName"))))
+			{
+				answer["Stage"] = true;
+			}
+			return answer;
 		}
 
 		private JsonObject Call(JsonObject account, JsonObject state, string service, string method, JsonObject args, long now)
@@ -252,7 +259,10 @@ namespace GameServer
 					Func<Call, JsonObject> answer;
 					if (m_Answers.TryGetValue(service + "/" + method, out answer))
 					{
-						return answer(new Call { Account = account, Player = player, Map = map, Args = args, Now = now });
+						// The player's kept inbox messages the client has not had yet travel with the first answer after them.
+						Call call = new Call { Account = account, Player = player, Map = map, Args = args, Now = now };
+						JsonObject data = answer(call);
+						return data["errorCode"] == null ? WithMessages(call, data) : data;
 					}
 					Console.WriteLine("Unhandled call " + service + "/" + method + ": answered with an empty result");
 					return new JsonObject();
@@ -278,7 +288,7 @@ namespace GameServer
 
 			JsonObject mapOut = (JsonObject)map.DeepClone();
 			mapOut["Sync"] = now / 1000;
-			return new JsonObject
+			JsonObject answer = new JsonObject
 			{
 				["player"] = player.DeepClone(),
 				["map"] = mapOut,
@@ -287,6 +297,16 @@ namespace GameServer
 				["currentMonth"] = today.Month,
 				["currentYear"] = today.Year
 			};
+			JsonObject guild = m_Store.FindGuild(Protocol.Text(player["GuildMembership"] as JsonObject, "GuildId"));
+			if (guild != null)
+			{
+				answer["guild"] = guild.DeepClone();
+			}
+			if (screenName != "")
+			{
+				ChatAtLogin(answer, account, guild);
+			}
+			return answer;
 		}
 
 		/// <summary>
