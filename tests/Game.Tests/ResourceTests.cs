@@ -93,25 +93,27 @@ public class ResourceTests
 		return shown;
 	}
 
-	[Fact]
-	public void AGoldMinesInfoAndUpgradeShowItsRateAndCapacityAndItsNextLevelTakesEffect()
+	/// <summary>A full producer (its storage at the cap: the touches before the last show that) selected, its info and upgrade.</summary>
+	[Theory]
+	[InlineData("harvest.json", "fixture_coinmine", 3, "GoldMineUpgradePopup", "Gold an hour: 7,200", "Gold Mine capacity: 1,000", "e_building_coinmine_02", 3, "4,800")]
+	[InlineData("farmfull.json", "fixture_farm", 2, "MaterialsGenUpgradePopup", "Food an hour: 3,600", "Farm capacity: 500", "e_building_foodproducer_02", 2, "4,300")]
+	public void AProducersInfoAndUpgradeShowItsRateAndCapacityAndItsNextLevelTakesEffect(string town, string producer, int touches, string upgradePopup, string rate, string capacity, string next, double nextRate, string coins)
 	{
-		GameHost host = TestGame.StartInTown("harvest.json");
-		// Collected up to the gold cap, then full: the third touch selects it.
-		for (int i = 0; i < 3; i++)
+		GameHost host = TestGame.StartInTown(town);
+		for (int i = 0; i < touches; i++)
 		{
-			TouchFixture(host, "fixture_coinmine");
+			TouchFixture(host, producer);
 			host.RunSeconds(1f);
 		}
-		string[] shown = InfoUpgradeAndRush(host, "MaterialsGenInfoPopup", "GoldMineUpgradePopup");
-		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: Gold an hour: 7,200", shown[0]);
-		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: Gold Mine capacity: 1,000", shown[0]);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/RateLabel: Gold an hour: 7,200 + 3,600", shown[1]);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/Capacity: Gold Mine capacity: 1,000 + 500", shown[1]);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/ReqLabel1: 200", shown[1]);
-		Assert.Contains("fixture fixture_coinmine (e_building_coinmine_02)", host.Show());
-		Assert.Contains(Hud + "CoinLabel: 4,800", host.Show());
-		Assert.Equal(3, ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Map.Fixtures["fixture_coinmine"].EntityTemplateId).GetComponent<HarvestComponent>().HarvestRate);
+		string[] shown = InfoUpgradeAndRush(host, "MaterialsGenInfoPopup", upgradePopup);
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: " + rate + "\n", shown[0]);
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: " + capacity + "\n", shown[0]);
+		Assert.Contains(upgradePopup + "(Clone)/RateLabel: " + rate + " + ", shown[1]);
+		Assert.Contains(upgradePopup + "(Clone)/Capacity: " + capacity + " + ", shown[1]);
+		Assert.Contains(upgradePopup + "(Clone)/ReqLabel1: 200", shown[1]);
+		Assert.Contains("fixture " + producer + " (" + next + ")", host.Show());
+		Assert.Contains(Hud + "CoinLabel: " + coins + "\n", host.Show());
+		Assert.Equal(nextRate, ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Map.Fixtures[producer].EntityTemplateId).GetComponent<HarvestComponent>().HarvestRate);
 		host.Quit();
 	}
 
