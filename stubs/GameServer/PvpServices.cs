@@ -83,7 +83,6 @@ namespace GameServer
 			}
 			call.Player["DefenseLeaders"] = leaders.DeepClone();
 			call.Player["DefenseTroops"] = troops.DeepClone();
-			call.Player["DefensePower"] = PvpFigure(call.Args, "defensePower");
 			Node(Node(fixture, "PersistentData"), "Defensive")["HeroIds"] = all;
 			return new JsonObject();
 		}
@@ -120,9 +119,10 @@ namespace GameServer
 		/// there is another): their town, defending heroes, the coin and materials an attacker may take (what their
 		/// ResourceProtection leaves), the trophies at stake. The search costs the coins of the master tuning's
 		/// FindOpponentCosts at the attacker's guild hall level, as the client charges them. "inspectMessage" when
-		/// there is no one to fight.
+		/// there is no one to fight. The PvP tutorial's first search (FakeInspectOpponent, before used_fake_pvp) is
+		/// answered the same way.
 		/// </summary>
-		[Answers("PvpService/InspectOpponent", "PvpService/InspectSingleOpponent")]
+		[Answers("PvpService/InspectOpponent", "PvpService/InspectSingleOpponent", "PvpService/FakeInspectOpponent")]
 		private JsonObject InspectOpponent(Call call)
 		{
 			string self = Protocol.Text(call.Account, "PlatformUserId");
@@ -211,7 +211,7 @@ namespace GameServer
 		/// attacker's heroes sent (leaders as the attack popup last recorded them), town and counters, the defender's
 		/// town and defending heroes, the seed.
 		/// </summary>
-		[Answers("PvpService/StartCombat")]
+		[Answers("PvpService/StartCombat", "PvpService/StartFakeCombat")]
 		private JsonObject StartCombat(Call call)
 		{
 			JsonObject match = call.Player["PvpMatch"] as JsonObject;
@@ -257,6 +257,8 @@ namespace GameServer
 			};
 			match["replayId"] = replayId;
 			match["power"] = PvpFigure(call.Args, "power");
+			// Attacking drops the attacker's own shield (the attack popup warns of it).
+			call.Player["ShieldEndTime"] = 0;
 			return new JsonObject();
 		}
 
@@ -264,9 +266,10 @@ namespace GameServer
 		/// FinishCombatTransaction: the fight's end as the client played it. The trophies at stake and, for a win, the
 		/// loot move between the two players (neither below zero); both players' win and loss counters go up; the
 		/// defender's DefenseHistory gets the battle (BattleLogPopup) and, beaten, a shield; the replay keeps the
-		/// attacker's ability, targeting and forfeit times.
+		/// attacker's ability, targeting and forfeit times. The first fight (FinishFakeCombat) counts used_fake_pvp, as
+		/// the client does.
 		/// </summary>
-		[Answers("PvpService/FinishCombat")]
+		[Answers("PvpService/FinishCombat", "PvpService/FinishFakeCombat")]
 		private JsonObject FinishCombat(Call call)
 		{
 			JsonObject match = call.Player["PvpMatch"] as JsonObject;
@@ -297,6 +300,10 @@ namespace GameServer
 				stolen[resource] = amount;
 			}
 			AddCounter(call, won ? "PVPAttackWins" : "PVPAttackLoss", 1);
+			if (PvpFigure(call.Player["Counters"], "used_fake_pvp") < 1)
+			{
+				AddCounter(call, "used_fake_pvp", 1);
+			}
 			JsonObject defenderCounters = Node(defenderPlayer, "Counters");
 			string defenseCounter = won ? "PVPDefenseLoss" : "PVPDefenseWins";
 			defenderCounters[defenseCounter] = PvpFigure(defenderCounters, defenseCounter) + 1;
@@ -332,6 +339,22 @@ namespace GameServer
 		{
 			JsonNode replay = m_Store.Replays()[Protocol.Text(call.Args, "replayId")];
 			return replay == null ? new JsonObject { ["replayError"] = ERROR_INVALID_USER_ID } : new JsonObject { ["replayBlob"] = replay.DeepClone() };
+		}
+
+		/// <summary>
+		/// ROTryGetPvpOpponentInfoTransaction (revenge from the defense log): whether the attacker can be fought back
+		/// ("opponentAvailable"), else the "reason" the game words: "Shield" while they are shielded.
+		/// </summary>
+		[Answers("PvpService/TryGetOpponent")]
+		private JsonObject TryGetOpponent(Call call)
+		{
+			JsonObject attacker = m_Store.PlayerState(Protocol.Text(call.Args, "opponentId"))?["player"] as JsonObject;
+			if (attacker == null)
+			{
+				return new JsonObject { ["opponentAvailable"] = false, ["reason"] = "Unknown" };
+			}
+			bool shielded = PvpFigure(attacker, "ShieldEndTime") > call.Now;
+			return shielded ? new JsonObject { ["opponentAvailable"] = false, ["reason"] = "Shield" } : new JsonObject { ["opponentAvailable"] = true };
 		}
 
 		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>

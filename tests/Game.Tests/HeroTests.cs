@@ -83,7 +83,7 @@ public class HeroTests
 		Tap(host, Hud + "HUD(Clone)/HeroesButton", 2f);
 		string list = host.Show();
 		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male/NameLabel: Aldo Brand", list);
-		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object#2/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
+		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
 
 		string details = Hud + "HeroDetailsPopup(Clone)/";
 		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
@@ -299,6 +299,21 @@ public class HeroTests
 		Tap(host, Hud + "YourHeroesPopup(Clone)/NotOwnedScroll/Grid/New Game Object/e_hero_rogue_male", 1f);
 		Shows(host, "HeroPreviewPopup(Clone)/Title: Rogue", "HeroPreviewPopup(Clone)/BattleTraitTitle: Backstab",
 			"HeroPreviewPopup(Clone)/RecruitInfo: Finish quests to recruit a Rogue.");
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheFirstRecruitIsFreeItsPopupCountsDownAndThePortalHandsTheRecruitOver()
+	{
+		GameHost host = TestGame.StartInTown("heroes_first.json");
+		SendTwoHeroes(host);
+		Shows(host, "FirstRecruitFreePopup(Clone)/DescriptionText: Your first recruit arrives free of charge.");
+		Assert.True(host.RunUntil(() => !host.Show().Contains("FirstRecruitFreePopup"), 5f), host.Show());
+		host.RunSeconds(1f);
+		host.Touch(FixturePoint(host, "fixture_recruitment"));
+		host.RunSeconds(3f);
+		Assert.Matches(@"RecruitSuccessPopup\(Clone\)/TitleText: A (Fighter|Magician) answers the call!", host.Show());
+		Shows(host, "HUD(Clone)/PremiumLabel: 50");
 		host.Quit();
 	}
 }

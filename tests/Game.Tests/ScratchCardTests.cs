@@ -1,0 +1,54 @@
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using GameServer;
+using Xunit;
+
+/// <summary>The day's scratch card the server deals to a town with a level 3 guild hall: its chests opened with keys.</summary>
+public class ScratchCardTests
+{
+	const string H = "UI Roots/UI Root (HUD)/";
+	const string Card = H + "ScratchPopup(Clone)/";
+
+	[Fact]
+	public void TheDaysCardIsDealtAndAChestOpenedWithAKeyGrantsItsPrizeUntilTheKeysRunOut()
+	{
+		GameHost host = TestGame.StartInTown("scratch.json");
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "HUD(Clone)/ScratchTimeLabel: Ready!"), 5f), host.Show());
+		Assert.True(host.Tap(H + "HUD(Clone)/ScratchRoot"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ScratchInfoPopup(Clone)/TitleLabel: Treasure Card"), 5f), host.Show());
+		// Its rules, from the card's info.
+		Assert.True(host.Tap(H + "ScratchInfoPopup(Clone)/RulesButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ScratchRulesPopup(Clone)/BodyLabel: Each day brings"), 5f), host.Show());
+		Assert.True(host.RunUntil(() => !host.Tap(H + "ScratchRulesPopup(Clone)/CloseButton") && !host.Show().Contains("(ScratchRulesPopup)"), 5f), host.Show());
+		Assert.Contains(Card + "TriesLabel: 3 tries left", host.Show());
+
+		Assert.True(host.Tap(Card + "Prizes/ScratchEntry(Clone)"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(H + "ShopResultsPopup(Clone)/Items/Slot0/Quantity: "), 10f), host.Show());
+		string shown = host.Show();
+		Assert.Matches(Regex.Escape(Card + "Prizes/ScratchEntry(Clone)/QuantityLabel: x") + "(100|200|5)\n", shown);
+		Assert.Contains(Card + "TriesLabel: 2 tries left", shown);
+		Assert.Contains(Card + "Keys/Label: x0", shown);
+		Assert.True(host.RunUntil(() => !host.Tap(H + "ShopResultsPopup(Clone)/CloseButton") && !host.Show().Contains("(ShopResultsPopup)"), 5f), host.Show());
+
+		Assert.True(host.Tap(Card + "Prizes/ScratchEntry(Clone)#2"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("/Text: Not enough Keys!"), 5f), host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheServerDealsOneCardADayAndOpensEachClosedChestForAKey()
+	{
+		ResourceTests.Server server = new ResourceTests.Server("scratch.json");
+		Assert.Equal("e_scratchcard_basic", (string)server.Call("ScratchCardService", "ResetScratchCard", new JsonObject())["scratch"]);
+		Assert.Equal(1, (int)server.Call("ScratchCardService", "ResetScratchCard", new JsonObject())["errorCode"]);
+
+		JsonObject rolled = server.Call("ScratchCardService", "RollReward", new JsonObject { ["scratchIndex"] = 4 });
+		Assert.True((bool)rolled["success"]);
+		Assert.Equal("ResourceGrant", (string)rolled["rolledRewards"][4]["MessageType"]);
+		Assert.Null(rolled["rolledRewards"][0]);
+		Assert.Equal(0, Templates.Number(server.Player["Wallet"]["e_resource_scratch_key_basic"]));
+		Assert.Equal(4, (int)server.Player["ScratchCard"]["ScratchedIndices"][0]);
+		Assert.Equal(1, (int)server.Call("ScratchCardService", "RollReward", new JsonObject { ["scratchIndex"] = 4 })["errorCode"]);
+		Assert.Equal(1, (int)server.Call("ScratchCardService", "RollReward", new JsonObject { ["scratchIndex"] = 5 })["errorCode"]);
+	}
+}
