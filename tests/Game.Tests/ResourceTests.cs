@@ -72,40 +72,78 @@ public class ResourceTests
 		host.Quit();
 	}
 
-	[Fact]
-	public void AGoldMinesInfoAndUpgradeShowItsRateAndCapacityAndItsNextLevelTakesEffect()
+	/// <summary>
+	/// The selected building's info popup (shown, closed), then its upgrade popup (shown), its upgrade started and
+	/// rushed: what show printed with each popup.
+	/// </summary>
+	static string[] InfoUpgradeAndRush(GameHost host, string info, string upgrade)
 	{
 		const string Root = "UI Roots/UI Root (HUD)/";
-		GameHost host = TestGame.StartInTown("harvest.json");
-		// Collected up to the gold cap, then full: the third touch selects it.
-		for (int i = 0; i < 3; i++)
+		string[] shown = new string[2];
+		string[] taps = { "ContextMenuRoot(Clone)/ContextInfo", info + "(Clone)/CloseButton", "ContextMenuRoot(Clone)/ContextUpgrade", upgrade + "(Clone)/UpgradeButton", "ContextMenuRoot(Clone)/ContextUpgrade", "RushPopup(Clone)/Button1" };
+		for (int i = 0; i < taps.Length; i++)
 		{
-			TouchFixture(host, "fixture_coinmine");
+			Assert.True(host.Tap(Root + taps[i]), host.Show());
+			host.RunSeconds(1f);
+			if (i == 0 || i == 2)
+			{
+				shown[i / 2] = host.Show();
+			}
+		}
+		return shown;
+	}
+
+	/// <summary>A full producer (its storage at the cap: the touches before the last show that) selected, its info and upgrade.</summary>
+	[Theory]
+	[InlineData("harvest.json", "fixture_coinmine", 3, "GoldMineUpgradePopup", "Gold an hour: 7,200", "Gold Mine capacity: 1,000", "e_building_coinmine_02", 3, "4,800")]
+	[InlineData("farmfull.json", "fixture_farm", 2, "MaterialsGenUpgradePopup", "Food an hour: 3,600", "Farm capacity: 500", "e_building_foodproducer_02", 2, "4,300")]
+	public void AProducersInfoAndUpgradeShowItsRateAndCapacityAndItsNextLevelTakesEffect(string town, string producer, int touches, string upgradePopup, string rate, string capacity, string next, double nextRate, string coins)
+	{
+		GameHost host = TestGame.StartInTown(town);
+		for (int i = 0; i < touches; i++)
+		{
+			TouchFixture(host, producer);
 			host.RunSeconds(1f);
 		}
-		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextInfo"), host.Show());
-		host.RunSeconds(1f);
-		string info = host.Show();
-		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: Gold an hour: 7,200", info);
-		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: Gold Mine capacity: 1,000", info);
-		Assert.True(host.Tap(Root + "MaterialsGenInfoPopup(Clone)/CloseButton"));
-		host.RunSeconds(1f);
+		string[] shown = InfoUpgradeAndRush(host, "MaterialsGenInfoPopup", upgradePopup);
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/RateLabel: " + rate + "\n", shown[0]);
+		Assert.Contains("MaterialsGenInfoPopup(Clone)/Capacity: " + capacity + "\n", shown[0]);
+		Assert.Contains(upgradePopup + "(Clone)/RateLabel: " + rate + " + ", shown[1]);
+		Assert.Contains(upgradePopup + "(Clone)/Capacity: " + capacity + " + ", shown[1]);
+		Assert.Contains(upgradePopup + "(Clone)/ReqLabel1: 200", shown[1]);
+		Assert.Contains("fixture " + producer + " (" + next + ")", host.Show());
+		Assert.Contains(Hud + "CoinLabel: " + coins + "\n", host.Show());
+		Assert.Equal(nextRate, ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Map.Fixtures[producer].EntityTemplateId).GetComponent<HarvestComponent>().HarvestRate);
+		host.Quit();
+	}
 
-		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"), host.Show());
+	[Fact]
+	public void AGoldVaultsInfoAndUpgradeShowItsCapacityAndItsNextLevelRaisesTheCap()
+	{
+		GameHost host = TestGame.StartInTown("storage.json");
+		TouchFixture(host, "fixture_coinvault");
 		host.RunSeconds(1f);
-		string upgrade = host.Show();
-		Assert.Contains("GoldMineUpgradePopup(Clone)/RateLabel: Gold an hour: 7,200 + 3,600", upgrade);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/Capacity: Gold Mine capacity: 1,000 + 500", upgrade);
-		Assert.Contains("GoldMineUpgradePopup(Clone)/ReqLabel1: 200", upgrade);
-		Assert.True(host.Tap(Root + "GoldMineUpgradePopup(Clone)/UpgradeButton"));
+		string[] shown = InfoUpgradeAndRush(host, "CoinVaultInfoPopup", "CoinVaultUpgradePopup");
+		Assert.Contains("CoinVaultInfoPopup(Clone)/Capacity: Gold capacity: 5,000", shown[0]);
+		Assert.Contains("CoinVaultUpgradePopup(Clone)/Capacity: Gold capacity: 5,000 + 5,000", shown[1]);
+		Assert.Contains("CoinVaultUpgradePopup(Clone)/ReqLabel1: 500", shown[1]);
+		Assert.Contains("fixture fixture_coinvault (e_building_coinvault_02)", host.Show());
+		Assert.Contains(Hud + "CoinCapLabel: Max: 15,000", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void ACauldronsUpgradeShowsItsBestRateAndItsNextLevelBrewsMore()
+	{
+		GameHost host = TestGame.StartInTown("cauldron.json");
+		TouchFixture(host, "fixture_cauldron");
 		host.RunSeconds(1f);
-		Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextUpgrade"));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Root + "RushPopup(Clone)/Button1"));
-		host.RunSeconds(1f);
-		Assert.Contains("fixture fixture_coinmine (e_building_coinmine_02)", host.Show());
-		Assert.Contains(Hud + "CoinLabel: 4,800", host.Show());
-		Assert.Equal(3, ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Map.Fixtures["fixture_coinmine"].EntityTemplateId).GetComponent<HarvestComponent>().HarvestRate);
+		string[] shown = InfoUpgradeAndRush(host, "CauldronInfoPopup", "CauldronUpgradePopup");
+		Assert.Contains("CauldronUpgradePopup(Clone)/Capacity: Food for 1,000 gold: 2,000 + 500", shown[1]);
+		Assert.Contains("fixture fixture_cauldron (e_building_cauldron_02)", host.Show());
+		Assert.Contains(Hud + "CoinLabel: 700", host.Show());
+		OpenCauldron(host);
+		Assert.Contains(Recipes + "Cauldron_e_cauldron_food_03/ItemName: Harvest Feast", host.Show());
 		host.Quit();
 	}
 
