@@ -25,11 +25,13 @@ public class GuildTests
 	}
 
 	/// <summary>A player's game (a device with its own data folder) started against the shared server, in the town.</summary>
-	GameHost Play(string player)
+	GameHost Play(string player, string url = null)
 	{
 		EngineHost.Reset();
+		// A new process's sign-in, as the game's Restart makes it: no name carried over from the game before.
+		GameState.Authentication = new Authentication();
 		GameHost host = new GameHost(null, Path.Combine(m_Dir, player));
-		host.Start(m_Url);
+		host.Start(url ?? m_Url);
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
 		return host;
 	}
@@ -56,6 +58,16 @@ public class GuildTests
 			Assert.True(host.Type(Create + "AllianceName " + name));
 		}
 		Assert.True(host.Tap(Create + "CreateFooterGO/CreateButton"));
+	}
+
+	/// <summary>The search tab finds the alliance by the text (its row showing that label), opens it and asks to join.</summary>
+	static void SearchAndJoin(GameHost host, string text, string shown)
+	{
+		Assert.True(host.Type(Search + "SearchBox " + text));
+		Assert.True(host.RunUntil(() => host.Show().Contains(shown), 10f), host.Show());
+		Assert.True(host.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
 	}
 
 	[Fact]
@@ -129,11 +141,7 @@ public class GuildTests
 
 		GameHost second = Play("b");
 		OpenGuildPopup(second);
-		Assert.True(second.Type(Search + "SearchBox Iron"));
-		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/PolicyLabel: Invite only"), 10f), second.Show());
-		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
-		second.RunSeconds(1f);
-		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		SearchAndJoin(second, "Iron", "GuildListItem(Clone)/PolicyLabel: Invite only");
 		Assert.True(second.RunUntil(() => second.Show().Contains("FlyupText(Clone)/Text: Your request to join Iron Wolves was sent."), 10f), second.Show());
 		// Still without an alliance: the join and create tabs.
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", second.Show());
@@ -278,16 +286,16 @@ public class GuildTests
 		host.Quit();
 	}
 
-	/// <summary>The path of the roster row that shows that name (rows are same-named siblings: Name#N).</summary>
-	static string RowOf(GameHost host, string name)
+	/// <summary>The path of the list's row that shows that name (rows are same-named siblings: Name#N).</summary>
+	static string RowOf(GameHost host, string grid, string row, string name)
 	{
-		Match row = Regex.Match(host.Show(), Regex.Escape(Manage) + @"ScrollRoot/Grid/(GuildPlayerListItem\(Clone\)(#\d+)?)/NameLabel: " + name + "\n");
-		Assert.True(row.Success, host.Show());
-		return Manage + "ScrollRoot/Grid/" + row.Groups[1].Value;
+		Match found = Regex.Match(host.Show(), Regex.Escape(grid + row) + @"(#\d+)?/NameLabel: " + name + "\n");
+		Assert.True(found.Success, host.Show());
+		return grid + row + found.Groups[1].Value;
 	}
 
 	[Fact]
-	public void TheLeaderApprovesARequestThenPromotesDemotesAndKicksTheMember()
+	public void TheLeaderApprovesOneRequestDeclinesAnotherThenPromotesDemotesAndKicksTheMember()
 	{
 		GameHost first = Named("a", "Aria");
 		Found(first, "Iron Wolves", true);
@@ -295,32 +303,34 @@ public class GuildTests
 
 		GameHost second = Named("b", "Brom");
 		OpenAlliance(second);
-		Assert.True(second.Type(Search + "SearchBox Iron"));
-		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/GuildNameLabel: Iron Wolves"), 10f), second.Show());
-		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
-		second.RunSeconds(1f);
-		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		SearchAndJoin(second, "Iron", "GuildListItem(Clone)/GuildNameLabel: Iron Wolves");
 		Assert.True(second.RunUntil(() => second.Show().Contains("Your request to join Iron Wolves was sent."), 10f), second.Show());
 		second.Quit();
+		GameHost third = Play("c");
+		OpenAlliance(third);
+		SearchAndJoin(third, "Iron", "GuildListItem(Clone)/GuildNameLabel: Iron Wolves");
+		Assert.True(third.RunUntil(() => third.Show().Contains("Your request to join Iron Wolves was sent."), 10f), third.Show());
+		third.Quit();
 
-		// The leader's next start brings the request: the requests tab, its row, the approval.
-		const string Requests = Popup + "Tab2Container/Contents/GuildRequestsInterior(Clone)/ScrollRoot/Grid/GuildPlayerRequestItem(Clone)/";
+		// The leader's next start brings the requests: Brom's is approved, the other one declined.
+		const string Requests = Popup + "Tab2Container/Contents/GuildRequestsInterior(Clone)/";
 		GameHost leader = Play("a");
 		OpenAlliance(leader);
-		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests (1)", leader.Show());
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests (2)", leader.Show());
 		Assert.True(leader.Tap(Popup + "Tab2ButtonContainer"));
 		leader.RunSeconds(0.5f);
-		Assert.Contains(Requests + "NameLabel: Brom", leader.Show());
-		Assert.True(leader.Tap(Requests + "YesButton"));
+		Assert.True(leader.Tap(RowOf(leader, Requests + "ScrollRoot/Grid/", "GuildPlayerRequestItem(Clone)", "Brom") + "/YesButton"));
 		Assert.True(leader.RunUntil(() => leader.Show().Contains("FlyupText(Clone)/Text: Brom joined the alliance."), 10f), leader.Show());
-		Assert.DoesNotContain(Requests, leader.Show());
+		Assert.True(leader.Tap(Requests + "ScrollRoot/Grid/GuildPlayerRequestItem(Clone)/NoButton"));
+		Assert.Contains(Requests + "NoRequestsLabel: No requests to join.", leader.Show());
+		Assert.True(leader.RunUntil(() => ServerState().Contains("\"PendingInvites\": []"), 10f));
 
 		// Brom on the roster: promoted to officer, demoted again, then put out.
 		const string Details = Hud + "GuildPlayerDetailsInterior(Clone)/";
 		Assert.True(leader.Tap(Popup + "Tab1ButtonContainer"));
 		Assert.True(leader.RunUntil(() => leader.Show().Contains("GuildPlayerListItem(Clone)#2/NameLabel: "), 5f), leader.Show());
 		Assert.Contains(Manage + "MembersLabel: Members: 2/20", leader.Show());
-		Assert.True(leader.Tap(RowOf(leader, "Brom")));
+		Assert.True(leader.Tap(RowOf(leader, Manage + "ScrollRoot/Grid/", "GuildPlayerListItem(Clone)", "Brom")));
 		leader.RunSeconds(0.5f);
 		Assert.True(leader.Tap(Details + "PromoteButtonGO"));
 		Confirm(leader, "promote");
@@ -339,5 +349,48 @@ public class GuildTests
 		OpenAlliance(again);
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", again.Show());
 		again.Quit();
+	}
+
+	[Fact]
+	public void TheLeaderEditsTheAllianceAndItsMessage()
+	{
+		const string Edit = Manage + "EditAnchorGO/GuildCreateEditInterior(Clone)/CreateEditContainerGO/";
+		GameHost host = Named("a", "Aria");
+		Found(host, "Iron Wolves", false);
+		Assert.True(host.Tap(Manage + "EditGuildGO"));
+		host.RunSeconds(1f);
+		Assert.Contains(Edit + "AllianceTypeValue: Open", host.Show());
+		Assert.True(host.Type(Edit + "Description Wolves only"));
+		Assert.True(host.Tap(Edit + "AllianceTypeRight"));
+		Assert.True(host.Tap(Edit + "EditFooterGO/SaveButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Iron Wolves was saved."), 10f), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Manage + "PolicyLabel: Type: Invite"), 5f), host.Show());
+
+		Assert.True(host.Tap(Manage + "EditMOTDGO"));
+		Assert.True(host.Type(Manage + "MOTDInput Raid at dawn"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Message saved."), 5f), host.Show());
+		Assert.True(host.RunUntil(() => ServerState().Contains("\"MOTD\": \"Raid at dawn\"") && ServerState().Contains("\"Description\": \"Wolves only\""), 10f));
+		host.Quit();
+	}
+
+	[Fact]
+	public void JoiningAFullAllianceEndsInTheGamesMessage()
+	{
+		// A server that keeps an alliance whose one place is taken.
+		string data = Path.Combine(m_Dir, "full");
+		Directory.CreateDirectory(data);
+		File.WriteAllText(Path.Combine(data, "state.json"), """
+			{ "Guilds": { "g1": { "Id": "g1", "Name": "Full House", "JoinPolicy": "Open", "Level": 1,
+				"Wallet": { "e_resource_guild_capacity": 1 }, "Roster": [ { "PlayerId": "p1", "Role": "MASTER", "PlayerScreenName": "Cole" } ] } } }
+			""");
+		string url = TestGame.RunServer("YOUR_SECRET_KEY", "--data", data, "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "guilds.json"));
+
+		GameHost host = Play("a", url);
+		OpenAlliance(host);
+		SearchAndJoin(host, "Full", "GuildListItem(Clone)/MembersCountLabel: 1/1");
+		host.RunSeconds(0.5f);
+		Assert.Contains("FlyupText(Clone)/Text: This alliance is full.", host.Show());
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", host.Show());
+		host.Quit();
 	}
 }
