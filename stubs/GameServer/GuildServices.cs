@@ -450,5 +450,28 @@ namespace GameServer
 			guild["MOTD"] = Protocol.Text(call.Args, "newMOTD");
 			return new JsonObject();
 		}
+
+		/// <summary>Guilds the leaderboard lists at its top, and its neighbours on each side of the player's guild.</summary>
+		internal const int GUILD_LEADERBOARD_TOP = 20, GUILD_LEADERBOARD_NEIGHBORS = 2;
+
+		/// <summary>
+		/// GuildGetLeaderboardTransaction: the guilds by their members' honor, the most first: the top ("lbTop"), and the
+		/// guild asked about with its neighbours ("lbNeighbors", from the zero-based rank "topNeighborRank").
+		/// </summary>
+		[Answers("GuildService/GetGuildLeaderboardEntries")]
+		private JsonObject GetGuildLeaderboardEntries(Call call)
+		{
+			List<JsonObject> ranked = m_Store.Guilds.Select(g => g.Value as JsonObject).Where(g => g != null).Select(Digest)
+				.OrderByDescending(d => Number(d, "TotalTrophies")).ToList();
+			int rank = ranked.FindIndex(d => Protocol.Text(d, "Id") == Protocol.Text(call.Args, "guildId"));
+			int first = Math.Max(0, rank - GUILD_LEADERBOARD_NEIGHBORS);
+			IEnumerable<JsonObject> neighbors = rank < 0 ? Enumerable.Empty<JsonObject>() : ranked.Skip(first).Take(rank - first + GUILD_LEADERBOARD_NEIGHBORS + 1);
+			return new JsonObject
+			{
+				["lbTop"] = new JsonArray(ranked.Take(GUILD_LEADERBOARD_TOP).Select(d => (JsonNode)d.DeepClone()).ToArray()),
+				["lbNeighbors"] = new JsonArray(neighbors.Select(d => (JsonNode)d.DeepClone()).ToArray()),
+				["topNeighborRank"] = first
+			};
+		}
 	}
 }

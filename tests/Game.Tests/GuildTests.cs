@@ -373,18 +373,42 @@ public class GuildTests
 		host.Quit();
 	}
 
-	[Fact]
-	public void JoiningAFullAllianceEndsInTheGamesMessage()
+	/// <summary>A server that keeps an alliance whose one place Cole holds, with his 500 honor; new players from that file.</summary>
+	string ServerWithFullAlliance(string newPlayer)
 	{
-		// A server that keeps an alliance whose one place is taken.
 		string data = Path.Combine(m_Dir, "full");
 		Directory.CreateDirectory(data);
 		File.WriteAllText(Path.Combine(data, "state.json"), """
-			{ "Guilds": { "g1": { "Id": "g1", "Name": "Full House", "JoinPolicy": "Open", "Level": 1,
-				"Wallet": { "e_resource_guild_capacity": 1 }, "Roster": [ { "PlayerId": "p1", "Role": "MASTER", "PlayerScreenName": "Cole" } ] } } }
+			{ "Guilds": { "g1": { "Id": "g1", "Name": "Full House", "JoinPolicy": "Open", "Level": 1, "Wallet": { "e_resource_guild_capacity": 1 },
+				"Roster": [ { "PlayerId": "p1", "Role": "MASTER", "PlayerScreenName": "Cole", "TrophyCount": 500 } ] } } }
 			""");
-		string url = TestGame.RunServer("YOUR_SECRET_KEY", "--data", data, "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "guilds.json"));
+		return TestGame.RunServer("YOUR_SECRET_KEY", "--data", data, "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", newPlayer));
+	}
 
+	[Fact]
+	public void TheAlliancesLeaderboardRanksAlliancesByTheirHonor()
+	{
+		const string Board = Hud + "PVPLeaderboardPopup(Clone)/";
+		// A town in PvP (pvp-ada.json), whose HUD has the leaderboard button.
+		GameHost host = Play("a", ServerWithFullAlliance("pvp-ada.json"));
+		CreateAlliance(host, "Iron Wolves");
+		Assert.True(host.RunUntil(() => host.Show().Contains(Manage + "GuildLabel: Iron Wolves"), 10f), host.Show());
+		Assert.True(host.Tap(Popup + "CloseButton"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "HUD(Clone)/PvpLeaderboardButton"), host.Show());
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Board + "GuildsTab"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("GuildLeaderboardItem(Clone)#2/GuildNameLabel"), 10f), host.Show());
+		string board = host.Show();
+		// Ada's alliance counts her 120 honor.
+		Assert.True(Regex.IsMatch(board, "GuildNameLabel: Full House\n.*TotalHonorLabel: 500\n.*RankLabel: 1\n.*GuildNameLabel: Iron Wolves\n.*MembersCountLabel: 1/20\n.*TotalHonorLabel: 120\n.*RankLabel: 2\n", RegexOptions.Singleline), board);
+		host.Quit();
+	}
+
+	[Fact]
+	public void JoiningAFullAllianceEndsInTheGamesMessage()
+	{
+		string url = ServerWithFullAlliance("guilds.json");
 		GameHost host = Play("a", url);
 		OpenAlliance(host);
 		SearchAndJoin(host, "Full", "GuildListItem(Clone)/MembersCountLabel: 1/1");
