@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -286,12 +288,18 @@ public class GuildTests
 		host.Quit();
 	}
 
-	/// <summary>The path of the list's row that shows that name (rows are same-named siblings: Name#N).</summary>
+	/// <summary>The path of the list's row that shows that name: Name#N, the N-th same-named row in show's order.</summary>
 	static string RowOf(GameHost host, string grid, string row, string name)
 	{
-		Match found = Regex.Match(host.Show(), Regex.Escape(grid + row) + @"(#\d+)?/NameLabel: " + name + "\n");
-		Assert.True(found.Success, host.Show());
-		return grid + row + found.Groups[1].Value;
+		List<string> names = Regex.Matches(host.Show(), Regex.Escape(grid + row) + "/NameLabel: (.*)\n").Select(m => m.Groups[1].Value).ToList();
+		Assert.True(names.Contains(name), host.Show());
+		return grid + row + "#" + (names.IndexOf(name) + 1);
+	}
+
+	/// <summary>How many times show prints the text (e.g. a label of same-named rows).</summary>
+	static int Count(GameHost host, string text)
+	{
+		return Regex.Matches(host.Show(), Regex.Escape(text)).Count;
 	}
 
 	[Fact]
@@ -328,7 +336,7 @@ public class GuildTests
 		// Brom on the roster: promoted to officer, demoted again, then put out.
 		const string Details = Hud + "GuildPlayerDetailsInterior(Clone)/";
 		Assert.True(leader.Tap(Popup + "Tab1ButtonContainer"));
-		Assert.True(leader.RunUntil(() => leader.Show().Contains("GuildPlayerListItem(Clone)#2/NameLabel: "), 5f), leader.Show());
+		Assert.True(leader.RunUntil(() => Count(leader, "GuildPlayerListItem(Clone)/NameLabel: ") == 2, 5f), leader.Show());
 		Assert.Contains(Manage + "MembersLabel: Members: 2/20", leader.Show());
 		Assert.True(leader.Tap(RowOf(leader, Manage + "ScrollRoot/Grid/", "GuildPlayerListItem(Clone)", "Brom")));
 		leader.RunSeconds(0.5f);
@@ -398,7 +406,7 @@ public class GuildTests
 		Assert.True(host.Tap(Hud + "HUD(Clone)/PvpLeaderboardButton"), host.Show());
 		host.RunSeconds(1f);
 		Assert.True(host.Tap(Board + "GuildsTab"));
-		Assert.True(host.RunUntil(() => host.Show().Contains("GuildLeaderboardItem(Clone)#2/GuildNameLabel"), 10f), host.Show());
+		Assert.True(host.RunUntil(() => Count(host, "GuildLeaderboardItem(Clone)/GuildNameLabel") == 2, 10f), host.Show());
 		string board = host.Show();
 		// Ada's alliance counts her 120 honor.
 		Assert.True(Regex.IsMatch(board, "GuildNameLabel: Full House\n.*TotalHonorLabel: 500\n.*RankLabel: 1\n.*GuildNameLabel: Iron Wolves\n.*MembersCountLabel: 1/20\n.*TotalHonorLabel: 120\n.*RankLabel: 2\n", RegexOptions.Singleline), board);
