@@ -611,6 +611,7 @@ public class GuildCreateEditInterior : IGuildInterior
 			Requirements.Process("Purchase");
 			
 			GameState.Player.Guild = guild;
+			GameState.Player.GuildMembership = guild.GetGuildMember(GameState.Authentication.PlatformUserId);
 
             // Stored in seconds, taken from the projected server time in milliseconds.
             ServiceLocator.Guilds.MembersUpdateTimestamp = ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d;

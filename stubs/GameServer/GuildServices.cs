@@ -473,5 +473,74 @@ namespace GameServer
 				["topNeighborRank"] = first
 			};
 		}
+
+		/// <summary>The heroes a member lends (roster entry's or membership's "GuildHeroes": {heroId: digest}).</summary>
+		private static JsonObject LentHeroes(JsonObject holder)
+		{
+			if (!(holder["GuildHeroes"] is JsonObject))
+			{
+				holder["GuildHeroes"] = new JsonObject();
+			}
+			return (JsonObject)holder["GuildHeroes"];
+		}
+
+		/// <summary>
+		/// GuildHeroStoreTransaction: the member lends one of their heroes to the guild: its digest (GuildHeroDigest's keys)
+		/// joins their roster entry, where guild mates find it, and their membership.
+		/// </summary>
+		[Answers("GuildService/StoreGuildHero")]
+		private JsonObject StoreGuildHero(Call call)
+		{
+			JsonObject guild = PlayerGuild(call);
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject hero = (call.Player["Heroes"] as JsonObject)?[heroId] as JsonObject;
+			JsonObject member = guild == null ? null : Member(Roster(guild), Protocol.Text(call.Account, "PlatformUserId"));
+			if (hero == null || member == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No hero " + heroId + " to lend", false);
+			}
+			JsonObject stats = (hero["PersistentData"] as JsonObject)?["Statistics"] as JsonObject ?? new JsonObject();
+			JsonObject digest = new JsonObject
+			{
+				["Name"] = hero["Name"]?.DeepClone(),
+				["HeroName"] = Protocol.Text(stats, "CustomName"),
+				["OwnerId"] = Protocol.Text(call.Account, "PlatformUserId"),
+				["OwnerName"] = Protocol.Text(call.Account, "ScreenName"),
+				["HairType"] = Number(stats, "HairType"),
+				["XP"] = Number(stats, "XP"),
+				["EquipmentLevel"] = Number(stats, "EquipmentLevel"),
+				["EvolveLevel"] = Number(stats, "EvolveLevel"),
+				["Traits"] = stats["Traits"]?.DeepClone() ?? new JsonObject(),
+				["StorageTime"] = call.Now / 1000,
+				["LastUsageTime"] = 0,
+				["Usages"] = 0
+			};
+			LentHeroes(member)[heroId] = digest;
+			LentHeroes(call.Player["GuildMembership"] as JsonObject ?? new JsonObject())[heroId] = digest.DeepClone();
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// GuildHeroCollectTransaction: the member takes the hero back with what it earned: "overTime", the master tuning's
+		/// PassiveRentalCoinBase for each full hour it stayed (at most MaxRentalTime seconds), and "hires", the fees of its
+		/// hires (none are kept: hiring is not answered here). The client grants them from its collect popup.
+		/// </summary>
+		[Answers("GuildService/RemoveGuildHero")]
+		private JsonObject RemoveGuildHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			JsonObject guild = PlayerGuild(call);
+			JsonObject member = guild == null ? null : Member(Roster(guild), Protocol.Text(call.Account, "PlatformUserId"));
+			JsonObject digest = member == null ? null : LentHeroes(member)[heroId] as JsonObject;
+			if (digest == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No hero " + heroId + " lent", false);
+			}
+			LentHeroes(member).Remove(heroId);
+			(call.Player["GuildMembership"] as JsonObject)?["GuildHeroes"]?.AsObject().Remove(heroId);
+			JsonObject tuning = Templates.Component("e_master_tuning", "MasterTuning") ?? new JsonObject();
+			double seconds = Math.Min(Number(tuning, "MaxRentalTime"), call.Now / 1000 - Number(digest, "StorageTime"));
+			return new JsonObject { ["overTime"] = Math.Floor(Math.Max(0, seconds) / 3600) * Number(tuning, "PassiveRentalCoinBase"), ["hires"] = 0 };
+		}
 	}
 }

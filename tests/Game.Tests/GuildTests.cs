@@ -176,9 +176,9 @@ public class GuildTests
 	const string Chat = Hud + "ChatView(Clone)/Container/";
 
 	/// <summary>What the server stand-in keeps, as it last saved it.</summary>
-	string ServerState()
+	string ServerState(string server = "server")
 	{
-		string path = Path.Combine(m_Dir, "server", "state.json");
+		string path = Path.Combine(m_Dir, server, "state.json");
 		return File.Exists(path) ? File.ReadAllText(path) : "";
 	}
 
@@ -423,6 +423,32 @@ public class GuildTests
 		host.RunSeconds(0.5f);
 		Assert.Contains("FlyupText(Clone)/Text: This alliance is full.", host.Show());
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AMemberLendsAHeroToTheAllianceAndTakesItBack()
+	{
+		const string Slot = Popup + "Tab4Container/Contents/GuildRentHeroInterior(Clone)/RentalScrollRoot/Grid/GuildHeroStorageItem(Clone)";
+		// Ada's town (pvp-ada.json) has heroes and an embassy.
+		GameHost host = Play("a", TestGame.RunServer("YOUR_SECRET_KEY", "--data", Path.Combine(m_Dir, "ada"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")));
+		Found(host, "Iron Wolves", false);
+		Assert.True(host.Tap(Popup + "Tab4ButtonContainer"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Slot));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "QuestHeroSelectPopup(Clone)/Scroll/Grid/QuestHero_e_hero_magician_male"), host.Show());
+		Assert.True(host.RunUntil(() => ServerState("ada").Contains("\"HeroName\": \"Odo Ash\""), 10f), host.Show());
+		Assert.Contains(Slot + "/PopulatedState/HeroDescription: Level 1 Magician", host.Show());
+		Assert.Contains(Slot + "/PopulatedState/RentalLabel: Hired 0/3", host.Show());
+
+		// Taken back at once: no full hour camped, no hire, nothing earned.
+		Assert.True(host.Tap(Slot + "/PopulatedState/CollectButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("(GuildRentalCollectPopup)"), 10f), host.Show());
+		Assert.Contains(Hud + "GuildRentHeroCollectPopup(Clone)/CoinTimeLabel: 0", host.Show());
+		Assert.True(host.Tap(Hud + "GuildRentHeroCollectPopup(Clone)/CollectButton"));
+		Assert.True(host.RunUntil(() => !ServerState("ada").Contains("\"HeroName\": \"Odo Ash\""), 10f));
+		Assert.Contains(Slot + "/TapToAddLabel: Lend a hero", host.Show());
 		host.Quit();
 	}
 }
