@@ -9,8 +9,6 @@ namespace GameServer
 {
 	public partial class Services
 	{
-		private static readonly Random s_GearRandom = new Random();
-
 		/// <summary>The inventory entry of an item (Resource Storage "inventory"), null for a wallet resource.</summary>
 		private static JsonObject InventoryEntry(Call call, string resource)
 		{
@@ -48,21 +46,6 @@ namespace GameServer
 			JsonObject holder = item ?? Node(call.Player, "Wallet");
 			string key = item != null ? "quantity" : resource;
 			holder[key] = Number(holder[key]) + amount;
-		}
-
-		/// <summary>What a requirement set consumes (its ConsumeResourceRequirements), by resource.</summary>
-		private static Dictionary<string, double> Consumes(string entity, string component, string set)
-		{
-			Dictionary<string, double> costs = new Dictionary<string, double>();
-			JsonArray requirements = Templates.Component(entity, component)?["Requirements"]?[set] as JsonArray;
-			foreach (JsonNode requirement in requirements ?? new JsonArray())
-			{
-				if (Protocol.Text(requirement as JsonObject, "Type") == "ConsumeResourceRequirement")
-				{
-					costs[Protocol.Text(requirement as JsonObject, "CounterName")] = Number(requirement["Value"]);
-				}
-			}
-			return costs;
 		}
 
 		/// <summary>Takes the costs when the player holds all of them; false (nothing taken) when something is short.</summary>
@@ -104,7 +87,7 @@ namespace GameServer
 		private JsonObject CraftResource(Call call)
 		{
 			string item = Protocol.Text(call.Args, "resource");
-			Dictionary<string, double> recipe = Consumes(item, "Item", "Recipe");
+			Dictionary<string, double> recipe = TownTemplates.Consumed(Templates.Component(item, "Item"), "Requirements", "Recipe");
 			if (recipe.Count == 0 || !Pay(call, recipe))
 			{
 				return Error(ERROR_OPERATION_FAILED, "Cannot craft " + item, false);
@@ -120,7 +103,7 @@ namespace GameServer
 			string gear = Protocol.Text(call.Args, "gear");
 			int slot = (int)Number(call.Args["slot"]);
 			JsonObject stats = HeroStats(call, Protocol.Text(call.Args, "id"));
-			Dictionary<string, double> costs = Consumes(gear, "Item", "Equip");
+			Dictionary<string, double> costs = TownTemplates.Consumed(Templates.Component(gear, "Item"), "Requirements", "Equip");
 			costs[gear] = (costs.ContainsKey(gear) ? costs[gear] : 0) + 1;
 			if (stats == null || slot < 0 || slot >= 6 || !Pay(call, costs))
 			{
@@ -271,8 +254,8 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "Cannot enchant slot " + slot + " of " + Protocol.Text(call.Args, "heroID"), false);
 			}
-			bool enchanted = s_GearRandom.NextDouble() < Number(next["SuccessChance"]) + ModifierBuff(catalyst, "SuccessChance");
-			bool broken = !enchanted && s_GearRandom.NextDouble() < Number(next["BreakChance"]) + ModifierBuff(shield, "BreakChance");
+			bool enchanted = Random.Shared.NextDouble() < Number(next["SuccessChance"]) + ModifierBuff(catalyst, "SuccessChance");
+			bool broken = !enchanted && Random.Shared.NextDouble() < Number(next["BreakChance"]) + ModifierBuff(shield, "BreakChance");
 			levels[slot] = Math.Max(0, (int)Number(levels[slot]) + (enchanted ? 1 : broken ? -1 : 0));
 			return new JsonObject { ["enchanted"] = enchanted, ["broken"] = broken };
 		}
