@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -27,11 +27,13 @@ public class GuildTests
 	}
 
 	/// <summary>A player's game (a device with its own data folder) started against the shared server, in the town.</summary>
-	GameHost Play(string player)
+	GameHost Play(string player, string url = null)
 	{
 		EngineHost.Reset();
+		// A new process's sign-in, as the game's Restart makes it: no name carried over from the game before.
+		GameState.Authentication = new Authentication();
 		GameHost host = new GameHost(null, Path.Combine(m_Dir, player));
-		host.Start(m_Url);
+		host.Start(url ?? m_Url);
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
 		return host;
 	}
@@ -58,6 +60,16 @@ public class GuildTests
 			Assert.True(host.Type(Create + "AllianceName " + name));
 		}
 		Assert.True(host.Tap(Create + "CreateFooterGO/CreateButton"));
+	}
+
+	/// <summary>The search tab finds the alliance by the text (its row showing that label), opens it and asks to join.</summary>
+	static void SearchAndJoin(GameHost host, string text, string shown)
+	{
+		Assert.True(host.Type(Search + "SearchBox " + text));
+		Assert.True(host.RunUntil(() => host.Show().Contains(shown), 10f), host.Show());
+		Assert.True(host.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
 	}
 
 	[Fact]
@@ -131,11 +143,7 @@ public class GuildTests
 
 		GameHost second = Play("b");
 		OpenGuildPopup(second);
-		Assert.True(second.Type(Search + "SearchBox Iron"));
-		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/PolicyLabel: Invite only"), 10f), second.Show());
-		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
-		second.RunSeconds(1f);
-		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		SearchAndJoin(second, "Iron", "GuildListItem(Clone)/PolicyLabel: Invite only");
 		Assert.True(second.RunUntil(() => second.Show().Contains("FlyupText(Clone)/Text: Your request to join Iron Wolves was sent."), 10f), second.Show());
 		// Still without an alliance: the join and create tabs.
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", second.Show());
@@ -168,9 +176,9 @@ public class GuildTests
 	const string Chat = Hud + "ChatView(Clone)/Container/";
 
 	/// <summary>What the server stand-in keeps, as it last saved it.</summary>
-	string ServerState()
+	string ServerState(string server = "server")
 	{
-		string path = Path.Combine(m_Dir, "server", "state.json");
+		string path = Path.Combine(m_Dir, server, "state.json");
 		return File.Exists(path) ? File.ReadAllText(path) : "";
 	}
 
@@ -280,17 +288,22 @@ public class GuildTests
 		host.Quit();
 	}
 
-	/// <summary>The path of the roster row that shows that name (rows are same-named siblings: Name#N).</summary>
-	static string RowOf(GameHost host, string name)
+	/// <summary>The path of the list's row that shows that name: Name#N, the N-th same-named row in show's order.</summary>
+	static string RowOf(GameHost host, string grid, string row, string name)
 	{
-		// The rows in the order show lists them, which the path's #N counts.
-		List<string> names = Regex.Matches(host.Show(), Regex.Escape(Manage) + @"ScrollRoot/Grid/GuildPlayerListItem\(Clone\)/NameLabel: (.*)\n").Select(m => m.Groups[1].Value).ToList();
-		Assert.Contains(name, names);
-		return Manage + "ScrollRoot/Grid/GuildPlayerListItem(Clone)#" + (names.IndexOf(name) + 1);
+		List<string> names = Regex.Matches(host.Show(), Regex.Escape(grid + row) + "/NameLabel: (.*)\n").Select(m => m.Groups[1].Value).ToList();
+		Assert.True(names.Contains(name), host.Show());
+		return grid + row + "#" + (names.IndexOf(name) + 1);
+	}
+
+	/// <summary>How many times show prints the text (e.g. a label of same-named rows).</summary>
+	static int Count(GameHost host, string text)
+	{
+		return Regex.Matches(host.Show(), Regex.Escape(text)).Count;
 	}
 
 	[Fact]
-	public void TheLeaderApprovesARequestThenPromotesDemotesAndKicksTheMember()
+	public void TheLeaderApprovesOneRequestDeclinesAnotherThenPromotesDemotesAndKicksTheMember()
 	{
 		GameHost first = Named("a", "Aria");
 		Found(first, "Iron Wolves", true);
@@ -298,32 +311,34 @@ public class GuildTests
 
 		GameHost second = Named("b", "Brom");
 		OpenAlliance(second);
-		Assert.True(second.Type(Search + "SearchBox Iron"));
-		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/GuildNameLabel: Iron Wolves"), 10f), second.Show());
-		Assert.True(second.Tap(Search + "ScrollRoot/Grid/GuildListItem(Clone)"));
-		second.RunSeconds(1f);
-		Assert.True(second.Tap(Search + "DetailsContainerGO/GuildDetailsPreviewInterior/JoinButtonGO"));
+		SearchAndJoin(second, "Iron", "GuildListItem(Clone)/GuildNameLabel: Iron Wolves");
 		Assert.True(second.RunUntil(() => second.Show().Contains("Your request to join Iron Wolves was sent."), 10f), second.Show());
 		second.Quit();
+		GameHost third = Play("c");
+		OpenAlliance(third);
+		SearchAndJoin(third, "Iron", "GuildListItem(Clone)/GuildNameLabel: Iron Wolves");
+		Assert.True(third.RunUntil(() => third.Show().Contains("Your request to join Iron Wolves was sent."), 10f), third.Show());
+		third.Quit();
 
-		// The leader's next start brings the request: the requests tab, its row, the approval.
-		const string Requests = Popup + "Tab2Container/Contents/GuildRequestsInterior(Clone)/ScrollRoot/Grid/GuildPlayerRequestItem(Clone)/";
+		// The leader's next start brings the requests: Brom's is approved, the other one declined.
+		const string Requests = Popup + "Tab2Container/Contents/GuildRequestsInterior(Clone)/";
 		GameHost leader = Play("a");
 		OpenAlliance(leader);
-		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests (1)", leader.Show());
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests (2)", leader.Show());
 		Assert.True(leader.Tap(Popup + "Tab2ButtonContainer"));
 		leader.RunSeconds(0.5f);
-		Assert.Contains(Requests + "NameLabel: Brom", leader.Show());
-		Assert.True(leader.Tap(Requests + "YesButton"));
+		Assert.True(leader.Tap(RowOf(leader, Requests + "ScrollRoot/Grid/", "GuildPlayerRequestItem(Clone)", "Brom") + "/YesButton"));
 		Assert.True(leader.RunUntil(() => leader.Show().Contains("FlyupText(Clone)/Text: Brom joined the alliance."), 10f), leader.Show());
-		Assert.DoesNotContain(Requests, leader.Show());
+		Assert.True(leader.Tap(Requests + "ScrollRoot/Grid/GuildPlayerRequestItem(Clone)/NoButton"));
+		Assert.Contains(Requests + "NoRequestsLabel: No requests to join.", leader.Show());
+		Assert.True(leader.RunUntil(() => ServerState().Contains("\"PendingInvites\": []"), 10f));
 
 		// Brom on the roster: promoted to officer, demoted again, then put out.
 		const string Details = Hud + "GuildPlayerDetailsInterior(Clone)/";
 		Assert.True(leader.Tap(Popup + "Tab1ButtonContainer"));
-		Assert.True(leader.RunUntil(() => Regex.Matches(leader.Show(), Regex.Escape("GuildPlayerListItem(Clone)/NameLabel: ")).Count == 2, 5f), leader.Show());
+		Assert.True(leader.RunUntil(() => Count(leader, "GuildPlayerListItem(Clone)/NameLabel: ") == 2, 5f), leader.Show());
 		Assert.Contains(Manage + "MembersLabel: Members: 2/20", leader.Show());
-		Assert.True(leader.Tap(RowOf(leader, "Brom")));
+		Assert.True(leader.Tap(RowOf(leader, Manage + "ScrollRoot/Grid/", "GuildPlayerListItem(Clone)", "Brom")));
 		leader.RunSeconds(0.5f);
 		Assert.True(leader.Tap(Details + "PromoteButtonGO"));
 		Confirm(leader, "promote");
@@ -342,5 +357,98 @@ public class GuildTests
 		OpenAlliance(again);
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", again.Show());
 		again.Quit();
+	}
+
+	[Fact]
+	public void TheLeaderEditsTheAllianceAndItsMessage()
+	{
+		const string Edit = Manage + "EditAnchorGO/GuildCreateEditInterior(Clone)/CreateEditContainerGO/";
+		GameHost host = Named("a", "Aria");
+		Found(host, "Iron Wolves", false);
+		Assert.True(host.Tap(Manage + "EditGuildGO"));
+		host.RunSeconds(1f);
+		Assert.Contains(Edit + "AllianceTypeValue: Open", host.Show());
+		Assert.True(host.Type(Edit + "Description Wolves only"));
+		Assert.True(host.Tap(Edit + "AllianceTypeRight"));
+		Assert.True(host.Tap(Edit + "EditFooterGO/SaveButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Iron Wolves was saved."), 10f), host.Show());
+		Assert.True(host.RunUntil(() => host.Show().Contains(Manage + "PolicyLabel: Type: Invite"), 5f), host.Show());
+
+		Assert.True(host.Tap(Manage + "EditMOTDGO"));
+		Assert.True(host.Type(Manage + "MOTDInput Raid at dawn"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: Message saved."), 5f), host.Show());
+		Assert.True(host.RunUntil(() => ServerState().Contains("\"MOTD\": \"Raid at dawn\"") && ServerState().Contains("\"Description\": \"Wolves only\""), 10f));
+		host.Quit();
+	}
+
+	/// <summary>A server that keeps an alliance whose one place Cole holds, with his 500 honor; new players from that file.</summary>
+	string ServerWithFullAlliance(string newPlayer)
+	{
+		string data = Path.Combine(m_Dir, "full");
+		Directory.CreateDirectory(data);
+		File.WriteAllText(Path.Combine(data, "state.json"), """
+			{ "Guilds": { "g1": { "Id": "g1", "Name": "Full House", "JoinPolicy": "Open", "Level": 1, "Wallet": { "e_resource_guild_capacity": 1 },
+				"Roster": [ { "PlayerId": "p1", "Role": "MASTER", "PlayerScreenName": "Cole", "TrophyCount": 500 } ] } } }
+			""");
+		return TestGame.RunServer("YOUR_SECRET_KEY", "--data", data, "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", newPlayer));
+	}
+
+	[Fact]
+	public void TheAlliancesLeaderboardRanksAlliancesByTheirHonor()
+	{
+		const string Board = Hud + "PVPLeaderboardPopup(Clone)/";
+		// A town in PvP (pvp-ada.json), whose HUD has the leaderboard button.
+		GameHost host = Play("a", ServerWithFullAlliance("pvp-ada.json"));
+		CreateAlliance(host, "Iron Wolves");
+		Assert.True(host.RunUntil(() => host.Show().Contains(Manage + "GuildLabel: Iron Wolves"), 10f), host.Show());
+		Assert.True(host.Tap(Popup + "CloseButton"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "HUD(Clone)/PvpLeaderboardButton"), host.Show());
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Board + "GuildsTab"));
+		Assert.True(host.RunUntil(() => Count(host, "GuildLeaderboardItem(Clone)/GuildNameLabel") == 2, 10f), host.Show());
+		string board = host.Show();
+		// Ada's alliance counts her 120 honor.
+		Assert.True(Regex.IsMatch(board, "GuildNameLabel: Full House\n.*TotalHonorLabel: 500\n.*RankLabel: 1\n.*GuildNameLabel: Iron Wolves\n.*MembersCountLabel: 1/20\n.*TotalHonorLabel: 120\n.*RankLabel: 2\n", RegexOptions.Singleline), board);
+		host.Quit();
+	}
+
+	[Fact]
+	public void JoiningAFullAllianceEndsInTheGamesMessage()
+	{
+		string url = ServerWithFullAlliance("guilds.json");
+		GameHost host = Play("a", url);
+		OpenAlliance(host);
+		SearchAndJoin(host, "Full", "GuildListItem(Clone)/MembersCountLabel: 1/1");
+		host.RunSeconds(0.5f);
+		Assert.Contains("FlyupText(Clone)/Text: This alliance is full.", host.Show());
+		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Create", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AMemberLendsAHeroToTheAllianceAndTakesItBack()
+	{
+		const string Slot = Popup + "Tab4Container/Contents/GuildRentHeroInterior(Clone)/RentalScrollRoot/Grid/GuildHeroStorageItem(Clone)";
+		// Ada's town (pvp-ada.json) has heroes and an embassy.
+		GameHost host = Play("a", TestGame.RunServer("YOUR_SECRET_KEY", "--data", Path.Combine(m_Dir, "ada"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")));
+		Found(host, "Iron Wolves", false);
+		Assert.True(host.Tap(Popup + "Tab4ButtonContainer"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Slot));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "QuestHeroSelectPopup(Clone)/Scroll/Grid/QuestHero_e_hero_magician_male"), host.Show());
+		Assert.True(host.RunUntil(() => ServerState("ada").Contains("\"HeroName\": \"Odo Ash\""), 10f), host.Show());
+		Assert.Contains(Slot + "/PopulatedState/HeroDescription: Level 1 Magician", host.Show());
+		Assert.Contains(Slot + "/PopulatedState/RentalLabel: Hired 0/3", host.Show());
+
+		// Taken back at once: no full hour camped, no hire, nothing earned.
+		Assert.True(host.Tap(Slot + "/PopulatedState/CollectButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains("(GuildRentalCollectPopup)"), 10f), host.Show());
+		Assert.Contains(Hud + "GuildRentHeroCollectPopup(Clone)/CoinTimeLabel: 0", host.Show());
+		Assert.True(host.Tap(Hud + "GuildRentHeroCollectPopup(Clone)/CollectButton"));
+		Assert.True(host.RunUntil(() => !ServerState("ada").Contains("\"HeroName\": \"Odo Ash\""), 10f));
+		Assert.Contains(Slot + "/TapToAddLabel: Lend a hero", host.Show());
+		host.Quit();
 	}
 }
