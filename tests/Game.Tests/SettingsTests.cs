@@ -58,18 +58,46 @@ public class SettingsTests
 		Assert.Contains("Music/OffCheck: Off", screen);
 		Assert.Contains("Sound/OffCheck: Off", screen);
 		Assert.Equal(0f, MasterAudio.PlaylistMasterVolume);
-		Assert.True(host.Tap(Settings + "CloseButton"));
-		host.RunSeconds(0.5f);
-		// The submenu's help button: the support popup.
-		Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
-		host.RunSeconds(0.5f);
-		Assert.Contains("SupportPopup(Clone)/EmailButton/Label: E-mail Support", host.Show());
 		host.Quit();
 
 		// Kept in the preferences the next start reads (saved as the game quits).
 		string prefs = File.ReadAllText(Path.Combine(dir, "client", "PlayerPrefs.txt"));
 		Assert.Contains("PREFS_MUSIC_LEVEL\t0", prefs);
 		Assert.Contains("PREFS_SOUND_LEVEL\t0", prefs);
+	}
+
+	/// <summary>The submenu's help button: the support popup's links open through the platform; Play Games sign-in fails as the stand-in answers.</summary>
+	[Fact]
+	public void TheSupportPopupOpensTheForumAndASupportMailAndPlayGamesSignInLeavesTheSettingsSignedOut()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
+			host.RunSeconds(0.5f);
+			Assert.True(host.Tap(Root + "SupportPopup(Clone)/ForumsButton"));
+			Assert.True(host.Tap(Root + "SupportPopup(Clone)/EmailButton"));
+			Assert.Contains("Application.OpenURL: " + GameConstants.FORUM_URL, log.ToString());
+			Assert.Contains("Application.OpenURL: mailto:" + Player.SUPPORT_EMAIL + "?subject=Support%20request", log.ToString());
+			Assert.True(host.Tap(Root + "SupportPopup(Clone)/CloseButton"));
+
+			foreach (string button in new[] { Hud + "Submenu/SettingsButton", Settings + "GPGS/OffButton", Hud + "Submenu/SettingsButton" })
+			{
+				Assert.True(host.Tap(button));
+				host.RunSeconds(0.5f);
+			}
+			Assert.Contains("GPGS: authenticationFailedEvent: Sign-in failed", log.ToString());
+			Assert.Contains("SettingsPanel(Clone)/GPGS/OffButton/Label: Sign in", host.Show());
+			Assert.DoesNotContain("GPGS/OnButton", host.Show());
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		host.Quit();
 	}
 
 	const string Naming = Root + "NamingPopup(Clone)/";
