@@ -13,7 +13,7 @@ public class SettingsTests
 	const string Settings = Root + "SettingsPanel(Clone)/";
 
 	/// <summary>The game started on this machine's client data folder against the server at url, run until the town shows.</summary>
-	static GameHost StartInTown(string url, string clientDir)
+	static GameHost StartInTown(string url, string clientDir, string pushAnswer = "Cancel")
 	{
 		// A fresh process reads its preferences from PlayerPrefs again.
 		PlayerPreferences.m_MusicLevel = null;
@@ -21,7 +21,7 @@ public class SettingsTests
 		EngineHost.Reset();
 		GameHost host = new GameHost(null, clientDir);
 		host.Start(url);
-		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert(pushAnswer), 30f), host.Show());
 		return host;
 	}
 
@@ -97,6 +97,41 @@ public class SettingsTests
 		{
 			Console.SetOut(console);
 		}
+		host.Quit();
+	}
+
+	/// <summary>
+	/// The town's push prompt answered OK: the device asks the push service, which is not reachable here, so the prompt
+	/// stays due; going to the background schedules the local notifications and keeps their ids for the next start to cancel.
+	/// </summary>
+	[Fact]
+	public void ThePushPromptsOkAsksThePushServiceAndAPauseSchedulesTheLocalNotifications()
+	{
+		string dir = Dir();
+		string url = Server(dir);
+		TextWriter console = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		GameHost host;
+		try
+		{
+			host = StartInTown(url, Path.Combine(dir, "client"), "OK");
+			host.RunSeconds(0.5f);
+		}
+		finally
+		{
+			Console.SetError(console);
+		}
+		Assert.Contains("registrationFailedEvent: SERVICE_NOT_AVAILABLE", log.ToString());
+		Assert.Equal(PushNotifManager.pnAuthNotRegisteredValue, ServiceLocator.persistence.getProperty(PushNotifManager.pnAuthPersistenceKey));
+
+		Assert.False(ServiceLocator.persistence.hasProperty("AndroidLNIDs"));
+		EngineHost.SendApplicationPause(true);
+		// The reactivation reminders (days 1 to 90) of a town with nothing under way.
+		Assert.Equal(19, ServiceLocator.persistence.getProperty("AndroidLNIDs").Split('_').Length);
+		// Back in the game: the scheduled ones are cancelled.
+		EngineHost.SendApplicationPause(false);
+		Assert.Equal(string.Empty, ServiceLocator.persistence.getProperty("AndroidLNIDs"));
 		host.Quit();
 	}
 
