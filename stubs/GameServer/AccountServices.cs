@@ -1,11 +1,36 @@
 // Stands in for the game's server: the account's own calls (screen name, the developer panel's reset, save account and
-// assume identity).
+// assume identity, the rate-the-app reward) and the live game settings the operator keeps in the data folder's livesettings.json
+// (TransactionManager.loadLatestLiveGameSettings reads them from each batch answer; without that file the answers carry none).
 using System.Text.Json.Nodes;
 
 namespace GameServer
 {
 	public partial class Services
 	{
+		/// <summary>The data folder's livesettings.json ({"RATE_APP_ENABLED": true, ...}), or null without it.</summary>
+		internal JsonObject LiveSettings()
+		{
+			string file = System.IO.Path.Combine(m_Settings.DataDir, "livesettings.json");
+			return System.IO.File.Exists(file) ? JsonNode.Parse(System.IO.File.ReadAllText(file)) as JsonObject : null;
+		}
+
+		/// <summary>
+		/// RateAppRewardTransaction (the rate-the-app popup's incentive taken): MasterTuning's RateAppRewardAmount of gems
+		/// to the inbox, once an account.
+		/// </summary>
+		[Answers("UserService/DoRateAppReward")]
+		private JsonObject DoRateAppReward(Call call)
+		{
+			if (call.Account["RateAppRewarded"] != null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "The rate-the-app reward was already granted", false);
+			}
+			call.Account["RateAppRewarded"] = call.Now;
+			double amount = Templates.Number(Templates.Get("e_master_tuning")?["Components"]?["MasterTuning"]?["RateAppRewardAmount"]);
+			AddMessage(call, null, "ResourceGrant", new JsonObject { ["Resource"] = "e_resource_premium", ["Quantity"] = amount.ToString(System.Globalization.CultureInfo.InvariantCulture) }, null, false);
+			return new JsonObject();
+		}
+
 		/// <summary>
 		/// SetScreenNameTransaction: a name another account holds is answered with screenNameExists (the popup says it
 		/// is taken); otherwise it becomes the account's and the player's screen name.

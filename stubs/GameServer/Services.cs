@@ -234,6 +234,10 @@ namespace GameServer
 			{
 				answer["Stage"] = true;
 			}
+			if (LiveSettings() is JsonObject live)
+			{
+				answer["LiveSettings"] = live;
+			}
 			return answer;
 		}
 

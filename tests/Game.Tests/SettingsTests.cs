@@ -25,6 +25,16 @@ public class SettingsTests
 		return host;
 	}
 
+	/// <summary>A new process of the game on this client data folder, started against the server at url.</summary>
+	static GameHost Launch(string url, string clientDir)
+	{
+		EngineHost.Reset();
+		GameState.Authentication = new Authentication();
+		GameHost host = new GameHost(null, clientDir);
+		host.Start(url);
+		return host;
+	}
+
 	static string Dir()
 	{
 		return Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
@@ -133,6 +143,44 @@ public class SettingsTests
 		EngineHost.SendApplicationPause(false);
 		Assert.Equal(string.Empty, ServiceLocator.persistence.getProperty("AndroidLNIDs"));
 		host.Quit();
+	}
+
+	/// <summary>
+	/// Rate the app, switched on by the live settings the server keeps (its data folder's livesettings.json) for a player
+	/// QA marked (the show_app_review_prompt counter): the town's start asks, with the incentive; its button opens the
+	/// store's page and claims the reward, which the server hands to the inbox.
+	/// </summary>
+	[Fact]
+	public void TheLiveSettingsRateAppPromptOpensTheStoreAndItsRewardReachesTheInbox()
+	{
+		string dir = Dir();
+		Directory.CreateDirectory(Path.Combine(dir, "server"));
+		File.WriteAllText(Path.Combine(dir, "server", "livesettings.json"), "{\"RATE_APP_ENABLED\": true, \"RATE_APP_INCENTIVE_ENABLED\": true, \"REPLAY_ENABLED\": true, \"ENABLE_W2E\": true}");
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "rate-app.json");
+		string forum = GameConstants.FORUM_URL;
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		GameHost host = null;
+		try
+		{
+			host = Launch(url, Path.Combine(dir, "client"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("(RateAppPopup)"), 30f), host.Show());
+			Assert.Contains("RateAppPopup(Clone)/IncentiveRoot/Amount: 25", host.Show());
+			Assert.DoesNotContain("Submenu/InboxLabel: 1", host.Show());
+			Console.SetOut(log);
+			Assert.True(host.Tap(Root + "RateAppPopup(Clone)/IncentiveRoot/RightButton"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("Submenu/InboxLabel: 1"), 10f), host.Show());
+			Assert.Contains("Application.OpenURL: " + GameConstants.GOOGLE_PLAY_LINK, log.ToString());
+			Assert.Equal(-1, GameState.Player.GetFlagValue("has_seen_app_review_prompt"));
+			host.Quit();
+		}
+		finally
+		{
+			Console.SetOut(console);
+			GameConstants.RATE_APP_ENABLED = false;
+			GameConstants.RATE_APP_INCENTIVE_ENABLED = false;
+			GameConstants.FORUM_URL = forum;
+		}
 	}
 
 	const string Naming = Root + "NamingPopup(Clone)/";
@@ -255,12 +303,9 @@ public class SettingsTests
 		File.WriteAllText(path, state.ToJsonString());
 		string url = Server(dir);
 
-		EngineHost.Reset();
-		GameState.Authentication = new Authentication();
-		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
 		try
 		{
-			host.Start(url);
+			GameHost host = Launch(url, Path.Combine(dir, "client"));
 			Assert.True(host.RunUntil(() => host.Show().Contains("PanicPopup/TitleLabel: Account Suspended"), 30f), host.Show());
 			host.Quit();
 		}
