@@ -13,7 +13,7 @@ public class SettingsTests
 	const string Settings = Root + "SettingsPanel(Clone)/";
 
 	/// <summary>The game started on this machine's client data folder against the server at url, run until the town shows.</summary>
-	static GameHost StartInTown(string url, string clientDir)
+	static GameHost StartInTown(string url, string clientDir, string pushAnswer = "Cancel")
 	{
 		// A fresh process reads its preferences from PlayerPrefs again.
 		PlayerPreferences.m_MusicLevel = null;
@@ -21,7 +21,17 @@ public class SettingsTests
 		EngineHost.Reset();
 		GameHost host = new GameHost(null, clientDir);
 		host.Start(url);
-		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert(pushAnswer), 30f), host.Show());
+		return host;
+	}
+
+	/// <summary>A new process of the game on this client data folder, started against the server at url.</summary>
+	static GameHost Launch(string url, string clientDir)
+	{
+		EngineHost.Reset();
+		GameState.Authentication = new Authentication();
+		GameHost host = new GameHost(null, clientDir);
+		host.Start(url);
 		return host;
 	}
 
@@ -58,18 +68,119 @@ public class SettingsTests
 		Assert.Contains("Music/OffCheck: Off", screen);
 		Assert.Contains("Sound/OffCheck: Off", screen);
 		Assert.Equal(0f, MasterAudio.PlaylistMasterVolume);
-		Assert.True(host.Tap(Settings + "CloseButton"));
-		host.RunSeconds(0.5f);
-		// The submenu's help button: the support popup.
-		Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
-		host.RunSeconds(0.5f);
-		Assert.Contains("SupportPopup(Clone)/EmailButton/Label: E-mail Support", host.Show());
 		host.Quit();
 
 		// Kept in the preferences the next start reads (saved as the game quits).
 		string prefs = File.ReadAllText(Path.Combine(dir, "client", "PlayerPrefs.txt"));
 		Assert.Contains("PREFS_MUSIC_LEVEL\t0", prefs);
 		Assert.Contains("PREFS_SOUND_LEVEL\t0", prefs);
+	}
+
+	/// <summary>The submenu's help button: the support popup's links open through the platform; Play Games sign-in fails as the stand-in answers.</summary>
+	[Fact]
+	public void TheSupportPopupOpensTheForumAndASupportMailAndPlayGamesSignInLeavesTheSettingsSignedOut()
+	{
+		GameHost host = TestGame.StartInTown("town.json");
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
+			host.RunSeconds(0.5f);
+			Assert.True(host.Tap(Root + "SupportPopup(Clone)/ForumsButton"));
+			Assert.True(host.Tap(Root + "SupportPopup(Clone)/EmailButton"));
+			Assert.Contains("Application.OpenURL: " + GameConstants.FORUM_URL, log.ToString());
+			Assert.Contains("Application.OpenURL: mailto:" + Player.SUPPORT_EMAIL + "?subject=Support%20request", log.ToString());
+			Assert.True(host.Tap(Root + "SupportPopup(Clone)/CloseButton"));
+
+			foreach (string button in new[] { Hud + "Submenu/SettingsButton", Settings + "GPGS/OffButton", Hud + "Submenu/SettingsButton" })
+			{
+				Assert.True(host.Tap(button));
+				host.RunSeconds(0.5f);
+			}
+			Assert.Contains("GPGS: authenticationFailedEvent: Sign-in failed", log.ToString());
+			Assert.Contains("SettingsPanel(Clone)/GPGS/OffButton/Label: Sign in", host.Show());
+			Assert.DoesNotContain("GPGS/OnButton", host.Show());
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		host.Quit();
+	}
+
+	/// <summary>
+	/// The town's push prompt answered OK: the device asks the push service, which is not reachable here, so the prompt
+	/// stays due; going to the background schedules the local notifications and keeps their ids for the next start to cancel.
+	/// </summary>
+	[Fact]
+	public void ThePushPromptsOkAsksThePushServiceAndAPauseSchedulesTheLocalNotifications()
+	{
+		string dir = Dir();
+		string url = Server(dir);
+		TextWriter console = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		GameHost host;
+		try
+		{
+			host = StartInTown(url, Path.Combine(dir, "client"), "OK");
+			host.RunSeconds(0.5f);
+		}
+		finally
+		{
+			Console.SetError(console);
+		}
+		Assert.Contains("registrationFailedEvent: SERVICE_NOT_AVAILABLE", log.ToString());
+		Assert.Equal(PushNotifManager.pnAuthNotRegisteredValue, ServiceLocator.persistence.getProperty(PushNotifManager.pnAuthPersistenceKey));
+
+		Assert.False(ServiceLocator.persistence.hasProperty("AndroidLNIDs"));
+		EngineHost.SendApplicationPause(true);
+		// The reactivation reminders (days 1 to 90) of a town with nothing under way.
+		Assert.Equal(19, ServiceLocator.persistence.getProperty("AndroidLNIDs").Split('_').Length);
+		// Back in the game: the scheduled ones are cancelled.
+		EngineHost.SendApplicationPause(false);
+		Assert.Equal(string.Empty, ServiceLocator.persistence.getProperty("AndroidLNIDs"));
+		host.Quit();
+	}
+
+	/// <summary>
+	/// Rate the app, switched on by the live settings the server keeps (its data folder's livesettings.json) for a player
+	/// QA marked (the show_app_review_prompt counter): the town's start asks, with the incentive; its button opens the
+	/// store's page and claims the reward, which the server hands to the inbox.
+	/// </summary>
+	[Fact]
+	public void TheLiveSettingsRateAppPromptOpensTheStoreAndItsRewardReachesTheInbox()
+	{
+		string dir = Dir();
+		Directory.CreateDirectory(Path.Combine(dir, "server"));
+		File.WriteAllText(Path.Combine(dir, "server", "livesettings.json"), "{\"RATE_APP_ENABLED\": true, \"RATE_APP_INCENTIVE_ENABLED\": true, \"REPLAY_ENABLED\": true, \"ENABLE_W2E\": true}");
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "rate-app.json");
+		string forum = GameConstants.FORUM_URL;
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		GameHost host = null;
+		try
+		{
+			host = Launch(url, Path.Combine(dir, "client"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("(RateAppPopup)"), 30f), host.Show());
+			Assert.Contains("RateAppPopup(Clone)/IncentiveRoot/Amount: 25", host.Show());
+			Assert.DoesNotContain("Submenu/InboxLabel: 1", host.Show());
+			Console.SetOut(log);
+			Assert.True(host.Tap(Root + "RateAppPopup(Clone)/IncentiveRoot/RightButton"));
+			Assert.True(host.RunUntil(() => host.Show().Contains("Submenu/InboxLabel: 1"), 10f), host.Show());
+			Assert.Contains("Application.OpenURL: " + GameConstants.GOOGLE_PLAY_LINK, log.ToString());
+			Assert.Equal(-1, GameState.Player.GetFlagValue("has_seen_app_review_prompt"));
+			host.Quit();
+		}
+		finally
+		{
+			Console.SetOut(console);
+			GameConstants.RATE_APP_ENABLED = false;
+			GameConstants.RATE_APP_INCENTIVE_ENABLED = false;
+			GameConstants.FORUM_URL = forum;
+		}
 	}
 
 	const string Naming = Root + "NamingPopup(Clone)/";
@@ -192,12 +303,9 @@ public class SettingsTests
 		File.WriteAllText(path, state.ToJsonString());
 		string url = Server(dir);
 
-		EngineHost.Reset();
-		GameState.Authentication = new Authentication();
-		GameHost host = new GameHost(null, Path.Combine(dir, "client"));
 		try
 		{
-			host.Start(url);
+			GameHost host = Launch(url, Path.Combine(dir, "client"));
 			Assert.True(host.RunUntil(() => host.Show().Contains("PanicPopup/TitleLabel: Account Suspended"), 30f), host.Show());
 			host.Quit();
 		}
