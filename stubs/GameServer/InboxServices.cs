@@ -163,13 +163,21 @@ namespace GameServer
 			return new JsonObject();
 		}
 
-		/// <summary>CancelInboxItemTransaction(messageId): the message is dropped, its grant not taken.</summary>
+		/// <summary>
+		/// CancelInboxItemTransaction(messageId): the message is dropped, its grant not taken; a hero's is sold, for what
+		/// its template's OnSell grants (the client's InboxItem.CancelHero).
+		/// </summary>
 		[Answers("UserService/CancelInboxItem")]
 		private JsonObject CancelInboxItem(Call call)
 		{
-			if (TakeMessage(call) == null)
+			JsonObject message = TakeMessage(call);
+			if (message == null)
 			{
 				return Error(ERROR_OPERATION_FAILED, "No inbox message " + Protocol.Text(call.Args, "messageId"), false);
+			}
+			if (Protocol.Text(message, "MessageType") == "HeroGrant")
+			{
+				GrantOnSell(call, Protocol.Text(message["Hero"] as JsonObject, "Name"));
 			}
 			return new JsonObject();
 		}

@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using Xunit;
 
 /// <summary>A hero and a treasure chest the server keeps in the player's inbox: the hero claimed into the town, the chest opened.</summary>
@@ -20,6 +21,36 @@ public class InboxGrantTests
 		Assert.Contains(Ui + "HUD(Clone)/PopulationLabel: 1/5", host.Show());
 		Assert.DoesNotContain("Grid/002", host.Show());
 		host.Quit();
+	}
+
+	[Fact]
+	public void AHeroOfTheMailboxSoldIsCancelledForItsGold()
+	{
+		GameHost host = TestGame.StartInTown("inboxhero.json");
+		Assert.True(host.RunUntil(() => host.Show().Contains(Ui + "HUD(Clone)/Submenu/InboxLabel: 2"), 5f), host.Show());
+		Assert.True(host.Tap(Ui + "HUD(Clone)/Submenu/InboxRoot"));
+		Assert.True(host.RunUntil(() => host.Tap(Row + "TwoButtonLayoutGO/DeclineButton"), 5f), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.Contains(Ui + "DefaultPopup(Clone)/BodyLabel: Sell the Fighter for 100 Gold?", host.Show());
+
+		Assert.True(host.Tap(Ui + "DefaultPopup(Clone)/Button1"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Ui + "HUD(Clone)/CoinLabel: 1,100"), 5f), host.Show());
+		Assert.Contains(Ui + "HUD(Clone)/PopulationLabel: 0/5", host.Show());
+		Assert.DoesNotContain("Grid/002", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>The server drops a cancelled message: a hero's sold for its gold, a second cancel failing.</summary>
+	[Fact]
+	public void TheServerKeepsTheGoldOfAHeroMessageCancelled()
+	{
+		System.Func<string, JsonObject, JsonObject> batch = InboxTests.ServerSession("inboxhero.json");
+		batch("InitUser", new JsonObject());
+		Assert.Null(batch("CancelInboxItem", new JsonObject { ["messageId"] = "msg_hero" })["Data"]["errorCode"]);
+		JsonObject player = batch("InitUser", new JsonObject())["Data"]["player"] as JsonObject;
+		Assert.Equal(1100, (double)player["Wallet"]["e_resource_coin"]);
+		Assert.Empty(player["Heroes"] as JsonObject);
+		Assert.Equal(1, (int)batch("CancelInboxItem", new JsonObject { ["messageId"] = "msg_hero" })["Data"]["errorCode"]);
 	}
 
 	[Fact]
