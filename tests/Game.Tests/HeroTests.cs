@@ -153,6 +153,32 @@ public class HeroTests
 	}
 
 	[Fact]
+	public void AHeroSoldMakesRoomForTheOathTakerWhoIsPlacedOnlyWithAName()
+	{
+		GameHost host = TestGame.StartInTown("heroes_full.json");
+		OpenFighterDetails(host);
+		Tap(host, Hud + "HeroDetailsPopup(Clone)/CenterContainer/SellButton");
+		Tap(host, Hud + "DefaultPopup(Clone)/Button1", 1f);
+		Assert.Contains(Hud + "HUD(Clone)/PopulationLabel: 1/2", host.Show());
+		Tap(host, Hud + "YourHeroesPopup(Clone)/CloseButton");
+
+		host.Touch(FixturePoint(host, "fixture_inn"));
+		host.RunSeconds(3f);
+		Tap(host, Hud + "HouseOfXPopup(Clone)/CloseButton", 2f);
+		string processing = Hud + "ProcessingPopup(Clone)/";
+		Assert.True(host.Type(processing + "NameField "), host.Show());
+		Tap(host, processing + "ProcessButton");
+		Assert.Contains("FlyupText(Clone)/Text: Enter a name", host.Show());
+		Assert.Contains("(RecruitSuccessPopup)", host.Show());
+
+		Assert.True(host.Type(processing + "NameField Zed Arrow"), host.Show());
+		Tap(host, processing + "ProcessButton", 1f);
+		Assert.Contains("FlyupText(Clone)/Text: The Rogue joined your town!", host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/PopulationLabel: 2/2", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
 	public void AnEmptyNameIsRefusedWithTheGamesMessage()
 	{
 		GameHost host = TestGame.StartInTown("heroes.json");
