@@ -147,24 +147,28 @@ public class ResourceTests
 		host.Quit();
 	}
 
-	[Fact]
-	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
+	/// <summary>
+	/// A storage building raises the cap the HUD shows: the producer's harvest fills the room past the first 5,000,
+	/// then the storage is full; placing another runs its OnPlace trigger (MapScene.PlaceFixture), 5,000 more room.
+	/// </summary>
+	[Theory]
+	[InlineData("storage.json", "fixture_coinmine", "Coin", "Your vaults are full! Upgrade them to store more gold.", "e_building_coinvault_01", "e_resource_coin_capacity")]
+	[InlineData("stone.json", "fixture_stonegen", "Material", "Your warehouses are full! Upgrade them to store more stone.", "e_building_upgradematerialvault_01", "e_resource_upgradematerials_capacity")]
+	public void AStorageBuildingRaisesTheCapTheHudShowsAndAHarvestFillsIt(string town, string producer, string label, string full, string storage, string capacity)
 	{
-		GameHost host = TestGame.StartInTown("storage.json");
-		Assert.Contains(Hud + "CoinCapLabel: Max: 10,000", host.Show());
+		GameHost host = TestGame.StartInTown(town);
+		Assert.Contains(Hud + label + "CapLabel: Max: 10,000", host.Show());
 
-		// The mine's gold fills the vault's room past the first 5,000; then the vaults are full.
-		TouchFixture(host, "fixture_coinmine");
+		TouchFixture(host, producer);
 		host.RunSeconds(2f);
-		Assert.Contains(Hud + "CoinLabel: 10,000", host.Show());
-		TouchFixture(host, "fixture_coinmine");
+		Assert.Contains(Hud + label + "Label: 10,000", host.Show());
+		TouchFixture(host, producer);
 		host.RunSeconds(0.3f);
-		Assert.Contains("FlyupText(Clone)/Text: Your vaults are full! Upgrade them to store more gold.", host.Show());
+		Assert.Contains("FlyupText(Clone)/Text: " + full, host.Show());
 
-		// Placing another vault runs its OnPlace trigger (MapScene.PlaceFixture), which raises the cap by 5,000.
-		ServiceLocator.TriggerManager.HandleTrigger(ServiceLocator.EntityTemplates.getEntityTemplateByName("e_building_coinvault_01"), "OnPlace");
+		ServiceLocator.TriggerManager.HandleTrigger(ServiceLocator.EntityTemplates.getEntityTemplateByName(storage), "OnPlace");
 		host.RunSeconds(0.5f);
-		Assert.Equal(15000, GameState.Player.GetResourceValue("e_resource_coin_capacity"));
+		Assert.Equal(15000, GameState.Player.GetResourceValue(capacity));
 		host.Quit();
 	}
 
