@@ -247,7 +247,8 @@ public class HeroTests
 		Shows(host, "TrainingPopup(Clone)/CurrentLevelLabel: Level 2", "TrainingPopup(Clone)/CombatValueLabel: Strength 16", "TrainingPopup(Clone)/ArchonValueLabel: 0");
 
 		Tap(host, popup + "TrainButtonGO", 0.5f);
-		Shows(host, "FlyupText(Clone)/Text: Not enough Stone!");
+		Shows(host, "UpsellFullRefillPopup(Clone)/HeaderLabel: Not enough Stone!");
+		Tap(host, Hud + "UpsellFullRefillPopup(Clone)/CloseButton", 0.5f);
 		Tap(host, popup + "CloseButton", 1f);
 		Shows(host, "HUD(Clone)/MaterialLabel: 0");
 		host.Quit();

@@ -173,6 +173,30 @@ public class ResourceTests
 	}
 
 	[Fact]
+	public void StoneMissingForTrainingIsBoughtInTheFullRefillUpsellAndTheTrainingGoesOn()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		const string Training = "UI Roots/UI Root (HUD)/TrainingPopup(Clone)/";
+		const string Upsell = "UI Roots/UI Root (HUD)/UpsellFullRefillPopup(Clone)/";
+		TouchFixture(host, "fixture_house_str");
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextTraining"), host.Show());
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Training + "TrainButtonGO"));
+		host.RunSeconds(1.5f);
+
+		// Level 3 costs 200 stone, none left: the missing 200 for 4 gems (50 stone a gem).
+		Assert.True(host.Tap(Training + "TrainButtonGO"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Upsell + "Resource1/Label: 200", host.Show());
+		Assert.Contains(Upsell + "BuyButton/CostLabel: 4", host.Show());
+		Assert.True(host.Tap(Upsell + "BuyButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Training + "CurrentLevelLabel: Level 3"), 3f), host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 46", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
 	public void TheResourcesShopSellsGoldForGemsAndTooFewGemsEndInTheOutOfPremiumPopup()
 	{
 		GameHost host = TestGame.StartInTown("town.json");
