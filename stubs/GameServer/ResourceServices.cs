@@ -282,11 +282,45 @@ namespace GameServer
 		internal static double WalletValue(JsonObject player, string resource)
 		{
 			JsonObject wallet = player["Wallet"] as JsonObject;
-			if (wallet != null && wallet[resource] != null)
+			JsonObject component = GameTemplates.Component(resource, "Resource");
+			double value = wallet != null && wallet[resource] != null ? GameTemplates.Number(wallet, resource) : GameTemplates.Number(component, "InitialValue");
+			return component?["Regen"]?.GetValue<bool>() == true ? Regen(player, resource, component, value) : value;
+		}
+
+		/// <summary>
+		/// A regenerating resource (energy, battle energy) as Player.CheckEnergyTick computes it: a point for each regen
+		/// duration (its base seconds less the value of its RegenDurationEntityTemplate, within its min and max) since
+		/// its ticker in the player's Tickers, up to RegenUpTo or its cap; the ticker moves on by the durations used, or
+		/// to now when full.
+		/// </summary>
+		static double Regen(JsonObject player, string resource, JsonObject component, double value)
+		{
+			double now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			JsonObject tickers = Child(player, "Tickers");
+			double max = GameTemplates.Number(component, "RegenUpTo", -1);
+			if (max == -1)
 			{
-				return GameTemplates.Number(wallet, resource);
+				max = Math.Min(GameTemplates.Number(component, "MaxQuantity", int.MaxValue), Capacity(player, resource));
 			}
-			return GameTemplates.Number(GameTemplates.Component(resource, "Resource"), "InitialValue");
+			if (value >= max)
+			{
+				tickers[resource] = now;
+				return value;
+			}
+			double seconds = GameTemplates.Number(component, "RegenDurationSecondsBase") - WalletValue(player, Protocol.Text(component, "RegenDurationEntityTemplate"));
+			double duration = Math.Min(Math.Max(seconds, GameTemplates.Number(component, "RegenDurationSecondsMin")), GameTemplates.Number(component, "RegenDurationSecondsMax", int.MaxValue)) * 1000;
+			double ticker = GameTemplates.Number(tickers, resource);
+			if (ticker <= 0)
+			{
+				tickers[resource] = ticker = now;
+			}
+			double points = duration > 0 ? Math.Min(Math.Floor((now - ticker) / duration), max - value) : 0;
+			if (points > 0)
+			{
+				tickers[resource] = value + points >= max ? now : ticker + points * duration;
+				Child(player, "Wallet")[resource] = value += points;
+			}
+			return value;
 		}
 
 		/// <summary>How much of the resource the player can hold: the value of its MaxQuantityResource (no limit without one).</summary>

@@ -197,6 +197,32 @@ public class ResourceTests
 	}
 
 	[Fact]
+	public void EnergySpentLongAgoIsBackAtLoginAndTheServerCountsItToo()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "tired.json");
+		GameHost host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		const string Details = "UI Roots/UI Root (HUD)/QuestDetailsNew(Clone)/";
+
+		// 1 energy and no battle energy, their tickers in 1970: a point each regen time brings both to their caps.
+		Assert.Equal(10, GameState.Player.GetResourceValue("e_resource_energy"));
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_pvp_energy"));
+
+		// The quest's 5 energy are spent: the server regained them as well.
+		foreach (string path in new[] { Hud + "QuestButton", Details + "Sidebar/Scroll/Grid/quest_item_e_quest_wolves", Details + "Tasks/Task1/Passive/SpendButton" })
+		{
+			Assert.True(host.Tap(path), host.Show());
+			host.RunSeconds(1.5f);
+		}
+		host.Quit();
+
+		// Full until the spend, the next point is a regen time away: the next login finds the 5 left.
+		host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_energy"));
+		host.Quit();
+	}
+
+	[Fact]
 	public void TheResourcesShopSellsGoldForGemsAndTooFewGemsEndInTheOutOfPremiumPopup()
 	{
 		GameHost host = TestGame.StartInTown("town.json");
