@@ -147,24 +147,78 @@ public class ResourceTests
 		host.Quit();
 	}
 
-	[Fact]
-	public void AGoldVaultRaisesTheCapTheHudShowsAndAHarvestFillsIt()
+	/// <summary>
+	/// A storage building raises the cap the HUD shows: the producer's harvest fills the room past the first 5,000,
+	/// then the storage is full; placing another runs its OnPlace trigger (MapScene.PlaceFixture), 5,000 more room.
+	/// </summary>
+	[Theory]
+	[InlineData("storage.json", "fixture_coinmine", "Coin", "Your vaults are full! Upgrade them to store more gold.", "e_building_coinvault_01", "e_resource_coin_capacity")]
+	[InlineData("stone.json", "fixture_stonegen", "Material", "Your warehouses are full! Upgrade them to store more stone.", "e_building_upgradematerialvault_01", "e_resource_upgradematerials_capacity")]
+	public void AStorageBuildingRaisesTheCapTheHudShowsAndAHarvestFillsIt(string town, string producer, string label, string full, string storage, string capacity)
 	{
-		GameHost host = TestGame.StartInTown("storage.json");
-		Assert.Contains(Hud + "CoinCapLabel: Max: 10,000", host.Show());
+		GameHost host = TestGame.StartInTown(town);
+		Assert.Contains(Hud + label + "CapLabel: Max: 10,000", host.Show());
 
-		// The mine's gold fills the vault's room past the first 5,000; then the vaults are full.
-		TouchFixture(host, "fixture_coinmine");
+		TouchFixture(host, producer);
 		host.RunSeconds(2f);
-		Assert.Contains(Hud + "CoinLabel: 10,000", host.Show());
-		TouchFixture(host, "fixture_coinmine");
+		Assert.Contains(Hud + label + "Label: 10,000", host.Show());
+		TouchFixture(host, producer);
 		host.RunSeconds(0.3f);
-		Assert.Contains("FlyupText(Clone)/Text: Your vaults are full! Upgrade them to store more gold.", host.Show());
+		Assert.Contains("FlyupText(Clone)/Text: " + full, host.Show());
 
-		// Placing another vault runs its OnPlace trigger (MapScene.PlaceFixture), which raises the cap by 5,000.
-		ServiceLocator.TriggerManager.HandleTrigger(ServiceLocator.EntityTemplates.getEntityTemplateByName("e_building_coinvault_01"), "OnPlace");
+		ServiceLocator.TriggerManager.HandleTrigger(ServiceLocator.EntityTemplates.getEntityTemplateByName(storage), "OnPlace");
 		host.RunSeconds(0.5f);
-		Assert.Equal(15000, GameState.Player.GetResourceValue("e_resource_coin_capacity"));
+		Assert.Equal(15000, GameState.Player.GetResourceValue(capacity));
+		host.Quit();
+	}
+
+	[Fact]
+	public void StoneMissingForTrainingIsBoughtInTheFullRefillUpsellAndTheTrainingGoesOn()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		const string Training = "UI Roots/UI Root (HUD)/TrainingPopup(Clone)/";
+		const string Upsell = "UI Roots/UI Root (HUD)/UpsellFullRefillPopup(Clone)/";
+		TouchFixture(host, "fixture_house_str");
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextTraining"), host.Show());
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Training + "TrainButtonGO"));
+		host.RunSeconds(1.5f);
+
+		// Level 3 costs 200 stone, none left: the missing 200 for 4 gems (50 stone a gem).
+		Assert.True(host.Tap(Training + "TrainButtonGO"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Upsell + "Resource1/Label: 200", host.Show());
+		Assert.Contains(Upsell + "BuyButton/CostLabel: 4", host.Show());
+		Assert.True(host.Tap(Upsell + "BuyButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Training + "CurrentLevelLabel: Level 3"), 3f), host.Show());
+		Assert.Contains(Hud + "PremiumLabel: 46", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void EnergySpentLongAgoIsBackAtLoginAndTheServerCountsItToo()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "tired.json");
+		GameHost host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		const string Details = "UI Roots/UI Root (HUD)/QuestDetailsNew(Clone)/";
+
+		// 1 energy and no battle energy, their tickers in 1970: a point each regen time brings both to their caps.
+		Assert.Equal(10, GameState.Player.GetResourceValue("e_resource_energy"));
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_pvp_energy"));
+
+		// The quest's 5 energy are spent: the server regained them as well.
+		foreach (string path in new[] { Hud + "QuestButton", Details + "Sidebar/Scroll/Grid/quest_item_e_quest_wolves", Details + "Tasks/Task1/Passive/SpendButton" })
+		{
+			Assert.True(host.Tap(path), host.Show());
+			host.RunSeconds(1.5f);
+		}
+		host.Quit();
+
+		// Full until the spend, the next point is a regen time away: the next login finds the 5 left.
+		host = TestGame.StartGame(url, Path.Combine(dir, "client"));
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_energy"));
 		host.Quit();
 	}
 
