@@ -40,6 +40,12 @@ public class QuestTests
 		Tap(host, Details + "CompleteButton", 2f);
 		Assert.Contains(Hud + "QuestRewardsPopup(Clone)/SuccessLabel: Success!", host.Show());
 		Tap(host, Hud + "QuestRewardsPopup(Clone)/DoneButton");
+		// The quest's outro (a narration trigger of its OnSuccess) follows its rewards.
+		const string Narration = Hud + "QuestNarrationPopup(Clone)/NarrativeRoot/";
+		Assert.Contains(Narration + "TitleText: Wolves at the Mill", host.Show());
+		Assert.Contains(Narration + "BodyText: The wolves flee into the hills", host.Show());
+		Tap(host, Narration + "NextButton");
+		Assert.DoesNotContain("(QuestNarrationPopup)", host.Show());
 		Assert.Contains(Hud + "HUD(Clone)/CoinLabel: 1,200", host.Show());
 		host.Quit();
 	}
