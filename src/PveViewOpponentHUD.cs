@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The entry screen of a mission fight (a combat template with ShowEntryScreen): the mission's
-/// title and food cost. When the fight starts the screen slides away and hands over to the combat
-/// HUD.
+/// title and food cost. Its Fight button starts the fight; the screen then slides away and hands
+/// over to the combat HUD.
 /// </summary>
 public class PveViewOpponentHUD : MonoBehaviour
 {
@@ -33,6 +33,15 @@ public class PveViewOpponentHUD : MonoBehaviour
 
 		ServiceLocator.SoundManager.DisableAmbience();
 		ServiceLocator.SoundManager.AddBackgroundMusic("CombatSelectTheme");
+	}
+
+	/// <summary>
+	/// The Fight button: the scene leaves the intro of a fight with an entry screen to this HUD.
+	/// </summary>
+	public void OnFightClick()
+	{
+		PvpMapScene scene = ServiceLocator.SceneManager.GetActiveScene() as PvpMapScene;
+		scene.Intro();
 	}
 
 	/// <summary>

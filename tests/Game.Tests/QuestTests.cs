@@ -75,6 +75,11 @@ public class QuestTests
 		Assert.Contains(Details + "Tasks/Task0/Passive/SpendButton/Label: Fight", host.Show());
 		Tap(host, Details + "Tasks/Task0/Passive/SpendButton", 2f);
 		Assert.Equal(7, GameState.Player.GetResourceValue("e_resource_energy"));
+		// The fight's entry screen (its combat template's ShowEntryScreen) waits for its Fight button.
+		const string Entry = Hud + "PVEViewOpponentHUD(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(Entry + "HeaderRoot/TitleLabel: Bandits on the Road"), 20f), host.Show());
+		Assert.Contains(Entry + "FooterRoot/FoodCostLabel: 3", host.Show());
+		Tap(host, Entry + "FooterRoot/FightButton");
 		Assert.True(host.RunUntil(() => host.Tap(Hud + "PVPVictoryPopupNew(Clone)/DoneButton"), 90f), host.Show());
 		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "HUD(Clone)/CoinLabel: 1,100"), 10f), host.Show());
 
