@@ -40,6 +40,12 @@ public class QuestTests
 		Tap(host, Details + "CompleteButton", 2f);
 		Assert.Contains(Hud + "QuestRewardsPopup(Clone)/SuccessLabel: Success!", host.Show());
 		Tap(host, Hud + "QuestRewardsPopup(Clone)/DoneButton");
+		// The quest's outro (a narration trigger of its OnSuccess) follows its rewards.
+		const string Narration = Hud + "QuestNarrationPopup(Clone)/NarrativeRoot/";
+		Assert.Contains(Narration + "TitleText: Wolves at the Mill", host.Show());
+		Assert.Contains(Narration + "BodyText: The wolves flee into the hills", host.Show());
+		Tap(host, Narration + "NextButton");
+		Assert.DoesNotContain("(QuestNarrationPopup)", host.Show());
 		Assert.Contains(Hud + "HUD(Clone)/CoinLabel: 1,200", host.Show());
 		host.Quit();
 	}
@@ -69,6 +75,11 @@ public class QuestTests
 		Assert.Contains(Details + "Tasks/Task0/Passive/SpendButton/Label: Fight", host.Show());
 		Tap(host, Details + "Tasks/Task0/Passive/SpendButton", 2f);
 		Assert.Equal(7, GameState.Player.GetResourceValue("e_resource_energy"));
+		// The fight's entry screen (its combat template's ShowEntryScreen) waits for its Fight button.
+		const string Entry = Hud + "PVEViewOpponentHUD(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(Entry + "HeaderRoot/TitleLabel: Bandits on the Road"), 20f), host.Show());
+		Assert.Contains(Entry + "FooterRoot/FoodCostLabel: 3", host.Show());
+		Tap(host, Entry + "FooterRoot/FightButton");
 		Assert.True(host.RunUntil(() => host.Tap(Hud + "PVPVictoryPopupNew(Clone)/DoneButton"), 90f), host.Show());
 		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "HUD(Clone)/CoinLabel: 1,100"), 10f), host.Show());
 
