@@ -13,7 +13,7 @@ public class ResourceTests
 	const string Hud = "UI Roots/UI Root (HUD)/HUD(Clone)/";
 
 	/// <summary>Touches the fixture at the point show gives for it.</summary>
-	static void TouchFixture(GameHost host, string entityId)
+	internal static void TouchFixture(GameHost host, string entityId)
 	{
 		Match at = Regex.Match(host.Show(), "fixture " + entityId + @" \([^)]*\) at (\d+) (\d+)");
 		Assert.True(at.Success, host.Show());
@@ -76,7 +76,7 @@ public class ResourceTests
 	/// The selected building's info popup (shown, closed), then its upgrade popup (shown), its upgrade started and
 	/// rushed: what show printed with each popup.
 	/// </summary>
-	static string[] InfoUpgradeAndRush(GameHost host, string info, string upgrade)
+	internal static string[] InfoUpgradeAndRush(GameHost host, string info, string upgrade)
 	{
 		const string Root = "UI Roots/UI Root (HUD)/";
 		string[] shown = new string[2];

@@ -1,0 +1,48 @@
+using Xunit;
+
+/// <summary>The heroes' buildings' info and upgrade popups, opened from their context buttons, and the next level's figures.</summary>
+public class BuildingInfoTests
+{
+	/// <summary>
+	/// Each row: the building's fixture, its info and upgrade popups, the capacity each shows and its next level. The
+	/// building is upgraded and rushed, then its info shows the next level's figure.
+	/// </summary>
+	static void InfoUpgradeAndNextLevel(string town, params string[][] rows)
+	{
+		GameHost host = TestGame.StartInTown(town);
+		foreach (string[] row in rows)
+		{
+			ResourceTests.TouchFixture(host, row[0]);
+			host.RunSeconds(1f);
+			string[] shown = ResourceTests.InfoUpgradeAndRush(host, row[1], row[2]);
+			Assert.Contains(row[1] + "(Clone)/Capacity: " + row[3] + "\n", shown[0]);
+			Assert.Contains(row[2] + "(Clone)/Capacity: " + row[4] + "\n", shown[1]);
+			Assert.Contains(row[2] + "(Clone)/ReqLabel1: 200", shown[1]);
+			Assert.Contains("fixture " + row[0] + " (" + row[5] + ")", host.Show());
+			ResourceTests.TouchFixture(host, row[0]);
+			host.RunSeconds(1f);
+			Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+			host.RunSeconds(1f);
+			Assert.Contains(row[1] + "(Clone)/Capacity: " + row[6] + "\n", host.Show());
+			Assert.True(host.Tap("UI Roots/UI Root (HUD)/" + row[1] + "(Clone)/CloseButton"));
+			host.RunSeconds(1f);
+		}
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheInnPortalAndWarCollegeShowTheirLevelsFiguresAndTheNextLevelTakesEffect()
+	{
+		InfoUpgradeAndNextLevel("heroes.json",
+			new[] { "fixture_inn", "InnInfoPopup", "RecruitUpgradePopup", "Recruits at a time: 1", "Hero tiers unlocked: 3", "e_building_inn_02", "Recruits at a time: 2" },
+			new[] { "fixture_recruitment", "RecruitInfoPopup", "RecruitUpgradePopup", "Hero tiers unlocked: 2", "Hero tiers unlocked: 3", "e_building_recruitment_02", "Hero tiers unlocked: 3" },
+			new[] { "fixture_warcollege", "WarCollegeInfoPopup", "WarCollegeUpgradePopup", "Troops: 3", "Troops: 3 +1", "e_building_warcollege_02", "Troops: 4" });
+	}
+
+	[Fact]
+	public void TheHospitalShowsItsBedsAndItsNextLevelHasMore()
+	{
+		InfoUpgradeAndNextLevel("heroes_hospital.json",
+			new[] { "fixture_hospital", "HospitalInfoPopup", "HospitalUpgradePopup", "Beds: 2", "Beds: 2 + 1", "e_building_hospital_02", "Beds: 3" });
+	}
+}
