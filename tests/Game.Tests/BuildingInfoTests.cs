@@ -45,4 +45,25 @@ public class BuildingInfoTests
 		InfoUpgradeAndNextLevel("heroes_hospital.json",
 			new[] { "fixture_hospital", "HospitalInfoPopup", "HospitalUpgradePopup", "Beds: 2", "Beds: 2 + 1", "e_building_hospital_02", "Beds: 3" });
 	}
+
+	[Fact]
+	public void TheWarehouseAndFoodVaultShowTheirCapacityAndTheirNextLevelRaisesTheCap()
+	{
+		InfoUpgradeAndNextLevel("vaults.json",
+			new[] { "fixture_warehouse", "WarehouseInfoPopup", "WarehouseUpgradePopup", "Stone capacity: 5,000", "Stone capacity: 5,000 + 5,000", "e_building_upgradematerialvault_02", "Stone capacity: 10,000" });
+		GameHost host = TestGame.StartInTown("vaults.json");
+		ResourceTests.TouchFixture(host, "fixture_foodvault");
+		host.RunSeconds(1f);
+		string[] taps = { "ContextMenuRoot(Clone)/ContextUpgrade", "FoodVaultUpgradePopup(Clone)/UpgradeButton", "ContextMenuRoot(Clone)/ContextUpgrade", "RushPopup(Clone)/Button1" };
+		foreach (string tap in taps)
+		{
+			Assert.Contains(tap == taps[1] ? "FoodVaultUpgradePopup(Clone)/Capacity: Food capacity: 5,000 + 5,000\n" : "", host.Show());
+			Assert.True(host.Tap("UI Roots/UI Root (HUD)/" + tap), host.Show());
+			host.RunSeconds(1f);
+		}
+		// The last level has nothing to touch for (no info, no upgrade): it is on the board but not in show's list.
+		Assert.True(host.RunUntil(() => GameState.Map.Fixtures["fixture_foodvault"].EntityTemplateId == "e_building_foodcapacity_02", 5f), host.Show());
+		Assert.Contains("FoodCapLabel: Max: 15,000", host.Show());
+		host.Quit();
+	}
 }
