@@ -54,10 +54,12 @@ public class BuildingInfoTests
 		GameHost host = TestGame.StartInTown("vaults.json");
 		ResourceTests.TouchFixture(host, "fixture_foodvault");
 		host.RunSeconds(1f);
-		string[] taps = { "ContextMenuRoot(Clone)/ContextUpgrade", "FoodVaultUpgradePopup(Clone)/UpgradeButton", "ContextMenuRoot(Clone)/ContextUpgrade", "RushPopup(Clone)/Button1" };
-		foreach (string tap in taps)
+		foreach (string tap in new[] { "ContextMenuRoot(Clone)/ContextUpgrade", "FoodVaultUpgradePopup(Clone)/UpgradeButton", "ContextMenuRoot(Clone)/ContextUpgrade", "RushPopup(Clone)/Button1" })
 		{
-			Assert.Contains(tap == taps[1] ? "FoodVaultUpgradePopup(Clone)/Capacity: Food capacity: 5,000 + 5,000\n" : "", host.Show());
+			if (tap.StartsWith("FoodVault"))
+			{
+				Assert.Contains("FoodVaultUpgradePopup(Clone)/Capacity: Food capacity: 5,000 + 5,000\n", host.Show());
+			}
 			Assert.True(host.Tap("UI Roots/UI Root (HUD)/" + tap), host.Show());
 			host.RunSeconds(1f);
 		}
