@@ -97,6 +97,16 @@ public class PvpTests
 		Assert.Equal(38, pvp.TrophiesOnWin);
 		Assert.Equal(-5, pvp.TrophiesOnLose);
 		Assert.Equal(990, GameState.Player.GetResourceValue("e_resource_coin"));
+		// The fight to its end: Ada's two heroes beat Brom's defenders; the loot and trophies won are listed, then hers.
+		string popup = Hud + "PVPVictoryPopupNew(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(popup + "Rewards/Scroll/Grid/Reward-e_resource_coin/Amount"), 300f), host.Show());
+		string won = host.Show();
+		Assert.Contains("(PvpVictoryPopupWithLoot)", won);
+		Assert.Contains("Reward-e_resource_pvp_trophy/Amount: <38", won);
+		Assert.Contains("Reward-e_resource_coin/Amount: <900", won);
+		Tap(host, popup + "DoneButton", 0f);
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "HUD(Clone)/CoinLabel: 1,890"), 10f), host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/PvpLeaderboardLabel: 158", host.Show());
 		host.Quit();
 	}
 
