@@ -111,6 +111,24 @@ public class PvpTests
 	}
 
 	[Fact]
+	public void ARetreatLosesTheFightAndItsTrophiesAndTheDefeatsDoneLeadsBackToTown()
+	{
+		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		FindOpponent(host);
+		// Retreat once the fight is on.
+		Assert.True(host.RunUntil(() => host.Show().Contains("PvpCombatHUD(Clone)/Header/Timer: 1m 2"), 30f), host.Show());
+		Tap(host, Hud + "PvpCombatHUD(Clone)/EndBattleButton", 0f);
+		string popup = Hud + "PVPDefeatPopupNew(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(popup + "Trophies/Amount: -5"), 10f), host.Show());
+		Tap(host, popup + "DoneButton", 0f);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene", 10f), host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/PvpLeaderboardLabel: 115", host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/CoinLabel: 990", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
 	public void WithNoOtherDefendedTownTheSearchEndsInTheGamesMessageAndCostsNothing()
 	{
 		GameHost host = TestGame.StartInTown("pvp-ada.json");
