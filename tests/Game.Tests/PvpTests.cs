@@ -129,6 +129,20 @@ public class PvpTests
 	}
 
 	[Fact]
+	public void AnAttackWithoutTheFoodForTheFightIsRefusedInTheGamesMessage()
+	{
+		GameHost host = TestGame.StartInTown("pvp-ada.json");
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		GameState.Player.GrantResource("e_resource_food", -495);
+		FindOpponent(host);
+		host.RunSeconds(1f);
+		Assert.Contains("FlyupText(Clone)/Text: Not enough Food!", host.Show());
+		Assert.Equal("MapScene", host.ActiveSceneName());
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_food"));
+		host.Quit();
+	}
+
+	[Fact]
 	public void WithNoOtherDefendedTownTheSearchEndsInTheGamesMessageAndCostsNothing()
 	{
 		GameHost host = TestGame.StartInTown("pvp-ada.json");
