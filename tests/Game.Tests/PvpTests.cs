@@ -45,6 +45,7 @@ public class PvpTests
 		// Both taken out, then the rogue picked first (the leader), the magician second (the troop).
 		Tap(host, popup + "Leaders/Grid/ada_magician_leader", 0f);
 		Tap(host, popup + "Troops/Grid/ada_rogue_troop", 0.2f);
+		Assert.Contains("WarningLabel: Your defense has empty slots!", host.Show());
 		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_rogue_female", 0f);
 		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_magician_male", 0f);
 		Tap(host, popup + "SelectOpponentButton", 1f);
