@@ -45,6 +45,7 @@ public class PvpTests
 		// Both taken out, then the rogue picked first (the leader), the magician second (the troop).
 		Tap(host, popup + "Leaders/Grid/ada_magician_leader", 0f);
 		Tap(host, popup + "Troops/Grid/ada_rogue_troop", 0.2f);
+		Assert.Contains("WarningLabel: Your defense has empty slots!", host.Show());
 		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_rogue_female", 0f);
 		Tap(host, popup + "HeroScroll/Grid/QuestHero_e_hero_magician_male", 0f);
 		Tap(host, popup + "SelectOpponentButton", 1f);
@@ -97,6 +98,48 @@ public class PvpTests
 		Assert.Equal(38, pvp.TrophiesOnWin);
 		Assert.Equal(-5, pvp.TrophiesOnLose);
 		Assert.Equal(990, GameState.Player.GetResourceValue("e_resource_coin"));
+		// The fight to its end: Ada's two heroes beat Brom's defenders; the loot and trophies won are listed, then hers.
+		string popup = Hud + "PVPVictoryPopupNew(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(popup + "Rewards/Scroll/Grid/Reward-e_resource_coin/Amount"), 300f), host.Show());
+		string won = host.Show();
+		Assert.Contains("(PvpVictoryPopupWithLoot)", won);
+		Assert.Contains("Reward-e_resource_pvp_trophy/Amount: <38", won);
+		Assert.Contains("Reward-e_resource_coin/Amount: <900", won);
+		Tap(host, popup + "DoneButton", 0f);
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "HUD(Clone)/CoinLabel: 1,890"), 10f), host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/PvpLeaderboardLabel: 158", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void ARetreatLosesTheFightAndItsTrophiesAndTheDefeatsDoneLeadsBackToTown()
+	{
+		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		FindOpponent(host);
+		// Retreat once the fight is on.
+		Assert.True(host.RunUntil(() => host.Show().Contains("PvpCombatHUD(Clone)/Header/Timer: 1m 2"), 30f), host.Show());
+		Tap(host, Hud + "PvpCombatHUD(Clone)/EndBattleButton", 0f);
+		string popup = Hud + "PVPDefeatPopupNew(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains(popup + "Trophies/Amount: -5"), 10f), host.Show());
+		Tap(host, popup + "DoneButton", 0f);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene", 10f), host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/PvpLeaderboardLabel: 115", host.Show());
+		Assert.Contains(Hud + "HUD(Clone)/CoinLabel: 990", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AnAttackWithoutTheFoodForTheFightIsRefusedInTheGamesMessage()
+	{
+		GameHost host = TestGame.StartInTown("pvp-ada.json");
+		Tap(host, Hud + "HUD(Clone)/PvpButton", 1f);
+		GameState.Player.GrantResource("e_resource_food", -495);
+		FindOpponent(host);
+		host.RunSeconds(1f);
+		Assert.Contains("FlyupText(Clone)/Text: Not enough Food!", host.Show());
+		Assert.Equal("MapScene", host.ActiveSceneName());
+		Assert.Equal(5, GameState.Player.GetResourceValue("e_resource_food"));
 		host.Quit();
 	}
 
