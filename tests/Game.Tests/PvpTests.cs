@@ -161,6 +161,10 @@ public class PvpTests
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
 		string server = Path.Combine(dir, "server");
 		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
+		// Once the server has saved Brom's last calls, Ada's start from what it saved.
+		string state = Path.Combine(server, "state.json");
+		for (long saved = -1; File.GetLastWriteTimeUtc(state).Ticks != saved; System.Threading.Thread.Sleep(1000))
+			saved = File.GetLastWriteTimeUtc(state).Ticks;
 		// Ada beats Brom: her client's calls from the search to the fight's end, as the server gets them.
 		Services ada = new Services(new Store(server, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")), new Settings { DataDir = server });
 		JsonObject account = ada.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "ada-device" }, { "platformId", "android" } }, null);
