@@ -16,15 +16,15 @@ public class TutorialTests
 	const string Hud = Ui + "HUD(Clone)/";
 
 	/// <summary>
-	/// The game started by the host's code as the client kept in clientDir, run until the town shows (past the flow,
-	/// until the platform's push prompt is answered: the game asks only then).
+	/// The game started by the host's code as the client kept in clientDir, run until the town shows (the push prompt
+	/// waits for the tutorials).
 	/// </summary>
-	static GameHost StartTown(string url, string clientDir, bool pastTheFlow)
+	static GameHost StartTown(string url, string clientDir)
 	{
 		EngineHost.Reset();
 		GameHost host = new GameHost(null, clientDir);
 		host.Start(url);
-		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && (!pastTheFlow || host.ClickAlert("Cancel")), 30f), host.Show());
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI"), 30f), host.Show());
 		return host;
 	}
 
@@ -34,7 +34,7 @@ public class TutorialTests
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
 		url = TestGame.RunServer("YOUR_SECRET_KEY", "--data", Path.Combine(dir, "server"));
 		clientDir = Path.Combine(dir, "client");
-		GameHost host = StartTown(url, clientDir, false);
+		GameHost host = StartTown(url, clientDir);
 		// The board's camera turns to the portal pointed at.
 		Assert.True(host.RunUntil(() => host.Show().Contains("HintTooltip/Text: Touch the Portal to call your first hero.") && host.Show().Contains("fixture fixture_recruitment"), 5f), host.Show());
 		host.RunSeconds(2f);
@@ -94,8 +94,7 @@ public class TutorialTests
 		host.Quit();
 
 		// The same player again: the server kept the flow's counters and the hero, so the town shows at once.
-		// (The push prompt waits for the PvP tutorial too.)
-		host = StartTown(url, clientDir, false);
+		host = StartTown(url, clientDir);
 		host.RunSeconds(2f);
 		string again = host.Show();
 		host.Quit();
