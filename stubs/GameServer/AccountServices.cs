@@ -1,5 +1,5 @@
 // Stands in for the game's server: the account's own calls (screen name, the developer panel's reset, save account and
-// assume identity, the rate-the-app reward) and the live game settings the operator keeps in the data folder's livesettings.json
+// assume identity, the rate-the-app reward), another player's town to visit and the live game settings the operator keeps in the data folder's livesettings.json
 // (TransactionManager.loadLatestLiveGameSettings reads them from each batch answer; without that file the answers carry none).
 using System.Text.Json.Nodes;
 
@@ -99,6 +99,24 @@ namespace GameServer
 				return new JsonObject();
 			}
 			return new JsonObject { ["playerId"] = Protocol.Text(account, "PlatformUserId"), ["authHash"] = Protocol.Text(account, "AuthHash") };
+		}
+
+		/// <summary>
+		/// ViewUserTransaction (a guild mate's or chat sender's Visit): the player's state and town as the server keeps
+		/// them, read only; neither (the client goes back) for an account it does not know.
+		/// </summary>
+		[Answers("UserService/ViewUser")]
+		private JsonObject ViewUser(Call call)
+		{
+			string userId = Protocol.Text(call.Args, "userToView");
+			JsonObject state = m_Store.PlayerState(userId);
+			if (state == null)
+			{
+				return new JsonObject();
+			}
+			JsonObject map = (JsonObject)state["map"].DeepClone();
+			map["Sync"] = call.Now / 1000;
+			return new JsonObject { ["player"] = state["player"].DeepClone(), ["map"] = map };
 		}
 	}
 }

@@ -333,11 +333,24 @@ public class GuildTests
 		Assert.Contains(Requests + "NoRequestsLabel: No requests to join.", leader.Show());
 		Assert.True(leader.RunUntil(() => ServerState().Contains("\"PendingInvites\": []"), 10f));
 
-		// Brom on the roster: promoted to officer, demoted again, then put out.
+		// Brom on the roster: his town visited, then he is promoted to officer, demoted again, and put out.
 		const string Details = Hud + "GuildPlayerDetailsInterior(Clone)/";
 		Assert.True(leader.Tap(Popup + "Tab1ButtonContainer"));
 		Assert.True(leader.RunUntil(() => Count(leader, "GuildPlayerListItem(Clone)/NameLabel: ") == 2, 5f), leader.Show());
 		Assert.Contains(Manage + "MembersLabel: Members: 2/20", leader.Show());
+		Assert.True(leader.Tap(RowOf(leader, Manage + "ScrollRoot/Grid/", "GuildPlayerListItem(Clone)", "Brom")));
+		leader.RunSeconds(0.5f);
+		Assert.True(leader.Tap(Details + "ViewBaseGO"));
+		Assert.True(leader.RunUntil(() => leader.ActiveSceneName() == "ViewPlayerScene" && leader.Show().Contains("ViewPlayerHUD(Clone)/UserName: Brom"), 15f), leader.Show());
+		Assert.Contains("ViewPlayerHUD(Clone)/OpponentGuildLabel: Iron Wolves", leader.Show());
+		Assert.Contains("fixture fixture_guildhall (e_building_guildhall_01)", leader.Show());
+		Assert.True(leader.Tap(Hud + "ViewPlayerHUD(Clone)/HomeButton"));
+		Assert.True(leader.RunUntil(() => leader.ActiveSceneName() == "MapScene" && !leader.Show().Contains("LoadingUI"), 15f), leader.Show());
+		// Back home, the town's start shows the offer of the day first.
+		Assert.True(leader.RunUntil(() => leader.Tap(Hud + "LTOPopup(Clone)/CloseButton"), 5f), leader.Show());
+		Assert.True(leader.RunUntil(() => !leader.Show().Contains("popup: "), 5f), leader.Show());
+		OpenAlliance(leader);
+		Assert.True(leader.RunUntil(() => Count(leader, "GuildPlayerListItem(Clone)/NameLabel: ") == 2, 5f), leader.Show());
 		Assert.True(leader.Tap(RowOf(leader, Manage + "ScrollRoot/Grid/", "GuildPlayerListItem(Clone)", "Brom")));
 		leader.RunSeconds(0.5f);
 		Assert.True(leader.Tap(Details + "PromoteButtonGO"));
