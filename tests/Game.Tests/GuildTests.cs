@@ -215,12 +215,19 @@ public class GuildTests
 		Assert.True(first.RunUntil(() => ServerState().Contains("Hello from Aria"), 30f));
 		first.Quit();
 
-		GameHost second = Play("b");
-		NameTown(second, "Brom");
+		GameHost second = Named("b", "Brom");
 		Assert.True(second.RunUntil(() => second.Show().Contains("ChatLogItem(Clone)/BodyLabel: Hello from Aria"), 20f), second.Show());
 		string shown = second.Show();
 		Assert.Contains("ChatLogItem(Clone)/SenderNameLabel: Aria", shown);
 		Assert.Contains(Hud + "ChatView(Clone)/BadgeGO/BadgeLabel: 1", shown);
+
+		// Aria's row opens her details, from which she is reported.
+		Assert.True(second.Tap(Chat + "LogScrollView/Grid/ChatLogItem(Clone)"));
+		second.RunSeconds(0.5f);
+		Assert.True(second.Tap(Hud + "GuildPlayerDetailsInterior(Clone)/ReportButtonGO"), second.Show());
+		Confirm(second, "report");
+		Assert.True(second.RunUntil(() => second.Show().Contains("FlyupText(Clone)/Text: The player was reported."), 5f), second.Show());
+		Assert.True(second.RunUntil(() => Regex.IsMatch(ServerState(), "\"Reports\": \\{\\s*\""), 30f));
 		second.Quit();
 
 		// The next start brings the channel's messages back with the chat.
