@@ -242,8 +242,14 @@ public class PvpTests
 		Assert.True(host.Tap("UI Roots/UI Root (HUD)/HUD(Clone)/PvpLeaderboardButton"));
 		Assert.True(host.RunUntil(() => host.Show().Contains("TrophyLabel"), 5f), host.Show());
 		string board = host.Show();
+		// Brom's row opens his details.
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/PVPLeaderboardPopup(Clone)/ScrollRoot/ScrollPanel/LeaderboardItem(Clone)#1"));
+		host.RunSeconds(0.5f);
+		string details = host.Show();
 		host.Quit();
 
+		Assert.Contains("PlayerDetailsInterior(Clone)/PlayerName: Brom", details);
+		Assert.Contains("PlayerDetailsInterior(Clone)/TrophyLabel: 300", details);
 		Assert.Contains("(PvpLeaderboardPopup)", board);
 		// The rows in rank order, each with its player's name, rank and trophies.
 		Assert.True(Regex.IsMatch(board, "PlayerName: Brom\n.*PlayerRank: 1\n.*TrophyLabel: 300\n.*PlayerName: Ada\n.*PlayerRank: 2\n.*TrophyLabel: 120\n", RegexOptions.Singleline), board);
