@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -259,6 +262,61 @@ public class HeroTests
 		string healed = host.Show();
 		Assert.Contains("HUD(Clone)/PremiumLabel: 49", healed);
 		Assert.DoesNotContain("InjuredSidebarItem", healed);
+		host.Quit();
+	}
+
+	/// <summary>The heroes of the hospital's list, in the order its grid lays them out (show lists them as made).</summary>
+	static string HospitalList(GameHost host)
+	{
+		UIGrid grid = GameHost.FindPath(Hud + "HospitalPopup(Clone)/Sidebar/Scroll/Grid").GetComponent<UIGrid>();
+		return string.Join(" ", grid.GetChildList().Select(item => item.GetComponent<HospitalSidebarItem>().HeroEntityId));
+	}
+
+	[Fact]
+	public void AWoundedHeroTappedGoesFirstInTheListForGoodAndTakingAnothersBedDischargesThatOne()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = TestGame.RunServer(Path.Combine(dir, "server"), "heroes_wounded.json");
+		GameHost host = TestGame.StartGame(server, Path.Combine(dir, "client"));
+		string hospital = Hud + "HospitalPopup(Clone)/";
+		ContextButton(host, "fixture_hospital", "ContextHospital", 2f);
+		Assert.Equal("hero_magician hero_fighter", HospitalList(host));
+		// The fighter's item (made first) tapped: it takes the top priority.
+		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 1f);
+		Assert.Equal("hero_fighter hero_magician", HospitalList(host));
+		host.Quit();
+
+		host = TestGame.StartGame(server, Path.Combine(dir, "client"));
+		ContextButton(host, "fixture_hospital", "ContextHospital", 2f);
+		Assert.Equal("hero_fighter hero_magician", HospitalList(host));
+		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 0f);
+		Tap(host, hospital + "Slot1", 1f);
+		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 0f);
+		Tap(host, hospital + "Slot1", 1f);
+		Shows(host, "HospitalPopup(Clone)/Slot1/HealingHeroItemLeft(Clone)/NameLabel: Milo Vane",
+			"HospitalPopup(Clone)/Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)/CharacterName: Aldo Brand", "HospitalPopup(Clone)/HealingLabel: 1");
+		Assert.Matches(@"InjuredSidebarItem\(Clone\)/TimeLabel: 5\ds", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void AHeroRushedFromItsBedAndTheRestRushedAllAtOnceHealForGems()
+	{
+		GameHost host = TestGame.StartInTown("heroes_wounded.json");
+		string hospital = Hud + "HospitalPopup(Clone)/";
+		ContextButton(host, "fixture_hospital", "ContextHospital", 2f);
+		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 0f);
+		Tap(host, hospital + "Slot1", 0.5f);
+		Tap(host, hospital + "Slot1/HealingHeroItemLeft(Clone)/RushButton");
+		Shows(host, "RushPopup(Clone)/TitleLabel: Heal Now", "RushPopup(Clone)/Button1/CostLabel: 1");
+		Tap(host, Hud + "RushPopup(Clone)/Button1");
+		Shows(host, "HUD(Clone)/PremiumLabel: 49", "HospitalPopup(Clone)/HealingLabel: 0", "HospitalPopup(Clone)/InjuredLabel: 1");
+
+		Tap(host, hospital + "RushAllContainer");
+		Shows(host, "RushPopup(Clone)/TitleLabel: Heal All", "RushPopup(Clone)/Button1/CostLabel: 1");
+		Tap(host, Hud + "RushPopup(Clone)/Button1", 1f);
+		Shows(host, "HUD(Clone)/PremiumLabel: 48", "HospitalPopup(Clone)/AllHealthyLabel: All your heroes are healthy.");
+		Assert.DoesNotContain("RushAllContainer", host.Show());
 		host.Quit();
 	}
 
