@@ -339,6 +339,19 @@ public class HeroTests
 	}
 
 	[Fact]
+	public void AHerosDetailsOpenItsTrainingAndShowTheLevelItGained()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		OpenFighterDetails(host);
+		Tap(host, Hud + "HeroDetailsPopup(Clone)/CenterContainer/TrainButton", 1f);
+		Shows(host, "TrainingPopup(Clone)/HeroNameLabel: Aldo Brand", "TrainingPopup(Clone)/CurrentLevelLabel: Level 1");
+		Tap(host, Hud + "TrainingPopup(Clone)/TrainButtonGO", 1.5f);
+		Tap(host, Hud + "TrainingPopup(Clone)/CloseButton", 1f);
+		Shows(host, "HeroDetailsPopup(Clone)/CenterContainer/LevelLabel: Level 2");
+		host.Quit();
+	}
+
+	[Fact]
 	public void TheWarCollegeTrainsAWolfForMaterialsAndStoresItWhenItsTimeIsUp()
 	{
 		GameHost host = TestGame.StartInTown("heroes.json");
