@@ -236,6 +236,7 @@ namespace GameServer
 				(preferred.Any(l => l?.GetValue<string>() == id.GetValue<string>()) ? leaders : troops).Add(id.DeepClone());
 			}
 			JsonObject defenderPlayer = (JsonObject)defender["player"];
+			LockDefender(call, defenderPlayer);
 			JsonObject defenseHeroes = new JsonObject();
 			foreach (JsonNode id in ((JsonArray)defenderPlayer["DefenseLeaders"] ?? new JsonArray()).Concat((JsonArray)defenderPlayer["DefenseTroops"] ?? new JsonArray()))
 			{
@@ -286,6 +287,7 @@ namespace GameServer
 
 			bool won = call.Args["victory"]?.GetValue<bool>() == true;
 			JsonObject defenderPlayer = (JsonObject)defender["player"];
+			UnlockDefender(defenderPlayer);
 			JsonObject attackerWallet = Node(call.Player, "Wallet"), defenderWallet = Node(defenderPlayer, "Wallet");
 			double attackerTrophies = PvpFigure(attackerWallet, "e_resource_pvp_trophy"), defenderTrophies = PvpFigure(defenderWallet, "e_resource_pvp_trophy");
 			double trophies = won ? Math.Min(PvpFigure(match, "winTrophy"), defenderTrophies) : Math.Min(PvpFigure(match, "loseTrophy"), attackerTrophies);

@@ -245,6 +245,10 @@ namespace GameServer
 		{
 			JsonObject player = state["player"] as JsonObject;
 			JsonObject map = state["map"] as JsonObject;
+			if (PvpOutOfDate(player, service + "/" + method) is JsonObject outOfDate)
+			{
+				return outOfDate;
+			}
 			switch (service + "/" + method)
 			{
 				case "UserService/InitUser":
@@ -310,6 +314,7 @@ namespace GameServer
 			{
 				ChatAtLogin(answer, account, guild);
 			}
+			PvpLockAtLogin(answer, player, now);
 			return answer;
 		}
 
