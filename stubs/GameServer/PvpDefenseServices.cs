@@ -9,9 +9,12 @@ namespace GameServer
 		// The client's GameConstants.USER_OUT_OF_DATE: its state is behind the server's ("Data Sync", then a restart).
 		private const int ERROR_USER_OUT_OF_DATE = 6;
 
+		// How long past the fight's time a town stays locked without the fight's result (its attacker left it).
+		private const int PVP_LOCK_GRACE_SECONDS = 60;
+
 		/// <summary>
-		/// StartCombat: the defender's town is locked for the fight (the master tuning's PVPBattleTime), by the attacker
-		/// (his "AttackerId", as Player reads it), and what his client holds is out of date.
+		/// StartCombat: the defender's town is locked by the attacker (his "AttackerId", as Player reads it) until the
+		/// fight's result, which is due by its time (the master tuning's PVPBattleTime); what his client holds is out of date.
 		/// </summary>
 		private void LockDefender(Call call, JsonObject defender)
 		{
@@ -31,12 +34,12 @@ namespace GameServer
 
 		private static bool PvpLocked(JsonObject player, long now)
 		{
-			return player["AttackerId"] != null && PvpFigure(player, "PvpLockEnd") > now;
+			return player["AttackerId"] != null && PvpFigure(player, "PvpLockEnd") + PVP_LOCK_GRACE_SECONDS * 1000 > now;
 		}
 
 		/// <summary>
-		/// InitUserTransaction: a town under attack is "pvpLocked" until "pvpLockTime" (seconds), by "pvpLockedBy" (the
-		/// attacker's name): the town shows UnderAttackPopup. The client's state is the server's again.
+		/// InitUserTransaction: a town under attack is "pvpLocked", the fight due to end at "pvpLockTime" (seconds), by
+		/// "pvpLockedBy" (the attacker's name): the town shows UnderAttackPopup. The client's state is the server's again.
 		/// </summary>
 		private void PvpLockAtLogin(JsonObject answer, JsonObject player, long now)
 		{
