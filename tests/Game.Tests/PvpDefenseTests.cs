@@ -38,12 +38,18 @@ public class PvpDefenseTests
 		// A new process: no panic counted yet.
 		GameConstants.PANIC_COUNTER = 0;
 		GameHost host = TestGame.StartGame(url, Path.Combine(dir, "brom"));
+		// His town's first calls answered.
+		host.RunSeconds(3f);
 
 		// Ada's fight on Brom's town begins.
 		string brom = (string)Call(url, ada, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true })["opponentId"];
 		Assert.Null(Call(url, ada, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
-		// Brom's next call finds his town changed: the game reloads it, locked, for the fight's 90 seconds.
-		Assert.True(host.Tap(Hud + "HUD(Clone)/PvpLeaderboardButton"), host.Show());
+		// Brom's next call (his guild hall's upgrade) finds his town changed: the game reloads it, locked, for the fight's 90 seconds.
+		host.Touch(new UnityEngine.Vector2(633, 171));
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"), host.Show());
+		host.RunSeconds(0.5f);
+		Assert.True(host.Tap(Hud + "GuildHallUpgradePopup(Clone)/UpgradeButton"), host.Show());
 		Assert.True(host.RunUntil(() => host.Show().Contains("PanicPopup/TitleLabel: Data Sync"), 5f), host.Show());
 		Assert.True(host.Tap("RootScreen/PanicPopup/Button1"), host.Show());
 		string popup = Hud + "UnderAttackPopup(Clone)/";
