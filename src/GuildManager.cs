@@ -174,7 +174,7 @@ public class GuildManager
 	}
 
 	/// <summary>
-	/// Hires a guild mate's hero for the player's defense, paying its rental cost in coins; false
+	/// Hires a guild mate's hero for the player's army, paying its rental cost in coins; false
 	/// when the player has no guild or cannot pay.
 	/// </summary>
 	public bool HireRentalHero(GuildHeroDigest digest)
@@ -193,6 +193,30 @@ public class GuildManager
 		GameState.Player.GrantResource("e_resource_coin", -cost);
 		digest.Usages++;
 		digest.LastUsageTime = (int)(ServiceLocator.time.projectedServerTimeInMilliseconds / 1000);
+
+		// The hired hero joins the player's transient heroes for MaxHireTime seconds and one fight
+		// (Player.UseTransientHero), as the server keeps it.
+		Dictionary<string, object> traits = new Dictionary<string, object>();
+		foreach (KeyValuePair<string, int> trait in digest.Traits ?? new Dictionary<string, int>())
+		{
+			traits[trait.Key] = trait.Value;
+		}
+		Dictionary<string, object> stats = new Dictionary<string, object>();
+		stats["CustomName"] = digest.HeroName;
+		stats["HairType"] = digest.HairType;
+		stats["XP"] = digest.XP;
+		stats["EquipmentLevel"] = digest.EquipmentLevel;
+		stats["EvolveLevel"] = digest.EvolveLevel;
+		stats["Traits"] = traits;
+		Dictionary<string, object> transient = new Dictionary<string, object>();
+		transient["EndTime"] = digest.LastUsageTime + MasterTuningComponent.Instance.MaxHireTime;
+		transient["Uses"] = 1;
+		EntityPersistentData hero = new EntityPersistentData();
+		hero.EntityId = digest.EntityId;
+		hero.EntityTemplateId = digest.EntityTemplateId;
+		hero.Load(new Dictionary<string, object> { { "Statistics", stats }, { "Transient", transient } });
+		hero.Initialize(ServiceLocator.EntityTemplates.getEntityTemplateByName(digest.EntityTemplateId, false));
+		GameState.Player.TransientHeroes[digest.EntityId] = hero;
 
 		GuildHeroHireTransaction transaction = new GuildHeroHireTransaction(GameState.Player.Guild.GuildId, digest.EntityId);
 		transaction.queue();

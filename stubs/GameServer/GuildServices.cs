@@ -521,9 +521,93 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// GuildHeroHireTransaction (AttackPopup.SetGuildLeader): the player hires a guild mate's lent hero, paying its
+		/// rental cost as the client did (GuildHeroDigest.RentalCost: its level over RentalHeroLevelMax, times RentalCoinBase
+		/// and RentCostMod, rounded up). The hire counts on the lent hero's digest (Usages, LastUsageTime) and its fee waits
+		/// there ("Fees") for the owner's collect; the hero joins the player's TransientHeroes for MaxHireTime seconds and one
+		/// fight. A hero hired past GlobalGuildRentals, within GuildRentalCooldown of its last hire, the player's own or
+		/// not lent, or too few coins, is refused.
+		/// </summary>
+		[Answers("GuildService/HireGuildHero")]
+		private JsonObject HireGuildHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "heroId");
+			string playerId = Protocol.Text(call.Account, "PlatformUserId");
+			JsonObject guild = PlayerGuild(call);
+			JsonObject owner = guild == null ? null : Roster(guild).OfType<JsonObject>().FirstOrDefault(m => LentHeroes(m)[heroId] is JsonObject);
+			JsonObject digest = owner == null ? null : (JsonObject)LentHeroes(owner)[heroId];
+			JsonObject tuning = Templates.Component("e_master_tuning", "MasterTuning") ?? new JsonObject();
+			double seconds = call.Now / 1000;
+			if (digest == null || Protocol.Text(owner, "PlayerId") == playerId || Number(digest, "Usages") > Number(tuning, "GlobalGuildRentals")
+				|| Number(digest, "LastUsageTime") > seconds - Number(tuning, "GuildRentalCooldown"))
+			{
+				return Error(ERROR_OPERATION_FAILED, "Hero " + heroId + " cannot be hired", false);
+			}
+			int level = 0;
+			while (HeroLevelXP(level + 1) >= 0 && Number(digest, "XP") >= HeroLevelXP(level + 1))
+			{
+				level++;
+			}
+			double cost = Math.Ceiling(level / Number(tuning, "RentalHeroLevelMax") * Number(tuning, "RentalCoinBase") * Number(tuning, "RentCostMod"));
+			if (Number(call.Player["Wallet"] as JsonObject, "e_resource_coin") < cost)
+			{
+				return Error(ERROR_OPERATION_FAILED, "Too few coins to hire " + heroId, false);
+			}
+			Spend(call, new Dictionary<string, double> { ["e_resource_coin"] = cost });
+			digest["Usages"] = Number(digest, "Usages") + 1;
+			digest["LastUsageTime"] = seconds;
+			digest["Fees"] = Number(digest, "Fees") + cost;
+			JsonObject lenderMembership = (m_Store.PlayerState(Protocol.Text(owner, "PlayerId"))?["player"] as JsonObject)?["GuildMembership"] as JsonObject;
+			if (lenderMembership != null)
+			{
+				LentHeroes(lenderMembership)[heroId] = digest.DeepClone();
+			}
+			if (!(call.Player["TransientHeroes"] is JsonObject))
+			{
+				call.Player["TransientHeroes"] = new JsonObject();
+			}
+			JsonObject stats = new JsonObject();
+			foreach (string key in new[] { "HairType", "XP", "EquipmentLevel", "EvolveLevel", "Traits" })
+			{
+				stats[key] = digest[key]?.DeepClone();
+			}
+			stats["CustomName"] = digest["HeroName"]?.DeepClone();
+			call.Player["TransientHeroes"][heroId] = new JsonObject
+			{
+				["Name"] = digest["Name"]?.DeepClone(),
+				["PersistentData"] = new JsonObject
+				{
+					["Statistics"] = stats,
+					["Transient"] = new JsonObject { ["EndTime"] = seconds + Number(tuning, "MaxHireTime"), ["Uses"] = 1 }
+				}
+			};
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// A fight started with a hired hero (StartCombatTransaction's guildHeroId) uses it up, as Player.UseTransientHero
+		/// does: one use less, and gone at none.
+		/// </summary>
+		internal static void UseHiredHero(Call call)
+		{
+			string heroId = Protocol.Text(call.Args, "guildHeroId");
+			JsonObject hired = heroId == "" ? null : (call.Player["TransientHeroes"] as JsonObject)?[heroId] as JsonObject;
+			JsonObject transient = (hired?["PersistentData"] as JsonObject)?["Transient"] as JsonObject;
+			if (transient == null)
+			{
+				return;
+			}
+			transient["Uses"] = Number(transient, "Uses") - 1;
+			if (Number(transient, "Uses") <= 0)
+			{
+				((JsonObject)call.Player["TransientHeroes"]).Remove(heroId);
+			}
+		}
+
+		/// <summary>
 		/// GuildHeroCollectTransaction: the member takes the hero back with what it earned: "overTime", the master tuning's
-		/// PassiveRentalCoinBase for each full hour it stayed (at most MaxRentalTime seconds), and "hires", the fees of its
-		/// hires (none are kept: hiring is not answered here). The client grants them from its collect popup.
+		/// PassiveRentalCoinBase for each full hour it stayed (at most MaxRentalTime seconds), and "hires", the fees its
+		/// hires paid (HireGuildHero), kept in the wallet as the client grants them from its collect popup.
 		/// </summary>
 		[Answers("GuildService/RemoveGuildHero")]
 		private JsonObject RemoveGuildHero(Call call)
@@ -540,7 +624,9 @@ namespace GameServer
 			(call.Player["GuildMembership"] as JsonObject)?["GuildHeroes"]?.AsObject().Remove(heroId);
 			JsonObject tuning = Templates.Component("e_master_tuning", "MasterTuning") ?? new JsonObject();
 			double seconds = Math.Min(Number(tuning, "MaxRentalTime"), call.Now / 1000 - Number(digest, "StorageTime"));
-			return new JsonObject { ["overTime"] = Math.Floor(Math.Max(0, seconds) / 3600) * Number(tuning, "PassiveRentalCoinBase"), ["hires"] = 0 };
+			double overTime = Math.Floor(Math.Max(0, seconds) / 3600) * Number(tuning, "PassiveRentalCoinBase");
+			Grant(call, "e_resource_coin", overTime + Number(digest, "Fees"));
+			return new JsonObject { ["overTime"] = overTime, ["hires"] = Number(digest, "Fees") };
 		}
 	}
 }

@@ -226,6 +226,7 @@ namespace GameServer
 			{
 				Spend(call, new Dictionary<string, double> { ["e_resource_food"] = Templates.Number(foodCosts[garrison]) });
 			}
+			UseHiredHero(call);
 
 			JsonArray preferred = (call.Player["PreferredAttack"] as JsonObject)?["leaders"] as JsonArray ?? new JsonArray();
 			JsonObject heroes = new JsonObject();

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -426,19 +428,29 @@ public class GuildTests
 		host.Quit();
 	}
 
-	[Fact]
-	public void AMemberLendsAHeroToTheAllianceAndTakesItBack()
+	const string Slot = Popup + "Tab4Container/Contents/GuildRentHeroInterior(Clone)/RentalScrollRoot/Grid/GuildHeroStorageItem(Clone)";
+
+	/// <summary>
+	/// Ada's game (pvp-ada.json: a town with heroes and an embassy) on the server keeping its data in that folder of the
+	/// test's: she founds Iron Wolves and lends her magician from the alliance's heroes tab.
+	/// </summary>
+	GameHost AdaLendsHerMagician(string server)
 	{
-		const string Slot = Popup + "Tab4Container/Contents/GuildRentHeroInterior(Clone)/RentalScrollRoot/Grid/GuildHeroStorageItem(Clone)";
-		// Ada's town (pvp-ada.json) has heroes and an embassy.
-		GameHost host = Play("a", TestGame.RunServer("YOUR_SECRET_KEY", "--data", Path.Combine(m_Dir, "ada"), "--newplayer", Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")));
+		GameHost host = Play("a", TestGame.RunServer(Path.Combine(m_Dir, server), "pvp-ada.json"));
 		Found(host, "Iron Wolves", false);
 		Assert.True(host.Tap(Popup + "Tab4ButtonContainer"));
 		host.RunSeconds(1f);
 		Assert.True(host.Tap(Slot));
 		host.RunSeconds(1f);
 		Assert.True(host.Tap(Hud + "QuestHeroSelectPopup(Clone)/Scroll/Grid/QuestHero_e_hero_magician_male"), host.Show());
-		Assert.True(host.RunUntil(() => ServerState("ada").Contains("\"HeroName\": \"Odo Ash\""), 10f), host.Show());
+		Assert.True(host.RunUntil(() => ServerState(server).Contains("\"HeroName\": \"Odo Ash\""), 10f), host.Show());
+		return host;
+	}
+
+	[Fact]
+	public void AMemberLendsAHeroToTheAllianceAndTakesItBack()
+	{
+		GameHost host = AdaLendsHerMagician("ada");
 		Assert.Contains(Slot + "/PopulatedState/HeroDescription: Level 1 Magician", host.Show());
 		Assert.Contains(Slot + "/PopulatedState/RentalLabel: Hired 0/3", host.Show());
 
@@ -450,5 +462,81 @@ public class GuildTests
 		Assert.True(host.RunUntil(() => !ServerState("ada").Contains("\"HeroName\": \"Odo Ash\""), 10f));
 		Assert.Contains(Slot + "/TapToAddLabel: Lend a hero", host.Show());
 		host.Quit();
+	}
+
+	[Fact]
+	public void AGuildMateHiresTheLentHeroToLeadHisAttackAndTheLenderCollectsTheFee()
+	{
+		const string Army = Hud + "PVPChooseArmyPopupNew(Clone)/";
+		string server = Path.Combine(m_Dir, "hire");
+		GameHost ada = AdaLendsHerMagician("hire");
+		ada.Quit();
+		// Once the first server has saved Ada's last calls, the second one starts from what it saved.
+		for (long saved = -1; File.GetLastWriteTimeUtc(Path.Combine(server, "state.json")).Ticks != saved; System.Threading.Thread.Sleep(1000))
+			saved = File.GetLastWriteTimeUtc(Path.Combine(server, "state.json")).Ticks;
+
+		// Brom (his PvP town with an embassy and a House of Intellect) joins, and picks her magician for the guild's place among
+		// his leaders: its rental cost (level 1 of 10, times 500) paid.
+		string url = TestGame.RunServer(server, "guild-hire.json");
+		GameHost brom = Play("b", url);
+		OpenAlliance(brom);
+		SearchAndJoin(brom, "wolves", "GuildListItem(Clone)/GuildNameLabel: Iron Wolves");
+		Assert.True(brom.RunUntil(() => brom.Show().Contains(Manage + "MembersLabel: Members: 2/20"), 10f), brom.Show());
+		Assert.True(brom.Tap(Popup + "CloseButton"));
+		brom.RunSeconds(1f);
+		Assert.True(brom.Tap(Hud + "HUD(Clone)/PvpButton"), brom.Show());
+		brom.RunSeconds(1f);
+		Assert.True(brom.Tap(Army + "Leaders/Grid/guild_leader_empty"), brom.Show());
+		brom.RunSeconds(0.5f);
+		Assert.Contains(Army + "HeroScroll/Grid/GuildHero_e_hero_magician_male/CharacterName: Ada", brom.Show());
+		Assert.Contains(Army + "HeroScroll/Grid/GuildHero_e_hero_magician_male/CostLabel: 50", brom.Show());
+		Assert.True(brom.Tap(Army + "HeroScroll/Grid/GuildHero_e_hero_magician_male"));
+		brom.RunSeconds(0.5f);
+		Assert.Contains("FlyupText(Clone)/Text: Your ally's hero joins your army!", brom.Show());
+		Assert.Contains(Army + "Leaders/Grid/ada_magician_leader/BannerLabel: Level 1 Magician", brom.Show());
+		Assert.True(brom.RunUntil(() => ServerState("hire").Contains("\"Fees\": 50"), 10f), brom.Show());
+		Assert.Matches("\"TransientHeroes\": {\\s*\"ada_magician\"", ServerState("hire"));
+		Assert.True(brom.Tap(Army + "CloseButton"));
+		Assert.True(brom.RunUntil(() => brom.Show().Contains("HUD(Clone)/CoinLabel: 950"), 5f), brom.Show());
+		brom.Quit();
+
+		// Ada takes her magician back with the fee: the hire shows on its slot, and the collect pays it.
+		ada = Play("a", url);
+		OpenAlliance(ada);
+		Assert.True(ada.Tap(Popup + "Tab4ButtonContainer"));
+		ada.RunSeconds(1f);
+		Assert.Contains(Slot + "/PopulatedState/RentalLabel: Hired 1/3", ada.Show());
+		Assert.True(ada.Tap(Slot + "/PopulatedState/CollectButton"));
+		Assert.True(ada.RunUntil(() => ada.Show().Contains("(GuildRentalCollectPopup)"), 10f), ada.Show());
+		Assert.Contains(Hud + "GuildRentHeroCollectPopup(Clone)/CoinRentLabel: 50", ada.Show());
+		Assert.True(ada.Tap(Hud + "GuildRentHeroCollectPopup(Clone)/CollectButton"));
+		Assert.True(ada.RunUntil(() => ada.Show().Contains("HUD(Clone)/CoinLabel: 1,050"), 5f), ada.Show());
+		ada.Quit();
+	}
+
+	[Fact]
+	public void AHireIsRefusedForTheLendersOwnHeroWithoutTheCoinsAndWithinTheCooldownAndItsFeeGoesToTheLender()
+	{
+		string dir = Path.Combine(m_Dir, "rules");
+		Store store = new Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json"));
+		Services services = new Services(store, new Settings { DataDir = dir });
+		JsonObject[] players = new[] { "ada", "brom", "cole" }.Select(p => services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", p }, { "platformId", "android" } }, null)).ToArray();
+		JsonObject Call(int player, string method, string arg, string value)
+		{
+			return TownServerTests.Call(services, players[player], "GuildService/" + method, new JsonObject { [arg] = value });
+		}
+		string guild = (string)TownServerTests.Call(services, players[0], "GuildService/CreateGuild", new JsonObject { ["guildName"] = "Iron Wolves", ["joinPolicy"] = "Open" })["guild"]["Id"];
+		Call(1, "JoinGuild", "guildId", guild);
+		Call(2, "JoinGuild", "guildId", guild);
+		Call(0, "StoreGuildHero", "heroId", "ada_magician");
+		store.PlayerState((string)players[2]["platformUserId"])["player"]["Wallet"]["e_resource_coin"] = 49;
+
+		Assert.NotNull(Call(0, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
+		Assert.NotNull(Call(2, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
+		Assert.Null(Call(1, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
+		Assert.NotNull(Call(1, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
+		Assert.Equal(950, (double)store.PlayerState((string)players[1]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(50, (double)Call(0, "RemoveGuildHero", "heroId", "ada_magician")["hires"]);
+		Assert.Equal(1050, (double)store.PlayerState((string)players[0]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
 	}
 }
