@@ -475,8 +475,8 @@ public class GuildTests
 		for (long saved = -1; File.GetLastWriteTimeUtc(Path.Combine(server, "state.json")).Ticks != saved; System.Threading.Thread.Sleep(1000))
 			saved = File.GetLastWriteTimeUtc(Path.Combine(server, "state.json")).Ticks;
 
-		// Brom (his PvP town with an embassy and a House of Intellect) joins, and picks her magician for the guild's place among
-		// his leaders: its rental cost (level 1 of 10, times 500) paid.
+		// Brom (his PvP town with an embassy and a House of Intellect) joins, and picks her magician from the alliance's tab for
+		// the guild's place among his leaders: its rental cost (level 1 of 10, times 500) paid.
 		string url = TestGame.RunServer(server, "guild-hire.json");
 		GameHost brom = Play("b", url);
 		OpenAlliance(brom);
@@ -486,7 +486,7 @@ public class GuildTests
 		brom.RunSeconds(1f);
 		Assert.True(brom.Tap(Hud + "HUD(Clone)/PvpButton"), brom.Show());
 		brom.RunSeconds(1f);
-		Assert.True(brom.Tap(Army + "Leaders/Grid/guild_leader_empty"), brom.Show());
+		Assert.True(brom.Tap(Army + "GuildHeader/GuildTab"), brom.Show());
 		brom.RunSeconds(0.5f);
 		Assert.Contains(Army + "HeroScroll/Grid/GuildHero_e_hero_magician_male/CharacterName: Ada", brom.Show());
 		Assert.Contains(Army + "HeroScroll/Grid/GuildHero_e_hero_magician_male/CostLabel: 50", brom.Show());
@@ -494,6 +494,10 @@ public class GuildTests
 		brom.RunSeconds(0.5f);
 		Assert.Contains("FlyupText(Clone)/Text: Your ally's hero joins your army!", brom.Show());
 		Assert.Contains(Army + "Leaders/Grid/ada_magician_leader/BannerLabel: Level 1 Magician", brom.Show());
+		// The heroes' tab lists his own heroes again.
+		Assert.True(brom.Tap(Army + "GuildHeader/HeroTab"));
+		brom.RunSeconds(0.5f);
+		Assert.Contains(Army + "HeroScroll/Grid/QuestHero_e_hero_fighter_male/CharacterName: Brom Hale", brom.Show());
 		Assert.True(brom.RunUntil(() => ServerState("hire").Contains("\"Fees\": 50"), 10f), brom.Show());
 		Assert.Matches("\"TransientHeroes\": {\\s*\"ada_magician\"", ServerState("hire"));
 		Assert.True(brom.Tap(Army + "CloseButton"));
