@@ -63,6 +63,8 @@ public class PvpDefenseTests
 		Assert.True(host.RunUntil(() => host.Show().Contains(row), 30f), host.Show());
 		Assert.DoesNotContain(popup, host.Show());
 		Assert.Contains("HUD(Clone)/CoinLabel: 100", host.Show());
+		// The reloaded town asks for notifications again: answered, so that no alert outlives this game.
+		Assert.True(host.RunUntil(() => host.ClickAlert("Cancel"), 10f), host.Show());
 		host.Quit();
 	}
 
