@@ -1219,7 +1219,7 @@ public class InteractionController : MonoBehaviour
 				childList[i].GetComponent<TweenAlpha>().delay = 0f;
 				childList[i].GetComponent<TweenAlpha>().PlayReverse();
 			}
-			UnityEngine.Object.Destroy(this.ContextButtonMenu, childList[0].GetComponent<TweenPosition>().duration);
+			UnityEngine.Object.Destroy(this.ContextButtonMenu, childList.Count > 0 ? childList[0].GetComponent<TweenPosition>().duration : 0f);
 			this.ContextButtonMenu = null;
 		}
 	}

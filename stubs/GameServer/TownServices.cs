@@ -1,5 +1,6 @@
 // Stands in for the game's server: the town's calls (MapService): a building placed, its upgrade (or
-// construction) started, completed, rushed or cancelled, debris excavated, a shrine blessed, a building destroyed.
+// construction) started, completed, rushed or cancelled, debris excavated, a shrine blessed, a building destroyed, a
+// statue base's statue rolled and raised.
 // The client reads nothing back; the player's map, wallet and counters are kept as the client left them, so that
 // the next InitUser and other players' views of the town show them; an upgrade whose time passed completes at login.
 using System;
@@ -269,10 +270,11 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// DestroyBuildingTransaction (a statue converted): the fixture leaves the town, and its template's OnDestroy
+		/// DestroyBuildingTransaction (a statue converted) and DestroyMorphedBuildingTransaction (a statue base converted
+		/// before its statue was placed): the fixture leaves the town, and its template's OnDestroy
 		/// triggers grant their refund and change their counters, as the client ran them (StatueCreatedPopup).
 		/// </summary>
-		[Answers("MapService/DestroyBuilding")]
+		[Answers("MapService/DestroyBuilding", "MapService/DestroyMorphedBuilding")]
 		private JsonObject DestroyBuilding(Call call)
 		{
 			JsonObject persistent;
@@ -284,6 +286,78 @@ namespace GameServer
 			(call.Map["Fixtures"] as JsonObject).Remove(Protocol.Text(call.Args, "entityId"));
 			Spend(call, LessGrants(new Dictionary<string, double>(), Protocol.Text(fixture, "Name"), "OnDestroy"));
 			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnDestroy");
+			return new JsonObject();
+		}
+
+		/// <summary>
+		/// RollForMorphedBuildingTransaction: a statue base's statue, drawn from the statues of its rarity and tier (the
+		/// templates named after it, "e_building_statue_01_tier1_..."), kept on the base so that a later roll shows the same.
+		/// </summary>
+		[Answers("MapService/RollMorphBuildingResults")]
+		private JsonObject RollMorphBuildingResults(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			if (fixture == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No fixture " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			if (persistent["MorphableBuilding"]?["ResultBuilding"] is JsonObject kept)
+			{
+				return new JsonObject { ["result"] = kept.DeepClone() };
+			}
+			List<string> statues = new List<string>();
+			foreach (string name in Templates.Names())
+			{
+				if (name.StartsWith(Protocol.Text(fixture, "Name") + "_") && Templates.Component(name, "GlobalBuff") != null)
+				{
+					statues.Add(name);
+				}
+			}
+			if (statues.Count == 0)
+			{
+				return new JsonObject();
+			}
+			JsonObject result = new JsonObject
+			{
+				["Name"] = statues[Random.Shared.Next(statues.Count)],
+				["InstanceId"] = Guid.NewGuid().ToString("N"),
+				["PersistentData"] = new JsonObject { ["Fixture"] = persistent["Fixture"]?.DeepClone() }
+			};
+			persistent["MorphableBuilding"] = new JsonObject { ["ResultBuilding"] = result };
+			return new JsonObject { ["result"] = result.DeepClone() };
+		}
+
+		/// <summary>
+		/// CompleteMorphedBuildingTransaction: the statue rolled stands where its base stood, the base gone; a swap
+		/// (oldEntityId) also takes the clashing statue away with its refund, as the client ran its OnDestroy triggers.
+		/// </summary>
+		[Answers("MapService/CompleteMorphBuilding")]
+		private JsonObject CompleteMorphBuilding(Call call)
+		{
+			JsonObject persistent;
+			JsonObject fixture = Fixture(call, out persistent);
+			JsonObject result = persistent?["MorphableBuilding"]?["ResultBuilding"] as JsonObject;
+			if (result == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No statue rolled for " + Protocol.Text(call.Args, "entityId"), false);
+			}
+			JsonObject fixtures = (JsonObject)call.Map["Fixtures"];
+			fixtures.Remove(Protocol.Text(call.Args, "entityId"));
+			ApplyCounterTriggers(call, Protocol.Text(fixture, "Name"), "OnMorphComplete");
+			string old = Protocol.Text(call.Args, "oldEntityId");
+			if (old != "" && fixtures[old] is JsonObject replaced)
+			{
+				fixtures.Remove(old);
+				Spend(call, LessGrants(new Dictionary<string, double>(), Protocol.Text(replaced, "Name"), "OnDestroy"));
+				ApplyCounterTriggers(call, Protocol.Text(replaced, "Name"), "OnDestroy");
+			}
+			fixtures[Protocol.Text(result, "InstanceId")] = new JsonObject
+			{
+				["Name"] = Protocol.Text(result, "Name"),
+				["PersistentData"] = result["PersistentData"].DeepClone()
+			};
+			ApplyCounterTriggers(call, Protocol.Text(result, "Name"), "OnPlace");
 			return new JsonObject();
 		}
 	}
