@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>The heroes' buildings' info and upgrade popups, opened from their context buttons, and the next level's figures.</summary>
+/// <summary>The heroes' buildings' and the gatehouse's info and upgrade popups, opened from their context buttons, and the next level's figures.</summary>
 public class BuildingInfoTests
 {
 	/// <summary>
@@ -66,6 +66,29 @@ public class BuildingInfoTests
 		// The last level has nothing to touch for (no info, no upgrade): it is on the board but not in show's list.
 		Assert.True(host.RunUntil(() => GameState.Map.Fixtures["fixture_foodvault"].EntityTemplateId == "e_building_foodcapacity_02", 5f), host.Show());
 		Assert.Contains("FoodCapLabel: Max: 15,000", host.Show());
+		host.Quit();
+	}
+
+	[Fact]
+	public void TheGatehouseShowsItsStructureAndSlotsAndItsNextLevelHasMore()
+	{
+		GameHost host = TestGame.StartInTown("gatehouse.json");
+		ResourceTests.TouchFixture(host, "fixture_gatehouse");
+		host.RunSeconds(1f);
+		string[] shown = ResourceTests.InfoUpgradeAndRush(host, "GatehouseInfoPopup", "GatehouseUpgradePopup");
+		Assert.Contains("GatehouseInfoPopup(Clone)/StructureLabel: Structure: 100\n", shown[0]);
+		Assert.Contains("GatehouseInfoPopup(Clone)/MaxTroopsGO/MaxTroopsLabel: Troop slots: 1\n", shown[0]);
+		Assert.Contains("GatehouseUpgradePopup(Clone)/StructureRootContainerGO/StructureLabel: Structure: 100 + 100\n", shown[1]);
+		Assert.Contains("GatehouseUpgradePopup(Clone)/MaxTroopsGO/MaxTroopsLabel: Troop slots: 1 + 1\n", shown[1]);
+		Assert.Contains("GatehouseUpgradePopup(Clone)/MaxGeneralSlotsGO/MaxGeneralLabel: Leader slots: 1\n", shown[1]);
+		Assert.Contains("fixture fixture_gatehouse (e_building_gatehouse_02)", host.Show());
+		ResourceTests.TouchFixture(host, "fixture_gatehouse");
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		host.RunSeconds(1f);
+		string info = host.Show();
+		Assert.Contains("GatehouseInfoPopup(Clone)/StructureLabel: Structure: 200\n", info);
+		Assert.Contains("GatehouseInfoPopup(Clone)/MaxTroopsGO/MaxTroopsLabel: Troop slots: 2\n", info);
 		host.Quit();
 	}
 }

@@ -151,4 +151,28 @@ public class TownUpgradeTests
 		Assert.Equal(15, GameState.Player.GetCounterValue("ArmyMax"));
 		host.Quit();
 	}
+
+	[Fact]
+	public void APortalInRuinsIsRebuiltIntoTheFirstPortal()
+	{
+		GameHost host = TestGame.StartInTown("gatehouse.json");
+		ResourceTests.TouchFixture(host, "fixture_recruitment");
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"), host.Show());
+		host.RunSeconds(1f);
+		string popup = host.Show();
+		Assert.Contains("InitialRecruitUpgradePopup(Clone)/Title: Rebuild the Portal", popup);
+		Assert.Contains("InitialRecruitUpgradePopup(Clone)/UpgradeButton/Label: Rebuild", popup);
+		Assert.Contains("InitialRecruitUpgradePopup(Clone)/ReqLabel1: 100", popup);
+		foreach (string button in new[] { "InitialRecruitUpgradePopup(Clone)/UpgradeButton", "ContextMenuRoot(Clone)/ContextUpgrade", "RushPopup(Clone)/Button1" })
+		{
+			Assert.True(host.Tap(Hud + button), host.Show());
+			host.RunSeconds(1f);
+		}
+		string rebuilt = host.Show();
+		Assert.Contains("fixture fixture_recruitment (e_building_recruitment_01)", rebuilt);
+		Assert.Contains("CoinLabel: 900", rebuilt);
+		Assert.Equal(1, GameState.Map.Fixtures["fixture_recruitment"].Upgrade.UpgradeLevel);
+		host.Quit();
+	}
 }
