@@ -341,6 +341,20 @@ namespace GameServer
 			return replay == null ? new JsonObject { ["replayError"] = ERROR_INVALID_USER_ID } : new JsonObject { ["replayBlob"] = replay.DeepClone() };
 		}
 
+		/// <summary>SendTauntTransaction: the taunt ("tauntId") goes on the opponent's log entry of the caller's last attack on them.</summary>
+		[Answers("PvpService/SendTaunt")]
+		private JsonObject SendTaunt(Call call)
+		{
+			JsonArray history = m_Store.PlayerState(Protocol.Text(call.Args, "opponentId"))?["player"]?["DefenseHistory"] as JsonArray;
+			JsonObject battle = history?.OfType<JsonObject>().LastOrDefault(b => Protocol.Text(b, "AttackerId") == Protocol.Text(call.Account, "PlatformUserId"));
+			if (battle == null)
+			{
+				return Error(ERROR_OPERATION_FAILED, "No battle to taunt", false);
+			}
+			battle["TauntId"] = Protocol.Text(call.Args, "tauntId");
+			return new JsonObject();
+		}
+
 		/// <summary>
 		/// ROTryGetPvpOpponentInfoTransaction (revenge from the defense log): whether the attacker can be fought back
 		/// ("opponentAvailable"), else the "reason" the game words: "Shield" while they are shielded.

@@ -105,6 +105,10 @@ public class PvpTests
 		Assert.Contains("(PvpVictoryPopupWithLoot)", won);
 		Assert.Contains("Reward-e_resource_pvp_trophy/Amount: <38", won);
 		Assert.Contains("Reward-e_resource_coin/Amount: <900", won);
+		// A taunt for Brom picked (the no-taunt row first), sent with Done.
+		Tap(host, popup + "TauntContainer/TauntButton");
+		Tap(host, Hud + "TauntPopup(Clone)/Scroll/Grid/TauntItem(Clone)#2");
+		Assert.Contains(popup + "TauntContainer/TauntLabel: Sending your taunt:\\n\"Better luck next time!\"", host.Show());
 		Tap(host, popup + "DoneButton", 0f);
 		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "HUD(Clone)/CoinLabel: 1,890"), 10f), host.Show());
 		Assert.Contains(Hud + "HUD(Clone)/PvpLeaderboardLabel: 158", host.Show());
@@ -173,6 +177,7 @@ public class PvpTests
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
+		TownServerTests.Call(ada, account, "PvpService/SendTaunt", new JsonObject { ["tauntId"] = "e_taunt_01", ["opponentId"] = brom });
 		// Brom's shield keeps him out of the next search.
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = false })["inspectMessage"]);
 		Assert.Equal("Shield", (string)TownServerTests.Call(ada, account, "PvpService/TryGetOpponent", new JsonObject { ["opponentId"] = brom })["reason"]);
@@ -190,12 +195,20 @@ public class PvpTests
 		Assert.Contains(row + "NameLabel: Ada", log);
 		Assert.Contains(row + "TrophyLabel: -38", log);
 		Assert.Contains(row + "CoinLabel: -900", log);
+		Assert.Contains(row + "TauntRoot/TauntLabel: Better luck next time!", log);
 		// The replay: Ada's army against his town, in the fight's scene.
 		Tap(host, row + "ReplayButton", 0f);
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "PvpMapScene", 10f), host.Show());
 		Assert.True(ServiceLocator.PvpManager.IsReplay);
 		Assert.Equal("Ada", GameState.ReplayPlayer.ScreenName);
 		Assert.Equal(new[] { "ada_rogue" }, ServiceLocator.PvpManager.LeaderIds);
+		// Watched to its end, then left for the town.
+		Tap(host, Hud + "PVPReplayHUD(Clone)/FooterRoot/FightButton", 0f);
+		string done = Hud + "PVPReplayCompletePopup(Clone)/";
+		Assert.True(host.RunUntil(() => GameHost.FindPath(done.TrimEnd('/')) != null, 150f), host.Show());
+		Assert.Contains(done + "HeaderLabel: Replay finished", host.Show());
+		Tap(host, done + "ExitButton", 0f);
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene", 10f), host.Show());
 		host.Quit();
 	}
 
