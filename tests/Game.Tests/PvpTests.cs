@@ -159,22 +159,32 @@ public class PvpTests
 		host.Quit();
 	}
 
-	[Fact]
-	public void ABeatenDefenderFindsTheAttackInTheGatehouseLogWithItsReplayAndIsShielded()
+	/// <summary>
+	/// Brom's town kept by the server (his first start), then Ada's client calls from the search to the fight's start,
+	/// as the server gets them: her server-side calls, her account and Brom's id.
+	/// </summary>
+	static Services AdaFightsBrom(string server, string dir, out JsonObject account, out string brom)
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-		string server = Path.Combine(dir, "server");
 		TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom")).Quit();
 		// Once the server has saved Brom's last calls, Ada's start from what it saved.
 		string state = Path.Combine(server, "state.json");
 		for (long saved = -1; File.GetLastWriteTimeUtc(state).Ticks != saved; System.Threading.Thread.Sleep(1000))
 			saved = File.GetLastWriteTimeUtc(state).Ticks;
-		// Ada beats Brom: her client's calls from the search to the fight's end, as the server gets them.
 		Services ada = new Services(new Store(server, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")), new Settings { DataDir = server });
-		JsonObject account = ada.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "ada-device" }, { "platformId", "android" } }, null);
-		string brom = (string)TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true })["opponentId"];
+		account = ada.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "ada-device" }, { "platformId", "android" } }, null);
+		brom = (string)TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true })["opponentId"];
 		TownServerTests.Call(ada, account, "UserService/RecordPreferredAttackConfiguration", new JsonObject { ["leaders"] = new JsonArray("ada_rogue"), ["troops"] = new JsonArray("ada_magician") });
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
+		return ada;
+	}
+
+	[Fact]
+	public void ABeatenDefenderFindsTheAttackInTheGatehouseLogWithItsReplayAndIsShielded()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = Path.Combine(dir, "server");
+		// Ada beats Brom.
+		Services ada = AdaFightsBrom(server, dir, out JsonObject account, out string brom);
 		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
 		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
 		TownServerTests.Call(ada, account, "PvpService/SendTaunt", new JsonObject { ["tauntId"] = "e_taunt_01", ["opponentId"] = brom });
@@ -202,11 +212,29 @@ public class PvpTests
 		Assert.True(ServiceLocator.PvpManager.IsReplay);
 		Assert.Equal("Ada", GameState.ReplayPlayer.ScreenName);
 		Assert.Equal(new[] { "ada_rogue" }, ServiceLocator.PvpManager.LeaderIds);
-		// Watched to its end, then left for the town.
+		Assert.Contains(Hud + "PVPReplayHUD(Clone)/OpponentName: Brom", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>A defense log's replay, played from the replay's HUD to its end (a short one: the attacker retreated early), then left for the town.</summary>
+	[Fact]
+	public void TheReplayOfARetreatEndsWhereTheAttackerRetreated()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = Path.Combine(dir, "server");
+		// Ada retreats at the fight's 30th step: Brom's defense is won.
+		Services ada = AdaFightsBrom(server, dir, out JsonObject account, out string brom);
+		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = false, ["forfeitTime"] = 30 })["errorCode"]);
+
+		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
+		string row = Hud + "GatehouseLogPopup(Clone)/ScrollPanel/DefenseVictoryItem(Clone)/";
+		Assert.True(host.RunUntil(() => GameHost.FindPath(row + "ReplayButton") != null, 5f), host.Show());
+		Tap(host, row + "ReplayButton", 0f);
+		Assert.True(host.RunUntil(() => GameHost.FindPath(Hud + "PVPReplayHUD(Clone)/FooterRoot/FightButton") != null, 10f), host.Show());
 		Tap(host, Hud + "PVPReplayHUD(Clone)/FooterRoot/FightButton", 0f);
 		string done = Hud + "PVPReplayCompletePopup(Clone)/";
-		Assert.True(host.RunUntil(() => GameHost.FindPath(done.TrimEnd('/')) != null, 150f), host.Show());
-		Assert.Contains(done + "HeaderLabel: Replay finished", host.Show());
+		Assert.True(host.RunUntil(() => GameHost.FindPath(done.TrimEnd('/')) != null, 20f), host.Show());
+		Assert.Contains(done + "HeaderLabel: The attacker retreated", host.Show());
 		Tap(host, done + "ExitButton", 0f);
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene", 10f), host.Show());
 		host.Quit();
