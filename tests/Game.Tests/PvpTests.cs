@@ -216,7 +216,7 @@ public class PvpTests
 		host.Quit();
 	}
 
-	/// <summary>A defense log's replay, played from the replay's HUD to its end (a short one: the attacker retreated early), then left for the town.</summary>
+	/// <summary>A defense log's replay, played from the replay's HUD to its end (a short one: the attacker retreated early), then left for the town and the log closed.</summary>
 	[Fact]
 	public void TheReplayOfARetreatEndsWhereTheAttackerRetreated()
 	{
@@ -237,6 +237,9 @@ public class PvpTests
 		Assert.Contains(done + "HeaderLabel: The attacker retreated", host.Show());
 		Tap(host, done + "ExitButton", 0f);
 		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene", 10f), host.Show());
+		// The log, left open under the replay, closes.
+		Tap(host, Hud + "GatehouseLogPopup(Clone)/CloseButton");
+		Assert.DoesNotContain("GatehouseLogPopup", host.Show());
 		host.Quit();
 	}
 
