@@ -160,8 +160,8 @@ public class PvpTests
 	}
 
 	/// <summary>
-	/// Brom's town kept by the server (his first start), then Ada's client calls from the search to the fight's start,
-	/// as the server gets them: her server-side calls, her account and Brom's id.
+	/// Brom's town kept by the server (his first start), then Ada's client calls from the search to the fight's start as
+	/// the server gets them; the fight's end is left to the caller (Ada's calls, her account and Brom's id handed back).
 	/// </summary>
 	static Services AdaFightsBrom(string server, string dir, out JsonObject account, out string brom)
 	{
