@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The guild hall's upgrade from its context buttons: its popup's figures, the countdown, the next level's population.</summary>
+/// <summary>The guild hall's upgrade from its context buttons: its popup's figures, the countdown, the next level's population in its info.</summary>
 public class TownGuildHallTests
 {
 	const string Hud = "UI Roots/UI Root (HUD)/";
@@ -30,6 +30,16 @@ public class TownGuildHallTests
 		string upgraded = host.Show();
 		Assert.Contains("fixture fixture_guildhall (e_building_guildhall_02)", upgraded);
 		Assert.Contains("PopulationLabel: 0/10", upgraded);
+
+		// The next level's figures in its info.
+		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextInfo"));
+		host.RunSeconds(1f);
+		string info = host.Show();
+		Assert.Contains("GuildHallInfoPopup(Clone)/Capacity: Population: 10", info);
+		Assert.Contains("GuildHallInfoPopup(Clone)/GoldProtectedLabel: Gold protected: 20%", info);
+		Assert.Contains("GuildHallInfoPopup(Clone)/ArchonProtectedLabel: Materials protected: 20%", info);
 		host.Quit();
 	}
 }
