@@ -1,3 +1,4 @@
+using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -12,11 +13,16 @@ public class TownGuildHallTests
 	{
 		GameHost host = TestGame.StartInTown("upgrade.json");
 		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
-		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextUpgrade"));
-		host.RunSeconds(1f);
-		string popup = host.Show();
+		// The hall touched at the point show gives, then one of its context buttons.
+		Func<string, string> open = button =>
+		{
+			host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/" + button));
+			host.RunSeconds(1f);
+			return host.Show();
+		};
+		string popup = open("ContextUpgrade");
 		Assert.Contains("GuildHallUpgradePopup(Clone)/Title: Upgrade to Level 2", popup);
 		Assert.Contains("GuildHallUpgradePopup(Clone)/Capacity: Population: 5 + 5", popup);
 		Assert.Contains("GuildHallUpgradePopup(Clone)/GoldProtectedLabel: Gold protected: 10% + 10%", popup);
@@ -32,11 +38,7 @@ public class TownGuildHallTests
 		Assert.Contains("PopulationLabel: 0/10", upgraded);
 
 		// The next level's figures in its info.
-		host.Touch(new Vector2(float.Parse(hall.Groups[1].Value), float.Parse(hall.Groups[2].Value)));
-		host.RunSeconds(1f);
-		Assert.True(host.Tap(Hud + "ContextMenuRoot(Clone)/ContextInfo"));
-		host.RunSeconds(1f);
-		string info = host.Show();
+		string info = open("ContextInfo");
 		Assert.Contains("GuildHallInfoPopup(Clone)/Capacity: Population: 10", info);
 		Assert.Contains("GuildHallInfoPopup(Clone)/GoldProtectedLabel: Gold protected: 20%", info);
 		Assert.Contains("GuildHallInfoPopup(Clone)/ArchonProtectedLabel: Materials protected: 20%", info);
