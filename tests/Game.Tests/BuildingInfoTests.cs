@@ -47,6 +47,14 @@ public class BuildingInfoTests
 	}
 
 	[Fact]
+	public void TheForgeAndEnchanterShowTheirEnergyAndMaxLevelAndTheirNextLevelHasMore()
+	{
+		InfoUpgradeAndNextLevel("gear.json",
+			new[] { "fixture_forge", "ForgeInfoPopup", "ForgeUpgradePopup", "Holds 10 energy", "Holds 10 energy + 10", "e_building_forge_02", "Holds 20 energy" },
+			new[] { "fixture_enchanter", "EnchantmentInfoPopup", "EnchantmentUpgradePopup", "Max enchantment level: 2", "Max enchantment level: 2 + 1", "e_building_enchantment_02", "Max enchantment level: 3" });
+	}
+
+	[Fact]
 	public void TheWarehouseAndFoodVaultShowTheirCapacityAndTheirNextLevelRaisesTheCap()
 	{
 		InfoUpgradeAndNextLevel("vaults.json",
