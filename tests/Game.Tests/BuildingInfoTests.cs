@@ -39,6 +39,52 @@ public class BuildingInfoTests
 			new[] { "fixture_warcollege", "WarCollegeInfoPopup", "WarCollegeUpgradePopup", "Troops: 3", "Troops: 3 +1", "e_building_warcollege_02", "Troops: 4" });
 	}
 
+	/// <summary>
+	/// A building of short upgrade time: its info and upgrade popups shown, the upgrade started and waited out (no rush),
+	/// then its info again. Returns the three shows.
+	/// </summary>
+	internal static string[] InfoUpgradeAndInfoAgain(GameHost host, string fixture, string info, string upgrade, string next)
+	{
+		const string Root = "UI Roots/UI Root (HUD)/";
+		string[] shown = new string[3];
+		ResourceTests.TouchFixture(host, fixture);
+		host.RunSeconds(1f);
+		string[] taps = { "ContextMenuRoot(Clone)/ContextInfo", info + "(Clone)/CloseButton", "ContextMenuRoot(Clone)/ContextUpgrade", upgrade + "(Clone)/UpgradeButton" };
+		for (int i = 0; i < taps.Length; i++)
+		{
+			Assert.True(host.Tap(Root + taps[i]), host.Show());
+			host.RunSeconds(1f);
+			if (i == 0 || i == 2)
+			{
+				shown[i / 2] = host.Show();
+			}
+		}
+		Assert.True(host.RunUntil(() => GameState.Map.Fixtures[fixture].EntityTemplateId == next, 5f), host.Show());
+		// A building may stay selected through its upgrade, its menu rebuilt for the next level; else it is touched again.
+		host.RunSeconds(1f);
+		if (!host.Tap(Root + "ContextMenuRoot(Clone)/ContextInfo"))
+		{
+			ResourceTests.TouchFixture(host, fixture);
+			host.RunSeconds(1f);
+			Assert.True(host.Tap(Root + "ContextMenuRoot(Clone)/ContextInfo"), host.Show());
+		}
+		host.RunSeconds(1f);
+		shown[2] = host.Show();
+		return shown;
+	}
+
+	[Fact]
+	public void TheHouseOfStrengthShowsItsTrainingCapAndItsNextLevelRaisesIt()
+	{
+		GameHost host = TestGame.StartInTown("heroes.json");
+		string[] shown = InfoUpgradeAndInfoAgain(host, "fixture_house_str", "QuartersInfoPopup", "QuartersUpgradePopup", "e_building_house_str_train_02");
+		Assert.Contains("QuartersInfoPopup(Clone)/Description: Heroes of Strength train here; each level lets them train higher.\n", shown[0]);
+		Assert.Contains("QuartersInfoPopup(Clone)/Capacity: Trains up to level 3\n", shown[0]);
+		Assert.Contains("QuartersUpgradePopup(Clone)/Capacity: Trains up to level 3 +2\n", shown[1]);
+		Assert.Contains("QuartersInfoPopup(Clone)/Capacity: Trains up to level 5\n", shown[2]);
+		host.Quit();
+	}
+
 	[Fact]
 	public void TheHospitalShowsItsBedsAndItsNextLevelHasMore()
 	{

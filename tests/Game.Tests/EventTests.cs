@@ -58,6 +58,18 @@ public class EventTests
 	}
 
 	[Fact]
+	public void TheFestivalShrinesUpgradeShowsTheNextLevelsBuffWhichItsInfoThenTells()
+	{
+		GameHost host = StartWithSeasons("festival.json");
+		const string Blessed = "Description: The blessed harvest shrine: every farm's food counts toward the festival, and the shrine's blessing shines brighter.";
+		string[] shown = BuildingInfoTests.InfoUpgradeAndInfoAgain(host, "fixture_shrine", "EventStateInfoPopup", "EventStateUpgradePopup", "e_building_harvest_shrine_02");
+		Assert.Contains(H + "EventStateUpgradePopup(Clone)/" + Blessed, shown[1]);
+		Assert.Contains(H + "EventStateUpgradePopup(Clone)/ReqLabel1: 4,500/200\n", shown[1]);
+		Assert.Contains(H + "EventStateInfoPopup(Clone)/" + Blessed, shown[2]);
+		host.Quit();
+	}
+
+	[Fact]
 	public void TheTradingPostsEventMarketSellsForTheEventsResourceUpToEachOffersLimit()
 	{
 		GameHost host = StartWithSeasons("blackmarket.json");
