@@ -284,6 +284,9 @@ public class HeroTests
 		// The fighter's item (made first) tapped: it takes the top priority.
 		Tap(host, hospital + "Sidebar/Scroll/Grid/InjuredSidebarItem(Clone)", 1f);
 		Assert.Equal("hero_fighter hero_magician", HospitalList(host));
+		// The game quits once the server has kept the new order.
+		string state = Path.Combine(dir, "server", "state.json");
+		Assert.True(host.RunUntil(() => File.Exists(state) && File.ReadAllText(state).Contains("\"InjuryPriority\": 1"), 30f));
 		host.Quit();
 
 		host = TestGame.StartGame(server, Path.Combine(dir, "client"));
