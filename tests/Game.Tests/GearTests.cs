@@ -103,12 +103,16 @@ public class GearTests
 		Assert.DoesNotContain("(PVPResearchPopup)", started);
 
 		host.RunSeconds(4f);
-		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/EnabledLevel: Level 2");
+		// Researched to the troop's top level: the details open showing it, with no upgrade.
+		OpenBuilding(host, lab, "ContextResearchContainer", 2f, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01/DisabledLevel: Level 2",
+			"e_research_pvp_01/ErrorText: Max");
+		Step(host, popup + "ResearchOptionsGO/Scroll/Grid/e_research_pvp_01", 1f, popup + "CreatureDetailsGO/UpgradeLockedGO: Max");
 		Step(host, popup + "CloseButton", 1f);
 
 		OpenBuilding(host, lab, "ContextUpgrade", 2f, "LabUpgradePopup(Clone)/Title: Upgrade to Level 2",
 			"LabUpgradePopup(Clone)/AttackUnitUpgradeLabel: Research levels", "LabUpgradePopup(Clone)/ReqLabel1: 300");
-		Step(host, "LabUpgradePopup(Clone)/UpgradeButton", 1f, "HUD(Clone)/CoinLabel: 700", "ContextMenuRoot(Clone)/ContextUpgrade/Text: Rush");
+		string upgrading = Step(host, "LabUpgradePopup(Clone)/UpgradeButton", 1f, "HUD(Clone)/CoinLabel: 700", "ContextMenuRoot(Clone)/ContextUpgrade/Text: Rush");
+		Assert.DoesNotContain("ContextInfo", upgrading); // a lab offers no Info
 		host.Quit();
 	}
 }

@@ -76,7 +76,7 @@ public class SettingsTests
 		Assert.Contains("PREFS_SOUND_LEVEL\t0", prefs);
 	}
 
-	/// <summary>The submenu's help button: the support popup's links open through the platform; Play Games sign-in fails as the stand-in answers.</summary>
+	/// <summary>The submenu's help button: the support popup's forums icon is served, its links open through the platform; Play Games sign-in fails as the stand-in answers.</summary>
 	[Fact]
 	public void TheSupportPopupOpensTheForumAndASupportMailAndPlayGamesSignInLeavesTheSettingsSignedOut()
 	{
@@ -87,7 +87,8 @@ public class SettingsTests
 		try
 		{
 			Assert.True(host.Tap(Hud + "Submenu/HelpButton"));
-			host.RunSeconds(0.5f);
+			Assert.True(host.RunUntil(() => GameHost.FindPath(Root + "SupportPopup(Clone)/BannerRootGO")?.GetComponentInChildren<UIWidget>() != null, 10f));
+			Assert.DoesNotContain("No static file", log.ToString());
 			Assert.True(host.Tap(Root + "SupportPopup(Clone)/ForumsButton"));
 			Assert.True(host.Tap(Root + "SupportPopup(Clone)/EmailButton"));
 			Assert.Contains("Application.OpenURL: " + GameConstants.FORUM_URL, log.ToString());

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The guild hall's upgrade from its context buttons: its popup's figures, the countdown, the next level's population in its info.</summary>
+/// <summary>The guild hall's upgrade from its context buttons: its popup's figures, the countdown, the next level's population in its info, closed.</summary>
 public class TownGuildHallTests
 {
 	const string Hud = "UI Roots/UI Root (HUD)/";
@@ -42,6 +42,9 @@ public class TownGuildHallTests
 		Assert.Contains("GuildHallInfoPopup(Clone)/Capacity: Population: 10", info);
 		Assert.Contains("GuildHallInfoPopup(Clone)/GoldProtectedLabel: Gold protected: 20%", info);
 		Assert.Contains("GuildHallInfoPopup(Clone)/ArchonProtectedLabel: Materials protected: 20%", info);
+		Assert.True(host.Tap(Hud + "GuildHallInfoPopup(Clone)/CloseButton"));
+		host.RunSeconds(1f);
+		Assert.DoesNotContain("GuildHallInfoPopup", host.Show());
 		host.Quit();
 	}
 }
