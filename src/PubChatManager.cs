@@ -24,6 +24,11 @@ public class PubChatManager : MonoBehaviour, IChatManager
 
     protected bool m_HasInit;
 
+    /// <summary>
+    /// Seconds between polls for the channels' new messages while chat is set up.
+    /// </summary>
+    public float PollInterval = 5f;
+
     protected Dictionary<string, bool> DeliveredMessages = new Dictionary<string, bool>();
     protected Dictionary<string, long> LastDeliveryTimes = new Dictionary<string, long>();
 
@@ -72,7 +77,31 @@ public class PubChatManager : MonoBehaviour, IChatManager
             this.ChatConfiguration = GameState.Player.ChatConfiguration;
             InitMutedUsers();
             InitializeView();
+            // Each channel is polled from its start until its messages (the login's among them) move its time on.
+            foreach (string channelId in this.ChatConfiguration.ChannelById.Keys) {
+                LastDeliveryTimes[channelId] = 0;
+            }
         }
+    }
+
+    void Start()
+    {
+        this.SetTimeout(PollInterval, PollForNewMessages);
+    }
+
+    /// <summary>
+    /// Asks for each channel's messages since its last delivery, as Reconnect does; the next poll follows the answer.
+    /// Nothing is asked while chat is not set up or a reconnect is rebuilding the view.
+    /// </summary>
+    public void PollForNewMessages()
+    {
+        if (!this.m_HasInit || this.ChatView == null) {
+            this.SetTimeout(PollInterval, PollForNewMessages);
+            return;
+        }
+        PollForNewChatMessagesTransaction xact = new PollForNewChatMessagesTransaction();
+        xact.SuccessCallback = delegate { this.SetTimeout(PollInterval, PollForNewMessages); };
+        xact.queue();
     }
 
     public ChatView GetChatView()

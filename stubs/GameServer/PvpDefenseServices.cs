@@ -60,12 +60,12 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A call from a player whose town an attack changed since his last login (other than the login and the lock's
-		/// poll): refused as out of date, so his client restarts from the server's state.
+		/// A call from a player whose town an attack changed since his last login (other than the login and the lock's and
+		/// the chat's polls, which read nothing of his town): refused as out of date, so his client restarts from the server's state.
 		/// </summary>
 		private static JsonObject PvpOutOfDate(JsonObject player, string call)
 		{
-			bool outOfDate = player["PvpOutOfDate"] != null && call != "UserService/InitUser" && call != "UserService/PollPVPStatus";
+			bool outOfDate = player["PvpOutOfDate"] != null && call != "UserService/InitUser" && call != "UserService/PollPVPStatus" && call != "UserService/PollForNewChatMessages";
 			return outOfDate ? Error(ERROR_USER_OUT_OF_DATE, "Town changed by an attack since the last login", false) : null;
 		}
 	}

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
 using ExitGames.Client.Photon.Chat;
 using UnityEngine;
 using Xunit;
@@ -75,5 +78,49 @@ public class ChatTests : GameTest
 
 		Assert.Equal(2, other.Received.Count);
 		Assert.Equal("guild-7", other.Received[1]["ChannelId"]);
+	}
+
+	const string Chat = "UI Roots/UI Root (HUD)/ChatView(Clone)/Container/";
+
+	/// <summary>
+	/// Two players at once on one server: Brom's game runs here (the engine is static: one game at a time) and Aria's
+	/// calls reach the server as her running game sends them (as PvpDefenseTests does). Brom, named and in Aria's
+	/// alliance since his last game, starts on Global; each reads the other's message without restarting, and his chat's
+	/// Alliance button shows the alliance's messages.
+	/// </summary>
+	[Fact]
+	public void AMessageReachesTheOtherRunningGameAndAMemberReadsTheAllianceChannelAfterARestart()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string url = TestGame.RunServer(Path.Combine(dir, "server"), "pvp-brom.json");
+		TestGame.CreateAccount(url, out string ariaId, out string ariaHash);
+		JsonObject aria = new JsonObject { ["platformUserId"] = ariaId, ["authHash"] = ariaHash };
+		PvpDefenseTests.Call(url, aria, "UserService/SetScreenName", new JsonObject { ["screenName"] = "Aria" });
+		string guildId = (string)PvpDefenseTests.Call(url, aria, "GuildService/CreateGuild", new JsonObject { ["guildName"] = "Iron Wolves", ["joinPolicy"] = "Open" })["guild"]["Id"];
+		GameHost host = TestGame.StartGame(url, Path.Combine(dir, "brom"));
+		JsonObject brom = new JsonObject { ["platformUserId"] = GameState.Authentication.PlatformUserId, ["authHash"] = GameState.Authentication.AuthenticationToken };
+		host.Quit();
+		PvpDefenseTests.Call(url, brom, "UserService/SetScreenName", new JsonObject { ["screenName"] = "Brom" });
+		Assert.Equal("OK", (string)PvpDefenseTests.Call(url, brom, "GuildService/JoinGuild", new JsonObject { ["guildId"] = guildId })["result"]);
+		Send(url, aria, "guild-" + guildId, "Raid at dawn");
+
+		host = TestGame.StartGame(url, Path.Combine(dir, "brom"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "ChannelLabel: Global"), 5f), host.Show());
+		Assert.DoesNotContain("Raid at dawn", host.Show());
+		Send(url, aria, "global", "Hello Brom");
+		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Hello Brom"), 12f), host.Show());
+		Assert.True(host.Type(Chat + "MessageInput Hello Aria"));
+		Assert.True(host.RunUntil(() => PvpDefenseTests.Call(url, aria, "UserService/PollForNewChatMessages", new JsonObject { ["ChatChannels"] = new JsonObject { ["global"] = 0 } }).ToJsonString().Contains("Hello Aria"), 10f));
+		Assert.True(host.Tap(Chat + "AllianceButton"));
+		Assert.Contains(Chat + "ChannelLabel: Alliance", host.Show());
+		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Raid at dawn", host.Show());
+		host.Quit();
+	}
+
+	/// <summary>Aria's game sending what she typed to the channel.</summary>
+	static void Send(string url, JsonObject player, string channel, string text)
+	{
+		JsonObject args = new JsonObject { ["message"] = text, ["messageType"] = "BASIC", ["payload"] = new JsonObject { ["raw"] = text }, ["toChannel"] = channel, ["transient"] = false, ["messageId"] = Guid.NewGuid().ToString() };
+		Assert.Null(PvpDefenseTests.Call(url, player, "UserService/SendChatMessageTransaction", args)["errorCode"]);
 	}
 }

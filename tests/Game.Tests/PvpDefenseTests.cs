@@ -10,8 +10,8 @@ public class PvpDefenseTests
 {
 	const string Hud = "UI Roots/UI Root (HUD)/";
 
-	/// <summary>A call of Ada's client, posted to the server at url as a batch of its own.</summary>
-	static JsonObject Call(string url, JsonObject account, string method, JsonObject args)
+	/// <summary>A call of another player's client (Ada's), posted to the server at url as a batch of its own.</summary>
+	internal static JsonObject Call(string url, JsonObject account, string method, JsonObject args)
 	{
 		JsonObject top = new JsonObject
 		{
