@@ -205,7 +205,12 @@ public class GameHost
 				sb.Append("fixture ").Append(Field(fixture, "EntityId")).Append(" (").Append(Field(fixture, "EntityTemplateId"))
 					.Append(") at ").Append(Mathf.RoundToInt(point.x)).Append(' ').Append(Mathf.RoundToInt(point.y)).Append('\n');
 		}
-		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+		// The labels in hierarchy order (the roots as made, children in order), the order in which Name#N counts.
+		List<UILabel> labels = new List<UILabel>();
+		foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>())
+			if (root.parent == null)
+				labels.AddRange(root.GetComponentsInChildren<UILabel>());
+		foreach (UILabel label in labels)
 		{
 			if (!label.enabled || !label.gameObject.activeInHierarchy || string.IsNullOrEmpty(label.text))
 				continue;

@@ -1,7 +1,7 @@
 // The host's command line: Host --server URL [--data DIR]. It starts the game against the
 // server, then reads input lines from stdin, one a line:
 //   tap PATH          the click NGUI's UICamera sends to the object at that hierarchy path
-//   type PATH TEXT    the text typed into the UIInput at PATH, submitted
+//   type PATH TEXT    the text typed into the UIInput at PATH (as typed, empty when none), submitted
 //   alert BUTTON      a tap on that button of the platform alert on screen
 //   touch X Y         a finger touching the screen at that point (pixels from the bottom left), e.g. a board fixture
 //   drag X1 Y1 X2 Y2  a finger landing at one point, moving to the other and lifting there
@@ -36,10 +36,12 @@ public static class Program
 		string line;
 		while (!host.QuitRequested && (line = Console.ReadLine()) != null)
 		{
-			line = line.Trim();
+			line = line.TrimStart();
 			int space = line.IndexOf(' ');
-			string command = space < 0 ? line : line.Substring(0, space);
-			string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+			string command = space < 0 ? line.TrimEnd() : line.Substring(0, space);
+			// What follows the command, its end as typed (type's text may be empty or end in spaces).
+			string typed = space < 0 ? "" : line.Substring(space + 1).TrimStart();
+			string rest = typed.Trim();
 			switch (command)
 			{
 				case "":
@@ -48,7 +50,8 @@ public static class Program
 					Report(host.Tap(rest), "no active object at " + rest);
 					break;
 				case "type":
-					Report(host.Type(rest), "no active UIInput in " + rest);
+					// "type PATH" alone types an empty text.
+					Report(host.Type(typed) || host.Type(typed + " "), "no active UIInput in " + rest);
 					break;
 				case "alert":
 					Report(host.ClickAlert(rest), "no alert on screen");

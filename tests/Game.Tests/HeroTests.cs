@@ -87,9 +87,11 @@ public class HeroTests
 		string list = host.Show();
 		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male/NameLabel: Aldo Brand", list);
 		Assert.Contains("YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_magician_male/LevelLabel: Level 1 Magician", list);
+		// Show lists the same-named rows in the order Name#N counts them.
+		Assert.True(list.IndexOf("e_hero_fighter_male/NameLabel") < list.IndexOf("e_hero_magician_male/NameLabel"), list);
 
 		string details = Hud + "HeroDetailsPopup(Clone)/";
-		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object/e_hero_fighter_male", 2f);
+		Tap(host, Hud + "YourHeroesPopup(Clone)/Scroll/Grid/New Game Object#1/e_hero_fighter_male", 2f);
 		Assert.Contains("HeroDetailsPopup(Clone)/CenterContainer/NameLabel: Aldo Brand - Fighter", host.Show());
 		Assert.Contains("HeroDetailsPopup(Clone)/SideBar/StatsPanel/Stat3: 14", host.Show());
 		Tap(host, details + "CenterContainer/RenameButton");
@@ -363,6 +365,8 @@ public class HeroTests
 		Shows(host, "WarCollegePopupNew(Clone)/TitleLabel: Troops 0/3", "LabCreatureItem(Clone)/EnabledTitle: Wolf", "LabCreatureItem(Clone)/EnabledCost: 40");
 		Tap(host, popup + "Scroll/Grid/LabCreatureItem(Clone)", 0.5f);
 		Shows(host, "Troop0/TroopTrainItemNew(Clone)/TimeLeftText: ");
+		Tap(host, popup + "Scroll/Grid/LabCreatureItem(Clone)", 0.2f);
+		Shows(host, "FlyupText(Clone)/Text: You can have only one Wolf.");
 		Assert.True(host.RunUntil(() => host.Show().Contains("TitleLabel: Troops 1/3"), 6f), host.Show());
 		Tap(host, popup + "CloseButton");
 		Shows(host, "HUD(Clone)/MaterialLabel: 60");

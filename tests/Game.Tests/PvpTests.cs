@@ -100,6 +100,7 @@ public class PvpTests
 		Assert.Equal(990, GameState.Player.GetResourceValue("e_resource_coin"));
 		// The fight to its end: Ada's two heroes beat Brom's defenders; the loot and trophies won are listed, then hers.
 		string popup = Hud + "PVPVictoryPopupNew(Clone)/";
+		Assert.True(host.RunUntil(() => host.Show().Contains("PvpCombatHUD(Clone)/Header/StarLabel: Defenders defeated!"), 300f), host.Show());
 		Assert.True(host.RunUntil(() => host.Show().Contains(popup + "Rewards/Scroll/Grid/Reward-e_resource_coin/Amount"), 300f), host.Show());
 		string won = host.Show();
 		Assert.Contains("(PvpVictoryPopupWithLoot)", won);

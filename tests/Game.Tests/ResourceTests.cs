@@ -193,6 +193,8 @@ public class ResourceTests
 		Assert.True(host.Tap(Upsell + "BuyButton"));
 		Assert.True(host.RunUntil(() => host.Show().Contains(Training + "CurrentLevelLabel: Level 3"), 3f), host.Show());
 		Assert.Contains(Hud + "PremiumLabel: 46", host.Show());
+		// The house's cap: the hero's banner in its list says so.
+		Assert.Contains("HeroChiclet(Clone)/BannerLabel: Max level", host.Show());
 		host.Quit();
 	}
 

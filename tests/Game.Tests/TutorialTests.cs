@@ -94,10 +94,22 @@ public class TutorialTests
 		host.Quit();
 
 		// The same player again: the server kept the flow's counters and the hero, so the town shows at once.
-		host = StartTown(url, clientDir);
-		host.RunSeconds(2f);
+		TextWriter console = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		try
+		{
+			host = StartTown(url, clientDir);
+			host.RunSeconds(2f);
+		}
+		finally
+		{
+			Console.SetError(console);
+		}
 		string again = host.Show();
 		host.Quit();
+		// The first hero walks the town (its template's animations).
+		Assert.DoesNotContain("NullReferenceException", log.ToString());
 		Assert.True(GameState.Player.HasCompletedFTUE);
 		Assert.Equal("Althea", GameState.Player.Heroes[GameState.Player.InitialHero].Stats.CustomName);
 		Assert.Contains("HintTooltip/Text: Other towns await your heroes: tap Battle.", again);
