@@ -1039,6 +1039,7 @@ public class Player : MonoBehaviour
 	public void setFlag(string name, double value)
 	{
 		Flags[name] = value;
+		new SetFlagTransaction(name, (int)value).queue();
 	}
 
 	public void incrementFlag(string name)

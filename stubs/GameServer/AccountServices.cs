@@ -1,4 +1,4 @@
-// Stands in for the game's server: the account's own calls (screen name, the developer panel's reset, save account and
+// Stands in for the game's server: the account's own calls (screen name, the player's flags, the developer panel's reset, save account and
 // assume identity, the rate-the-app reward), another player's town to visit and the live game settings the operator keeps in the data folder's livesettings.json
 // (TransactionManager.loadLatestLiveGameSettings reads them from each batch answer; without that file the answers carry none).
 using System.Text.Json.Nodes;
@@ -28,6 +28,14 @@ namespace GameServer
 			call.Account["RateAppRewarded"] = call.Now;
 			double amount = Templates.Number(Templates.Get("e_master_tuning")?["Components"]?["MasterTuning"]?["RateAppRewardAmount"]);
 			AddMessage(call, null, "ResourceGrant", new JsonObject { ["Resource"] = "e_resource_premium", ["Quantity"] = amount.ToString(System.Globalization.CultureInfo.InvariantCulture) }, null, false);
+			return new JsonObject();
+		}
+
+		/// <summary>SetFlagTransaction (Player.setFlag): the player's flag set to the amount, as InitUser hands it back.</summary>
+		[Answers("UserService/SetFlag")]
+		private JsonObject SetFlag(Call call)
+		{
+			Child(call.Player, "Flags")[Protocol.Text(call.Args, "flagName")] = call.Args["amount"]?.DeepClone();
 			return new JsonObject();
 		}
 

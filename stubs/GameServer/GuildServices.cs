@@ -114,8 +114,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// CreateGuildTransaction: a new guild of that name led by the player, {"result": "OK", "guild": ...}; else the
-		/// reason as the result (NameEmpty, NameTaken, AlreadyInGuild), which the client shows as guild_creation_failed_REASON.
+		/// CreateGuildTransaction: a new guild of that name led by the player, paid with the master tuning's GuildCreation
+		/// cost (the client takes it too), {"result": "OK", "guild": ...}; else the reason as the result (NameEmpty,
+		/// NameTaken, AlreadyInGuild, NotEnoughResources), which the client shows as guild_creation_failed_REASON.
 		/// </summary>
 		[Answers("GuildService/CreateGuild")]
 		private JsonObject CreateGuild(Call call)
@@ -132,6 +133,10 @@ namespace GameServer
 			if (PlayerGuild(call) != null)
 			{
 				return new JsonObject { ["result"] = "AlreadyInGuild" };
+			}
+			if (!Pay(call, TownTemplates.Consumed(Templates.Component("e_master_tuning", "MasterTuning")?["WorldRequirements"] as JsonObject, "GuildCreation", "Purchase")))
+			{
+				return new JsonObject { ["result"] = "NotEnoughResources" };
 			}
 			string id = Guid.NewGuid().ToString("N");
 			string playerId = Protocol.Text(call.Account, "PlatformUserId");

@@ -8,7 +8,7 @@ namespace GameServer
 	{
 		/// <summary>
 		/// ClaimTreasureChestInboxTransaction(messageId): the message taken and its chest (Args Resource) opened: one
-		/// content of each Loot roll added to the wallet, told as a shop purchase ("results", "resultsRaw").
+		/// content of each Loot roll sent to the inbox, told as a shop purchase ("results", "resultsRaw").
 		/// </summary>
 		[Answers("UserService/ClaimTreasureChestInboxItem")]
 		private JsonObject ClaimTreasureChestInboxItem(Call call)
@@ -21,7 +21,7 @@ namespace GameServer
 			}
 			JsonObject results = new JsonObject();
 			JsonArray resultsRaw = new JsonArray();
-			GrantLoot(chest, Child(call.Player, "Wallet"), results, resultsRaw);
+			GrantLoot(call, chest, results, resultsRaw);
 			System.Console.WriteLine("UserService/ClaimTreasureChestInboxItem: " + chest + " grants " + results.ToJsonString());
 			return WithMessages(call, new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw });
 		}

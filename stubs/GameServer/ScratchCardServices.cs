@@ -48,8 +48,9 @@ namespace GameServer
 
 		/// <summary>
 		/// ScratchCardRollTransaction(scratchIndex): a closed chest of the running card opened for the card's Purchase
-		/// (its keys): a reward drawn from the loot table its OnSuccess GrantLoot trigger names, granted, kept as the
-		/// chest's rolled reward; "results"/"resultsRaw" as a shop purchase tells them, "rolledRewards" the chests.
+		/// (its keys): a reward drawn from the loot table its OnSuccess GrantLoot trigger names, sent to the inbox, its
+		/// message kept as the chest's rolled reward; "results"/"resultsRaw" as a shop purchase tells them,
+		/// "rolledRewards" the chests.
 		/// </summary>
 		[Answers("ScratchCardService/RollReward")]
 		private JsonObject RollScratchReward(Call call)
@@ -97,14 +98,7 @@ namespace GameServer
 			JsonNode prize = contents[s_LootRandom.Next(contents.Count)];
 			string resource = Protocol.Text(prize as JsonObject, "Key");
 			int quantity = prize["Quantity"] != null ? (int)Templates.Number(prize["Quantity"]) : 1;
-			AddToWallet(call.Player, resource, quantity);
-			rolled[index] = new JsonObject
-			{
-				["MessageId"] = System.Guid.NewGuid().ToString("N"),
-				["MessageType"] = "ResourceGrant",
-				["SentOn"] = call.Now / 1000,
-				["Args"] = new JsonObject { ["Resource"] = resource, ["Quantity"] = quantity }
-			};
+			rolled[index] = AddMessage(call, null, "ResourceGrant", new JsonObject { ["Resource"] = resource, ["Quantity"] = quantity }, null, false).DeepClone();
 			int scratches = (int)Templates.Number(card["Scratches"]);
 			if (card["ScratchedIndices"] is JsonArray scratched && scratches < scratched.Count)
 			{

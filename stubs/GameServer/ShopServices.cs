@@ -12,7 +12,8 @@ namespace GameServer
 		/// <summary>
 		/// ValidatePurchaseTransaction (ShopManager.PurchaseItem): the item's "Purchase" cost (its Shop template's
 		/// ConsumeResourceRequirements, which the client also takes when the answer comes) taken from the wallet, its
-		/// loot granted (GrantLoot), and what ShopManager.OnPurchaseItemComplete reads: success, results, resultsRaw.
+		/// loot sent to the inbox as "everythingToInbox" asks (GrantLoot), and what ShopManager.OnPurchaseItemComplete
+		/// reads: success, results, resultsRaw.
 		/// </summary>
 		[Answers("ShopService/VerifyPurchase")]
 		private JsonObject VerifyPurchase(Call call)
@@ -47,7 +48,7 @@ namespace GameServer
 
 			JsonObject results = new JsonObject();
 			JsonArray resultsRaw = new JsonArray();
-			GrantLoot(entityId, wallet, results, resultsRaw);
+			GrantLoot(call, entityId, results, resultsRaw);
 
 			// The client counts each purchase (ShopManager: "chest_purchased_" + the item).
 			JsonObject counters = Child(call.Player, "Counters");
@@ -62,7 +63,7 @@ namespace GameServer
 		/// InitialValue at first) plus one for each RegenDurationSecondsBase since the ticker, up to MaxQuantity, with
 		/// the ticker in the player's Tickers as the client keeps it. With one there, and while a LimitedRegen item's
 		/// DailyCounters entry is under MaxRegenPerDay, one is taken (the client takes it too), the day's count goes up
-		/// and its loot is granted (GrantLoot); otherwise the answer's "success" is false and nothing changes.
+		/// and its loot is sent to the inbox (GrantLoot); otherwise the answer's "success" is false and nothing changes.
 		/// </summary>
 		[Answers("ShopService/VerifyFreeItem")]
 		private JsonObject VerifyFreeItem(Call call)
@@ -99,7 +100,7 @@ namespace GameServer
 			daily[entityId] = Templates.Number(daily[entityId]) + 1;
 			JsonObject results = new JsonObject();
 			JsonArray resultsRaw = new JsonArray();
-			GrantLoot(entityId, wallet, results, resultsRaw);
+			GrantLoot(call, entityId, results, resultsRaw);
 			Console.WriteLine("ShopService/VerifyFreeItem: " + entityId + " grants " + results.ToJsonString());
 			return new JsonObject { ["success"] = true, ["results"] = results, ["resultsRaw"] = resultsRaw };
 		}
@@ -127,12 +128,11 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// One content of each of the entity's Loot rolls (a content picked at random when a roll has several), added
-		/// to the wallet and told in results (amount by entity) and resultsRaw (one {entity: amount} a grant). The
-		/// batch answer carries no inbox messages, so what "everythingToInbox" would send there is kept in the wallet
-		/// the next login reads.
+		/// One content of each of the entity's Loot rolls (a content picked at random when a roll has several), sent to
+		/// the inbox as a ResourceGrant message a grant (the answer hands it to the client, who claims it from the
+		/// mailbox) and told in results (amount by entity) and resultsRaw (one {entity: amount} a grant).
 		/// </summary>
-		private static void GrantLoot(string entityId, JsonObject wallet, JsonObject results, JsonArray resultsRaw)
+		private void GrantLoot(Call call, string entityId, JsonObject results, JsonArray resultsRaw)
 		{
 			JsonArray rolls = Templates.Component(entityId, "Loot")?["Rolls"] as JsonArray ?? new JsonArray();
 			foreach (JsonNode roll in rolls)
@@ -147,7 +147,7 @@ namespace GameServer
 				int amount = content is JsonObject && content["Params"]?["Amount"] != null ? (int)Templates.Number(content["Params"]["Amount"]) : 1;
 				results[granted] = (int)Templates.Number(results[granted]) + amount;
 				resultsRaw.Add(new JsonObject { [granted] = amount });
-				wallet[granted] = Templates.Number(wallet[granted]) + amount;
+				AddMessage(call, null, "ResourceGrant", new JsonObject { ["Resource"] = granted, ["Quantity"] = amount }, null, false);
 			}
 		}
 	}

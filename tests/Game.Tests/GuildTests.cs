@@ -31,13 +31,7 @@ public class GuildTests
 	/// <summary>A player's game (a device with its own data folder) started against the shared server, in the town.</summary>
 	GameHost Play(string player, string url = null)
 	{
-		EngineHost.Reset();
-		// A new process's sign-in, as the game's Restart makes it: no name carried over from the game before.
-		GameState.Authentication = new Authentication();
-		GameHost host = new GameHost(null, Path.Combine(m_Dir, player));
-		host.Start(url ?? m_Url);
-		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
-		return host;
+		return TestGame.StartGame(url ?? m_Url, Path.Combine(m_Dir, player));
 	}
 
 	/// <summary>The guild hall's guild button: the touch at the point show gives for the hall, then the button.</summary>
@@ -86,8 +80,11 @@ public class GuildTests
 		Assert.Contains(Manage + "MembersLabel: Members: 1/20", shown);
 		Assert.Contains("GuildPlayerListItem(Clone)/RoleLabel: Leader", shown);
 		Assert.Contains(Popup + "Tab2ButtonContainer/Label: Requests", shown);
-		// The creation cost (master tuning's GuildCreation) is paid.
+		// The creation cost (master tuning's GuildCreation) is paid, and stays paid at the next start.
 		Assert.Contains("HUD(Clone)/CoinLabel: 900", shown);
+		host.Quit();
+		host = Play("a");
+		Assert.Contains("HUD(Clone)/CoinLabel: 900", host.Show());
 		host.Quit();
 	}
 
@@ -355,9 +352,7 @@ public class GuildTests
 		Assert.Contains("fixture fixture_guildhall (e_building_guildhall_01)", leader.Show());
 		Assert.True(leader.Tap(Hud + "ViewPlayerHUD(Clone)/HomeButton"));
 		Assert.True(leader.RunUntil(() => leader.ActiveSceneName() == "MapScene" && !leader.Show().Contains("LoadingUI"), 15f), leader.Show());
-		// Back home, the town's start shows the offer of the day first.
-		Assert.True(leader.RunUntil(() => leader.Tap(Hud + "LTOPopup(Clone)/CloseButton"), 5f), leader.Show());
-		Assert.True(leader.RunUntil(() => !leader.Show().Contains("popup: "), 5f), leader.Show());
+		Assert.True(leader.RunUntil(() => GameHost.FindPath(Hud + "HUD(Clone)/Submenu/AllianceButton") != null, 10f), leader.Show());
 		OpenAlliance(leader);
 		Assert.True(leader.RunUntil(() => Count(leader, "GuildPlayerListItem(Clone)/NameLabel: ") == 2, 5f), leader.Show());
 		Assert.True(leader.Tap(RowOf(leader, Manage + "ScrollRoot/Grid/", "GuildPlayerListItem(Clone)", "Brom")));
@@ -534,7 +529,7 @@ public class GuildTests
 		Assert.True(ada.RunUntil(() => ada.Show().Contains("(GuildRentalCollectPopup)"), 10f), ada.Show());
 		Assert.Contains(Hud + "GuildRentHeroCollectPopup(Clone)/CoinRentLabel: 50", ada.Show());
 		Assert.True(ada.Tap(Hud + "GuildRentHeroCollectPopup(Clone)/CollectButton"));
-		Assert.True(ada.RunUntil(() => ada.Show().Contains("HUD(Clone)/CoinLabel: 1,050"), 5f), ada.Show());
+		Assert.True(ada.RunUntil(() => ada.Show().Contains("HUD(Clone)/CoinLabel: 950"), 5f), ada.Show());
 		ada.Quit();
 	}
 
@@ -547,9 +542,9 @@ public class GuildTests
 		JsonObject[] players = new[] { "ada", "brom", "cole" }.Select(p => services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", p }, { "platformId", "android" } }, null)).ToArray();
 		JsonObject Call(int player, string method, string arg, string value)
 		{
-			return TownServerTests.Call(services, players[player], "GuildService/" + method, new JsonObject { [arg] = value });
+			return TestGame.Call(services, players[player], "GuildService/" + method, new JsonObject { [arg] = value });
 		}
-		string guild = (string)TownServerTests.Call(services, players[0], "GuildService/CreateGuild", new JsonObject { ["guildName"] = "Iron Wolves", ["joinPolicy"] = "Open" })["guild"]["Id"];
+		string guild = (string)TestGame.Call(services, players[0], "GuildService/CreateGuild", new JsonObject { ["guildName"] = "Iron Wolves", ["joinPolicy"] = "Open" })["guild"]["Id"];
 		Call(1, "JoinGuild", "guildId", guild);
 		Call(2, "JoinGuild", "guildId", guild);
 		Call(0, "StoreGuildHero", "heroId", "ada_magician");
@@ -561,6 +556,6 @@ public class GuildTests
 		Assert.NotNull(Call(1, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
 		Assert.Equal(950, (double)store.PlayerState((string)players[1]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
 		Assert.Equal(50, (double)Call(0, "RemoveGuildHero", "heroId", "ada_magician")["hires"]);
-		Assert.Equal(1050, (double)store.PlayerState((string)players[0]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
+		Assert.Equal(950, (double)store.PlayerState((string)players[0]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
 	}
 }

@@ -68,7 +68,9 @@ public class InboxGrantTests
 		Assert.Contains(Results + "Slot0/Label: Gold", host.Show());
 		Assert.Contains(Results + "Slot0/Quantity: 300", host.Show());
 		Assert.True(host.RunUntil(() => !host.Tap(Ui + "ShopResultsPopup(Clone)/CloseButton") && !host.Show().Contains("(ShopResultsPopup)"), 5f), host.Show());
-		Assert.DoesNotContain("Grid/002", host.Show());
+		// The chest is gone, its loot in the mailbox to claim.
+		Assert.DoesNotContain("CTALabel: Open", host.Show());
+		Assert.Contains("/DescriptionLabel: You received 300 Gold!", host.Show());
 		host.Quit();
 	}
 }

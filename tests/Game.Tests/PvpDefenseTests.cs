@@ -60,41 +60,11 @@ public class PvpDefenseTests
 		Assert.Contains(popup, host.Show());
 		Assert.Null(Call(url, ada, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
 		string row = Hud + "GatehouseLogPopup(Clone)/ScrollPanel/DefenseDefeatItem(Clone)/NameLabel: Ada";
+		// The day's offer first: the push prompt's flag is kept since the first start.
+		Assert.True(host.RunUntil(() => host.Tap(Hud + "LTOPopup(Clone)/CloseButton"), 30f), host.Show());
 		Assert.True(host.RunUntil(() => host.Show().Contains(row), 30f), host.Show());
 		Assert.DoesNotContain(popup, host.Show());
 		Assert.Contains("HUD(Clone)/CoinLabel: 100", host.Show());
-		// The reloaded town asks for notifications again: answered, so that no alert outlives this game.
-		Assert.True(host.RunUntil(() => host.ClickAlert("Cancel"), 10f), host.Show());
 		host.Quit();
-	}
-
-	[Fact]
-	public void TheLockLastsUntilTheFightsResultOrAMinutePastItsTimeAndTheNextLoginBringsTheDefenderUpToDate()
-	{
-		string server = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-		System.Collections.Specialized.NameValueCollection device = new System.Collections.Specialized.NameValueCollection { { "deviceId", "brom-device" }, { "platformId", "android" } };
-		JsonObject brom = new Services(new Store(server, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-brom.json")), new Settings { DataDir = server }).CreateAccount(device, null);
-		Store store = new Store(server, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json"));
-		Services services = new Services(store, new Settings { DataDir = server });
-		JsonObject ada = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "ada-device" }, { "platformId", "android" } }, null);
-		JsonObject bromPlayer = store.PlayerState((string)brom["platformUserId"])["player"] as JsonObject;
-
-		TownServerTests.Call(services, ada, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true });
-		TownServerTests.Call(services, ada, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom["platformUserId"].DeepClone(), ["heroIds"] = new JsonArray("ada_rogue") });
-		JsonObject login = TownServerTests.Call(services, brom, "UserService/InitUser", new JsonObject());
-		Assert.True((bool)login["pvpLocked"]);
-		Assert.Equal("Ada", (string)login["pvpLockedBy"]);
-		Assert.InRange((long)login["pvpLockTime"] - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 88, 90);
-		// Logged in again, his calls are taken; the lock holds a minute past the fight's time, then lapses.
-		Assert.Null(TownServerTests.Call(services, brom, "UserService/PingOnlineStatus", new JsonObject())["errorCode"]);
-		bromPlayer["PvpLockEnd"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 59000;
-		Assert.True((bool)TownServerTests.Call(services, brom, "UserService/PollPVPStatus", new JsonObject())["pvpLocked"]);
-		bromPlayer["PvpLockEnd"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 61000;
-		Assert.False((bool)TownServerTests.Call(services, brom, "UserService/PollPVPStatus", new JsonObject())["pvpLocked"]);
-		// The fight's result, however late, changes his town: refused as out of date until he logs in again, unlocked.
-		TownServerTests.Call(services, ada, "PvpService/FinishCombat", new JsonObject { ["victory"] = false });
-		Assert.Equal(6, (int)TownServerTests.Call(services, brom, "UserService/PingOnlineStatus", new JsonObject())["errorCode"]);
-		Assert.Null(TownServerTests.Call(services, brom, "UserService/InitUser", new JsonObject())["pvpLocked"]);
-		Assert.Null(TownServerTests.Call(services, brom, "UserService/PingOnlineStatus", new JsonObject())["errorCode"]);
 	}
 }

@@ -172,9 +172,9 @@ public class PvpTests
 			saved = File.GetLastWriteTimeUtc(state).Ticks;
 		Services ada = new Services(new Store(server, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json")), new Settings { DataDir = server });
 		account = ada.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "ada-device" }, { "platformId", "android" } }, null);
-		brom = (string)TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true })["opponentId"];
-		TownServerTests.Call(ada, account, "UserService/RecordPreferredAttackConfiguration", new JsonObject { ["leaders"] = new JsonArray("ada_rogue"), ["troops"] = new JsonArray("ada_magician") });
-		Assert.Null(TownServerTests.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
+		brom = (string)TestGame.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = true })["opponentId"];
+		TestGame.Call(ada, account, "UserService/RecordPreferredAttackConfiguration", new JsonObject { ["leaders"] = new JsonArray("ada_rogue"), ["troops"] = new JsonArray("ada_magician") });
+		Assert.Null(TestGame.Call(ada, account, "PvpService/StartCombat", new JsonObject { ["opponentId"] = brom, ["heroIds"] = new JsonArray("ada_rogue", "ada_magician"), ["power"] = 48 })["errorCode"]);
 		return ada;
 	}
 
@@ -185,12 +185,12 @@ public class PvpTests
 		string server = Path.Combine(dir, "server");
 		// Ada beats Brom.
 		Services ada = AdaFightsBrom(server, dir, out JsonObject account, out string brom);
-		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
-		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
-		TownServerTests.Call(ada, account, "PvpService/SendTaunt", new JsonObject { ["tauntId"] = "e_taunt_01", ["opponentId"] = brom });
+		Assert.Null(TestGame.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true, ["forfeitTime"] = -1 })["errorCode"]);
+		Assert.NotNull(TestGame.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = true })["errorCode"]);
+		TestGame.Call(ada, account, "PvpService/SendTaunt", new JsonObject { ["tauntId"] = "e_taunt_01", ["opponentId"] = brom });
 		// Brom's shield keeps him out of the next search.
-		Assert.NotNull(TownServerTests.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = false })["inspectMessage"]);
-		Assert.Equal("Shield", (string)TownServerTests.Call(ada, account, "PvpService/TryGetOpponent", new JsonObject { ["opponentId"] = brom })["reason"]);
+		Assert.NotNull(TestGame.Call(ada, account, "PvpService/InspectOpponent", new JsonObject { ["isFirstSearch"] = false })["inspectMessage"]);
+		Assert.Equal("Shield", (string)TestGame.Call(ada, account, "PvpService/TryGetOpponent", new JsonObject { ["opponentId"] = brom })["reason"]);
 
 		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
 		// 900 of his 1000 coins and 38 trophies lost; a shield up against the next attacks.
@@ -224,7 +224,7 @@ public class PvpTests
 		string server = Path.Combine(dir, "server");
 		// Ada retreats at the fight's 30th step: Brom's defense is won.
 		Services ada = AdaFightsBrom(server, dir, out JsonObject account, out string brom);
-		Assert.Null(TownServerTests.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = false, ["forfeitTime"] = 30 })["errorCode"]);
+		Assert.Null(TestGame.Call(ada, account, "PvpService/FinishCombat", new JsonObject { ["victory"] = false, ["forfeitTime"] = 30 })["errorCode"]);
 
 		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
 		string row = Hud + "GatehouseLogPopup(Clone)/ScrollPanel/DefenseVictoryItem(Clone)/";

@@ -148,7 +148,7 @@ public class SettingsTests
 	/// <summary>
 	/// Rate the app, switched on by the live settings the server keeps (its data folder's livesettings.json) for a player
 	/// QA marked (the show_app_review_prompt counter): the town's start asks, with the incentive; its button opens the
-	/// store's page and claims the reward, which the server hands to the inbox.
+	/// store's page and claims the reward, which the server hands to the inbox; the next start asks no more.
 	/// </summary>
 	[Fact]
 	public void TheLiveSettingsRateAppPromptOpensTheStoreAndItsRewardReachesTheInbox()
@@ -172,6 +172,12 @@ public class SettingsTests
 			Assert.True(host.RunUntil(() => host.Show().Contains("Submenu/InboxLabel: 1"), 10f), host.Show());
 			Assert.Contains("Application.OpenURL: " + GameConstants.GOOGLE_PLAY_LINK, log.ToString());
 			Assert.Equal(-1, GameState.Player.GetFlagValue("has_seen_app_review_prompt"));
+			host.Quit();
+			// Rated: the server keeps the flag, and the next start asks no more.
+			host = Launch(url, Path.Combine(dir, "client"));
+			Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI"), 30f), host.Show());
+			host.RunSeconds(2f);
+			Assert.DoesNotContain("RateAppPopup", host.Show());
 			host.Quit();
 		}
 		finally
@@ -341,8 +347,8 @@ public class SettingsTests
 			Assert.Equal(url, GameConstants.BASE_SERVER_URL);
 			Assert.Equal("staging", GameEnvironment.ENVIRONMENT);
 			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button2"));
-			// Then the town's push prompt, as at any start.
-			Assert.True(host.RunUntil(() => host.ClickAlert("Cancel"), 10f), host.Show());
+			// Then the town's push prompt, when due.
+			host.RunUntil(() => host.ClickAlert("Cancel"), 3f);
 
 			Assert.True(host.Tap(Hud + "DevSettingsButton"));
 			host.RunSeconds(1f);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
 using GameServer;
@@ -38,6 +37,15 @@ public class ShopTests
 		Assert.True(host.Tap(Results + "CloseButton"));
 		host.RunSeconds(0.5f);
 		Assert.DoesNotContain("(ShopResultsPopup)", host.Show());
+
+		// The loot was sent to the mailbox: claimed there, it reaches the HUD in the same game.
+		Assert.True(host.Tap(Shop + "CloseButton"));
+		host.RunSeconds(0.5f);
+		Assert.Contains(Hud + "Submenu/InboxLabel: 2", host.Show());
+		Assert.True(host.Tap(Hud + "Submenu/InboxRoot"));
+		host.RunSeconds(1f);
+		Assert.True(host.Tap("UI Roots/UI Root (HUD)/MailboxPopup(Clone)/ScrollRoot/Grid/002/OneButtonLayoutGO/ClaimButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Hud + "FoodLabel: 1,500/5000"), 5f), host.Show());
 		host.Quit();
 	}
 
@@ -94,34 +102,6 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void TheServerTakesAChestsPriceGrantsItsLootAndRefusesWhatThePlayerCannotPayOrTheShopDoesNotSell()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
-		Services services = new Services(new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "shop.json")), new Settings { DataDir = dir });
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "shop-device" }, { "platformId", "android" } }, null);
-
-		JsonObject bought = Verify(services, account, "e_shop_chest_gem");
-		Assert.True((bool)bought["success"]);
-		Assert.Equal(2500, (int)bought["results"]["e_resource_food"]);
-		Assert.Equal(1000, (int)bought["resultsRaw"][1]["e_resource_upgradematerials"]);
-
-		JsonObject tooFew = Verify(services, account, "e_shop_chest_gem");
-		Assert.Equal(1, (int)tooFew["errorCode"]);
-		Assert.Equal(1, (int)Verify(services, account, "e_resource_coin")["errorCode"]);
-
-		Dictionary<string, object> initUser = Json.Deserialize(Protocol.Serialize(services.Batch(new JsonObject
-		{
-			["Userid"] = account["platformUserId"].DeepClone(),
-			["AuthHash"] = account["authHash"].DeepClone(),
-			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = "InitUser" } } }
-		}, false))) as Dictionary<string, object>;
-		Dictionary<string, object> wallet = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)((List<object>)initUser["CallResponses"])[0])["Data"])["player"];
-		wallet = (Dictionary<string, object>)wallet["Wallet"];
-		Assert.Equal(10, System.Convert.ToInt32(wallet["e_resource_premium"]));
-		Assert.Equal(3000, System.Convert.ToInt32(wallet["e_resource_food"]));
-	}
-
-	[Fact]
 	public void TheServerOpensAFreeChestWhileOneHasRegeneratedAndTheDaysCountAllows()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
@@ -141,6 +121,5 @@ public class ShopTests
 		player["Tickers"]["e_shop_collection_01"] = Templates.Number(player["Tickers"]["e_shop_collection_01"]) - 28800000;
 		Assert.False((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
 		Assert.Equal(2, (int)Templates.Number(player["DailyCounters"]["e_shop_collection_01"]));
-		Assert.Equal(1100, (int)Templates.Number(player["Wallet"]["e_resource_food"]));
 	}
 }

@@ -52,6 +52,18 @@ public static class TestGame
 		return ((body["CallResponses"] as List<object>)[0] as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
 	}
 
+	/// <summary>The server stand-in's answer to one call of the account, sent as a batch of its own.</summary>
+	internal static JsonObject Call(Services services, JsonObject account, string method, JsonObject args)
+	{
+		JsonObject top = new JsonObject
+		{
+			["Userid"] = account["platformUserId"].DeepClone(),
+			["AuthHash"] = account["authHash"].DeepClone(),
+			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = method.Split('/')[0], ["MethodInvoked"] = method.Split('/')[1], ["Args"] = args } } }
+		};
+		return (services.Batch(top, false)["CallResponses"] as JsonArray)[0]["Data"] as JsonObject;
+	}
+
 	/// <summary>The player InitUserTransaction makes from that answer.</summary>
 	public static Player LoadPlayer(Dictionary<string, object> initUser)
 	{
@@ -92,8 +104,8 @@ public static class TestGame
 
 	/// <summary>
 	/// The game started by the host's code against a server stand-in of its own, as a new player whose starting
-	/// state is the file under tests/Data (null: the server's newplayer.json), run until the town shows and the
-	/// platform's push prompt is answered.
+	/// state is the file under tests/Data (null: the server's newplayer.json), run until the town shows and its
+	/// prompt is answered.
 	/// </summary>
 	public static GameHost StartInTown(string newPlayer = null)
 	{
@@ -115,7 +127,7 @@ public static class TestGame
 
 	/// <summary>
 	/// The game started by the host's code against the server at url, as the player whose PlayerPrefs are in
-	/// clientDir (a new folder: a new player), run until the town shows and the platform's push prompt is answered.
+	/// clientDir (a new folder: a new player), run until the town shows and its prompt is answered.
 	/// </summary>
 	public static GameHost StartGame(string url, string clientDir)
 	{
@@ -124,7 +136,11 @@ public static class TestGame
 		GameState.Authentication = new Authentication();
 		GameHost host = new GameHost(null, clientDir);
 		host.Start(url);
-		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.ClickAlert("Cancel"), 30f), host.Show());
+		Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI"), 30f), host.Show());
+		// The start's prompt answered: the push prompt at a first start and again three days on (the server keeps
+		// its flag), else the day's offer.
+		if (!host.RunUntil(() => host.ClickAlert("Cancel"), 2f) && host.Tap("UI Roots/UI Root (HUD)/LTOPopup(Clone)/CloseButton"))
+			host.RunSeconds(0.5f);
 		return host;
 	}
 
