@@ -347,8 +347,8 @@ public class SettingsTests
 			Assert.Equal(url, GameConstants.BASE_SERVER_URL);
 			Assert.Equal("staging", GameEnvironment.ENVIRONMENT);
 			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button2"));
-			// Then the town's push prompt, when due.
-			host.RunUntil(() => host.ClickAlert("Cancel"), 3f);
+			// Then the town's push prompt, when due, else the day's offer.
+			host.RunUntil(() => host.ClickAlert("Cancel") || host.Tap(Root + "LTOPopup(Clone)/CloseButton"), 3f);
 
 			Assert.True(host.Tap(Hud + "DevSettingsButton"));
 			host.RunSeconds(1f);
@@ -374,7 +374,8 @@ public class SettingsTests
 			Assert.True(host.Tap(Dev + "Dev_RestartApp"));
 			Assert.True(host.RunUntil(() => host.ActiveSceneName() == "MapScene" && !host.Show().Contains("LoadingUI") && host.Show().Contains("Continue on Staging?"), 30f), host.Show());
 			Assert.True(host.Tap(Root + "DefaultPopup(Clone)/Button2"));
-			host.RunUntil(() => host.ClickAlert("Cancel"), 3f);
+			host.RunUntil(() => host.ClickAlert("Cancel") || host.Tap(Root + "LTOPopup(Clone)/CloseButton"), 3f);
+			host.RunSeconds(0.5f);
 			Assert.Contains("HUD(Clone)/CoinLabel: 1,000", host.Show());
 
 			// Save account: this state kept by the server under the name typed; assume identity of a name no account
