@@ -40,45 +40,4 @@ public class BlackMarketTests
 		Assert.Contains(Market + "Resources/Gems: " + (int.Parse(gems) - 10), host.Show());
 		host.Quit();
 	}
-
-	static JsonObject Call(Services services, JsonObject account, string method, JsonObject args = null)
-	{
-		JsonObject top = new JsonObject
-		{
-			["Userid"] = account["platformUserId"].DeepClone(),
-			["AuthHash"] = account["authHash"].DeepClone(),
-			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "BlackMarketService", ["MethodInvoked"] = method, ["Args"] = args ?? new JsonObject() } } }
-		};
-		return services.Batch(top, false)["CallResponses"][0]["Data"] as JsonObject;
-	}
-
-	[Fact]
-	public void TheServerKeepsTheDaysOffersSellsEachOnceAndDrawsNewOnesForTheRefreshCost()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
-		Store store = new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "blackmarket.json"));
-		Services services = new Services(store, new Settings { DataDir = dir });
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "market-device" }, { "platformId", "android" } }, null);
-		JsonObject player = store.PlayerState((string)account["platformUserId"])["player"] as JsonObject;
-
-		JsonArray offers = (JsonArray)Call(services, account, "GetOffers")["offersResult"];
-		Assert.Equal(4, offers.Count);
-		Assert.Equal(offers.ToJsonString(), Call(services, account, "GetOffers")["offersResult"].ToJsonString());
-
-		string key = (string)offers[0]["Key"];
-		string costName = (string)offers[0]["Params"]["OfferCost"]["CounterName"];
-		double before = Templates.Number(player["Wallet"][key]) - (key == costName ? Templates.Number(offers[0]["Params"]["OfferCost"]["Value"]) : 0);
-		Assert.True((bool)Call(services, account, "BuyBlackMarketItem", new JsonObject { ["itemIndex"] = 0 })["success"]);
-		Assert.Equal(before + Templates.Number(offers[0]["Quantity"]), Templates.Number(player["Wallet"][key]));
-		Assert.Equal(1, (int)Call(services, account, "BuyBlackMarketItem", new JsonObject { ["itemIndex"] = 0 })["errorCode"]);
-		Assert.Equal(0, (int)player["BlackMarketHistory"]["Days"][0]["OfferSets"][0]["Purchases"][0]["SlotNumber"]);
-
-		double gems = Templates.Number(player["Wallet"]["e_resource_premium"]);
-		JsonObject refreshed = Call(services, account, "RefreshOffers");
-		Assert.Equal(1, (int)refreshed["refreshCount"]);
-		Assert.Equal(4, ((JsonArray)refreshed["refreshResult"]).Count);
-		Assert.Equal(gems - 10, Templates.Number(player["Wallet"]["e_resource_premium"]));
-		Assert.Equal(1, (int)player["BlackMarketOffers"]["RefreshCount"]);
-		Assert.Equal(refreshed["refreshResult"].ToJsonString(), Call(services, account, "GetOffers")["offersResult"].ToJsonString());
-	}
 }

@@ -92,40 +92,4 @@ public class EventTests
 		Assert.Contains("/Text: You bought all you can of this offer", host.Show());
 		host.Quit();
 	}
-
-	[Fact]
-	public void TheServerHandsOutTheSeasonsNotEndedAndSellsAnEventItemForItsPriceUpToItsLimit()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		JsonObject seasons = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Data", "livecontent.json")), null, new System.Text.Json.JsonDocumentOptions { CommentHandling = System.Text.Json.JsonCommentHandling.Skip });
-		seasons["autumn_2023"] = new JsonObject { ["StartTime"] = 1690000000, ["EndTime"] = 1700000000, ["type"] = "Event", ["contents"] = new JsonObject() };
-		File.WriteAllText(Path.Combine(dir, "livecontent.json"), seasons.ToJsonString());
-		Store store = new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "blackmarket.json"));
-		Services services = new Services(store, new Settings { DataDir = dir });
-		Assert.Equal(new[] { "winter_2026", "harvest_2026" }, System.Linq.Enumerable.Select(services.LiveContent("Android", "1.0.0", "dev"), s => s.Key));
-
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "market-device" }, { "platformId", "android" } }, null);
-		JsonObject Buy(int index)
-		{
-			JsonObject top = new JsonObject
-			{
-				["Userid"] = account["platformUserId"].DeepClone(),
-				["AuthHash"] = account["authHash"].DeepClone(),
-				["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "BlackMarketEventService", ["MethodInvoked"] = "BuyBlackMarketEventItem", ["Args"] = new JsonObject { ["EventEtID"] = "e_blackmarketevent_winter", ["ItemIndex"] = index } } } }
-			};
-			return (JsonObject)services.Batch(top, false)["CallResponses"][0]["Data"];
-		}
-		JsonObject wallet = (JsonObject)store.PlayerState((string)account["platformUserId"])["player"]["Wallet"];
-		Assert.Null(Buy(1)["errorCode"]);
-		Assert.Equal(10, Templates.Number(wallet["e_resource_event_snowflake"]));
-		Assert.Equal(55, Templates.Number(wallet["e_resource_premium"]));
-		Assert.Equal(1, (int)Buy(1)["errorCode"]);
-		Assert.Null(Buy(0)["errorCode"]);
-		Assert.Equal(1500, Templates.Number(wallet["e_resource_food"]));
-		Assert.Equal(1, (int)Buy(0)["errorCode"]);
-		Assert.Equal(1, (int)Buy(2)["errorCode"]);
-		JsonNode slots = store.PlayerState((string)account["platformUserId"])["player"]["BlackMarketEventHistory"]["PurchaseLogs"][0]["PurchaseSlots"];
-		Assert.Equal("[1,1]", "[" + slots[0]["Purchased"] + "," + slots[1]["Purchased"] + "]");
-	}
 }

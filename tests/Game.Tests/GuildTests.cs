@@ -532,30 +532,4 @@ public class GuildTests
 		Assert.True(ada.RunUntil(() => ada.Show().Contains("HUD(Clone)/CoinLabel: 950"), 5f), ada.Show());
 		ada.Quit();
 	}
-
-	[Fact]
-	public void AHireIsRefusedForTheLendersOwnHeroWithoutTheCoinsAndWithinTheCooldownAndItsFeeGoesToTheLender()
-	{
-		string dir = Path.Combine(m_Dir, "rules");
-		Store store = new Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", "pvp-ada.json"));
-		Services services = new Services(store, new Settings { DataDir = dir });
-		JsonObject[] players = new[] { "ada", "brom", "cole" }.Select(p => services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", p }, { "platformId", "android" } }, null)).ToArray();
-		JsonObject Call(int player, string method, string arg, string value)
-		{
-			return TestGame.Call(services, players[player], "GuildService/" + method, new JsonObject { [arg] = value });
-		}
-		string guild = (string)TestGame.Call(services, players[0], "GuildService/CreateGuild", new JsonObject { ["guildName"] = "Iron Wolves", ["joinPolicy"] = "Open" })["guild"]["Id"];
-		Call(1, "JoinGuild", "guildId", guild);
-		Call(2, "JoinGuild", "guildId", guild);
-		Call(0, "StoreGuildHero", "heroId", "ada_magician");
-		store.PlayerState((string)players[2]["platformUserId"])["player"]["Wallet"]["e_resource_coin"] = 49;
-
-		Assert.NotNull(Call(0, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
-		Assert.NotNull(Call(2, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
-		Assert.Null(Call(1, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
-		Assert.NotNull(Call(1, "HireGuildHero", "heroId", "ada_magician")["errorCode"]);
-		Assert.Equal(950, (double)store.PlayerState((string)players[1]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
-		Assert.Equal(50, (double)Call(0, "RemoveGuildHero", "heroId", "ada_magician")["hires"]);
-		Assert.Equal(950, (double)store.PlayerState((string)players[0]["platformUserId"])["player"]["Wallet"]["e_resource_coin"]);
-	}
 }

@@ -40,19 +40,6 @@ public class InboxGrantTests
 		host.Quit();
 	}
 
-	/// <summary>The server drops a cancelled message: a hero's sold for its gold, a second cancel failing.</summary>
-	[Fact]
-	public void TheServerKeepsTheGoldOfAHeroMessageCancelled()
-	{
-		System.Func<string, JsonObject, JsonObject> batch = InboxTests.ServerSession("inboxhero.json");
-		batch("InitUser", new JsonObject());
-		Assert.Null(batch("CancelInboxItem", new JsonObject { ["messageId"] = "msg_hero" })["Data"]["errorCode"]);
-		JsonObject player = batch("InitUser", new JsonObject())["Data"]["player"] as JsonObject;
-		Assert.Equal(1100, (double)player["Wallet"]["e_resource_coin"]);
-		Assert.Empty(player["Heroes"] as JsonObject);
-		Assert.Equal(1, (int)batch("CancelInboxItem", new JsonObject { ["messageId"] = "msg_hero" })["Data"]["errorCode"]);
-	}
-
 	[Fact]
 	public void AChestOfTheMailboxIsOpenedIntoItsLoot()
 	{

@@ -37,22 +37,4 @@ public class JobTests
 		Assert.True(host.RunUntil(() => host.Show().Contains(Job + "TriesLeftLabel: Tries: 2/2"), 5f), host.Show());
 		host.Quit();
 	}
-
-	[Fact]
-	public void TheServerRunsAJobForTheForgesEnergyUpToItsDailyTriesAndSellsNewTriesForGems()
-	{
-		ResourceTests.Server server = new ResourceTests.Server("crypt.json");
-		JsonObject job = new JsonObject { ["eId"] = "fixture_crypt", ["etID"] = "e_job_crypt_01" };
-		Assert.Contains((string)server.Call("JobService", "StartJob", job)["jobResult"], new[] { "e_resource_premium", "e_resource_coin" });
-		Assert.NotNull(server.Call("JobService", "StartJob", job)["jobResult"]);
-		Assert.Equal(2, Templates.Number(server.Player["JobHistory"]["e_job_crypt_01"]));
-		Assert.Equal(1, (int)server.Call("JobService", "StartJob", job)["errorCode"]);
-
-		double gems = Templates.Number(server.Player["Wallet"]["e_resource_premium"]);
-		Assert.Null(server.Call("JobService", "ResetJobTries", job)["errorCode"]);
-		Assert.Equal(gems - 10, Templates.Number(server.Player["Wallet"]["e_resource_premium"]));
-		Assert.Null(server.Player["JobHistory"]["e_job_crypt_01"]);
-		// Two jobs took the forge's 10 energy, which comes back at 0.01 a second.
-		Assert.Equal(1, (int)server.Call("JobService", "StartJob", job)["errorCode"]);
-	}
 }

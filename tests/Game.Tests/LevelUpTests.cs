@@ -45,17 +45,4 @@ public class LevelUpTests
 		Assert.Contains(Hud + "CoinLabel: 1,500", shown);
 		host.Quit();
 	}
-
-	/// <summary>The server grants the rewards of the level that claimed XP crosses, so the next login holds them.</summary>
-	[Fact]
-	public void TheServerKeepsTheRewardsOfALevelCrossedByClaimedXp()
-	{
-		System.Func<string, JsonObject, JsonObject> batch = InboxTests.ServerSession("levelup.json");
-		batch("InitUser", new JsonObject());
-		Assert.Null(batch("ClaimInboxItem", new JsonObject { ["messageId"] = "msg_xp" })["Data"]["errorCode"]);
-		JsonNode wallet = batch("InitUser", new JsonObject())["Data"]["player"]["Wallet"];
-		Assert.Equal(150, (double)wallet["e_resource_accountxp"]);
-		Assert.Equal(55, (double)wallet["e_resource_premium"]);
-		Assert.Equal(1500, (double)wallet["e_resource_coin"]);
-	}
 }

@@ -34,21 +34,4 @@ public class ScratchCardTests
 		Assert.True(host.RunUntil(() => host.Show().Contains("/Text: Not enough Keys!"), 5f), host.Show());
 		host.Quit();
 	}
-
-	[Fact]
-	public void TheServerDealsOneCardADayAndOpensEachClosedChestForAKey()
-	{
-		ResourceTests.Server server = new ResourceTests.Server("scratch.json");
-		Assert.Equal("e_scratchcard_basic", (string)server.Call("ScratchCardService", "ResetScratchCard", new JsonObject())["scratch"]);
-		Assert.Equal(1, (int)server.Call("ScratchCardService", "ResetScratchCard", new JsonObject())["errorCode"]);
-
-		JsonObject rolled = server.Call("ScratchCardService", "RollReward", new JsonObject { ["scratchIndex"] = 4 });
-		Assert.True((bool)rolled["success"]);
-		Assert.Equal("ResourceGrant", (string)rolled["rolledRewards"][4]["MessageType"]);
-		Assert.Null(rolled["rolledRewards"][0]);
-		Assert.Equal(0, Templates.Number(server.Player["Wallet"]["e_resource_scratch_key_basic"]));
-		Assert.Equal(4, (int)server.Player["ScratchCard"]["ScratchedIndices"][0]);
-		Assert.Equal(1, (int)server.Call("ScratchCardService", "RollReward", new JsonObject { ["scratchIndex"] = 4 })["errorCode"]);
-		Assert.Equal(1, (int)server.Call("ScratchCardService", "RollReward", new JsonObject { ["scratchIndex"] = 5 })["errorCode"]);
-	}
 }

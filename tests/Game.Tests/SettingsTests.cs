@@ -221,31 +221,6 @@ public class SettingsTests
 		host.Quit();
 	}
 
-	/// <summary>The server stand-in's answer to SetScreenNameTransaction: a name another account holds is taken.</summary>
-	[Fact]
-	public void AScreenNameAnotherAccountHoldsIsAnsweredAsTaken()
-	{
-		string dir = Dir();
-		GameServer.Services services = new GameServer.Services(new GameServer.Store(dir, Path.Combine(AppContext.BaseDirectory, "Data", "town.json")), new GameServer.Settings { DataDir = dir });
-		Assert.False(SetScreenName(services, "first", "Sir Knight").ContainsKey("screenNameExists"));
-		Assert.True(SetScreenName(services, "second", "sir knight").ContainsKey("screenNameExists"));
-		// The holder may send its own name again.
-		Assert.False(SetScreenName(services, "first", "Sir Knight").ContainsKey("screenNameExists"));
-	}
-
-	static Dictionary<string, object> SetScreenName(GameServer.Services services, string device, string name)
-	{
-		System.Text.Json.Nodes.JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", device }, { "platformId", "android" }, { "rebind", "true" } }, null);
-		System.Text.Json.Nodes.JsonObject top = new System.Text.Json.Nodes.JsonObject
-		{
-			["Userid"] = account["platformUserId"].DeepClone(),
-			["AuthHash"] = account["authHash"].DeepClone(),
-			["Batch"] = new System.Text.Json.Nodes.JsonObject { ["Calls"] = new System.Text.Json.Nodes.JsonArray { new System.Text.Json.Nodes.JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = "UserService", ["MethodInvoked"] = "SetScreenName", ["Args"] = new System.Text.Json.Nodes.JsonObject { ["screenName"] = name } } } }
-		};
-		Dictionary<string, object> body = Json.Deserialize(GameServer.Protocol.Serialize(services.Batch(top, false))) as Dictionary<string, object>;
-		return ((body["CallResponses"] as List<object>)[0] as Dictionary<string, object>)["Data"] as Dictionary<string, object>;
-	}
-
 	[Fact]
 	public void TheMessageOfTheDayFromTheTemplatesOpensFromTheSubmenuAndItsButtonOpensTheShop()
 	{

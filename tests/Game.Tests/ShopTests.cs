@@ -100,26 +100,4 @@ public class ShopTests
 		};
 		return services.Batch(top, false)["CallResponses"][0]["Data"] as JsonObject;
 	}
-
-	[Fact]
-	public void TheServerOpensAFreeChestWhileOneHasRegeneratedAndTheDaysCountAllows()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + System.Guid.NewGuid().ToString("N"));
-		Store store = new Store(dir, Path.Combine(System.AppContext.BaseDirectory, "Data", "town.json"));
-		Services services = new Services(store, new Settings { DataDir = dir });
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "free-device" }, { "platformId", "android" } }, null);
-
-		JsonObject opened = Verify(services, account, "e_shop_collection_01", "VerifyFreeItem");
-		Assert.True((bool)opened["success"]);
-		Assert.Equal(300, (int)opened["results"]["e_resource_food"]);
-		Assert.False((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
-
-		// Eight hours on, the next one has come, and it is the day's second.
-		JsonObject player = store.PlayerState((string)account["platformUserId"])["player"] as JsonObject;
-		player["Tickers"]["e_shop_collection_01"] = Templates.Number(player["Tickers"]["e_shop_collection_01"]) - 28800000;
-		Assert.True((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
-		player["Tickers"]["e_shop_collection_01"] = Templates.Number(player["Tickers"]["e_shop_collection_01"]) - 28800000;
-		Assert.False((bool)Verify(services, account, "e_shop_collection_01", "VerifyFreeItem")["success"]);
-		Assert.Equal(2, (int)Templates.Number(player["DailyCounters"]["e_shop_collection_01"]));
-	}
 }

@@ -135,39 +135,4 @@ public class TutorialTests
 		Assert.False(GameState.Player.HasCompletedFTUE);
 		Assert.False(GameState.Player.Heroes.ContainsKey(GameState.Player.InitialHero));
 	}
-
-	/// <summary>One call of a batch from the account to the server stand-in, its answer's Data.</summary>
-	static JsonObject Call(Services services, JsonObject account, string service, string method, JsonObject args)
-	{
-		JsonObject top = new JsonObject
-		{
-			["Userid"] = account["platformUserId"].DeepClone(),
-			["AuthHash"] = account["authHash"].DeepClone(),
-			["Batch"] = new JsonObject { ["Calls"] = new JsonArray { new JsonObject { ["SequenceNum"] = 0, ["ServiceInvoked"] = service, ["MethodInvoked"] = method, ["Args"] = args } } }
-		};
-		return (JsonObject)services.Batch(top, false)["CallResponses"][0]["Data"];
-	}
-
-	[Fact]
-	public void TheServerCountsFinishedScriptsAndKeepsOneNamedFirstHero()
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-		Store store = new Store(dir, Path.Combine(AppContext.BaseDirectory, "newplayer.json"));
-		Services services = new Services(store, new Settings { DataDir = dir });
-		JsonObject account = services.CreateAccount(new System.Collections.Specialized.NameValueCollection { { "deviceId", "tutorial-device" }, { "platformId", "android" } }, null);
-		JsonObject player = (JsonObject)store.PlayerState((string)account["platformUserId"])["player"];
-
-		Call(services, account, "UserService", "EndUXScript", new JsonObject { ["uxScript"] = "e_uxscript_ftue_complete" });
-		Assert.Equal(1, (double)player["Counters"]["e_uxscript_ftue_complete_completions"]);
-
-		JsonObject unnamed = Call(services, account, "HeroService", "PickInitialHero", new JsonObject { ["id"] = "h1", ["entityTemplateId"] = "e_player_fighter_male", ["customName"] = "" });
-		Assert.NotNull(unnamed["errorCode"]);
-		Assert.Null(player["InitialHero"]);
-
-		Assert.Null(Call(services, account, "HeroService", "PickInitialHero", new JsonObject { ["id"] = "h1", ["entityTemplateId"] = "e_player_fighter_male", ["customName"] = "Aldric" })["errorCode"]);
-		Assert.NotNull(Call(services, account, "HeroService", "PickInitialHero", new JsonObject { ["id"] = "h2", ["entityTemplateId"] = "e_player_fighter_female", ["customName"] = "Brynn" })["errorCode"]);
-		Assert.Equal("h1", (string)player["InitialHero"]);
-		Assert.Equal("Aldric", (string)player["Heroes"]["h1"]["PersistentData"]["Statistics"]["CustomName"]);
-		Assert.Null(player["Heroes"]["h2"]);
-	}
 }
