@@ -246,10 +246,7 @@ public class SettingsTests
 	public void WithTheServerDownTheGamePanicsAndItsButtonRestartsIntoTheTownOnceTheServerIsBack()
 	{
 		string dir = Dir();
-		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		int port = TestGame.FreePort();
 
 		PlayerPreferences.m_MusicLevel = null;
 		PlayerPreferences.m_SoundLevel = null;

@@ -16,7 +16,7 @@ public class StartTests
 	public void NewPlayerLandsInTheFirstTimeFlowWithTheHudShowingTheirResources()
 	{
 		string work = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
-		int port = FreePort();
+		int port = TestGame.FreePort();
 		Thread server = new Thread(() => GameServer.Program.Main(new[] { "--port", port.ToString(), "--data", Path.Combine(work, "server") }));
 		server.IsBackground = true;
 		server.Start();
@@ -78,15 +78,6 @@ public class StartTests
 		Assert.Null(asset.FixtureStates.Default);
 		Assert.Null(bundle.Asset(GameDataBundle.BundleName, "e_no_such_template"));
 		EngineHost.Reset();
-	}
-
-	static int FreePort()
-	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		return port;
 	}
 
 	static bool WaitForPort(int port, TimeSpan timeout)

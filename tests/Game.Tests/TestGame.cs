@@ -72,13 +72,33 @@ public static class TestGame
 		return GameState.Player;
 	}
 
+	/// <summary>
+	/// A free port of 127.0.0.1 below the system's range of outgoing ports (32768 and up), so that no connection made
+	/// meanwhile takes it before the server binds it (a bind that fails ends the test process).
+	/// </summary>
+	public static int FreePort()
+	{
+		System.Random random = new System.Random();
+		while (true)
+		{
+			int port = random.Next(20000, 32768);
+			try
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, port);
+				probe.Start();
+				probe.Stop();
+				return port;
+			}
+			catch (SocketException)
+			{
+			}
+		}
+	}
+
 	/// <summary>The server stand-in's program on a free port of 127.0.0.1, serving until the test process ends.</summary>
 	public static string RunServer(string key, params string[] options)
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		int port = FreePort();
 		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
 		List<string> args = new List<string> { "--port", port.ToString(), "--data", dir, "--key", key };
 		args.AddRange(options);
