@@ -27,7 +27,7 @@ public class PubChatManager : MonoBehaviour, IChatManager
     /// <summary>
     /// Seconds between polls for the channels' new messages while chat is set up.
     /// </summary>
-    public float PollInterval = 5f;
+    const float PollInterval = 5f;
 
     protected Dictionary<string, bool> DeliveredMessages = new Dictionary<string, bool>();
     protected Dictionary<string, long> LastDeliveryTimes = new Dictionary<string, long>();
