@@ -198,7 +198,7 @@ public class LocalNotifManager
 					EntityPersistentData heroData = ep.Processing.Residents[0];
 					GameObject go = ServiceLocator.EntityTemplates.getEntityTemplateByName(heroData.EntityTemplateId);
 					double remSeconds = (go.GetComponent<StatisticsComponent>().OathTime + ep.Processing.ProcessingStartTime[0]) - ServiceLocator.time.projectedServerTimeInMilliseconds / 1000d;
-					ScheduleLocalNotif((int)remSeconds, JB.LocWithParams("pn_process_complete", Hash.Create(new object[] { "hero", JB.Loc(ep.EntityTemplateId, "Classes") })) , 5);
+					ScheduleLocalNotif((int)remSeconds, JB.LocWithParams("pn_process_complete", Hash.Create(new object[] { "hero", JB.Loc(heroData.EntityTemplateId, "Classes") })) , 5);
 				}
 
 				// War college

@@ -19,13 +19,17 @@ public class ViewTests
 	}
 
 	[Fact]
-	public void TheHudOpensTheBuildMenuAndTheShopAndATouchOnTheGuildHallShowsItsButtons()
+	public void TheHudOpensTheBuildMenuTheShopAndTheGoldTipAndATouchOnTheGuildHallShowsItsButtons()
 	{
 		GameHost host = TestGame.StartInTown("town.json");
 
 		OpenAndClose(host, "BuildButton", "BuildPopup", "BuildPopup(Clone)/ShopTitle: Build");
 		OpenAndClose(host, "ShopButton", "ShopPopup", "ShopPopup(Clone)/Coins: 1,000");
 		Assert.DoesNotContain("popup:", host.Show());
+		// The gold's tip reads the figures the HUD computes.
+		Assert.True(host.Tap(Hud + "CoinRootGO"));
+		host.RunSeconds(0.5f);
+		Assert.Contains("HUD(Clone)/CoinTooltipValue: Gold: 1,000", host.Show());
 
 		// The point show gives for the guild hall selects it: its header and its interactions' buttons.
 		Match hall = Regex.Match(host.Show(), @"fixture fixture_guildhall \(e_building_guildhall_01\) at (\d+) (\d+)");
