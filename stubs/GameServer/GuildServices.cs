@@ -48,7 +48,10 @@ namespace GameServer
 			return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
 		}
 
-		/// <summary>A roster entry (GuildMember.loadFromServerObject) for the player, as the server knows them now.</summary>
+		/// <summary>
+		/// A roster entry (GuildMember.loadFromServerObject) for the player, as the server knows them now: the account level
+		/// of the XP it keeps, the power the game last reported (StartDefending, StartCombat).
+		/// </summary>
 		private JsonObject MemberEntry(string playerId, string role, long now)
 		{
 			JsonObject account = m_Store.FindAccount(playerId);
@@ -60,7 +63,9 @@ namespace GameServer
 				["PlayerScreenName"] = Protocol.Text(account, "ScreenName"),
 				["JoinedOn"] = now,
 				["LastSeen"] = account?["LastSeen"]?.DeepClone() ?? now,
-				["TrophyCount"] = Number(player?["Wallet"] as JsonObject, "e_resource_pvp_trophy")
+				["TrophyCount"] = Number(player?["Wallet"] as JsonObject, "e_resource_pvp_trophy"),
+				["PlayerLevel"] = AccountLevel(Number(player?["Wallet"] as JsonObject, "e_resource_accountxp")),
+				["Power"] = Number(player, "Power")
 			};
 		}
 

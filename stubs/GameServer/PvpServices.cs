@@ -55,7 +55,7 @@ namespace GameServer
 		/// <summary>
 		/// StartDefendingTransaction: the heroes posted at the player's master defense building, leaders first, as
 		/// the next InitUser (DefenseLeaders, DefenseTroops, the building's Defensive HeroIds) and an attacker's
-		/// matchmaking read them.
+		/// matchmaking read them, and their power ("defensePower") as the player's power that others are shown.
 		/// </summary>
 		[Answers("PvpService/StartDefendingRevised")]
 		private JsonObject StartDefending(Call call)
@@ -83,6 +83,7 @@ namespace GameServer
 			}
 			call.Player["DefenseLeaders"] = leaders.DeepClone();
 			call.Player["DefenseTroops"] = troops.DeepClone();
+			call.Player["Power"] = PvpFigure(call.Args, "defensePower");
 			Node(Node(fixture, "PersistentData"), "Defensive")["HeroIds"] = all;
 			return new JsonObject();
 		}
@@ -209,7 +210,7 @@ namespace GameServer
 		/// StartCombatTransaction: the fight against the opponent matchmaking handed out begins. Its food is paid (the
 		/// master tuning's OpponentFoodCosts at the garrison level, as the client pays it) and its replay is kept: the
 		/// attacker's heroes sent (leaders as the attack popup last recorded them), town and counters, the defender's
-		/// town and defending heroes, the seed.
+		/// town and defending heroes, the seed. The attack's power is the player's power that others are shown.
 		/// </summary>
 		[Answers("PvpService/StartCombat", "PvpService/StartFakeCombat")]
 		private JsonObject StartCombat(Call call)
@@ -259,6 +260,7 @@ namespace GameServer
 			};
 			match["replayId"] = replayId;
 			match["power"] = PvpFigure(call.Args, "power");
+			call.Player["Power"] = match["power"].DeepClone();
 			// Attacking drops the attacker's own shield (the attack popup warns of it).
 			call.Player["ShieldEndTime"] = 0;
 			return new JsonObject();
@@ -374,7 +376,7 @@ namespace GameServer
 			return shielded ? new JsonObject { ["opponentAvailable"] = false, ["reason"] = "Shield" } : new JsonObject { ["opponentAvailable"] = true };
 		}
 
-		/// <summary>A player's public PvP figures, as PlayerSocial reads them.</summary>
+		/// <summary>A player's public PvP figures, as PlayerSocial reads them (the account level of the XP kept, the power last reported).</summary>
 		private static JsonObject PvpSocial(string userId, JsonObject player)
 		{
 			JsonNode counters = player["Counters"];
@@ -386,7 +388,9 @@ namespace GameServer
 				["PVPAttackWins"] = PvpFigure(counters, "PVPAttackWins"),
 				["PVPDefenseWins"] = PvpFigure(counters, "PVPDefenseWins"),
 				["LastLoginDate"] = PvpFigure(player, "LastLoginDate"),
-				["LastLogoutDate"] = PvpFigure(player, "LastLogoutDate")
+				["LastLogoutDate"] = PvpFigure(player, "LastLogoutDate"),
+				["Level"] = AccountLevel(PvpFigure(player["Wallet"], "e_resource_accountxp")),
+				["Power"] = PvpFigure(player, "Power")
 			};
 		}
 

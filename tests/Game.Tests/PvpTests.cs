@@ -281,8 +281,19 @@ public class PvpTests
 	[Fact]
 	public void TheLeaderboardRanksThePlayersOfTheServerByTrophies()
 	{
+		string dir = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string server = Path.Combine(dir, "server");
+		// Brom posts his heroes the other way round: the game reports their power with them.
+		GameHost host = TestGame.StartGame(TestGame.RunServer(server, "pvp-brom.json"), Path.Combine(dir, "brom"));
+		string popup = OpenDefense(host);
+		foreach (string slot in new[] { "Leaders/Grid/brom_fighter_leader", "Troops/Grid/brom_magician_troop", "HeroScroll/Grid/QuestHero_e_hero_magician_male", "HeroScroll/Grid/QuestHero_e_hero_fighter_male", "SelectOpponentButton" })
+		{
+			Tap(host, popup + slot, 0.2f);
+		}
+		Assert.True(host.RunUntil(() => File.ReadAllText(Path.Combine(server, "state.json")).Contains("\"Power\": 48"), 10f));
+		host.Quit();
 		// Ada opens the leaderboard from her HUD.
-		GameHost host = AdaAfterBrom(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N")));
+		host = TestGame.StartGame(TestGame.RunServer(server, "pvp-ada.json"), Path.Combine(dir, "ada"));
 
 		Assert.True(host.Tap("UI Roots/UI Root (HUD)/HUD(Clone)/PvpLeaderboardButton"));
 		Assert.True(host.RunUntil(() => host.Show().Contains("TrophyLabel"), 5f), host.Show());
@@ -295,6 +306,8 @@ public class PvpTests
 
 		Assert.Contains("PlayerDetailsInterior(Clone)/PlayerName: Brom", details);
 		Assert.Contains("PlayerDetailsInterior(Clone)/TrophyLabel: 300", details);
+		Assert.Contains("PlayerDetailsInterior(Clone)/LevelLabel: Level 1", details);
+		Assert.Contains("PlayerDetailsInterior(Clone)/PowerLabel: Power: 48", details);
 		Assert.Contains("(PvpLeaderboardPopup)", board);
 		// The rows in rank order, each with its player's name, rank and trophies.
 		Assert.True(Regex.IsMatch(board, "PlayerName: Brom\n.*PlayerRank: 1\n.*TrophyLabel: 300\n.*PlayerName: Ada\n.*PlayerRank: 2\n.*TrophyLabel: 120\n", RegexOptions.Singleline), board);
