@@ -154,6 +154,7 @@ public class AccountNamingPopup : PopupBehavior {
             JB.Milestone("named_guild", null, null, null, null);
             ServiceLocator.Raffle.RecordRaffleTicket("Named your guild");
             GameState.Player.ScreenName = NameText.text;
+            ServiceLocator.userIdManager.RecordScreenname(NameText.text); // what the game sends and shows of the player
             ServiceLocator.Chat.DoInitialChatConnect(); // join chat channel with screen name
             Close();
         });

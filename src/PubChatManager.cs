@@ -24,6 +24,8 @@ public class PubChatManager : MonoBehaviour, IChatManager
 
     protected bool m_HasInit;
 
+    protected BaseTransaction m_ReconnectPoll;
+
     /// <summary>
     /// Seconds between polls for the channels' new messages while chat is set up.
     /// </summary>
@@ -141,10 +143,16 @@ public class PubChatManager : MonoBehaviour, IChatManager
 
         PollForNewChatMessagesTransaction xact = new PollForNewChatMessagesTransaction();
         xact.SuccessCallback = OnReconnectPollReturned;
+        this.m_ReconnectPoll = xact;
         xact.queue();
     }
 
     public void OnReconnectPollReturned(BaseTransaction xact) {
+    	// Only the last reconnect's answer builds the view: JoinGuildChat leaves the old guild's chat (a reconnect) before
+    	// its own, and a view built for the first would be replaced by one on the default channel, the join message lost.
+    	if (xact != this.m_ReconnectPoll) {
+    		return;
+    	}
     	this.InitializeView();
     	// The refetched history reaches the new view (the poll's own handling found no view).
     	if (xact.ResultsRaw != null && xact.ResultsRaw.ContainsKey("chatMessages")) {

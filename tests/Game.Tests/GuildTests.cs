@@ -96,8 +96,8 @@ public class GuildTests
 		Assert.True(first.RunUntil(() => first.Show().Contains(Manage + "GuildLabel: Iron Wolves"), 10f), first.Show());
 		first.Quit();
 
-		GameHost second = Play("b");
-		OpenGuildPopup(second);
+		GameHost second = Named("b", "Brom");
+		OpenAlliance(second);
 		Assert.True(second.Type(Search + "SearchBox wolves"));
 		Assert.True(second.RunUntil(() => second.Show().Contains("GuildListItem(Clone)/GuildNameLabel: Iron Wolves"), 10f), second.Show());
 		Assert.Contains("GuildListItem(Clone)/MembersCountLabel: 1/20", second.Show());
@@ -109,6 +109,10 @@ public class GuildTests
 		Assert.True(second.RunUntil(() => second.Show().Contains(Manage + "MembersLabel: Members: 2/20"), 10f), second.Show());
 		Assert.Contains("FlyupText(Clone)/Text: You joined Iron Wolves!", second.Show());
 		Assert.Contains(Manage + "GuildLabel: Iron Wolves", second.Show());
+		Assert.Contains(Manage + "ScrollRoot/Grid/GuildPlayerListItem(Clone)/LevelLabel: Level 1", second.Show());
+		// The chat shows the alliance's channel, with the name chosen in this game in the join message.
+		Assert.True(second.RunUntil(() => second.Show().Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Brom joined the alliance."), 10f), second.Show());
+		Assert.Contains(Chat + "ChannelLabel: Alliance", second.Show());
 
 		// A guild mate's details: the leader's row opens them, without the officers' actions for a member.
 		Assert.True(second.Tap(Manage + "ScrollRoot/Grid/GuildPlayerListItem(Clone)"));
@@ -121,7 +125,7 @@ public class GuildTests
 
 		// The member's next start loads the alliance: the guild hall opens on it.
 		GameHost again = Play("b");
-		OpenGuildPopup(again);
+		OpenAlliance(again);
 		Assert.Contains(Manage + "MembersLabel: Members: 2/20", again.Show());
 		again.Quit();
 	}
@@ -211,6 +215,7 @@ public class GuildTests
 		Assert.True(first.Type(Chat + "MessageInput Hello from Aria"));
 		// The player's own message shows at once; the server has it once the batch is sent.
 		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Hello from Aria", first.Show());
+		Assert.Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/YouSenderNameLabel: Aria", first.Show());
 		Assert.True(first.RunUntil(() => ServerState().Contains("Hello from Aria"), 30f));
 		first.Quit();
 
@@ -283,6 +288,11 @@ public class GuildTests
 	{
 		GameHost host = Named("a", "Aria");
 		Found(host, "Iron Wolves", false);
+		// Back in town, the chat shows the alliance's channel, with the name chosen in this game in the join message.
+		Assert.True(host.Tap(Popup + "CloseButton"));
+		Assert.True(host.RunUntil(() => host.Show().Contains(Chat + "LogScrollView/Grid/ChatLogItem(Clone)/BodyLabel: Aria joined the alliance."), 10f), host.Show());
+		Assert.Contains(Chat + "ChannelLabel: Alliance", host.Show());
+		OpenAlliance(host);
 		Assert.True(host.Tap(Manage + "LeaveButton"));
 		Confirm(host, "delete");
 		Assert.True(host.RunUntil(() => host.Show().Contains("FlyupText(Clone)/Text: You left Iron Wolves."), 5f), host.Show());
