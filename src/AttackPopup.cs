@@ -214,6 +214,9 @@ public class AttackPopup : PopupBehavior, IHeroSelectInterface
 		{
 			CritterRoot.SetActive(false);
 			ServiceLocator.PvpManager.AttackUnitData.Clear();
+			weaponHP = 0.0;
+			weaponPower = 0.0;
+			refreshLabels();
 		}
 		ServiceLocator.UIManager.TownHUD.HideBottomHUD();
 		ServiceLocator.UIManager.OnPopupReady(this);
@@ -977,7 +980,7 @@ public class AttackPopup : PopupBehavior, IHeroSelectInterface
 				OneButtonPopup oneButtonPopup2 = ServiceLocator.UIManager.OpenPopupImmediate<OneButtonPopup>("DefaultPopup", true, false);
 				oneButtonPopup2.SetupBuy(JB.Loc("rent_hero_confirm_price_title"), JB.Loc("rent_hero_confirm_price_body"), targetGuildLeader.RentalCost.ToString("N0"), new EventDelegate((EventDelegate.Callback)delegate
 				{
-					SetGuildLeader();
+					AssignGuildLeader();
 				}), "e_resource_coin");
 			}
 			else
