@@ -113,16 +113,13 @@ public abstract class BaseAIAction
         float dt = deltaTime;
         if (ServiceLocator.CombatManager.BattleSpeed < 1f)
         {
-            // Below 1x, time is added only once framePotential reaches 1/speed. At speed 0.5 that
-            // is after 2 seconds of frames, and only that frame's dt is added.
-            if (framePotential >= (1f / ServiceLocator.CombatManager.BattleSpeed))
+            // Below 1x, speed-scaled time builds up in framePotential and is added once at least
+            // one AI frame's worth has accrued.
+            framePotential += dt * ServiceLocator.CombatManager.BattleSpeed;
+            if (framePotential >= (1f / AI_FPS))
             {
+                currFrame += framePotential;
                 framePotential = 0f;
-                currFrame += dt;
-            }
-            else
-            {
-                framePotential += dt;
             }
         }
         else
