@@ -91,12 +91,15 @@ public abstract class BaseShopPopup : PopupBehavior, IShopPopup
 	public virtual void OpenDefaultTab()
 	{
 		// The default tab opens after a 0.25 second delay. If the default id is not in CategoryIds
-		// the index is -1 and Containers[-1] throws.
+		// no container fades in.
 		ServiceLocator.CoroutineEngine.SetTimeout(0.25f, delegate
 		{
 			CurrentSelectedTab = DefaultShopCategoryId;
 			int shopCategoryIdx = GetShopCategoryIdx(CurrentSelectedTab);
-			TweenUtil.FadeIn(Containers[shopCategoryIdx].gameObject, 0.25f);
+			if (shopCategoryIdx >= 0)
+			{
+				TweenUtil.FadeIn(Containers[shopCategoryIdx].gameObject, 0.25f);
+			}
 		});
 	}
 
@@ -297,6 +300,10 @@ public abstract class BaseShopPopup : PopupBehavior, IShopPopup
 						continue;
 					}
 					GameObject itemEntry = GetItemEntry(content.EntityId);
+					if (itemEntry == null)
+					{
+						continue;
+					}
 					list.Add(itemEntry);
 					// An arrow is attached only to entries whose template inherits from the same
 					// base as the spotlighted template. The train base gets a larger offset of 80
@@ -325,7 +332,7 @@ public abstract class BaseShopPopup : PopupBehavior, IShopPopup
 
 	/// <summary>
 	/// AssetComponent takes precedence over ShopItemConfigurationComponent. Returns null if no
-	/// prefab loads, and callers add that null to the list unchecked.
+	/// prefab loads, and callers skip that entry.
 	/// </summary>
 	protected virtual GameObject GetItemEntry(string EntityId)
 	{
