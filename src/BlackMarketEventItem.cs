@@ -144,9 +144,8 @@ public class BlackMarketEventItem : UnityEngine.MonoBehaviour
 				this.SetUpCostIcon(requirement.CounterName, this.CurrencyIcons[num]);
 				this.CurrencyLabels[num].text = requirement.Value.ToString("N0");
 				num++;
-				// Currencies is indexed by requirement position while icons and labels use num, so
-				// the two can differ when other requirement types come first.
-				this.Currencies[i].SetActive(true);
+				// Currencies uses the same slot index as the icons and labels.
+				this.Currencies[num - 1].SetActive(true);
 			}
 		}
 		// Reposition centres only the active currency entries.
