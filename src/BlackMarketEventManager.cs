@@ -62,8 +62,8 @@ public class BlackMarketEventManager
 
     public BlackMarketEventCollectionItem[] GetCollectionItems(string eventEtID)
     {
-        // Throws if the id is unknown or null. ShowBlackMarketEventPopup passes null when no event
-        // is active.
+        // Throws if the id is unknown or null. ShowBlackMarketEventPopup does not call this when no
+        // event is active.
         GameObject eventEntityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(eventEtID);
         BlackMarketEventCollectionComponent collectionComponent = eventEntityTemplate.GetComponent<BlackMarketEventCollectionComponent>();
         
@@ -247,7 +247,7 @@ public class BlackMarketEventManager
         {
             activeEventID = eventIDs[0];
         }
-        popup.Init(activeEventID, GetCollectionItems(activeEventID), GetEventResourceItems(activeEventID));
+        popup.Init(activeEventID, activeEventID != null ? GetCollectionItems(activeEventID) : null, activeEventID != null ? GetEventResourceItems(activeEventID) : null);
     }
 
     public string[] GetEventResourceItems(string eventEtID)
@@ -265,12 +265,10 @@ public class BlackMarketEventManager
 
     public bool LimitReached(string eventEtID, int itemIndex)
     {
-        // A null history means nothing has been bought yet, but this still reports the limit as
-        // reached.
+        // A null history means nothing has been bought yet, so no limit is reached.
         if (GameState.Player.BlackMarketEventHistory == null)
         {
-            GameLog.warn("Limit reached since BlackMarketEventHistory is null");
-            return true;
+            return false;
         }
         
         BlackMarketEventPurchaseSlot currentSlot = GetPurchaseSlot(eventEtID, itemIndex);
@@ -285,7 +283,11 @@ public class BlackMarketEventManager
 
     public BlackMarketEventPurchaseSlot GetPurchaseSlot(string eventEtID, int itemIndex)
     {
-        // Throws when the history is null. LimitReached checks for that before calling here.
+        // A null history means nothing has been bought yet, so there is no slot.
+        if (GameState.Player.BlackMarketEventHistory == null)
+        {
+            return null;
+        }
         foreach (BlackMarketEventPurchaseLog log in GameState.Player.BlackMarketEventHistory.PurchaseLogs)
         {
             if (log.EventEntityTemplateID.Equals(eventEtID))
