@@ -105,11 +105,11 @@ public class BlackMarketManager
     {
 		GameObject masterTuning = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_master_tuning");
         
-        // This is the next refresh cost, using today's count. With costs [10, 20, 50]: 0 or 1
-        // refreshes cost 10, 2 cost 20, and 3 or more cost 50. An empty cost list throws.
+        // This is the next refresh cost, using today's count. With costs [10, 20, 50]: 0
+        // refreshes cost 10, 1 cost 20, and 2 or more cost 50. An empty cost list throws.
         double numRefreshes = GameState.Player.GetDailyCounterValue("BlackMarketRefresh", 0);
         List<int> refreshCosts = masterTuning.GetComponent<MasterTuningComponent>().BlackMarketRefreshCosts;
-        double refreshCostListCount = Math.Min(numRefreshes, refreshCosts.Count);
+        double refreshCostListCount = Math.Min(numRefreshes + 1, refreshCosts.Count);
         int refreshCostIndex = Convert.ToInt32(Math.Max(0, refreshCostListCount - 1));
         
         int refreshCost = refreshCosts[refreshCostIndex];

@@ -70,7 +70,7 @@ namespace GameServer
 
 		/// <summary>
 		/// RefreshBlackMarketTransaction: the refresh the client paid for (BlackMarketManager.GetCurrentRefreshCost: the
-		/// master tuning's BlackMarketRefreshCosts at the day's refresh count less one, the first at least) taken from
+		/// master tuning's BlackMarketRefreshCosts at the day's refresh count, the last at most) taken from
 		/// the gems, the day's refresh count one more, and new offers: "refreshResult" and "refreshCount".
 		/// </summary>
 		[Answers("BlackMarketService/RefreshOffers")]
@@ -83,7 +83,7 @@ namespace GameServer
 			{
 				return Error(ERROR_OPERATION_FAILED, "No black market refresh costs", false);
 			}
-			double cost = Templates.Number(costs[Math.Max(0, Math.Min(refreshes, costs.Count) - 1)]);
+			double cost = Templates.Number(costs[Math.Max(0, Math.Min(refreshes + 1, costs.Count) - 1)]);
 			JsonObject wallet = Child(call.Player, "Wallet");
 			if (Templates.Number(wallet["e_resource_premium"]) < cost)
 			{

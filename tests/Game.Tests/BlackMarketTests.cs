@@ -38,6 +38,8 @@ public class BlackMarketTests
 		// The new offers come once the server answers and the waiting screen closes.
 		Assert.True(host.RunUntil(() => Regex.Matches(host.Show(), Regex.Escape(Card + "BuyButton/Label: Buy")).Count == 4 && !host.Show().Contains("Sold/Label"), 10f), host.Show());
 		Assert.Contains(Market + "Resources/Gems: " + (int.Parse(gems) - 10), host.Show());
+		// The next refresh of the day costs the next of the tuning's refresh costs.
+		Assert.Contains(Market + "RefreshButton/Cost: 20", host.Show());
 		host.Quit();
 	}
 }
