@@ -29,6 +29,9 @@ public class CauldronComponent : BaseComponent {
 	/// </summary>
 	public double GetMaxEfficiencyRate() {
 		double max = 0;
+		if (Shop == null) {
+			return max;
+		}
 		foreach (string shopId in Shop) {
 			GameObject entityData = ServiceLocator.EntityTemplates.getEntityTemplateByName(shopId, false);
 			if (entityData != null) {
