@@ -440,6 +440,7 @@ public class CombatTeam
 		Heroes.Remove (entityId);
 		HealthBars.Remove (entityId);
 		ActiveHeroes.Remove (entityId);
+		commanderHeroes.Remove (entityId);
 		if (sortedEntries != null)
 		{
 			sortedEntries.Remove(Entries[entityId]);
