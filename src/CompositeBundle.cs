@@ -113,6 +113,7 @@ public class CompositeBundle
 					Callbacks = new List<BundleLoaded>();
 				}
 				Callbacks.Add(callback);
+				return;
 			}
 			else
 			{
@@ -123,9 +124,8 @@ public class CompositeBundle
 			//for them being re-loaded
 			bool shouldUnload = (!bundleName.Contains("Fonts") && !bundleName.Contains("Localization") && !bundleName.Contains("GameData"));
 
-			// Each call to Load while the bundle is still pending issues another fetch. Every
-			// completion runs OnBundleLoaded, which calls back all callbacks registered so far, so
-			// a caller can be called back more than once.
+			// Only the first call to Load while the bundle is pending issues a fetch. Its
+			// completion runs OnBundleLoaded, which calls back all callbacks registered so far.
 			ServiceLocator.ResourceCache.FetchAssetBundle(bundleName, bundleName, 1, shouldUnload, IsPrefetch, (ab) => {OnBundleLoaded(ab);});
 		}
 	}
