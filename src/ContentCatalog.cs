@@ -141,6 +141,8 @@ public class ContentCatalog
                 {
                     // Parent was already added to processed collection
                     // Merge the parent and child, then add to collection.
+                    if (!docJson.ContainsKey("Components"))
+                        docJson["Components"] = new Dictionary<string, object>();
                     recursiveMerge(
                             docJson["Name"] as string,
                             FlattenedEntities[docJson["Inherits"] as string]["Components"] as Dictionary<string, object>,
