@@ -119,9 +119,9 @@ public class CountdownTimer : MonoBehaviour
         // new timer running.
         timerActive = false;
 
-        // A listener that calls AddListener or RemoveListener from ExpireTimer makes this foreach
-        // throw, because the list changes while it is being iterated.
-        foreach (GameObject go in Listeners)
+        // Iterates over a copy, so a listener may call AddListener or RemoveListener from
+        // ExpireTimer without changing the list being iterated.
+        foreach (GameObject go in new List<GameObject>(Listeners))
         {
             //Check (in the case of visitor mode) that the gameobject still exists
             if (go == null)
