@@ -45,7 +45,11 @@ public class CustomShopItemEntry : SimpleShopItemEntry
         TooltipText.text = sic.LongDescription;
         Background.color = Util.HexToColor(sic.BackgroundColor);
 
-        CustomChest customChest = gameObject.AddComponent<CustomChest>();
+        CustomChest customChest = gameObject.GetComponent<CustomChest>();
+        if (customChest == null)
+        {
+            customChest = gameObject.AddComponent<CustomChest>();
+        }
         customChest.DefaultContainer = IconContainer;
         customChest.Init(sic, OnChestLoaded);
 
