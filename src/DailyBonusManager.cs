@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// Client-side logic for handling the Daily Bonus system.
@@ -57,9 +58,9 @@ public class DailyBonusManager
     public List<DailyBonusElement> GetDailyBonuses(DateTime dateTime)
     {
 		// when the default bonus has completed, we switch to the formatted date
-		string dailyBonusMonth = !HasCompletedDefaultBonuses() ? "Default" : dateTime.ToString("MMMM");
+		string dailyBonusMonth = !HasCompletedDefaultBonuses() ? "Default" : dateTime.ToString("MMMM", CultureInfo.InvariantCulture);
 		
-        // Month names come from dateTime.ToString with the current culture, so they must match how
+        // Month names come from dateTime.ToString with the invariant culture, so they must match how
         // the component Month values are spelled; the first match is returned.
         List<GameObject> dailybonuses = ServiceLocator.EntityTemplates.Index.GetEntitiesByTag("dailybonus");
         foreach(GameObject dailybonus in dailybonuses) {
@@ -95,12 +96,12 @@ public class DailyBonusManager
         double nextBonusTime = GameState.Player.GetCounterValue("daily_bonus_next_available");
         double gameTimeSec = ServiceLocator.time.gameTime / 1000;
         // The due time only advances when it has already passed, so claiming late moves the next
-        // bonus from the old due time, not from now.
+        // bonus from now.
         if (gameTimeSec >= nextBonusTime)
         {
             // We're already late on delivering a daily reward.
             // Don't allow the player to "save up" rewards for more days
-            nextBonusTime += 86400;
+            nextBonusTime = gameTimeSec + 86400;
             GameState.Player.SetCounterValue("daily_bonus_next_available", nextBonusTime);
         }
 
