@@ -16,6 +16,9 @@ public class DataCortexUnityBehaviour : MonoBehaviour {
 
 	// Update is called once per frame
 	public void Update () {
-        Instance.PostCurrentBatch();
+        if (Instance != null)
+        {
+            Instance.PostCurrentBatch();
+        }
     }
 }
