@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using UnityEngine;
 
@@ -138,10 +139,10 @@ public class DefenseUpgradePopup : UpgradePopup
 		}
 		MaxGeneralLabel.text = JB.LocWithParams("max_general_slots", "Buildings", Hash.Create("number", currentLeaderCount.ToString("N0"), "incrementText", incrementText));
 
-		// Only the first actionable trait of the next level is shown; an empty list throws here.
-		string traitTemplateId = upgradedCombatAIComp.ActionableTraits[0];
-		var traitTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(traitTemplateId);
-		AssetComponent traitAssetComp = traitTemplate.GetComponent<AssetComponent>();
+		// Only the first actionable trait of the next level is shown; an empty list shows no icon.
+		string traitTemplateId = upgradedCombatAIComp.ActionableTraits.FirstOrDefault();
+		var traitTemplate = traitTemplateId != null ? ServiceLocator.EntityTemplates.getEntityTemplateByName(traitTemplateId) : null;
+		AssetComponent traitAssetComp = traitTemplate != null ? traitTemplate.GetComponent<AssetComponent>() : null;
 		if (traitAssetComp != null)
 		{
 			// The icon loads through a callback, which may run after Init returns; sizing happens
