@@ -198,6 +198,8 @@ public class DefensiveInteraction : BaseInteraction
 		
 		foreach( string entityId in this.defenseData.HeroIds )
 		{				
+			if( String.IsNullOrEmpty( entityId ) )
+				continue;
 			GameObject heroGem = ServiceLocator.ResourceCache.FetchPrefabFromDisk("ChicGuitarPick");
 			heroGem.GetComponent<ChicletGuitarPick>().SetHeroChiclet( GameState.Player.Heroes[entityId], false );
 			this.heroGrid.AddChild( heroGem );
