@@ -17,9 +17,9 @@ public class DragBehavior : MonoBehaviour
     public string OnDoubleClick;
 
 
-    void Start()
+    void OnEnable()
     {
-        EasyTouch.On_Drag += EasyTouch_On_DragStart;
+        EasyTouch.On_DragStart += EasyTouch_On_DragStart;
         EasyTouch.On_DragEnd += EasyTouch_On_DragEnd;
         EasyTouch.On_SimpleTap += EasyTouch_On_SimpleTap;
         EasyTouch.On_DoubleTap += EasyTouch_On_DoubleTap;
@@ -50,7 +50,7 @@ public class DragBehavior : MonoBehaviour
     /// </summary>
     void OnDisable()
     {
-        EasyTouch.On_Drag -= EasyTouch_On_DragStart;
+        EasyTouch.On_DragStart -= EasyTouch_On_DragStart;
         EasyTouch.On_DragEnd -= EasyTouch_On_DragEnd;
         EasyTouch.On_SimpleTap -= EasyTouch_On_SimpleTap;
         EasyTouch.On_DoubleTap -= EasyTouch_On_DoubleTap;
@@ -58,15 +58,14 @@ public class DragBehavior : MonoBehaviour
 
     void OnDestroy()
     {
-        EasyTouch.On_Drag -= EasyTouch_On_DragStart;
+        EasyTouch.On_DragStart -= EasyTouch_On_DragStart;
         EasyTouch.On_DragEnd -= EasyTouch_On_DragEnd;
         EasyTouch.On_SimpleTap -= EasyTouch_On_SimpleTap;
         EasyTouch.On_DoubleTap -= EasyTouch_On_DoubleTap;
     }
 
     /// <summary>
-    /// This is attached to On_Drag, so DragStart is overwritten on every drag update. It holds the
-    /// latest drag position, not the first.
+    /// This is attached to On_DragStart, so DragStart holds the position where the drag began.
     /// </summary>
     void EasyTouch_On_DragStart(Gesture gesture)
     {
