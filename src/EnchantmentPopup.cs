@@ -116,8 +116,8 @@ public class EnchantmentPopup : PopupBehavior
 
 	private void ShowEquipGearPanel(int slot)
 	{
-		// targetEquipment is filled by UpdateGearSlots; if the hero had no next equipment level it
-		// may be stale or null.
+		// targetEquipment is filled by UpdateGearSlots: the next level's gear, or at the last level
+		// the current equipment.
 		string gearSlot = targetEquipment[slot];
 
 		GearStatsPanel panel = ServiceLocator.UIManager.OpenPopupImmediate<GearStatsPanel>("GearStatsPanel", true, false);
@@ -170,25 +170,35 @@ public class EnchantmentPopup : PopupBehavior
 		// EquipmentLevels[3].
 		int nextLevel = (int)hero.Stats.EquipmentLevel + 1;
 
-		// At the last equipment level there is no next set, and the slots are left as they were.
+		// At the last equipment level there is no next set, and the slots show the current equipment.
 		if(ettStats.EquipmentLevels.Length > nextLevel)
 		{
 			string levelEQ = ettStats.EquipmentLevels[nextLevel].EquipmentCollection;
 			GameObject gearET = ServiceLocator.EntityTemplates.getEntityTemplateByName(levelEQ, false);
 			CollectionComponent equipment = gearET.GetComponent<CollectionComponent>();
 			targetEquipment = equipment.Equipment;
-			// Assumes the collection has no more entries than GearEntries.
-			for(int i = 0; i < targetEquipment.Count; i++)
+		}
+		else
+		{
+			targetEquipment = currentEq;
+		}
+		// Assumes the collection has no more entries than GearEntries.
+		for(int i = 0; i < targetEquipment.Count; i++)
+		{
+			// A slot with no gear (the current equipment after the last promotion) is hidden.
+			GearEntries[i].gameObject.SetActive(!string.IsNullOrEmpty(targetEquipment[i]));
+			if(string.IsNullOrEmpty(targetEquipment[i]))
 			{
-                // A full reset destroys old icons so SetupForEnchantment builds fresh ones for the
-                // new hero.
-                if(fullReset && GearEntries[i].Icon != null)
-                {
-                    Destroy(GearEntries[i].Icon);
-                    GearEntries[i].Icon = null;
-                }
-				GearEntries[i].SetupForEnchantment(hero, i, targetEquipment[i]);
+				continue;
 			}
+			// A full reset destroys old icons so SetupForEnchantment builds fresh ones for the
+			// new hero.
+			if(fullReset && GearEntries[i].Icon != null)
+			{
+				Destroy(GearEntries[i].Icon);
+				GearEntries[i].Icon = null;
+			}
+			GearEntries[i].SetupForEnchantment(hero, i, targetEquipment[i]);
 		}
 	}
 
