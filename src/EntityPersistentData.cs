@@ -162,12 +162,12 @@ public class EntityPersistentData
             LevelUp = new LevelUpData();
             LevelUp.Data = this;
         }
-        // Unlike the blocks above, this path calls et.HasComponent without a null check, so a null
-        // et reaches here and fails; the same holds for GetEntityTemplateId at the end.
+        // Stats is always created; the template defaults below apply only when et is present and
+        // carries a StatisticsComponent, and the template id at the end is likewise taken only from a non-null et.
         if( Stats == null )
         {
             Stats = new StatisticsData();
-            if( et.HasComponent<StatisticsComponent>() )
+            if( et != null && et.HasComponent<StatisticsComponent>() )
             {
                 StatisticsComponent stats = et.GetComponent<StatisticsComponent>();
                 // Six equipment slots, all empty, matched by six enchantment levels at zero.
@@ -194,7 +194,8 @@ public class EntityPersistentData
 
         // Overwrites any template id taken from the server's "Name" field with the one from the
         // template object.
-        EntityTemplateId = et.GetEntityTemplateId();
+        if( et != null )
+            EntityTemplateId = et.GetEntityTemplateId();
     }
 
     /// <summary>
