@@ -453,6 +453,10 @@ public class EntityTemplateManager {
     public bool IsEntityTemplateActive(string entityTemplateId) {
         GameObject entityTemplate = getEntityTemplateByName(entityTemplateId);
 
+        if (entityTemplate == null) {
+            return false;
+        }
+
         if (entityTemplate.HasComponent<TimedContentComponent>()) {
             TimedContentComponent timer = entityTemplate.GetComponent<TimedContentComponent>();
 
@@ -478,7 +482,7 @@ public class EntityTemplateManager {
         var prefabsRoot = GameObject.Find("Prefabs");
 
         if (prefabsRoot != null) {
-            GameObject.Destroy(prefabsRoot);
+            GameObject.DestroyImmediate(prefabsRoot);
         }
 
         prefabsRoot = new GameObject("Prefabs");
