@@ -390,7 +390,7 @@ public class EventLeaderboardPopup : PopupBehavior {
 			
 			int neighborRank = ServiceLocator.EventManager.GetEventNeighborRank(playScoresKey);
 			
-			int renderOffset = 0;
+			int renderOffset = Mathf.Max(0, topLB.Count - neighborRank);
 			for(int i=0;i<neighborLB.Count;i++) {
 				// Neighbor entries whose absolute rank already falls inside the top list are
 				// skipped, so no one appears twice.
