@@ -365,8 +365,12 @@ public class EventManager
         }
 
 
-        // This indexes the top board directly, so SetEventTopLB must have run for this key first.
-        List<LeaderboardData> lbTop = EventTopLeaderboards[eventKey];
+        // The top board may not be loaded for this key yet; there is nothing to rank against then.
+        List<LeaderboardData> lbTop = GetEventTopLB(eventKey);
+        if (lbTop == null)
+        {
+            return;
+        }
         // Rank plus one exceeds the top board's size only when the player sits in the neighbor
         // range, or has no rank at all (-1 + 1 = 0 is not above Count, so that case falls
         // through).
@@ -374,7 +378,7 @@ public class EventManager
         {
             // A tie with the last top entry is enough to promote the player. The neighbor board is
             // then cleared, because the player now lives in the top board.
-            if (lbTop[lbTop.Count - 1].EventScores[eventKey] <= myself.EventScores[eventKey])
+            if ((lbTop.Count > 0) && (lbTop[lbTop.Count - 1].EventScores[eventKey] <= myself.EventScores[eventKey]))
             {
                 EventNeighborLeaderboards[eventKey] = null;
                 EventTopLeaderboards[eventKey].RemoveAt(lbTop.Count - 1);
