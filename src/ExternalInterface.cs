@@ -20,10 +20,9 @@ public class ExternalInterface : MonoBehaviour
     // Helper function to load the environment.
     public void LoadEnvironment(Callback callback)
     {
-        m_InitCallback = callback;
-        // The callback runs at once here and stays stored, so LoadEnvironmentFromConfig may run it
-        // a second time.
-        m_InitCallback();
+        // The callback runs at once, as a build with no host page gets no environment, and is not
+        // stored, so an environment received later does not run it a second time.
+        callback();
         return;
     }
 
