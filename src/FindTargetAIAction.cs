@@ -48,7 +48,11 @@ public class FindTargetAIAction : BaseAIAction
         while (prioritiesPool.Count > 0 && nearTarget == null)
         {
             priority = GetPriority(prioritiesPool);
-            // Throws if GetPriority returns null, for example when every weight is zero.
+            // GetPriority returns null when every weight left is zero; the search stops then.
+            if (priority == null)
+            {
+                break;
+            }
             List<TraitComponent> traits = aiConfig.GetTraitsByCombatType(priority.PriorityName);
                 
             while (traits.Count > 0 && nearTarget == null)
