@@ -464,20 +464,21 @@ public class GearRecipePanel : PopupBehavior
         // previous one.
         while (this.entityHierarchy.Count > depth + 1)
         {
-            GameObject icon = this.TreeIcons[this.entityHierarchy.Count - 1];
+            GameObject icon = null;
             // TreeIcons may hold fewer entries than the path while icon loads are still pending,
             // so removal is guarded.
             if (this.TreeIcons.Count > this.entityHierarchy.Count - 1)
             {
+                icon = this.TreeIcons[this.entityHierarchy.Count - 1];
                 this.TreeIcons.RemoveAt(this.entityHierarchy.Count - 1);
             }
             this.entityHierarchy.RemoveAt(this.entityHierarchy.Count - 1);
 
-            if (animate)
+            if (animate && icon != null)
             {
                 this.collapseTreeIcon(icon, 0.1f * delayMultiplier++);
             }
-            else
+            else if (icon != null)
             {
                 UnityEngine.Object.Destroy(icon);
                 icon.transform.parent.gameObject.SetActive(false);
