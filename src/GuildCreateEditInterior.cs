@@ -93,9 +93,12 @@ public class GuildCreateEditInterior : IGuildInterior
 				
 		DoLocalization();
 		SetupCost();
-		// Create mode fills the option grids on every Setup without setting HasSetupOptions, so a
-		// later SetupEdit fills them again.
-		PopulateSigilOptions();
+		// The option grids are filled only once per interior, shared with SetupEdit.
+		if (!HasSetupOptions)
+		{
+			PopulateSigilOptions();
+			HasSetupOptions = true;
+		}
 		
 		RenderCurrentSigilOption();
 		RenderCurrentTrophyOption();
