@@ -113,10 +113,11 @@ public class GuildLeaderboardInterior : IGuildInterior
 			item.transform.localPosition = Vector3.zero;
 		}
 		
-		// The divider is not added to CurrentResults, so later renders and the tap on/off toggles
-		// never touch it.
+		// The divider is added to CurrentResults, so later renders and the tap on/off toggles
+		// handle it like the rows.
 		if (!playerGuildFound) {
 			GameObject divider = ServiceLocator.ResourceCache.FetchPrefabFromDisk("LeaderboardDivider");
+			CurrentResults.Add(divider);
 			ScrollPanel.AddChild(divider.transform);
 			divider.transform.localScale = Vector3.one;
 			divider.transform.localPosition = Vector3.zero;
