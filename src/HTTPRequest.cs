@@ -302,9 +302,9 @@ public class HTTPRequest
             
         }
 
-        // A prefetch only fills the cache. The bundle and its loaded objects are unloaded, and
-        // waiters get success without a bundle.
-        if(this.IsPrefetch == true && m_WWW.assetBundle != null)
+        // A prefetch only fills the cache. When every waiter is a prefetch, the bundle and its
+        // loaded objects are unloaded, and waiters get success without a bundle.
+        if(this.IsPrefetch == true && m_WWW.assetBundle != null && WaitQueue[URL].TrueForAll(r => r.IsPrefetch))
         {
             m_WWW.assetBundle.Unload(true);
         }
@@ -388,9 +388,9 @@ public class HTTPRequest
                 }
             }
 
-            // A prefetch stops once the file exists and never loads it, so assetBundle stays null;
-            // FastHandleAssetBundleResponse counts that as success.
-            if(this.IsPrefetch == false) {
+            // A prefetch with only prefetch waiters stops once the file exists and never loads it,
+            // so assetBundle stays null; FastHandleAssetBundleResponse counts that as success.
+            if(this.IsPrefetch == false || WaitQueue[URL].TrueForAll(r => r.IsPrefetch) == false) {
                 try {
                     assetBundle = AssetBundle.LoadFromFile(localPath);
                     if(assetBundle == null) {
