@@ -102,7 +102,7 @@ public class HeroChiclet : MonoBehaviour
 
 	/// <summary>
 	/// Builds a throwaway hero from the template so the normal Init path can draw it; that object
-	/// is destroyed in OnDestroy. Init is always called with owned set to true, overriding the
+	/// is destroyed in OnDestroy. Init is called with doesOwn, so it keeps the
 	/// Owned value set just above.
 	/// </summary>
 	public void InitWithTemplate( string etId, bool showEvolveStars = false, bool showBanner = false, bool doesOwn = true )
@@ -120,7 +120,7 @@ public class HeroChiclet : MonoBehaviour
 			SimulatedHeroGO = ServiceLocator.EntityTemplates.createEntityByName( etId );
 			SimulatedHeroGO.GetData().Initialize( SimulatedHeroGO );
 
-			Init( SimulatedHeroGO.GetData(), showEvolveStars, showBanner, true );
+			Init( SimulatedHeroGO.GetData(), showEvolveStars, showBanner, doesOwn );
 		}
 		else
 		{
