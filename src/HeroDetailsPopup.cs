@@ -822,8 +822,8 @@ public class HeroDetailsPopup : PopupBehavior
 		List<string> list = new List<string>();
 		list.AddRange(entityPersistentData.Stats.CurrentEquipment);
 		// The promotion target is the equipment collection of the next level. At EquipmentLevel 1
-		// the target is EquipmentLevels[2]. At the top level the branch is skipped, and
-		// targetEquipment keeps the previous hero's list.
+		// the target is EquipmentLevels[2]. At the top level the current equipment is shown
+		// instead, and promotion stays off.
 		int num = (int)entityPersistentData.Stats.EquipmentLevel + 1;
 		if (component.EquipmentLevels.Length > num)
 		{
@@ -835,6 +835,7 @@ public class HeroDetailsPopup : PopupBehavior
 			// collection would index past the array.
 			for (int i = 0; i < targetEquipment.Count; i++)
 			{
+				GearEntries[i].gameObject.SetActive(true);
 				if (fullReset && GearEntries[i].Icon != null)
 				{
 					UnityEngine.Object.Destroy(GearEntries[i].Icon);
@@ -845,7 +846,26 @@ public class HeroDetailsPopup : PopupBehavior
 			RefreshPower();
 			SideBar.RefreshStats();
 		}
-		if (CanPromote())
+		else
+		{
+			targetEquipment = list;
+			for (int j = 0; j < targetEquipment.Count; j++)
+			{
+				// A slot with no gear (the current equipment after the last promotion) is hidden.
+				GearEntries[j].gameObject.SetActive(!string.IsNullOrEmpty(targetEquipment[j]));
+				if (string.IsNullOrEmpty(targetEquipment[j]))
+				{
+					continue;
+				}
+				if (fullReset && GearEntries[j].Icon != null)
+				{
+					UnityEngine.Object.Destroy(GearEntries[j].Icon);
+					GearEntries[j].Icon = null;
+				}
+				GearEntries[j].SetupForEnchantment(entityPersistentData, j, targetEquipment[j]);
+			}
+		}
+		if (component.EquipmentLevels.Length > num && CanPromote())
 		{
 			PromoteButton.isEnabled = true;
 			PromoteButtonGlow.SetActive(value: true);
@@ -887,8 +907,11 @@ public class HeroDetailsPopup : PopupBehavior
 		{
 			if (!string.IsNullOrEmpty(item))
 			{
-				// An equipped item that is not in the target set is not a key in the dictionary.
-				// The -- then throws KeyNotFoundException instead of returning false.
+				// An equipped item that is not in the target set means the sets cannot match.
+				if (!dictionary.ContainsKey(item))
+				{
+					return false;
+				}
 				dictionary[item]--;
 			}
 		}
