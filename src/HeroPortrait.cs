@@ -126,6 +126,9 @@ public class HeroPortrait : MonoBehaviour {
 		if (this.DummyBase != null) {
 			this.DummyBase.GetComponent<UIWidget>().DoColor();
 		}
+		if (this.Hair != null) {
+			this.Hair.GetComponent<UIWidget>().DoColor();
+		}
 	}
 	
 	/// <summary>
@@ -288,6 +291,7 @@ public class HeroPortrait : MonoBehaviour {
 		if (hairId == 0 && Hair != null) {
 			Object.Destroy(Hair);
 			Hair = null;
+			currentHair = null;
 		}
 		if (currentHair == icon || hairId == 0) {
 			isHairLoaded = true;
