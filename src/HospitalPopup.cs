@@ -415,6 +415,9 @@ public class HospitalPopup : PopupBehavior
                         Items.Remove(item);
                         DestroyImmediate(item.gameObject);
                         ScrollPanel.Reposition();
+                        injuredHeroCount--;
+                        updateCountLabels();
+                        UpdateSidebarVisual();
                         break;
                     }
                 }
