@@ -75,6 +75,7 @@ public class HospitalSidebarItem : MonoBehaviour
 			foreach(var kvp in GameState.Player.Heroes)
 			{
 				GameState.Player.Heroes[kvp.Key].Stats.InjuryPriority -= minPriority;
+				new HospitalPriorityTransaction(kvp.Key, (int)GameState.Player.Heroes[kvp.Key].Stats.InjuryPriority).queue();
 			}
 		}
 		
