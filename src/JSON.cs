@@ -76,7 +76,7 @@ public class JSON : MonoBehaviour {
 		  continue;
 		}
 		else if (ch == "]"[0] || ch == "}"[0]) {
-		  if (quoted || (tokenbuilder != null)){
+		  if (quoted || (tokenbuilder.Length > 0)){
 			if (withinarray) {
 			  lists.Add(tokenbuilder);
 			}
@@ -106,7 +106,7 @@ public class JSON : MonoBehaviour {
 		  continue;
 		}
 		else if (ch == ","[0]) {
-		  if (quoted || (tokenbuilder != null)) {
+		  if (quoted || (tokenbuilder.Length > 0)) {
 			if (withinarray) {
 			  lists.Add(tokenbuilder);
 			}
@@ -122,7 +122,7 @@ public class JSON : MonoBehaviour {
 		  tokenbuilder += ch;
 		}
 	  } 
-	  if (quoted || (tokenbuilder != null) ) {
+	  if (quoted || (tokenbuilder.Length > 0) ) {
 		if (withinarray) {
 		  lists.Add(tokenbuilder);
 		}
