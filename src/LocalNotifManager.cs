@@ -29,8 +29,7 @@ public class LocalNotifManager
 	
 	private List<int> notificationIds = new List<int>();
 	/// <summary>
-	/// Index is priority minus one, so priorities must be 1 to 10; priority 11, used for research,
-	/// falls outside the array and throws.
+	/// Index is priority minus one, so priorities must be 1 to 10.
 	/// </summary>
 	private List<NotifItem>[] notifTable = new List<NotifItem>[10];
 	private int notifCount = 0;
@@ -235,7 +234,7 @@ public class LocalNotifManager
 						}
 					}
 					if(maxDur > 300) {
-						ScheduleLocalNotif(maxDur, JB.Loc("pn_lab_ready"), 11);
+						ScheduleLocalNotif(maxDur, JB.Loc("pn_lab_ready"), 10);
 					}
 				}
 
