@@ -33,6 +33,7 @@ public class MainGame : MonoBehaviour {
 
     private int m_ResetState = 0;
     private int m_WinState = 0;
+    private bool m_EscapeHeld = false;
 
     // Use this for initialization
     void Start () {
@@ -965,7 +966,11 @@ public class MainGame : MonoBehaviour {
         {
             //Stuff that should not run on the first frame
 
-            if(Input.GetKey(KeyCode.Escape))
+            bool escapeHeld = Input.GetKey(KeyCode.Escape);
+            bool escapePressed = escapeHeld && !m_EscapeHeld;
+            m_EscapeHeld = escapeHeld;
+
+            if(escapePressed)
             {
                 if(!ServiceLocator.UIHookManager.IsRunningHook())
                 {
@@ -1032,7 +1037,7 @@ public class MainGame : MonoBehaviour {
                     UIButton closebutton = ServiceLocator.UIHookManager.SpotlightedUI.GetComponent<UIButton>();
                     foreach(EventDelegate del in closebutton.onClick)
                     {
-                        if(del.methodName=="Close" && del.target.gameObject==dParent.gameObject)
+                        if(dParent != null && del.methodName=="Close" && del.target.gameObject==dParent.gameObject)
                         {
                             dParent.HandleEscapeIntent();
                         }
