@@ -138,6 +138,9 @@ public class Map : MonoBehaviour
 
             Fixtures[guid] = entityData;
             Fixtures[guid].EntityTemplateId = unit.Name;
+
+            FixtureComponent fc = go.GetComponent<FixtureComponent>();
+            AddFixtureAtPosition(fc, entityData, unit.XPos, unit.YPos);
         }
 	}
 
