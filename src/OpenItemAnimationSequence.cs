@@ -148,6 +148,10 @@ public class OpenItemAnimationSequence : MonoBehaviour
                         OnAnimationLoaded();
                     }
                 }
+                else
+                {
+                    OnAnimationLoaded();
+                }
             });
         }
     }
@@ -242,6 +246,7 @@ public class OpenItemAnimationSequence : MonoBehaviour
         if (currentAnimationPlaying != null)
         {
             currentAnimationPlaying.loop = true;
+            timeToStep = 0;
         }
     }
 
@@ -340,11 +345,11 @@ public class OpenItemAnimationSequence : MonoBehaviour
                         // Number of whole loops played so far. For example, time 3.0 with duration
                         // 1.2 gives 2.
                         int divisor = (int)Mathf.Floor(animTime / loopTime);
-                        if (divisor > 1)
+                        if (divisor > 0)
                         {
                             // The stage ends about 0.1 s before the current loop would finish, so
                             // closing follows on smoothly.
-                            timeToStep = Time.realtimeSinceStartup + (loopTime - loopTime * divisor - .1f);
+                            timeToStep = Time.realtimeSinceStartup + (loopTime * (divisor + 1) - animTime - .1f);
                         }
                         else
                         {
