@@ -208,9 +208,9 @@ public class PreloaderScreen : MonoBehaviour
         CheckOrientation ();
 
         // async is assigned only in OnEnvironmentLoaded, so until GameEnvironment.Load calls back
-        // this line relies on async already being set. With allowSceneActivation false, progress
+        // this check is skipped. With allowSceneActivation false, progress
         // stops at 0.9, so the 0.85 threshold is the point where loading is as far as it can go.
-        if (!StartedLoad && async.progress >= 0.85f) 
+        if (!StartedLoad && async != null && async.progress >= 0.85f) 
         {
             float now = Time.time;
             // Keeps the logo up for more than 2 seconds after loading began, even when the scene
