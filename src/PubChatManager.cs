@@ -120,6 +120,7 @@ public class PubChatManager : MonoBehaviour, IChatManager
 	        // set the chat configuration
 	        this.ChatConfiguration = GameState.Player.ChatConfiguration = config;
 	        this.m_HasInit = true;
+	        InitMutedUsers();
 	    	this.Reconnect();
 	    }
     }
