@@ -154,6 +154,7 @@ public class PurchaseInteractionController : MonoBehaviour
 	{
 		MapScene map = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
 		map.State = MapScene.MapState.BuyPlacement;
+		gameObject.GetComponent<tk2dButton>().ButtonAutoFireEvent -= InteractiveHeld;
 		gameObject.GetComponent<tk2dButton>().ButtonAutoFireEvent += InteractiveHeld;
 	}
 	
