@@ -157,7 +157,7 @@ public class PvpCraftingManager : BaseUpdateable
 			ServiceLocator.UIManager.SyncPopup();
 
 			MapScene scene = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
-			GameObject builtObj = scene.GetFixtureByPosition(warCollegeData.Fixture.XPos, warCollegeData.Fixture.YPos);
+			GameObject builtObj = scene != null ? scene.GetFixtureByPosition(warCollegeData.Fixture.XPos, warCollegeData.Fixture.YPos) : null;
 			if (builtObj != null)
 			{
 				InteractionController interactionController = builtObj.GetComponent<InteractionController>();
