@@ -165,7 +165,7 @@ public class PvpLeaderboardPopup : PopupBehavior
 
 		// The divider and neighbours appear only when the player's rank is beyond the top list;
 		// neighbours that already fall inside the top list are skipped so no row is shown twice.
-		if( ServiceLocator.PvpManager.PlayerRank > ServiceLocator.PvpManager.LeaderboardTop.Count )
+		if( ServiceLocator.PvpManager.PlayerRank >= ServiceLocator.PvpManager.LeaderboardTop.Count )
 		{
 			GameObject divider = ServiceLocator.ResourceCache.FetchPrefabFromDisk( "LeaderboardDivider" );
 			
@@ -177,7 +177,7 @@ public class PvpLeaderboardPopup : PopupBehavior
 			
 			for( int j = 0; j < ServiceLocator.PvpManager.LeaderboardNeighbors.Count; j++ )
 			{
-				if( ( j + ServiceLocator.PvpManager.TopNeighborRank ) > ServiceLocator.PvpManager.LeaderboardTop.Count )
+				if( ( j + ServiceLocator.PvpManager.TopNeighborRank ) >= ServiceLocator.PvpManager.LeaderboardTop.Count )
 				{
 					GameObject entry = ServiceLocator.ResourceCache.FetchPrefabFromDisk( "LeaderboardItem" );
 					
