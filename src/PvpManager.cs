@@ -356,11 +356,15 @@ public class PvpManager
 					mapData.Add("Fixtures", DictionaryExtensions.GetSubtree(rt.ResultsRaw, "opponentFixtures"));
 				}
 
-				// The key only needs to exist; its value is not read. IsStripped is never reset
-				// here.
+				// The key only needs to exist; its value is not read. IsStripped is cleared when
+				// the key is absent.
 				if (rt.ResultsRaw.ContainsKey("isStripped"))
 				{
 					IsStripped = true;
+				}
+				else
+				{
+					IsStripped = false;
 				}
 
 				Dictionary<string, object> pd = new Dictionary<string, object>();
@@ -404,10 +408,7 @@ public class PvpManager
 				offenseHeroesAndCounters["TransientHeroes"] = DictionaryExtensions.GetSubtree(data, "OffenseTransientHeroes");
 			}
 			GameState.ReplayPlayer.loadFromServerData(offenseHeroesAndCounters, false);
-			if (GameState.ReplayPlayer.GetCounterValue("PVPStrippedCombat", 0) > 0)
-			{
-				IsStripped = true;
-			}
+			IsStripped = GameState.ReplayPlayer.GetCounterValue("PVPStrippedCombat", 0) > 0;
 			GameState.ReplayMap = new Map();
 			var offenseMapData = new Dictionary<string, object>();
 			offenseMapData["Fixtures"] = DictionaryExtensions.GetSubtree(data, "OffenseFixtures");
