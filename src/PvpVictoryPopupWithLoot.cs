@@ -84,7 +84,7 @@ public class PvpVictoryPopupWithLoot : PopupBehavior
 				// seconds.
 				if (GameState.Player.GetCounterValue("pvp_daily_wins_ts") + 86400.0 < (double)ServiceLocator.time.projectedServerTimeInMilliseconds / 1000.0)
 				{
-					GameState.Player.SetCounterValue("pvp_daily_wins_ts", 0.0);
+					GameState.Player.SetCounterValue("pvp_daily_wins_ts", (double)ServiceLocator.time.projectedServerTimeInMilliseconds / 1000.0);
 					GameState.Player.SetCounterValue("pvp_daily_wins", 0.0);
 				}
 				GameState.Player.incrementCounter("pvp_daily_wins");
