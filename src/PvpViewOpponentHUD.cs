@@ -409,6 +409,7 @@ public class PvpViewOpponentHUD : MonoBehaviour
     /// </summary>
     public void StartFight()
     {
+        isTransitioning = true;
         ServiceLocator.SoundManager.PlayClip("GM_press_start_combat_button_01");
 
         if (!ServiceLocator.PvpManager.IsReplay)
