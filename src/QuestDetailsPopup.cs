@@ -414,7 +414,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
                 }
             }
             // A missing destination falls back to dest_1. A destination of "NONE" (any case) that
-            // is not a map child gets no node, but null is still added to the list.
+            // is not a map child gets no node, and nothing is added to the list.
             string dest = string.IsNullOrEmpty(questComponent.Destination) ? "dest_1" : questComponent.Destination;
             GameObject node = null;
             Transform targetit = MapRoot.transform.Find(dest);
@@ -426,7 +426,10 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
             {
                 node = AddMapNode(mission.Quests[i], MapRoot.transform.Find("dest_1").localPosition);
             }
-            CampaignNodes.Add(node);
+            if (node != null)
+            {
+                CampaignNodes.Add(node);
+            }
 
             lastNode = node;
 
@@ -451,8 +454,7 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
         }
 
         var nodesToJoin = CampaignNodes.ToArray();
-        // Joins each node to the next. A null node from a "NONE" destination would break
-        // drawPathForFlags.
+        // Joins each node to the next.
         for (int i = 0; i + 1 < nodesToJoin.Length; i++){
             drawPathForFlags(nodesToJoin[i], nodesToJoin[i + 1], MapRoot, false);
         }
@@ -523,9 +525,11 @@ public class QuestDetailsPopup : PopupBehavior, IHeroSelectInterface
             DescriptionRoot.SetActive(false);
 
             Dictionary<string, double> grants = ServiceLocator.TriggerManager.GetGrants(questEntity.GetComponent<TriggerComponent>().GetTriggersByKey("OnSuccess"), null);
-            // Throws if the quest grants no account XP; unlike the campaign path, there is no key
-            // check here.
-            InfluenceQty.text = grants["e_resource_accountxp"].ToString("N0");
+            // The account XP label is only set when the quest grants account XP.
+            if (grants.ContainsKey("e_resource_accountxp"))
+            {
+                InfluenceQty.text = grants["e_resource_accountxp"].ToString("N0");
+            }
             // Existing Quests / Notifications
             EntityPersistentData currentQuestData = GameState.Player.GetQuestByEntityTemplateId(entityTemplateId);
 
