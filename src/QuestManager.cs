@@ -831,8 +831,7 @@ public class QuestManager
 	}
 
 	/// <summary>
-	/// The instance is read without a null check, so a quest with no instance throws here instead
-	/// of returning false.
+	/// A quest with no instance returns false.
 	/// </summary>
 	public bool CheckProgress(string entityTemplateId, int taskIndex, Requirement task)
 	{
@@ -843,7 +842,7 @@ public class QuestManager
 
 		EntityPersistentData instance = GameState.Player.GetQuestByEntityTemplateId(entityTemplateId);
 
-		if(instance.Quest.QuestProgress != null && instance.Quest.QuestProgress.ContainsKey(taskIndex.ToString()) &&
+		if(instance != null && instance.Quest.QuestProgress != null && instance.Quest.QuestProgress.ContainsKey(taskIndex.ToString()) &&
 		                    instance.Quest.QuestProgress[taskIndex.ToString()] >= (int)task.Value)
 		{
 			return true;
