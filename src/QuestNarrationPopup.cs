@@ -289,7 +289,10 @@ public class QuestNarrationPopup : PopupBehavior, ITypewriterInterface
 		if( qne.ShakeCamera )
 		{
 			MapScene currentScene = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
-			currentScene.ShakeCamera( ( float )qne.ShakeCameraAmount, ( float )qne.ShakeCameraTime );
+			if( null != currentScene )
+			{
+				currentScene.ShakeCamera( ( float )qne.ShakeCameraAmount, ( float )qne.ShakeCameraTime );
+			}
 		}
 		
 		if (!String.IsNullOrEmpty(qne.SoundAsset))
@@ -665,6 +668,11 @@ public class QuestNarrationPopup : PopupBehavior, ITypewriterInterface
 			if( et == null && entityData != null )
 			{
 				et = ServiceLocator.EntityTemplates.getEntityTemplateByName(entityData.EntityTemplateId, false);
+				statScomp = ( null != et ) ? et.GetComponent<StatisticsComponent>() : null;
+				if( null != statScomp && !string.IsNullOrEmpty( statScomp.Sex ) )
+				{
+					sex = statScomp.Sex;
+				}
 			}
 
 			// Options use the "_f" key whenever the sex is not exactly "Male", including when no
@@ -975,7 +983,7 @@ public class QuestNarrationPopup : PopupBehavior, ITypewriterInterface
 		GameState.Player.CleanupPendingGrants( qne.DecisionOptions[option].ID );
 		
 		// Trait options wait for the traits flyup tween to finish, which then steps the queue.
-		if (NarrationElements[0].DecisionOptions[option].Requirements == null || NarrationElements[0].DecisionOptions[option].Requirements.Requirements.Length == 0)
+		if (NarrationElements[0].DecisionOptions[option].Requirements == null || NarrationElements[0].DecisionOptions[option].Requirements.Requirements == null || NarrationElements[0].DecisionOptions[option].Requirements.Requirements.Length == 0)
 		{
 			StepNarrativeQueue();
 		}	
@@ -1007,6 +1015,8 @@ public class QuestNarrationPopup : PopupBehavior, ITypewriterInterface
 		if( flyupString == string.Empty ) 	
 		{
 			GameLog.warn ("Problem with traits");
+			Destroy( TraitsFlyup );
+			StepNarrativeQueue();
 			return;
 		}
 		
