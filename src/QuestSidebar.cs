@@ -141,8 +141,8 @@ public class QuestSidebar : MonoBehaviour
 		bool inprogress2 = ServiceLocator.QuestManager.IsQuestInProgress(item2.QuestEntityTemplateId);
 		
 		// Campaigns & Bosses always top
-		if (item1.IsCampaign) return -1;
-		if (item2.IsCampaign) return 1;
+		if (item1.IsCampaign && !item2.IsCampaign) return -1;
+		if (item2.IsCampaign && !item1.IsCampaign) return 1;
 		
 		// Completed quests go to the top over in-progress
 		if (complete1 && !complete2) return -1;
@@ -153,8 +153,8 @@ public class QuestSidebar : MonoBehaviour
 		if (inprogress2 && !inprogress1) return 1;
 		
 		// Repeat always under intro quests.
-		if (item1.IsRepeat) return 1;
-		if (item2.IsRepeat) return -1;
+		if (item1.IsRepeat && !item2.IsRepeat) return 1;
+		if (item2.IsRepeat && !item1.IsRepeat) return -1;
 		
 		// All the rest sorted alphabetically
 		return string.Compare(item1.QuestEntityTemplateId, item2.QuestEntityTemplateId);
