@@ -26,7 +26,7 @@ public class ROTryGetPvpOpponentInfoTransaction : BaseTransaction
 			return;
 		}
 		string reason = "Unknown";
-		if (ResultsRaw.ContainsKey("reason"))
+		if (ResultsRaw != null && ResultsRaw.ContainsKey("reason"))
 		{
 			// A non-string reason becomes null.
 			reason = ResultsRaw["reason"] as string;
