@@ -318,7 +318,7 @@ public class RecruitSuccessPopup : PopupBehavior
 				{
 					EmptyIcon.SetActive(true);
 				}
-				SellRoot.SetActive(component.CanSell(Hero));
+				SellRoot.SetActive(CanSell());
 				UpdateRushLabels();
 				// Moves the rush control to x=157, into the slot the hidden process button would
 				// use.
