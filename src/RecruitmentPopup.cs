@@ -84,7 +84,7 @@ public class RecruitmentPopup : PopupBehavior, IHeroSelectInterface
         // at 720 it sits at 265.
         HeroSelect.ScrollPanel.transform.localPosition = new Vector3(
             HeroSelect.ScrollPanel.transform.localPosition.x,
-            225 - (800 - GameConstants.SCREEN_HEIGHT) / 2,
+            225 + (800 - GameConstants.SCREEN_HEIGHT) / 2,
             HeroSelect.ScrollPanel.transform.localPosition.z);
         
         ServiceLocator.UIManager.OnPopupReady(this);
