@@ -528,7 +528,7 @@ public class ResourceCache
             else // Composite bundles based object fetch
             {
                 string composite = reqPlatform + "_" + bundleInfo[0] + "_" + bundleInfo[0];
-                if (LoadedCompositeBundles.ContainsKey(composite)) // Loaded composites resource
+                if (LoadedCompositeBundles[reqPlatform].ContainsKey(composite)) // Loaded composites resource
                 {
 					if (isPrefetch)
 					{
@@ -606,6 +606,7 @@ public class ResourceCache
             else
             {
                 GameLog.warn("FAILED TO LOAD TEXT ASSET " + key);
+                return null;
             }
         }
 		
@@ -829,7 +830,7 @@ public class ResourceCache
 				return;
 			}
 
-            if (CachedAssets[composite] != null)
+            if (CachedAssets.ContainsKey(composite) && CachedAssets[composite] != null)
             {
                 if (!BundleRefCount[reqPlatform].ContainsKey(composite))
                 {
