@@ -573,15 +573,18 @@ public class RigComponent : MonoBehaviour
             }
             else
             {
+                bool startedNext = false;
                 if (nextAnimation != null && SkeletonController.currentAnimation != nextAnimation)
                 {
                     setAnimation(nextAnimation);
                     nextAnimation = null;
+                    startedNext = true;
+                    if (!loop) SkeletonController.OnAnimationComplete = OnAnimationComplete;
                 }
 
                 // A finished non-looping clip falls back to the default, unless the default itself
                 // just finished. A default of DEATH keeps a dead hero on that animation.
-                if (loop == false && previousAnimation != AnimationMap.GetAnimation( DefaultAnimation ) && DefaultAnimation != DEATH)
+                if (!startedNext && loop == false && previousAnimation != AnimationMap.GetAnimation( DefaultAnimation ) && DefaultAnimation != DEATH)
                 {
                     PlayAnimation(DefaultAnimation, true);
                 }
@@ -849,7 +852,7 @@ public class RigComponent : MonoBehaviour
             {
                 // A random idle starts only while the hero sits in the default, so a clip still
                 // playing is not cut short.
-                if (SkeletonController.currentAnimation == DefaultAnimation) PlayRandomIdleAnimation();
+                if (SkeletonController.currentAnimation == AnimationMap.GetAnimation(DefaultAnimation)) PlayRandomIdleAnimation();
             }
             float nextTick = UnityEngine.Random.Range(m_townIdleTickTimeMin, m_townIdleTickTimeMax);
             this.SetTimeout(nextTick, () => {
