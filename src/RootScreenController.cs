@@ -24,6 +24,9 @@ public class RootScreenController : BaseScreenController
 
 	private bool thereIsConnection = false;
 
+	// Set once the polling coroutine runs; it reschedules itself, so it is started only once.
+	private bool isTestingConnection = false;
+
 	private void Awake()
 	{
 		// MainGame is created from Resources only when no instance is registered yet, so reloading
@@ -93,9 +96,10 @@ public class RootScreenController : BaseScreenController
 				ServiceLocator.time.updateTimers();
 				GameState.Player.DoPollOnline();
 			}
-			else
+			else if (!isTestingConnection)
 			{
-				TestConnection(false);
+				isTestingConnection = true;
+				StartCoroutine(TestConnection(false));
 			}
 		}
 		else
@@ -139,9 +143,10 @@ public class RootScreenController : BaseScreenController
 				ServiceLocator.time.updateTimers();
 				GameState.Player.DoPollOnline();
 			}
-			else
+			else if (!isTestingConnection)
 			{
-				TestConnection(false);	
+				isTestingConnection = true;
+				StartCoroutine(TestConnection(false));	
 			}
 		}
 		else
