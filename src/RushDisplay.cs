@@ -58,7 +58,7 @@ public class RushDisplay : MonoBehaviour
 			Dictionary<string, object> context = new Dictionary<string, object>();
 				// Rounded up a whole second: 4.2 s left is sent as 5, so the cost does not drop to
 				// free while time remains.
-				context["timeRemaining"] = (int)(remainingTime + 1);
+				context["timeRemaining"] = (int)System.Math.Ceiling(remainingTime);
 			Dictionary<string, int> costResources = this.reqs.GetConsumeAmounts("Rush", context);
 			if (costResources.ContainsKey("e_resource_premium")) {
 				cost = costResources["e_resource_premium"];
