@@ -17,10 +17,9 @@ public class ScrollMessenger: MonoBehaviour
 	private const string OnSimpleTap      = "OnScrollClicked";
 	private const string OnDoubleTap      = "OnScrollDoubleClicked";
 	
-	void Start()
+	void OnEnable()
 	{
-		// Handlers are added in Start but removed in OnDisable, so after a disable and re-enable
-		// this object no longer receives gestures.
+		// Added on each enable, as OnDisable removes them.
 		EasyTouch.On_Drag += EasyTouch_On_Drag;
 		EasyTouch.On_DragStart += EasyTouch_On_DragStart;
 		EasyTouch.On_DragEnd += EasyTouch_On_DragEnd;
