@@ -430,6 +430,12 @@ public class SimpleShopItemEntry : BaseShopItemEntry, IRegenItemEntry, IEventsIn
 			((ShopPopup)shop).SyncResources();
 		}
 		
+		if (!result.Successful)
+		{
+			CompleteOpenAnimation();
+			return;
+		}
+		
 		UIState = SHOP_ITEM_COLLECT_STATE;
 	}
 	
@@ -513,6 +519,10 @@ public class SimpleShopItemEntry : BaseShopItemEntry, IRegenItemEntry, IEventsIn
 				((ShopPopup)shop).SyncResources();
 			
 			UIState = SHOP_ITEM_COLLECT_STATE;
+		}
+		else
+		{
+			CompleteOpenAnimation();
 		}
 	}
 	#endregion
