@@ -419,11 +419,11 @@ public class StatisticsComponent : BaseComponent
 					isPrimary = true;
 					break;
 				case STAT_ENERGY_ATTACK_MOD:
-					calculatedValue = (float)(atts.EnergyAttackMod);
+					calculatedValue = (float)(atts.EnergyAttackMod) + traitAttributes[attribute];
 					isPrimary = true;
 					break;
 				case STAT_ENERGY_DEFENSE_MOD:
-					calculatedValue = (float)(atts.EnergyDefenseMod);
+					calculatedValue = (float)(atts.EnergyDefenseMod) + traitAttributes[attribute];
 					isPrimary = true;
 					break;
 			}
