@@ -3,9 +3,8 @@ using System;
 [Serializable]
 public class TenureRequirement : Requirement {
 	public static double Delta(Requirement req) {
-		// Delta measures total spend, while Check measures seconds since install, so the two do
-		// not describe the same quantity.
-		double currAmount = GameState.Player.getTotalSpend();
+		// Delta measures seconds since install, the same quantity that Check measures.
+		double currAmount = (ServiceLocator.time.gameTime / 1000d) - GameState.Player.InstallDate;
 		double reqAmount = req.Value;
 		
 		return (reqAmount - currAmount);
