@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Requirement comparing the ISO week of the stored ticker timestamp with the ISO week of the
-/// projected server time.
+/// Requirement comparing the Monday-based week of the stored ticker timestamp with the week of the
+/// projected server time, counted across years.
 /// </summary>
 [Serializable]
 public class TickerWeekRequirement : Requirement
@@ -23,8 +23,8 @@ public class TickerWeekRequirement : Requirement
 		double currentTimestampInMillis = ServiceLocator.time.projectedServerTimeInMilliseconds;
 		double timestampInMillis = GameState.Player.Tickers[req.CounterName];
 
-		int currentWeekNumber = GetWeekNumber( currentTimestampInMillis );
-		int weekNumber = GetWeekNumber( timestampInMillis );
+		int currentWeekNumber = GetWeekIndex( currentTimestampInMillis );
+		int weekNumber = GetWeekIndex( timestampInMillis );
 		double timeDifference = weekNumber - currentWeekNumber;
 
 		return timeDifference;
@@ -49,8 +49,8 @@ public class TickerWeekRequirement : Requirement
 		double currentTimestampInMillis = ServiceLocator.time.projectedServerTimeInMilliseconds;
 		double timestampInMillis = GameState.Player.Tickers[req.CounterName];
 
-		int currentWeekNumber = GetWeekNumber( currentTimestampInMillis );
-		int weekNumber = GetWeekNumber( timestampInMillis );
+		int currentWeekNumber = GetWeekIndex( currentTimestampInMillis );
+		int weekNumber = GetWeekIndex( timestampInMillis );
 
 		switch ( req.CheckType )
 		{
@@ -101,6 +101,16 @@ public class TickerWeekRequirement : Requirement
 		// Thursday on 1 January gives 0 days, week 1; Thursday on 15 January gives 14 days, week
 		// 3.
 		return 1 + diff.Days / 7;
+	}
+
+	/// <summary>
+	/// Count of Monday-based weeks since 0001-01-01 (a Monday) for an epoch time in milliseconds,
+	/// so weeks compare correctly across year boundaries.
+	/// </summary>
+	private static int GetWeekIndex( double timestamp )
+	{
+		DateTime srcTime = new DateTime( ( long )(timestamp * 10000 + EPOCH_1970_1_1) );
+		return ( int )(srcTime.Ticks / TimeSpan.TicksPerDay / 7);
 	}
 
 	/// <summary>
