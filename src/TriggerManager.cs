@@ -19,8 +19,12 @@ public class TriggerManager
     /// </summary>
     public void TriggerNarrativeAction(string etId, NarrativeTriggerData[] narTriggers, Dictionary<string, object> ExtraData, bool forceImmediate = false)
     {
-        // Throws if narTriggers is null; an empty array still reaches TriggerAction and may resume
-        // a running combat.
+        // A null narTriggers (an option built without "Triggers") counts as empty; an empty array
+        // still reaches TriggerAction and may resume a running combat.
+        if (narTriggers == null)
+        {
+            narTriggers = new NarrativeTriggerData[0];
+        }
         TriggerData[] triggers = new TriggerData[narTriggers.Length];
         for (int i = 0; i < narTriggers.Length; ++i)
         {
@@ -468,9 +472,9 @@ public class TriggerManager
                 foreach (DecisionOption option in triggers[i].DecisionOptions)
                 {
                     bool isLootRoll = false;
-                    // Assumes every option has a Triggers array; an option built without
-                    // "Triggers" data leaves it null, and the loop then throws.
-                    for (int j = 0; j < option.Triggers.Length; j++)
+                    // An option built without "Triggers" data leaves it null, and such an option
+                    // is treated as having no GrantLoot trigger.
+                    for (int j = 0; option.Triggers != null && j < option.Triggers.Length; j++)
                     {
                         if (option.Triggers[j].ActionType == "GrantLoot")
                         {
