@@ -110,7 +110,13 @@ public class UIHookManager : MonoBehaviour {
         if (hook.HookSkipType == "FixtureSelected") {
             MapScene activeMap = ServiceLocator.SceneManager.GetActiveScene() as MapScene;
             if (activeMap != null && activeMap.SelectedFixture != null && activeMap.SelectedFixture.HasComponent<InteractionController>()) {
+                int prevHookIdx = currentHookIdx;
+                string prevScriptEtID = currentScriptEtID;
                 this.TryFixtureSelectSkip(activeMap.SelectedFixture.GetComponent<InteractionController>().EntityTemplateId);
+                // A skip that moved on has already pumped the next hook itself.
+                if (currentHookIdx != prevHookIdx || currentScriptEtID != prevScriptEtID) {
+                    return;
+                }
                 // A skip can move the index to the end or end the script, so the bounds must be
                 // checked again before the hook is read.
                 if (hookComp == null || hookComp.UIHooks == null || currentHookIdx >= hookComp.UIHooks.Length) {
@@ -125,7 +131,13 @@ public class UIHookManager : MonoBehaviour {
                 GameObject fixtureGO = activeMap.GetFixtureByEntityTemplateId(hook.HookSkipTarget);
                 // The timer counts as done once the progress bar is no longer active.
                 if (fixtureGO != null && fixtureGO.HasComponent<InteractionController>() && !fixtureGO.GetComponent<InteractionController>().IsProgressBarActive()) {
+                    int prevHookIdx = currentHookIdx;
+                    string prevScriptEtID = currentScriptEtID;
                     this.TryTimerCompleteSkip(hook.HookSkipTarget);
+                    // A skip that moved on has already pumped the next hook itself.
+                    if (currentHookIdx != prevHookIdx || currentScriptEtID != prevScriptEtID) {
+                        return;
+                    }
                     if (hookComp == null || hookComp.UIHooks == null || currentHookIdx >= hookComp.UIHooks.Length) {
                         return;
                     }
