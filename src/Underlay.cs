@@ -55,6 +55,7 @@ public class Underlay : UnityEngine.MonoBehaviour
 		if (!this.gameObject.activeSelf || this.isHiding)
 		{
 			this.isHiding = false;
+			iTween.Stop(this.gameObject);
 			this.isDone = false;
 			this.gameObject.SetActive(true);
 			float num2 = 1f;
