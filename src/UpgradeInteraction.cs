@@ -124,8 +124,8 @@ public class UpgradeInteraction : BaseInteraction
 
 	public override void UpdateInteraction()
 	{
-		// After a cancel, every update is skipped, so the fence and chiclet are not rebuilt from
-		// stale upgrade state.
+		// After a cancel, every update is skipped until a new upgrade starts, so the fence and
+		// chiclet are not rebuilt from stale upgrade state.
 		if (this.DidCancel)
 		{
 			return;
@@ -677,6 +677,7 @@ public class UpgradeInteraction : BaseInteraction
 
 			ServiceLocator.Stats.Count("building", "upgrade_start", this.Controller.EntityTemplateId);
 
+			this.DidCancel = false;
 			// Cancel any existing Interactions.
 			this.Controller.CancelInteraction();
 			SelectFixture(false);
