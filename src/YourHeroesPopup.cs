@@ -282,10 +282,16 @@ public class YourHeroesPopup : PopupBehavior
             return;
         }
 
-        HeroPanel[] items = NotOwnedPanel.GetComponentsInChildren<HeroPanel>();
-        foreach (HeroPanel hp in items)
+        foreach (Transform t in this.NotOwnedPanel.GetChildList())
         {
-            GameObject.DestroyImmediate(hp.gameObject);
+            if (t.childCount > 0)
+            {
+                GameObject pooled = t.GetChild(0).gameObject;
+                pooled.GetComponent<UIButtonScale>().Reset();
+                pooled.ReturnToPool();
+            }
+            this.NotOwnedPanel.RemoveChild(t);
+            GameObject.DestroyImmediate(t.gameObject);
         }
         NotOwnedPanels = new List<HeroPanelData>();
 
