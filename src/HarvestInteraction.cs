@@ -103,12 +103,11 @@ public class HarvestInteraction : BaseInteraction {
 			// and 150 stays clipped.
 			harvestValue = GameState.Player.GetResourceValue(harvestResourceComponent.MaxQuantityResource) - GameState.Player.GetResourceValue(harvestComponent.HarvestResource);
 			
-			// The clipped amount divided by the harvest rate gives the production time that goes
-			// back onto the new last harvest time. With a rate of 300 per hour, 150 clipped gives
-			// 0.5. The subtraction is done directly on the seconds value, so the units must match
-			// for no time to be lost.
-			double HarvestHoursClipped = clippedHarvestAmount / harvestComponent.GetCurrentHarvestRate(GameState.Map.Fixtures[Controller.EntityId]);
-			newLastHarvestTime -= HarvestHoursClipped;
+			// The clipped amount divided by the harvest rate (units a second) gives the production
+			// time, in seconds, that goes back onto the new last harvest time. With a rate of 2 a
+			// second, 150 clipped gives 75.
+			double HarvestSecondsClipped = clippedHarvestAmount / harvestComponent.GetCurrentHarvestRate(GameState.Map.Fixtures[Controller.EntityId]);
+			newLastHarvestTime -= HarvestSecondsClipped;
 		}
 
 		if(harvestValue > 0){
