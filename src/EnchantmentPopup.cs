@@ -185,12 +185,6 @@ public class EnchantmentPopup : PopupBehavior
 		// Assumes the collection has no more entries than GearEntries.
 		for(int i = 0; i < targetEquipment.Count; i++)
 		{
-			// A slot with no gear (the current equipment after the last promotion) is hidden.
-			GearEntries[i].gameObject.SetActive(!string.IsNullOrEmpty(targetEquipment[i]));
-			if(string.IsNullOrEmpty(targetEquipment[i]))
-			{
-				continue;
-			}
 			// A full reset destroys old icons so SetupForEnchantment builds fresh ones for the
 			// new hero.
 			if(fullReset && GearEntries[i].Icon != null)

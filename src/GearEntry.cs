@@ -28,6 +28,12 @@ public class GearEntry : MonoBehaviour
 
     public void SetupForEnchantment(EntityPersistentData heroData, int slot, string gearId)
     {
+        // A slot with no gear (the current equipment after the last promotion) is hidden.
+        gameObject.SetActive(!string.IsNullOrEmpty(gearId));
+        if (string.IsNullOrEmpty(gearId))
+        {
+            return;
+        }
         this.Setup(heroData, slot, gearId);
 
         List<string> equippedGear = heroData.Stats.CurrentEquipment;

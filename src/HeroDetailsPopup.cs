@@ -831,40 +831,24 @@ public class HeroDetailsPopup : PopupBehavior
 			GameObject entityTemplateByName2 = ServiceLocator.EntityTemplates.getEntityTemplateByName(equipmentCollection);
 			CollectionComponent component2 = entityTemplateByName2.GetComponent<CollectionComponent>();
 			targetEquipment = component2.Equipment;
-			// Assumes the collection has no more items than there are GearEntries. A longer
-			// collection would index past the array.
-			for (int i = 0; i < targetEquipment.Count; i++)
-			{
-				GearEntries[i].gameObject.SetActive(true);
-				if (fullReset && GearEntries[i].Icon != null)
-				{
-					UnityEngine.Object.Destroy(GearEntries[i].Icon);
-					GearEntries[i].Icon = null;
-				}
-				GearEntries[i].SetupForEnchantment(entityPersistentData, i, targetEquipment[i]);
-			}
-			RefreshPower();
-			SideBar.RefreshStats();
 		}
 		else
 		{
 			targetEquipment = list;
-			for (int j = 0; j < targetEquipment.Count; j++)
-			{
-				// A slot with no gear (the current equipment after the last promotion) is hidden.
-				GearEntries[j].gameObject.SetActive(!string.IsNullOrEmpty(targetEquipment[j]));
-				if (string.IsNullOrEmpty(targetEquipment[j]))
-				{
-					continue;
-				}
-				if (fullReset && GearEntries[j].Icon != null)
-				{
-					UnityEngine.Object.Destroy(GearEntries[j].Icon);
-					GearEntries[j].Icon = null;
-				}
-				GearEntries[j].SetupForEnchantment(entityPersistentData, j, targetEquipment[j]);
-			}
 		}
+		// Assumes the collection has no more items than there are GearEntries. A longer
+		// collection would index past the array.
+		for (int i = 0; i < targetEquipment.Count; i++)
+		{
+			if (fullReset && GearEntries[i].Icon != null)
+			{
+				UnityEngine.Object.Destroy(GearEntries[i].Icon);
+				GearEntries[i].Icon = null;
+			}
+			GearEntries[i].SetupForEnchantment(entityPersistentData, i, targetEquipment[i]);
+		}
+		RefreshPower();
+		SideBar.RefreshStats();
 		if (component.EquipmentLevels.Length > num && CanPromote())
 		{
 			PromoteButton.isEnabled = true;
