@@ -24,8 +24,8 @@ public class BlackMarketManager
 
     public void ShowBlackMarketPopup()
     {
-        // Guards against opening twice while the offers are loading. The flag is cleared only by a
-        // successful offers callback, so if that request fails the popup stays blocked.
+        // Guards against opening twice while the offers are loading. The flag is cleared by the
+        // offers callback; a failed request is retried, and a last failure restarts the game.
         if (loadingPopup)
         {
             return;

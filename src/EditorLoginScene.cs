@@ -38,6 +38,7 @@ public class EditorLoginScene : BaseScene
 		// FullName joins the first and last names with one space, so "Ann" and "Lee" give "Ann
 		// Lee".
 		socialNetworkUser.FullName = socialNetworkUser.FirstName + " " + socialNetworkUser.LastName;
+		GameState.UserProfile = socialNetworkUser;
 
 		ServiceLocator.currentScreen.ChangeScreens("TitleScreen");
 	}

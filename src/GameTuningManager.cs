@@ -71,11 +71,11 @@ public class GameTuningManager
     }
 
     /// <summary>
-    /// Garrison levels are 0-based here: a level equal to Count passes the check and then throws.
+    /// Garrison levels are 0-based here: a level equal to Count or above gives -1.
     /// </summary>
     public int GetFindOpponentFoodCost(int garrisonLevel)
     {
-        if (FindOpponentFoodCosts == null || FindOpponentFoodCosts.Count < garrisonLevel)
+        if (FindOpponentFoodCosts == null || FindOpponentFoodCosts.Count <= garrisonLevel)
         { return -1; }
         return FindOpponentFoodCosts[garrisonLevel];
     }

@@ -93,9 +93,12 @@ public class InteractionController : MonoBehaviour
 		}
 		// All three button states use the current sprite, so pressing does not swap the image;
 		// SetSprite keeps them in step later.
-		this.button.buttonDownSprite = component.CurrentSprite.name;
-		this.button.buttonPressedSprite = component.CurrentSprite.name;
-		this.button.buttonUpSprite = component.CurrentSprite.name;
+		if (component != null)
+		{
+			this.button.buttonDownSprite = component.CurrentSprite.name;
+			this.button.buttonPressedSprite = component.CurrentSprite.name;
+			this.button.buttonUpSprite = component.CurrentSprite.name;
+		}
 		this.Interactions = new List<BaseInteraction>();
 		GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(this.EntityTemplateId, false);
 		BaseComponent[] components = entityTemplateByName.GetComponents<BaseComponent>();

@@ -545,7 +545,7 @@ public class LimitedTimeOfferComponent : BaseComponent
                     string[] parsedArray = comp.FormattedPrice.Split(symbol);
                     if(parsedArray.Length > 1)
                     {
-                        double price = Convert.ToDouble(parsedArray[1]);
+                        double price = comp.Price;
                         double oldPrice = Math.Round((price * multiplier), MidpointRounding.AwayFromZero) - 0.01;
                         return comp.CurrencySymbol + oldPrice.ToString("N2");
                     }

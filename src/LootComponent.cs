@@ -14,8 +14,7 @@ public class LootComponent : BaseComponent
 {
 
     /// <summary>
-    /// Rolls is recreated for each roll entry, so only the contents of the last dictionary roll
-    /// remain.
+    /// Rolls collects the contents of every dictionary roll entry.
     /// </summary>
     public override void InitializeComponent(string entityName, Dictionary<string, object> componentData)
     {
@@ -34,7 +33,7 @@ public class LootComponent : BaseComponent
                         List<object> contents = (roll["Contents"]) as List<object>;
                         if (roll != null)
                         {
-                            Rolls = new List<string>();
+                            Rolls = Rolls ?? new List<string>();
                             for(int j = 0; j < contents.Count; ++j)
                             {
                                 if(contents[j] is string)

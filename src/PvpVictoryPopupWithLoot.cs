@@ -111,7 +111,7 @@ public class PvpVictoryPopupWithLoot : PopupBehavior
 			}
 			ServiceLocator.SoundManager.PlayClip("UI_CombatDefeat");
 			// The defeat path returns before any reward list or reveal queue is built, so
-			// displayPump stays null and OnOpen starts nothing.
+			// displayPump stays null and OnOpen stops the recording at once.
 			ServiceLocator.UIManager.OnPopupReady(this);
 			if (string.IsNullOrEmpty(ServiceLocator.PvpManager.CombatEntityTemplateId))
 			{
@@ -286,6 +286,10 @@ public class PvpVictoryPopupWithLoot : PopupBehavior
 		if (displayPump != null)
 		{
 			displayPump.Start();
+		}
+		else
+		{
+			StopRecording();
 		}
 	}
 

@@ -143,9 +143,9 @@ public class RequirementCollection {
 	}
 
 	/// <summary>
-	/// Checks only requirements of the given type. For CounterRequirement, ExtraData must also
-	/// supply "CounterName" to pick the counter; a missing key throws. OrPairId groups are not
-	/// applied here.
+	/// Checks only requirements of the given type. For CounterRequirement, ExtraData's
+	/// "CounterName" picks the counter (a missing key throws); with no ExtraData every counter is
+	/// checked. OrPairId groups are not applied here.
 	/// </summary>
 	public RequirementCheckResult CheckRequirementType(string name, string type, string fallback, Dictionary<string, object> ExtraData) {
 		RequirementSet setToUse = null;
@@ -166,7 +166,7 @@ public class RequirementCollection {
 		var returnValue = new RequirementCheckResult();	
 		returnValue.Success = true;
 		for (int i = 0; i < setToUse.Requirements.Length; ++i) {
-			if (type == "CounterRequirement") {
+			if (type == "CounterRequirement" && ExtraData != null) {
 				if (setToUse.Requirements[i].CounterName != ExtraData["CounterName"].ToString()) {
 					continue;
 				}
